@@ -1,0 +1,7 @@
+namespace HMIServer.Dtos
+{
+    public class PicGroupPutDto
+    {
+        public string GroupName { get; set; }
+    }
+}

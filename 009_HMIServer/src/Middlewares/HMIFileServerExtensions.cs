@@ -1,0 +1,70 @@
+using System.IO;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.Extensions.Primitives;
+using HMIServer.Servers;
+
+namespace HMIServer.Middlewares
+{
+    public static class HMIFileServerExtensions
+    {
+        public static IApplicationBuilder UseHMIFileServer(this IApplicationBuilder app, DirectoryProvider directoryProvider)
+        {
+
+            app.UseFileServer(new FileServerOptions
+            {
+                EnableDefaultFiles = true,
+                FileProvider = new PhysicalFileProvider(directoryProvider.GetWebRootDir())
+            });
+
+            if (Directory.Exists(directoryProvider.GetSystemGalleryDir()))
+            {
+                app.UseFileServer(new FileServerOptions
+                {
+                    EnableDefaultFiles = true,
+                    RequestPath = "/system-gallery",
+                    FileProvider = new PhysicalFileProvider(directoryProvider.GetSystemGalleryDir())
+                });
+            }
+
+            app.UseFileServer(new FileServerOptions
+            {
+                EnableDefaultFiles = true,
+                EnableDirectoryBrowsing = true,
+                RequestPath = "/image",
+                FileProvider = new ProjectImageFileProvider(directoryProvider)
+            });
+            return app;
+        }
+    }
+
+    public class ProjectImageFileProvider : IFileProvider
+    {
+        private readonly DirectoryProvider _directoryProvider;
+
+        public ProjectImageFileProvider(DirectoryProvider directoryProvider)
+        {
+            _directoryProvider = directoryProvider;
+        }
+
+        public IDirectoryContents GetDirectoryContents(string subpath)
+        {
+            return GetPhysicalFileProvider(subpath).GetDirectoryContents(subpath);
+        }
+
+        public IFileInfo GetFileInfo(string subpath)
+        {
+            return GetPhysicalFileProvider(subpath).GetFileInfo(subpath);
+        }
+
+        public IChangeToken Watch(string filter)
+        {
+            return null;
+        }
+
+        private PhysicalFileProvider GetPhysicalFileProvider(string subpath)
+        {
+            return new PhysicalFileProvider(_directoryProvider.GetProjectImagesDir(""));
+        }
+    }
+}

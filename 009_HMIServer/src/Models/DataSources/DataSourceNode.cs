@@ -1,0 +1,7 @@
+namespace HMIServer.Models.DataSources
+{
+    public class DataSourceNode
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace HMIServer.Models
+{
+    public class Global
+    {
+        public string APIProxyAddress { get; set; }
+
+        
+    }
+}

@@ -1,0 +1,13 @@
+namespace ZALVIRIO.SCADA.DataCheck.Interface
+{
+    using System;
+    /// <summary>
+    /// There is no digital member, so digital defaults come only through Notype.
+    /// </summary>
+    public enum DataCheckType
+    {
+        Analog = 0,
+        String = 2,
+        Notype = 4
+    }
+}

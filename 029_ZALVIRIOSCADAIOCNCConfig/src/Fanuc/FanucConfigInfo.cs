@@ -1,0 +1,17 @@
+using ZALVIRIO.SCADA.IOConfig;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOConfig.UnitConfig;
+
+namespace ZALVIRIO.SCADA.IO.CNCConfig.Fanuc
+{
+    /// <summary>
+    /// Links Fanuc devices to their settings view via an assembly-qualified type name.
+    /// </summary>
+    public class FanucConfigInfo : DeviceConfigInfo
+    {
+        public override string IOTagConfigType { get; set; }
+        public override string LocalChannelType { get; set; }
+        public override string RemoteChannelType { get; set; }
+        public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.Fanuc.FanucConfigConfigView,ZALVIRIO.SCADA.IO.CNCConfig.dll";
+    }
+}

@@ -1,0 +1,12 @@
+namespace ZALVIRIO.SCADA.UICore.Window.Controls
+{
+	/// <summary>
+	/// Available skins for the UI.
+	/// </summary>
+	public enum SkinType
+	{
+		Default,
+		Dark,
+		Violet
+	}
+}
