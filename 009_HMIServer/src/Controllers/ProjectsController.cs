@@ -174,7 +174,10 @@ namespace HMIServer.Controllers
                 info.Description = modifyProjectInfoDto.Description;
             }
 
-            info.ModifyTime = DateTime.Now;
+            if (modifyProjectInfoDto.ProjectModifyTime)
+            {
+                info.ModifyTime = DateTime.Now;
+            }
             await _projectService.SaveProjectInfo(info, project);
 
 

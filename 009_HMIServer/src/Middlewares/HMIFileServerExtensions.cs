@@ -49,12 +49,12 @@ namespace HMIServer.Middlewares
 
         public IDirectoryContents GetDirectoryContents(string subpath)
         {
-            return GetPhysicalFileProvider(subpath).GetDirectoryContents(subpath);
+            return GetPhysicalFileProvider(ref subpath)?.GetDirectoryContents(subpath) ?? NotFoundDirectoryContents.Singleton;
         }
 
         public IFileInfo GetFileInfo(string subpath)
         {
-            return GetPhysicalFileProvider(subpath).GetFileInfo(subpath);
+            return GetPhysicalFileProvider(ref subpath)?.GetFileInfo(subpath) ?? new NotFoundFileInfo(subpath);
         }
 
         public IChangeToken Watch(string filter)
@@ -62,9 +62,15 @@ namespace HMIServer.Middlewares
             return null;
         }
 
-        private PhysicalFileProvider GetPhysicalFileProvider(string subpath)
+        /// <summary>
+        /// /image/{project}/xxx => {project}/image/xxx
+        /// </summary>
+        private PhysicalFileProvider GetPhysicalFileProvider(ref string subpath)
         {
-            return new PhysicalFileProvider(_directoryProvider.GetProjectImagesDir(""));
+            var parts = subpath.TrimStart('/').Split('/', 2);
+            var dir = _directoryProvider.GetProjectImagesDir(parts[0]);
+            subpath = parts.Length > 1 ? parts[1] : "";
+            return Directory.Exists(dir) ? new PhysicalFileProvider(dir) : null;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace HMIServer.Models
             while(queue.Count > 0)
             {
                 var name = queue.Dequeue();
-                node = node.ChildrenGroupNodes.FirstOrDefault(g=>g.Name == name);
+                node = node.ChildrenGroupNodes?.FirstOrDefault(g=>g.Name == name);
                 if (node == null)
                 {
                     return null;

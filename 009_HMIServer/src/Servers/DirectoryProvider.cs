@@ -93,14 +93,13 @@ namespace HMIServer.Servers
 
 
 		/// <summary>
-		/// 返回当前项目的内容根目录
+		/// 返回项目的内容根目录
 		/// </summary>
 		/// <param name="project"></param>
 		/// <returns></returns>
 		public string GetHMIProjectDir(string project)
         {
-            var dir = this._hmi_content;
-            return dir;
+            return System.IO.Path.Combine(this._hmi_content, project);
         }
 
         /// <summary>
@@ -110,7 +109,7 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectViewTreeFilePath(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config", "tree.json");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config", "tree.json");
         }
         /// <summary>
         /// /xxx/config/local-datasource.json
@@ -119,7 +118,7 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectLocalDataSourceFilePath(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config", "local-datasource.json");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config", "local-datasource.json");
         }
 
         /// <summary>
@@ -129,11 +128,11 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectInfoPath(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config", "info.json");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config", "info.json");
         }
         public string GetProjectLocalTopicsPath(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config", "local-topics.json");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config", "local-topics.json");
         }
         public string GetProjectAPIProxyConfigPath(string project)
         {
@@ -147,7 +146,7 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectScriptDir(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "script");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "script");
         }
         /// <summary>
         /// xxx/image
@@ -156,7 +155,7 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectImagesDir(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "image");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "image");
         }
 
         /// <summary>
@@ -166,12 +165,12 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectLayoutsDir(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "layout");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "layout");
         }
 
         public string GetProjectLayoutsConfigPath(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config", "layout.json");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config", "layout.json");
         }
 
         /// <summary>
@@ -181,12 +180,12 @@ namespace HMIServer.Servers
         /// <returns></returns>
         public string GetProjectViewsDir(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "view");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "view");
         }
 
         public string GetProjectConfigDir(string project)
         {
-            return System.IO.Path.Combine(GetHMIProjectsRootDir(), "config");
+            return System.IO.Path.Combine(GetHMIProjectDir(project), "config");
         }
 
         public string GetProjectConfigDataSourcesPath(string project)
