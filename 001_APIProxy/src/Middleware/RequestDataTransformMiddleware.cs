@@ -1,5 +1,6 @@
 using APIProxy.Abstractions;
 using APIProxy.Abstractions.Interfaces;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Linq;
@@ -33,9 +34,9 @@ namespace APIProxy.Middleware
             if (value.Any() && Guid.TryParse(value[0], out Guid guid))
             {
                 var queryRouteResult = _routeTableManager.QueryRoute(guid, context.Request);
-                if (queryRouteResult.ok)
+                if (queryRouteResult.Succeed)
                 {
-                    var route = queryRouteResult.route;
+                    var route = queryRouteResult.Route;
                     using (HttpClient client = _clientFactory.CreateClient())
                     {
                         ITransform transform = _transformGenerator.CreateTransform(route.ProxyStrategy);
