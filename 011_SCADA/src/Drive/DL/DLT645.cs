@@ -345,13 +345,18 @@ namespace SCADA.Drive.DL
             List<byte> bytes = null;
             try
             {
-                // The first 14 bytes cover the header up to and including the length byte at index
-                // 13. The total is then that length plus 2, for the checksum and the 0x16 end
-                // byte. A reply with data length 8 (4 identifier bytes plus 4 data bytes) reads 8
-                // + 2 more bytes after the 14.
+                // The first 14 bytes cover the four 0xFE wake-up bytes and the header up to and
+                // including the length byte at index 13. The total is then that length plus 2, for
+                // the checksum and the 0x16 end byte. A reply with data length 8 (4 identifier
+                // bytes plus 4 data bytes) reads 8 + 2 more bytes after the 14.
                 bytes = Comm.ReadBytes(CreateCommand(detectionItem.FunctionCode), new ResponseInfo(ResponseType.LengthAndUnknownLength) { Length = 14, ComputeLengthFromData = data => { return data[13] + 2; } });
 
                 if (bytes == null)
+                    return null;
+                // The offsets below count from the first 0x68, after the wake-up bytes; a reply
+                // whose checksum does not match is rejected.
+                bytes = bytes.Skip(4).ToList();
+                if (bytes[bytes.Count - 2] != bytes.Take(bytes.Count - 2).CheckSum())
                     return null;
 
                 var result = bytes[8];

@@ -345,6 +345,8 @@ namespace SCADA.Drive.DL
                 {
                     items.Add(new RegInfo() { Protocol = this, RegName = "遥测" + addr, Float = val.Value });
                 }
+                // The listened register of that name takes the value.
+                if (addr > 16384 && ListenReg.TryGetValue(items[items.Count - 1].RegName, out var listened)) listened.Float = val.Value;
 
             }
 

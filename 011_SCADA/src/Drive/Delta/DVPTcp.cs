@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using SCADA.Comm;
+
+namespace SCADA.Drive.Delta
+{
+    /// <summary>
+    /// 台达 CPU 系列
+    /// </summary>
+    public enum DVPTypes
+    {
+        DVP,
+        AH500,
+    }
+
+    /// <summary>
+    /// 台达软元件
+    /// </summary>
+    public enum DVPAddressType
+    {
+        X,
+        Y,
+        M,
+        S,
+        T,
+        C,
+        D,
+        SM,
+        SR,
+        E,
+    }
+
+    /// <summary>
+    /// Delta PLCs over Modbus TCP. Each area maps to a Modbus address block of the CPU series; bit
+    /// areas are read with function 01 and written with 05/15, word areas with 03 and 06/16. The
+    /// unit id is the device address.
+    /// </summary>
+    public class DVPTcp : BaseProtocol
+    {
+        /// <summary>
+        /// Modbus start address of each area, per CPU series.
+        /// </summary>
+        private static readonly Dictionary<DVPTypes, Dictionary<string, int>> ModbusStart = new Dictionary<DVPTypes, Dictionary<string, int>>
+        {
+            {
+                DVPTypes.AH500, new Dictionary<string, int>
+                {
+                    { DVPAddressType.SM.ToString(), 0x4000 },
+                    { DVPAddressType.SR.ToString(), 0xC000 },
+                    { DVPAddressType.E.ToString(), 0xFE00 },
+                }
+            },
+        };
+
+        private int transactionId;
+
+        public DVPTcp(IComm comm, int address) : base(comm, address)
+        {
+        }
+
+        public DVPTypes DVPType { get; protected set; }
+
+        /// <summary>
+        /// Every requested name or range of a known area is listened.
+        /// </summary>
+        public override bool OnBeforeScan(List<string> regNames)
+        {
+            base.OnBeforeScan(regNames);
+            foreach (var name in regNames.Where(t => GetRegArea(t) != null))
+            {
+                foreach (var reg in GetRegisters(name))
+                {
+                    if (RegAnnotations.TryGetValue(reg.Key, out var annotation))
+                    {
+                        reg.Value.Comment = annotation;
+                    }
+                    AddVarToListenReg(reg.Key, reg.Value);
+                }
+            }
+            return true;
+        }
+
+        protected override BaseMessage SendCmd(BaseCmd cmd)
+        {
+            if (Comm == null || !ModbusStart.TryGetValue(DVPType, out var starts)
+                || !starts.TryGetValue(cmd.RegArea.AreaName, out int start))
+            {
+                return null;
+            }
+            if (cmd.Bytes == null)
+            {
+                cmd.Bytes = BuildPdu(cmd, start + cmd.StartAddress);
+            }
+            int tid = Interlocked.Increment(ref transactionId) & 0xFFFF;
+            int length = cmd.Bytes.Count + 1;
+            var frame = new List<byte> { (byte)(tid >> 8), (byte)tid, 0, 0, (byte)(length >> 8), (byte)length, (byte)DeviceAddress };
+            frame.AddRange(cmd.Bytes);
+            var reply = Comm.ReadBytes(frame, new ResponseInfo(ResponseType.LengthAndUnknownLength)
+            {
+                Length = 6,
+                ComputeLengthFromData = data => data[4] << 8 | data[5]
+            });
+            if (reply == null)
+            {
+                return null;
+            }
+            var message = new DVPMessage(this, cmd, frame);
+            try
+            {
+                message.Decoding(reply);
+                return message;
+            }
+            catch (Exception ex)
+            {
+                Log?.Warn($"{Comm.CommInfo} {ex.Message}");
+                return null;
+            }
+        }
+
+        private static List<byte> BuildPdu(BaseCmd cmd, int address)
+        {
+            bool bit = cmd.RegArea.RegDataType == RegDataType.Bit;
+            var values = cmd.WriteValues;
+            var pdu = new List<byte>();
+            if (values == null)
+            {
+                pdu.Add((byte)(bit ? 0x01 : 0x03));
+                pdu.AddRange(new[] { (byte)(address >> 8), (byte)address, (byte)(cmd.Count >> 8), (byte)cmd.Count });
+            }
+            else if (values.Length == 1)
+            {
+                int value = bit ? (values[0] != 0 ? 0xFF00 : 0) : values[0];
+                pdu.Add((byte)(bit ? 0x05 : 0x06));
+                pdu.AddRange(new[] { (byte)(address >> 8), (byte)address, (byte)(value >> 8), (byte)value });
+            }
+            else
+            {
+                pdu.Add((byte)(bit ? 0x0F : 0x10));
+                pdu.AddRange(new[] { (byte)(address >> 8), (byte)address, (byte)(values.Length >> 8), (byte)values.Length });
+                if (bit)
+                {
+                    var bits = new byte[(values.Length + 7) / 8];
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        if (values[i] != 0)
+                        {
+                            bits[i / 8] |= (byte)(1 << (i % 8));
+                        }
+                    }
+                    pdu.Add((byte)bits.Length);
+                    pdu.AddRange(bits);
+                }
+                else
+                {
+                    pdu.Add((byte)(values.Length * 2));
+                    pdu.AddRange(values.SelectMany(t => new[] { (byte)(t >> 8), (byte)t }));
+                }
+            }
+            return pdu;
+        }
+
+        public override ExecuteResult<bool> WriteReg(string regName, params int[] @params)
+        {
+            var regArea = GetRegArea(regName);
+            if (regArea == null || @params == null || @params.Length == 0)
+            {
+                return new ExecuteResult<bool>(false) { ErrorMessage = regName + " 寄存器地址格式不正确" };
+            }
+            var cmd = new BaseCmd
+            {
+                RegArea = regArea,
+                StartAddress = GetRegRange(regName, regArea.AddressType).Min,
+                Count = @params.Length,
+                WriteValues = @params
+            };
+            return SendCmd(cmd) != null;
+        }
+
+        /// <summary>
+        /// Numbers are written as they are; a string takes one word per two bytes, low byte first,
+        /// padded with 0 to a whole word.
+        /// </summary>
+        public override List<int> GetWriteByte(RegInfo firstReg, Encoding encoding, object[] objs)
+        {
+            var values = new List<int>();
+            foreach (var obj in objs)
+            {
+                if (obj is string text)
+                {
+                    var bytes = (encoding ?? firstReg.GetEncoding()).GetBytes(text).ToList();
+                    if (bytes.Count % 2 == 1)
+                    {
+                        bytes.Add(0);
+                    }
+                    for (int i = 0; i < bytes.Count; i += 2)
+                    {
+                        values.Add(bytes[i] | bytes[i + 1] << 8);
+                    }
+                }
+                else
+                {
+                    values.Add(Convert.ToInt32(obj));
+                }
+            }
+            return values;
+        }
+
+        public override List<object> GetWriteByte(RegInfo reg, Encoding encoding, string value)
+        {
+            return new List<object> { int.TryParse(value, out int number) ? number : (object)value };
+        }
+    }
+
+    /// <summary>
+    /// A Modbus TCP reply: it must carry the request's transaction id, unit id and function code
+    /// (an exception reply sets bit 7 of the function code).
+    /// </summary>
+    class DVPMessage : BaseMessage
+    {
+        private readonly BaseCmd cmd;
+        private readonly List<byte> request;
+
+        public DVPMessage(BaseProtocol protocol, BaseCmd cmd, List<byte> request) : base(protocol, cmd.RegArea)
+        {
+            this.cmd = cmd;
+            this.request = request;
+        }
+
+        public override void Decoding(List<byte> responseMsg)
+        {
+            if (responseMsg.Count < 9 || responseMsg[0] != request[0] || responseMsg[1] != request[1] || responseMsg[6] != request[6])
+            {
+                throw new InvalidDataException("回复与请求不对应");
+            }
+            if (responseMsg[7] != request[7])
+            {
+                throw new InvalidDataException($"设备返回异常码 {responseMsg[8]}");
+            }
+            if (cmd.WriteValues != null)
+            {
+                return;
+            }
+            for (int i = 0; i < cmd.Count; i++)
+            {
+                Values[cmd.StartAddress + i] = request[7] == 0x01
+                    ? (responseMsg[9 + i / 8] >> (i % 8)) & 1
+                    : (short)(responseMsg[9 + 2 * i] << 8 | responseMsg[10 + 2 * i]);
+            }
+        }
+    }
+}
