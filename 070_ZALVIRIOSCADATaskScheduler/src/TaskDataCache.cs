@@ -13,7 +13,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
     public class TaskDataCache : DBManager<TaskItem>
     {
         /// <summary>
-        /// Each Get opens its own SQL Server connection through DBHelper and disposes it on return,
+        /// Each Get opens its own database connection through DBHelper and disposes it on return,
         /// so no connection is held between calls.
         /// </summary>
         public TaskDataCache(DbConfig dbConfig) : base(dbConfig)
@@ -28,7 +28,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
         /// <returns></returns>
         public TaskItem Get(string equipmentCode, int dispatchStatus, string lotCode = null)
         {
-            using (var db = new DBHelper(DbType.SqlServer, _dbConfig))
+            using (var db = new DBHelper(DbType.Sqlite, _dbConfig))
             {
                 SqlSugarClient s = (db.Client as MellariaOrmClient).SqlSugarClient;
                 // Only a non-empty lotCode narrows the query by lot.
@@ -69,7 +69,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
         /// <returns></returns>
         public TaskItem Get(string equipmentCode, int dispatchStatus, int waitStatus, string lotCode = null)
         {
-            using (var db = new DBHelper(DbType.SqlServer, _dbConfig))
+            using (var db = new DBHelper(DbType.Sqlite, _dbConfig))
             {
                 SqlSugarClient s = (db.Client as MellariaOrmClient).SqlSugarClient;
                 if (string.IsNullOrEmpty(lotCode))
@@ -105,7 +105,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
         /// <returns></returns>
         public TaskItem Get(string equipmentCode, string lotCode = null)
         {
-            using (var db = new DBHelper(DbType.SqlServer, _dbConfig))
+            using (var db = new DBHelper(DbType.Sqlite, _dbConfig))
             {
                 SqlSugarClient s = (db.Client as MellariaOrmClient).SqlSugarClient;
 

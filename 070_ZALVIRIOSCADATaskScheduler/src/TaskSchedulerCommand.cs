@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Script;
-using ZALVIRIO.SCADA.Model;
 using ZALVIRIO.SCADA.TaskScheduler.Models;
 
 namespace ZALVIRIO.SCADA.TaskScheduler

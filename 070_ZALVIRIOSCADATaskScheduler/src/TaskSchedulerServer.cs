@@ -74,6 +74,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
         {
             FileName = fileName;
             Repository = new JsonRepository(base.FileName);
+            Repository.Load(typeof(DbConfig));
             // A repository model that is not a DbConfig leaves Config null.
             Config = Repository.Model as DbConfig;
             return true;
@@ -101,6 +102,8 @@ namespace ZALVIRIO.SCADA.TaskScheduler
             // Starting twice returns false and creates no second TaskCommand.
             if (IsRunning)
                 return false;
+            TaskManager = new TaskManager(Config);
+            TaskManager.Start();
             IsRunning = true;
             Command = new TaskCommand(this);
             return true;
@@ -118,6 +121,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
         public override bool Stop()
         {
             Logger.Info("TaskSchedulerServer 模组停止");
+            TaskManager?.Stop();
             IsRunning = false;
 
             return true;

@@ -27,6 +27,8 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules.RuleItems
                     return new DigitalCalculatorRuleItem();
                 case "StringCalculatorRuleItem":
                     return new StringCalculatorRuleItem();
+                case "DigitagChangedRuleItem":
+                    return new DigitagChangedRuleItem();
                 default:
                     return base.CreateObject(jObject, objectType);
             }

@@ -13,7 +13,7 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules.RuleItems
         private object _checkLock = new object();
         public override void Start()
         {
-            
+            Value = Convert.ToString(LimitValue);
         }
 
         public override void Stop()

@@ -1,0 +1,14 @@
+using System.ComponentModel;
+
+namespace ZALVIRIO.SCADA.Common.Object
+{
+    /// <summary>
+    /// 可被引用的对象
+    /// </summary>
+    public interface IRefObject : INotifyPropertyChanged
+    {
+        string FullName { get; }
+
+        object GetPropertyValue(string propertyName);
+    }
+}
