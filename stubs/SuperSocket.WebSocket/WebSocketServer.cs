@@ -70,12 +70,12 @@ namespace SuperSocket.WebSocket
         /// </summary>
         public void Stop()
         {
-            _listener?.Close();
-            _listener = null;
             foreach (var session in _sessions.Keys)
             {
                 session.Close(CloseReason.ServerShutdown);
             }
+            _listener?.Close();
+            _listener = null;
         }
 
         private async Task Accept(HttpListener listener)

@@ -238,7 +238,7 @@ namespace ZALVIRIO.SCADA.Log.RabbitMQ
                 byte[] body = e.Body;
                 var msg = System.Text.Encoding.UTF8.GetString(body);
                 //创建Convert转换类型 
-                var jsonConvert = new BaseJsonConverter<BaseLogEntry>();
+                var jsonConvert = new LogEntryJsonConverter();
                 JObject objmsg = JObject.Parse(msg);
                 var o1 = jsonConvert.CreateObject(objmsg, typeof(BaseLogEntry));
                 var o2 = (BaseLogEntry)JsonHelper.JsonDeserialize(objmsg.ToString(), o1.GetType());

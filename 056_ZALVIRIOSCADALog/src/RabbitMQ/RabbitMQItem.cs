@@ -31,7 +31,7 @@ namespace ZALVIRIO.SCADA.Log.RabbitMQ
         internal void Init(object link)
         {
         }
-        internal void Start(LogRecordService link)
+        internal void Start(Server.RecordLogService link)
         {
         }
         internal void Stop()

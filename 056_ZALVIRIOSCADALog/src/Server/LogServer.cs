@@ -20,7 +20,7 @@ namespace ZALVIRIO.SCADA.Log.Server
         protected ConcurrentQueue<byte[]> SendLogQueue = new ConcurrentQueue<byte[]>();
         public bool IsStarted { get; private set; }
 
-        private RecordLogService.RecordLogService _recordLogService;
+        private RecordLogService _recordLogService;
         private IPEndPoint _clientPoint;
         private LogRPCService _logRPCService;
         private LogRPCClient _logRPCClient;
@@ -42,7 +42,7 @@ namespace ZALVIRIO.SCADA.Log.Server
         public LogServer(LogServerHost host)
         {
             _host = host;
-            _recordLogService = new RecordLogService.RecordLogService(_host);
+            _recordLogService = new RecordLogService(_host);
         }
 
         public void Start()

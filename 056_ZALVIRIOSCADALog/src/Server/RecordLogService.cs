@@ -78,7 +78,7 @@ namespace ZALVIRIO.SCADA.Log.Server
         /// </summary>
         public void AppendLog(BaseLogEntry logEntry)
         {
-            LogQueue.Enqueue(JsonHelper.JsonSerialize(logEntry));
+            LogQueue.Enqueue($"{JsonHelper.JsonSerialize(logEntry)}{Environment.NewLine}");
             // Enum.Parse throws when Level is null or not a LogLevel name, so a malformed entry
             // stops here after it has already been queued for the file.
             if ((int)Enum.Parse(typeof(LogLevel), logEntry.Level, true) >= (int)_host.Config.DBConfig.LogLevel && _host.Config.DBConfig.EnableSaveToDB)
@@ -231,7 +231,7 @@ namespace ZALVIRIO.SCADA.Log.Server
         }
         /// <summary>
         /// Applies the same drop and flush rules as the InfluxDB path. The drained entries are
-        /// collected into SaveList here.
+        /// collected into SaveList and written in one batch per entry type.
         /// </summary>
         private void RecordLogToDB()
         {
@@ -256,6 +256,17 @@ namespace ZALVIRIO.SCADA.Log.Server
                         break;
                     }
                     SaveList.Add(result);
+                }
+                try
+                {
+                    foreach (var item in SaveList.ToLookup(t => t.GetType()))
+                    {
+                        dbHelper.InsertRange(item.ToArray());
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(e.ToString());
                 }
             }
         }

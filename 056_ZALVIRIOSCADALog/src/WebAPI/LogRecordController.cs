@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Log.Server;
-using ZALVIRIO.SCADA.Log.Server.RecordLogService;
+using static ZALVIRIO.SCADA.Log.Server.RecordLogService;
 
 namespace ZALVIRIO.SCADA.Log.WebAPI
 {
