@@ -13,6 +13,16 @@ namespace ZALVIRIO.SCADA.Common.PlugIn
 
         public string DevType { get; set; }
 
+        /// <summary>
+        /// 运行服务类型，加入工程时写入模块条目
+        /// </summary>
+        public string RunType { get; set; }
+
+        /// <summary>
+        /// 模块文件，相对于工程目录，加入工程时写入模块条目
+        /// </summary>
+        public string FileName { get; set; }
+
         public string InfoType { get; set; }
 
         public string ImageFileName { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ZALVIRIO.SCADA.Common.PlugIn
 {
@@ -15,5 +16,21 @@ namespace ZALVIRIO.SCADA.Common.PlugIn
         public DateTime ModifyTime { get; set; }
 
         public List<ModuleInfo> Modules { get; set; } = new List<ModuleInfo>();
+
+        /// <summary>
+        /// 系统模块：Modules.syscfg 中不依赖其他模块的条目
+        /// </summary>
+        public static List<ModuleSysInfo> GetSystemPlugIns()
+        {
+            return ServerHostManager.GetModuleSysInfos().Values.Where(m => string.IsNullOrEmpty(m.DependencyModules)).ToList();
+        }
+
+        /// <summary>
+        /// 自定义模块：Modules.syscfg 中写明依赖模块（DependencyModules，"null" 表示无依赖）的条目
+        /// </summary>
+        public static List<ModuleSysInfo> GetCustomPlugIns()
+        {
+            return ServerHostManager.GetModuleSysInfos().Values.Where(m => !string.IsNullOrEmpty(m.DependencyModules)).ToList();
+        }
     }
 }

@@ -50,6 +50,8 @@ namespace ZALVIRIO.SCADA.Server
 
         public event EventHandler<ExceptionArgs> Error;
 
+        public event EventHandler<MsgEventArgs> NotifyMessage;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public RunMode RunMode { get; private set; }
@@ -85,6 +87,7 @@ namespace ZALVIRIO.SCADA.Server
                     return true;
                 }
                 Logger.Error("工程加载失败：" + projectFile);
+                NotifyMessage?.Invoke(this, new MsgEventArgs("工程加载失败：" + projectFile));
             }
             catch (Exception ex)
             {

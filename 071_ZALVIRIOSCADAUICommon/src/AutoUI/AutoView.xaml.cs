@@ -78,11 +78,27 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
             grid1.Children.Add(grid);
             this.Content = grid1;
         }
-        public AutoView(ViewModel.UIModel model, int columns = 1,Orientation orientation=Orientation.Horizontal,params string[] propertys) : this(columns)
+        public AutoView(ViewModel.UIModel model, int columnCount = 1,Orientation direction=Orientation.Horizontal,params string[] include) : this(columnCount)
         {
             DataContext = model;
          
-            ShowDataEnterWindow(model, columns, orientation, propertys);
+            ShowDataEnterWindow(model, columnCount, direction, include);
+        }
+
+        /// <summary>
+        /// 布局方式
+        /// </summary>
+        public enum LayoutType
+        {
+            /// <summary>
+            /// 所列属性按方向排成一行（水平）或一列（垂直）
+            /// </summary>
+            Layout,
+        }
+
+        public AutoView(ViewModel.UIModel model, LayoutType layoutType, Orientation direction, params string[] include)
+            : this(model, direction == Orientation.Horizontal ? Math.Max(include.Length, 1) : 1, direction, include)
+        {
         }
 
         /// <summary>

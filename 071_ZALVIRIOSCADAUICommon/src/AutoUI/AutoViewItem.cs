@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Xceed.Wpf.Toolkit;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
-using ZALVIRIO.SCADA.UICommon.Command;
 
 namespace ZALVIRIO.SCADA.UICommon.AutoUI
 {

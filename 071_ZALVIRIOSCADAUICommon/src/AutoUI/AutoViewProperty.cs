@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using System;
-using ZALVIRIO.SCADA.UICommon.Command;
 
 namespace ZALVIRIO.SCADA.UICommon.AutoUI
 {

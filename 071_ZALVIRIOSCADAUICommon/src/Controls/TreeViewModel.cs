@@ -3,7 +3,6 @@ using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Windows;
-using ZALVIRIO.SCADA.UICommon.Wizards;
 
 namespace ZALVIRIO.SCADA.UICommon.Controls
 {

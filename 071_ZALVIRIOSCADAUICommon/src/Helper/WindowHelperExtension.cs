@@ -69,5 +69,20 @@ namespace ZALVIRIO.SCADA.UICommon.Helper
             return null;
         }
 
+        /// <summary>
+        /// Nearest visual ancestor of type T (see the two-argument form).
+        /// </summary>
+        public static T FindParentObject<T>(this DependencyObject obj) where T : FrameworkElement
+        {
+            return FindParentObject<T>(obj, null);
+        }
+
+        /// <summary>
+        /// First visual descendant of type T (see the two-argument form).
+        /// </summary>
+        public static T FindFirstVisualChild<T>(this DependencyObject obj) where T : DependencyObject
+        {
+            return FindFirstVisualChild<T>(obj, null);
+        }
     }
 }

@@ -15,6 +15,22 @@ namespace ZALVIRIO.SCADA.UICommon.Interfaces
         IconRight,
         IconTop,
         IconBottom,
+        /// <summary>
+        /// 只显示文字（同OnlyText）
+        /// </summary>
+        TextOnly = OnlyText,
+        ContentOnly = OnlyText,
+        /// <summary>
+        /// 只显示图标（同OnlyIcon）
+        /// </summary>
+        ImageOnly = OnlyIcon,
+        IconWithToolTip = OnlyIcon,
+        /// <summary>
+        /// 图标加文字（同IconLeft）
+        /// </summary>
+        Mix = IconLeft,
+        BaseButton = IconLeft,
+        PannelMode = IconLeft,
     }
 
     /// <summary>

@@ -448,9 +448,9 @@ namespace ZALVIRIO.SCADA.UICommon.Interfaces
         /// The display name is stored through the property setter, so a null or empty value still
         /// shows Name.
         /// </summary>
-        public UICommand(ZALVIRIO.SCADA.Common.Command.CustomDelegate.DelegateCommand excuteMethod, Func<bool> canExecuteMethod, ZALVIRIO.SCADA.Common.Command.CustomDelegate.DelegateCommand excuteCompleted, string displayName) : base(excuteMethod, canExecuteMethod, excuteCompleted)
+        public UICommand(ZALVIRIO.SCADA.Common.Command.CustomDelegate.DelegateCommand excuteMethod, Func<bool> canExecuteMethod = null, ZALVIRIO.SCADA.Common.Command.CustomDelegate.DelegateCommand excuteCompleted = null, string header = null) : base(excuteMethod, canExecuteMethod, excuteCompleted)
         {
-            this.DisplayName = displayName;
+            this.DisplayName = header;
         }
     }
 }

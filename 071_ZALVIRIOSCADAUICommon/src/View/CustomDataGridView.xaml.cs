@@ -14,7 +14,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Util;
 using ZALVIRIO.SCADA.Language;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.Controls.ProgressBars;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Windows.Input;
 using System.Windows;
-using ZALVIRIO.SCADA.Controls;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 
 namespace ZALVIRIO.SCADA.UICommon.View
@@ -61,7 +60,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
         /// Must run after construction and before any selection, because selection reads the page
         /// type and constructor parameters set here.
         /// </summary>
-        public void Init<TDataGridPageViewModel, TDataGridRow>(object[] dataGridPageConstructorParameters, bool isHiddenToolPanel = false, bool isDrop = false)
+        public void Init<TDataGridPageViewModel, TDataGridRow>(object[] dataGridPageConstructorParameters = null, bool isHiddenToolPanel = false, bool isDrop = false)
         {
             this.DataGridPageViewModelType = typeof(TDataGridPageViewModel);
             this.DataGridPageViewModelConstructorParameters = dataGridPageConstructorParameters;

@@ -50,12 +50,12 @@ namespace ZALVIRIO.SCADA.UICommon.View
             {
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
-            btn.SetValue(VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            btn.SetValue(VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
-            btn.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-            btn.SetValue(HorizontalContentAlignmentProperty, HorizontalAlignment.Left);
+            btn.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            btn.SetValue(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
+            btn.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            btn.SetValue(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Left);
 
-            btn.SetBinding(ContentProperty, btnBd);
+            btn.SetBinding(ContentControl.ContentProperty, btnBd);
          
             btn.SetBinding(ButtonBase.CommandProperty, btnCmdBd);
 

@@ -40,8 +40,8 @@ namespace ZALVIRIO.SCADA.UICommon.View
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
 
-            chkBox.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
-            chkBox.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Center);
+            chkBox.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            chkBox.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
 
             chkBox.SetBinding(ToggleButton.IsCheckedProperty, chkBd);
 

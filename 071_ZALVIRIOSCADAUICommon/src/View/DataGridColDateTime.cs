@@ -41,8 +41,8 @@ namespace ZALVIRIO.SCADA.UICommon.View
                 StringFormat = string.IsNullOrEmpty(DataTimeFormate) ? "yyyy - MM - dd HH:mm: ss" : DataTimeFormate
             };
 
-            lblState.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Left);
-            lblState.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            lblState.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
+            lblState.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
             lblState.SetBinding(TextBlock.TextProperty, colBdState);
             cellTemplate.VisualTree = lblState;
             column.CellTemplate = cellTemplate;

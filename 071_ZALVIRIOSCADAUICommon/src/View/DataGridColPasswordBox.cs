@@ -52,15 +52,15 @@ namespace ZALVIRIO.SCADA.UICommon.View
 
                 pbd.SetBinding(TextBox.IsEnabledProperty, isEnableBinding);
             }
-            pbd.SetValue(VerticalContentAlignmentProperty, VerticalAlignment.Center);
+            pbd.SetValue(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center);
             // Zero border lets the box fill the cell without a frame of its own.
-            pbd.SetValue(BorderThicknessProperty, new Thickness(0.0));
+            pbd.SetValue(Control.BorderThicknessProperty, new Thickness(0.0));
             // Attach is set before the password binding so the helper is enabled on the box it is
             // bound to.
             pbd.SetValue(PasswordBoxHelper.AttachProperty, true);
             pbd.SetBinding(PasswordBoxHelper.PasswordProperty, pbdBd);
-            pbd.SetValue(VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            pbd.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            pbd.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            pbd.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
           
             cellTemplate.VisualTree = pbd;
             column.CellTemplate = cellTemplate;

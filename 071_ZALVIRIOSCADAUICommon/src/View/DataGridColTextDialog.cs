@@ -147,7 +147,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
             {
                 // A non-editable column disables the whole inner text box, so it cannot take
                 // focus; read-only state is bound separately per row below.
-                txtBox.SetValue(IsEnabledProperty, false);
+                txtBox.SetValue(UIElement.IsEnabledProperty, false);
             }
             Binding readOnlyBinding = new Binding(this.IsReadOnlySource)
             {
@@ -163,9 +163,9 @@ namespace ZALVIRIO.SCADA.UICommon.View
             btnChoose.Name = "buttonChoose";
             btnChoose.SetValue(Button.ContentProperty, "···");
             btnChoose.SetValue(Grid.ColumnProperty, 1);//指定第二列
-            btnChoose.SetValue(VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            btnChoose.SetValue(VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
-            btnChoose.SetValue(BackgroundProperty, new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)(System.Windows.Media.ColorConverter.ConvertFromString("#f2f2f2"))));
+            btnChoose.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            btnChoose.SetValue(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
+            btnChoose.SetValue(Control.BackgroundProperty, new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)(System.Windows.Media.ColorConverter.ConvertFromString("#f2f2f2"))));
             //按鈕的的事件触发，通过与ViewModel绑定的事件触发
             btnChoose.SetBinding(Button.CommandProperty, new Binding(ChooseCommandSource));
             // Order of appending does not matter for layout because each child has its own
@@ -183,10 +183,10 @@ namespace ZALVIRIO.SCADA.UICommon.View
                 buttonDelete.Name = "buttonDelete";
                 buttonDelete.SetValue(Button.ContentProperty, "×");
                 buttonDelete.SetValue(Grid.ColumnProperty, 2);//指定第三列
-                buttonDelete.SetValue(VerticalAlignmentProperty, VerticalAlignment.Stretch);
-                buttonDelete.SetValue(MarginProperty, new Thickness(2, 0, 0, 0));
-                buttonDelete.SetValue(VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
-                buttonDelete.SetValue(BackgroundProperty, new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)(System.Windows.Media.ColorConverter.ConvertFromString("#f2f2f2"))));
+                buttonDelete.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+                buttonDelete.SetValue(FrameworkElement.MarginProperty, new Thickness(2, 0, 0, 0));
+                buttonDelete.SetValue(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center);//让内容属性 文字处于垂直居中
+                buttonDelete.SetValue(Control.BackgroundProperty, new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)(System.Windows.Media.ColorConverter.ConvertFromString("#f2f2f2"))));
                 //按鈕的的事件触发，通过与ViewModel绑定的事件触发
                 buttonDelete.SetBinding(Button.CommandProperty, new Binding(DeleteCommandSource));
                 grid.AppendChild(buttonDelete);
@@ -243,7 +243,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
             cellEditingControlTemplate.Triggers.Add(buttonChooseTrigger);
             // The template is applied through a style, so it is rebuilt for each editing cell
             // rather than shared as one element.
-            var setter = new Setter { Property = TemplateProperty, Value = cellEditingControlTemplate };
+            var setter = new Setter { Property = Control.TemplateProperty, Value = cellEditingControlTemplate };
             var style = new Style { TargetType = typeof(TextBox) };
             style.Setters.Add(setter);
 
@@ -253,7 +253,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
             textBox.SetValue(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center);      
          
             //使用style style里是setter
-            textBox.SetValue(StyleProperty, style);
+            textBox.SetValue(FrameworkElement.StyleProperty, style);
             // TwoWay with PropertyChanged keeps the outer Text, and with it the triggers above, in
             // step with DataSource on every change.
             Binding cellEditingTextBinding = new Binding(DataSource)

@@ -3,8 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using System.Windows;
-using ZALVIRIO.SCADA.UICommon.Enums;
-using ZALVIRIO.SCADA.UICommon.WindowManage.WindowSetting;
 
 namespace ZALVIRIO.SCADA.UICommon.ViewModel
 {

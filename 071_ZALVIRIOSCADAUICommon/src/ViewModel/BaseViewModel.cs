@@ -1,16 +1,15 @@
 using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
-using ZALVIRIO.SCADA.UICommon.WindowManage.WindowSetting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Threading;
-using NotifyPropertyChanged = ZALVIRIO.SCADA.UICommon.ViewModel.NotifyPropertyChanged;
 
 namespace ZALVIRIO.SCADA.UICommon.ViewModel
 {
@@ -177,6 +176,19 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
             }
         }
         /// <summary>
+        /// 所属模块的根对象：最上层父节点的模型（模型不是IBaseObject时为null）
+        /// </summary>
+        public IBaseObject ModuleRoot()
+        {
+            BaseViewModel root = this;
+            while (root.Parent != null)
+            {
+                root = root.Parent;
+            }
+            return root.Model as IBaseObject;
+        }
+
+        /// <summary>
         /// 节点的路径
         /// </summary>
         public virtual string FullName
@@ -232,6 +244,39 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
                 }
             }
         }
+
+        /// <summary>
+        /// 增加右键方法
+        /// </summary>
+        /// <param name="menuItemModel"></param>
+        public void AddContextMenu(CustomMenuItemModel menuItemModel)
+        {
+            if (menuItemModel == null)
+            {
+                return;
+            }
+            this.ContextMenu.Add(menuItemModel);
+        }
+
+        /// <summary>
+        /// 增加右键方法
+        /// </summary>
+        /// <param name="displayName"></param>
+        /// <param name="excuteMethod"></param>
+        /// <param name="canExecuteMethod"></param>
+        public void AddContextMenu(string displayName, IconType iconType, DelegateCommand excuteMethod, Func<bool> canExecuteMethod)
+        {
+            // Wraps the delegate and its can-execute check in a UICommand carrying the caption and
+            // icon, then appends it. Menu entries are never de-duplicated.
+            UICommand uicommand = new UICommand(excuteMethod, canExecuteMethod, null, displayName);
+            uicommand.IconType = iconType;
+            CustomMenuItemModel item = new CustomMenuItemModel()
+            {
+                Command = uicommand
+            };
+            this.ContextMenu.Add(item);
+        }
+
         /// <summary>
         /// 对象修改状态
         /// </summary>

@@ -1133,38 +1133,6 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
         }
 
         /// <summary>
-        /// 增加右键方法
-        /// </summary>
-        /// <param name="menuItemModel"></param>
-        public void AddContextMenu(CustomMenuItemModel menuItemModel)
-        {
-            if (menuItemModel == null)
-            {
-                return;
-            }
-            this.ContextMenu.Add(menuItemModel);
-        }
-
-        /// <summary>
-        /// 增加右键方法
-        /// </summary>
-        /// <param name="displayName"></param>
-        /// <param name="excuteMethod"></param>
-        /// <param name="canExecuteMethod"></param>
-        public void AddContextMenu(string displayName, IconType iconType, DelegateCommand excuteMethod, Func<bool> canExecuteMethod)
-        {
-            // Wraps the delegate and its can-execute check in a UICommand carrying the caption and
-            // icon, then appends it. Menu entries are never de-duplicated.
-            UICommand uicommand = new UICommand(excuteMethod, canExecuteMethod, null, displayName);
-            uicommand.IconType = iconType;
-            CustomMenuItemModel item = new CustomMenuItemModel()
-            {
-                Command = uicommand
-            };
-            this.ContextMenu.Add(item);
-        }
-
-        /// <summary>
         /// 添加的判断方法
         /// </summary>
         /// <returns></returns>
@@ -1699,7 +1667,7 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
         /// </summary>
         /// <param name="num"></param>
         /// <returns></returns>
-        public string GetNewGroupName(string strName, int num)
+        public string GetNewGroupName(string strName, int num = 1)
         {
             // Tries strName followed by 1, 2, 3, and so on until CheckNameValid accepts one, for
             // example "Group1", then "Group2". A blank strName falls back to NewGroupDefaultName.
@@ -1739,7 +1707,7 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
         /// </summary>
         /// <param name="newTreeNode">新的树节点树形对象(新增、编辑操作后的树对象)</param>
         /// <param name="isLastNode">当前执行节点是否是新建节点</param>
-        public virtual void ChangeTreeViewSelectedItemToNewTreeNode(TreeNodeBaseViewModel newTreeNode, bool isLastNode)
+        public virtual void ChangeTreeViewSelectedItemToNewTreeNode(TreeNodeBaseViewModel newTreeNode, bool isLastNode = true)
         {
             if (newTreeNode == null)
             {

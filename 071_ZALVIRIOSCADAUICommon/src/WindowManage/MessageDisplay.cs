@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
-using ZALVIRIO.SCADA.Common.SocketData;
 using ZALVIRIO.SCADA.UICommon.Common;
 
 namespace ZALVIRIO.SCADA.UICommon.WindowManage

@@ -6,6 +6,7 @@ namespace ZALVIRIO.SCADA.UICore.Workbench
     public enum HostProcess
     {
         SMOM,
-        MELLARIADev
+        MELLARIADev,
+        HMI
     }
 }

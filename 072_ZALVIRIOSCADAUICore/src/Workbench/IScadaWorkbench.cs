@@ -51,6 +51,11 @@ namespace ZALVIRIO.SCADA.UICore.Workbench
         /// </summary>
         yes = 0,
         No = 1,
-        Cancel = 2
+        Cancel = 2,
+        Save = 3,
+        /// <summary>
+        /// 对话框确认，与 yes 相同
+        /// </summary>
+        CONFIRM = yes
     }
 }

@@ -345,6 +345,11 @@ namespace ZALVIRIO.SCADA.UICore.Workbench
         /// </summary>
         private IView[] GetParentChains(IView child, UCTabItemWithClose obj)
         {
+            // A view that is no IView has no parents; the chain holds only its (null) self.
+            if (child == null)
+            {
+                return new IView[1];
+            }
             var tabitmes = this.Items.Cast<UCTabItemWithClose>().ToList();
             if (obj != null && !tabitmes.Contains(obj))
             {

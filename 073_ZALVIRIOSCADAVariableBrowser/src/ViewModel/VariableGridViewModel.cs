@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Data;
 using System.Collections;
-using ZALVIRIO.SCADA.VariableBrowser.Model;
 namespace ZALVIRIO.SCADA.VariableBrowser.ViewModel
 {
     /// <summary>

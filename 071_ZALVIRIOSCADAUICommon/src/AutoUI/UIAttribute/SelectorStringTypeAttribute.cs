@@ -8,7 +8,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute
     /// </summary>
     public class StringTypeAttribute : Attribute
     {
-        public StringTypeAttribute(SelectorType selector)
+        public StringTypeAttribute(SelectorType selector = SelectorType.Default)
         {
             Selector = selector;
         }
@@ -37,5 +37,20 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute
         /// 自定义
         /// </summary>
         UserDefine = 3,
+        /// <summary>
+        /// 无选择框，只显示CommandName命令按钮
+        /// </summary>
+        None = 4,
+        /// <summary>
+        /// 文件选择框（同FileSelector）
+        /// </summary>
+        File = FileSelector,
+        FilePath = FileSelector,
+        /// <summary>
+        /// 文本框旁显示CommandName命令按钮（同UserDefine）
+        /// </summary>
+        Button = UserDefine,
+        Combination = UserDefine,
+        TextBox = UserDefine,
     }
 }

@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.UICommon.Command;
 
 namespace ZALVIRIO.SCADA.UICommon.WindowManage.Interface
 {

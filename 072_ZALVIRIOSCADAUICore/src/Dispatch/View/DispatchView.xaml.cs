@@ -10,7 +10,7 @@ namespace ZALVIRIO.SCADA.UICore.Dispatch.View
     /// <summary>
     /// DispatchView.xaml 的交互逻辑
     /// </summary>
-    public partial class DispatchView : Window
+    public partial class DispatchView : System.Windows.Window
     {
         private readonly DispatchViewModel _viewModel;
         private bool _isAnalogTag;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Helper;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.UICore.Project.Model

@@ -18,7 +18,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.Model
         /// the sender.
         /// </summary>
         public bool HasError { get; set; }
-        public OperateProjectEventArgs(string projectPath,Operate operate,string description )
+        public OperateProjectEventArgs(string projectPath,Operate operate,string description = null)
         {
             ProjectPath = projectPath;
             Operate = operate;

@@ -10,7 +10,14 @@ namespace ZALVIRIO.SCADA.UICore.Project.Model
         CloseProjectNeedSave,
         CloseProjectWithoutSave,
         RunProject,
-        ChangeProjectHeader
+        ChangeProjectHeader,
+        // 宿主处理事件时使用的名称
+        Open = OpenProject,
+        New = CreateProject,
+        Close = CloseProjectNeedSave,
+        Delete = CloseProjectWithoutSave,
+        Run = RunProject,
+        Rename = ChangeProjectHeader
     }
 
     public  delegate void OperateProjectEventHandler(object sender,OperateProjectEventArgs e);

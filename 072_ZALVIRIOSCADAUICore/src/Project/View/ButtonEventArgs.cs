@@ -1,6 +1,5 @@
 using System;
 using ZALVIRIO.SCADA.Common.PlugIn;
-using ZALVIRIO.SCADA.UICommon.CommonViewModel;
 using ZALVIRIO.SCADA.UICommon.Controls.Buttons;
 
 namespace ZALVIRIO.SCADA.UICore.Project.View

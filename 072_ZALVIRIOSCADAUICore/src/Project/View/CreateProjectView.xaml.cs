@@ -157,7 +157,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.View
             // yes is set only after every check passes, just before closing.
             ResultString = Workbench.ResultString.yes;
             // Requires this control to be hosted in a Window.
-            Window.GetWindow(this).Close();
+            System.Windows.Window.GetWindow(this).Close();
 
         }
 

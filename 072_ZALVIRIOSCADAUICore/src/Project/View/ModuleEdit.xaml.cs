@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Helper;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore.Project.Model;
 using ZALVIRIO.SCADA.UICore.Workbench;

@@ -10,7 +10,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.Controls.Buttons;
-using ZALVIRIO.SCADA.UICore.Project.Helpers;
 using ZALVIRIO.SCADA.UICore.Workbench;
 
 namespace ZALVIRIO.SCADA.UICore.Project.View

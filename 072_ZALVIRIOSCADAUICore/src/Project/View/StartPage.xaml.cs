@@ -228,7 +228,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.View
             CustomMenuItem menu_item = new CustomMenuItem() { UICommand = unicmd };
             _customMenuItems.Add(item);
             //再插入自己定义的项到菜单。
-            StartPageContextMenu.Items.Add(menu_item);
+            MyDataGrid.ContextMenu.Items.Add(menu_item);
         }
 
         public void RegisterButton(UICommand uICommand)
@@ -988,7 +988,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.View
         {
             if(ScadaWorkbenchManager.IsSMOMEnvironment())
             {
-                var contextMenu = StartPageContextMenu;
+                var contextMenu = MyDataGrid.ContextMenu;
                 // In the SMOM environment the first context-menu item is dropped on every
                 // selection change. Together with the 模块 check below, this keeps one rebuilt
                 // module submenu at index 0 instead of stacking a new one each time. Each call

@@ -1,6 +1,7 @@
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.Helper;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 using ZALVIRIO.SCADA.InfluxDB.Entities;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace ZALVIRIO.SCADA.Helper.ZipHelper
+{
+    /// <summary>
+    /// 目录压缩与解压
+    /// </summary>
+    public static class ZipHelper
+    {
+        /// <summary>
+        /// 压缩目录。includeBaseDirectory 时条目以目录名开头；exclude 返回 true 的文件或目录（全路径）不压缩。
+        /// 目标已存在且不 overwrite 时返回 false。每个目录先写文件、后写子目录。
+        /// </summary>
+        public static bool Compress(string sourceDir, string zipFile, bool includeBaseDirectory, bool overwrite, Func<string, bool> exclude = null)
+        {
+            if (File.Exists(zipFile))
+            {
+                if (!overwrite)
+                {
+                    return false;
+                }
+                File.Delete(zipFile);
+            }
+            var root = includeBaseDirectory ? Path.GetDirectoryName(Path.GetFullPath(sourceDir)) : Path.GetFullPath(sourceDir);
+            using (var zip = ZipFile.Open(zipFile, ZipArchiveMode.Create))
+            {
+                AddDirectory(zip, Path.GetFullPath(sourceDir), root, exclude);
+            }
+            return true;
+        }
+
+        private static void AddDirectory(ZipArchive zip, string dir, string root, Func<string, bool> exclude)
+        {
+            foreach (var file in Directory.GetFiles(dir).Where(f => exclude?.Invoke(f) != true))
+            {
+                zip.CreateEntryFromFile(file, Path.GetRelativePath(root, file).Replace('\\', '/'));
+            }
+            foreach (var sub in Directory.GetDirectories(dir).Where(d => exclude?.Invoke(d) != true))
+            {
+                AddDirectory(zip, sub, root, exclude);
+            }
+        }
+
+        /// <summary>
+        /// 解压到目标目录（覆盖同名文件）；file 为第一个文件条目解压后的全路径
+        /// </summary>
+        public static bool Decompress(string zipFile, string targetDir, out string file)
+        {
+            file = null;
+            if (!File.Exists(zipFile))
+            {
+                return false;
+            }
+            using (var zip = ZipFile.OpenRead(zipFile))
+            {
+                var first = zip.Entries.FirstOrDefault(e => !string.IsNullOrEmpty(e.Name));
+                zip.ExtractToDirectory(targetDir, true);
+                if (first != null)
+                {
+                    file = Path.GetFullPath(Path.Combine(targetDir, first.FullName));
+                }
+            }
+            return true;
+        }
+    }
+}
