@@ -200,10 +200,10 @@ namespace TormeTix
         {
             Process current = Process.GetCurrentProcess();
             // Process names carry no path or extension, and the list includes this process, hence
-            // the Id check.
+            // the Id check. The process runs as the .exe beside this assembly's .dll.
             Process[] processes = Process.GetProcessesByName(current.ProcessName);
             foreach (Process process in processes)
-                if (process.Id != current.Id && Assembly.GetExecutingAssembly().Location.Replace("/", "//") == current.MainModule.FileName)
+                if (process.Id != current.Id && System.IO.Path.ChangeExtension(Assembly.GetExecutingAssembly().Location, ".exe") == current.MainModule.FileName)
                     return process;
             return null;
         }
