@@ -58,12 +58,17 @@ namespace ZALVIRIO.SCADA.Common
         /// <summary>
         /// Reads the project file, then creates each module from its RunType and loads its module
         /// file from the project folder. A module whose type cannot be created is logged and left
-        /// out. Returns false when the project file does not read.
+        /// out. A missing project file throws FileNotFoundException; returns false when the file
+        /// does not read.
         /// </summary>
         public bool Load(string projectFile)
         {
             ProjectFullPath = Path.GetFullPath(projectFile);
             ProjectDir = Path.GetDirectoryName(ProjectFullPath);
+            if (!File.Exists(ProjectFullPath))
+            {
+                throw new FileNotFoundException("工程文件不存在：" + ProjectFullPath, ProjectFullPath);
+            }
             var repository = new JsonRepository(ProjectFullPath);
             repository.Load(typeof(ProjectInfo));
             ProjectInfo = repository.Model as ProjectInfo;
@@ -83,11 +88,13 @@ namespace ZALVIRIO.SCADA.Common
                 {
                     runner.Name = module.Name;
                 }
+                // Module files are written with either separator ("Modules\\IOLink.scfg").
+                var fileName = module.FileName?.Replace('\\', Path.DirectorySeparatorChar);
                 if (runner is Runner moduleRunner)
                 {
-                    moduleRunner.FileName = module.FileName;
+                    moduleRunner.FileName = fileName;
                 }
-                runner.Load(Path.Combine(ProjectDir, module.FileName));
+                runner.Load(Path.Combine(ProjectDir, fileName));
                 PlugIns.Add(runner);
             }
             return true;

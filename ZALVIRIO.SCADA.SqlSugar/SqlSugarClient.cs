@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.Globalization;
+using System.Linq;
 
 namespace ZALVIRIO.SCADA.SqlSugar
 {
@@ -186,6 +188,49 @@ namespace ZALVIRIO.SCADA.SqlSugar
         public void UseTran(Action action)
         {
             _client.RunInTransaction(action);
+        }
+
+        /// <summary>
+        /// Runs a command; each public property of parameters is passed as @PropertyName, each entry
+        /// of a dictionary as @Key. Returns the rows affected.
+        /// </summary>
+        public int ExecuteCommand(string sql, object parameters = null)
+        {
+            return _client.ExecuteNonQuery(sql, ToParameters(parameters));
+        }
+
+        /// <summary>
+        /// The rows of a query, parameters passed as in ExecuteCommand. Columns are of type object
+        /// and hold the values as the provider reads them (DBNull for NULL).
+        /// </summary>
+        public DataTable GetDataTable(string sql, object parameters = null)
+        {
+            return _client.Execute(sql, ToParameters(parameters), command =>
+            {
+                var table = new DataTable();
+                using (DbDataReader reader = command.ExecuteReader())
+                {
+                    for (int i = 0; i < reader.FieldCount; i++)
+                        table.Columns.Add(reader.GetName(i), typeof(object));
+                    var values = new object[reader.FieldCount];
+                    while (reader.Read())
+                    {
+                        reader.GetValues(values);
+                        table.Rows.Add(values);
+                    }
+                }
+                return table;
+            });
+        }
+
+        private static SqlParameters ToParameters(object parameters)
+        {
+            var list = new SqlParameters();
+            if (parameters is IDictionary<string, object> dictionary)
+                list.AddRange(dictionary.Select(e => new KeyValuePair<string, object>("@" + e.Key, e.Value)));
+            else if (parameters != null)
+                list.AddRange(parameters.GetType().GetProperties().Select(p => new KeyValuePair<string, object>("@" + p.Name, p.GetValue(parameters))));
+            return list;
         }
     }
 

@@ -18,6 +18,7 @@ using ZALVIRIO.SCADA.VariableBrowser.ViewModel;
 namespace Tests
 {
     // UICore (072) and the variable browser (073): only their non-WPF logic is run here.
+    [Collection("ServerHost")]
     public class UICoreTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "uicore-" + Guid.NewGuid().ToString("N"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVIRIO.SCADA.Common.Model;
 using ZALVIRIO.SCADA.Common.Reference;
 using ZALVIRIO.SCADA.DataServiceConfig.ViewModel;
 

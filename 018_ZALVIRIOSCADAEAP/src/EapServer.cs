@@ -106,7 +106,7 @@ namespace ZALVIRIO.SCADA.EAP
             }
             // DBUrl is always reset to the Runtime folder of the project, so whatever the file
             // holds is overwritten on every load.
-            Config.DBUrl = System.IO.Path.Combine(_project.ProjectDir, "Runtime\\Eap.db");
+            Config.DBUrl = System.IO.Path.Combine(_project.ProjectDir, "Runtime", "Eap.db");
             return true;
         }
 

@@ -34,5 +34,22 @@ namespace ZALVIRIO.SCADA.VariableBrowser
         Float = 16384,
         Boolean = 32768,
         Dynamic = 65536,
+        /// <summary>
+        /// 选择变量路径
+        /// </summary>
+        TagPath = 131072,
+        /// <summary>
+        /// 数值变量
+        /// </summary>
+        数值 = 262144,
+        /// <summary>
+        /// 只显示该类型的变量
+        /// </summary>
+        BoolVarType = Show | Boolean,
+        Int16VarType = Show | Int16,
+        FloatVarType = Show | Float,
+        AnyType = AllType,
+        Except = Filter,
+        Tag = 524288,
     }
 }

@@ -16,7 +16,8 @@ namespace ZALVIRIO.SCADA.Common.Diapatcher
         NoDispatch,
         Never,
         All,
-        ZALVIRIODictionaryId
+        ZALVIRIODictionaryId,
+        Trigger
     }
 
     /// <summary>
@@ -35,5 +36,18 @@ namespace ZALVIRIO.SCADA.Common.Diapatcher
         public DateTime AbsTime { get; set; }
 
         public bool IsStateRecord { get; set; }
+
+        /// <summary>
+        /// Copies these settings into target.
+        /// </summary>
+        public void Clone(DispatcherSetting target)
+        {
+            target.DispatcherPattern = DispatcherPattern;
+            target.Interval = Interval;
+            target.DeadZone = DeadZone;
+            target.IsUseAbsTime = IsUseAbsTime;
+            target.AbsTime = AbsTime;
+            target.IsStateRecord = IsStateRecord;
+        }
     }
 }

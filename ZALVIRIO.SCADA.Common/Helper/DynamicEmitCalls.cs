@@ -62,7 +62,7 @@ namespace ZALVIRIO.SCADA.Common.Helper
             });
         }
 
-        public static FastInvokeHandler GetMethodInvoker(MethodInfo method)
+        public static FastInvokeHandler GetMethodInvoker(this MethodInfo method)
         {
             return Invokers.GetOrAdd(method, m =>
             {

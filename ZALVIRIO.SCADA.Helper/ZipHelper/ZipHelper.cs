@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -64,6 +65,17 @@ namespace ZALVIRIO.SCADA.Helper.ZipHelper
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// 压缩包中条目的全名（按包中写法）；onlyFile 时不含目录条目
+        /// </summary>
+        public static List<string> SearchZip(string zipFile, bool onlyFile)
+        {
+            using (var zip = ZipFile.OpenRead(zipFile))
+            {
+                return zip.Entries.Where(e => !onlyFile || !string.IsNullOrEmpty(e.Name)).Select(e => e.FullName).ToList();
+            }
         }
     }
 }

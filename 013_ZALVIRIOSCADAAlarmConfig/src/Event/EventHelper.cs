@@ -7,6 +7,7 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.Alarm.Rules;
 using ZALVIRIO.SCADA.Alarm.Helper;
 using ZALVIRIO.SCADA.UICommon.View;
+using WindowManage = ZALVIRIO.SCADA.UICommon.WindowManage;
 
 namespace ZALVIRIO.SCADA.AlarmConfig.Event
 {

@@ -1,4 +1,5 @@
 using ZALVIRIO.SCADA.Common.Log;
+using ZALVIRIO.SCADA.HDA.ExtensionData;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using System;
 using System.Collections.Generic;

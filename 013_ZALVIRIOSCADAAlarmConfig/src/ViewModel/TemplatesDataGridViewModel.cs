@@ -8,12 +8,10 @@ using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Windows;
-using ZALVIRIO.SCADA.Scripting;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Alarm.Interface;
-using ZALVIRIO.SCADA.AlarmConfig.Helper;
 
 namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
 {
@@ -59,7 +57,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
         /// </summary>
         /// <param name="alarmManager"></param>
         /// <returns></returns>
-        public static TemplatesDataGridViewModel GetInstance(AlarmManager alarmManager, bool isCreateNew = false)
+        public static TemplatesDataGridViewModel GetInstance(AlarmManager alarmManager = null, bool isCreateNew = false)
         {
             // isCreateNew replaces the shared instance without clearing the old one; ResetInstance
             // is the path that clears it.

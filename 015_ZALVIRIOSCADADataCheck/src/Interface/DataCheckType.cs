@@ -8,6 +8,10 @@ namespace ZALVIRIO.SCADA.DataCheck.Interface
     {
         Analog = 0,
         String = 2,
-        Notype = 4
+        Notype = 4,
+        // The editor's names of the same kinds.
+        ANALOG = Analog,
+        STRING = String,
+        NONE = Notype
     }
 }

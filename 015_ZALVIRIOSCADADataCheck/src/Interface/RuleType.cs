@@ -10,6 +10,10 @@ namespace ZALVIRIO.SCADA.DataCheck.Interface
         AnalogDeviation = 2,
         AnalogCondition = 4,
         DigitalPreset = 8,
-        StringPreset = 22
+        StringPreset = 22,
+        // The editor's names of the same kinds.
+        AnalogLimitRule = AnalogLimit,
+        DigitalPresetRule = DigitalPreset,
+        StringPresetRule = StringPreset
     }
 }

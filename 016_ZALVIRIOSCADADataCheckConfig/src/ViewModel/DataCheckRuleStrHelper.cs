@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataCheck.Interface;
 using ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel;
-using ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel.Interface;
 using ZALVIRIO.SCADA.DataCheck;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Collections.Generic;

@@ -16,6 +16,7 @@ using ZALVIRIO.SCADA.UICore;
 using ZALVIRIO.SCADA.UICore.Project.Model;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ScadaWorkbenchExtension = ZALVIRIO.SCADA.UICore.Workbench.ScadaWorkbenchExtension;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.View {
     /// <summary>

@@ -6,19 +6,12 @@ using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.DataService.OPCUAServer;
 using ZALVIRIO.SCADA.DataServiceConfig.ViewModel;
-using ZALVIRIO.SCADA.Helper.UI;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.DataServiceConfig.View;
 using ZALVIRIO.SCADA.UICommon.View;
 using System.Windows.Media.Animation;
-using ZALVIRIO.SCADA.UICommon.AutoUI.DataGridExtensions;
-using ZALVIRIO.SCADA.UICommon.UC;
-using ZALVIRIO.SCADA.UICommon.View.ucContent;
-using ZALVIRIO.SCADA.UICommon.ViewModel.PopupWindow;
 using ZALVIRIO.SCADA.VariableBrowser;
-using ZALVIRIO.SCADA.VariableBrowser.VariableBrowserMode;
-using ZALVIRIO.SCADA.DataService.Addr;
 using System.ComponentModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.View

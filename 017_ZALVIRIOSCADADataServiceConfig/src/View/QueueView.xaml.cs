@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ZALVIRIO.SCADA.DataServiceConfig.Config;
 using ZALVIRIO.SCADA.DataServiceConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
 

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using ZALVIRIO.SCADA.DataService.Templates;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
-using ZALVIRIO.SCADA.UICommon.View.CustomDataGrid;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
@@ -49,8 +48,8 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 jsonFormat.VariableSymbol = Convert.ToChar(VariableSymbol);
                 jsonFormat.KeyValueSymbol = Convert.ToChar(KeyValueSymbol);
                 jsonFormat.Format = Format;
-                // Saving always stamps the format as V1, whatever type it carried before.
-                jsonFormat.FormatType = FormatType.V1;
+                // Saving stamps the format as Json, the type the format editor opens it with.
+                jsonFormat.FormatType = FormatType.Json;
             }
         }
         private string _keyValueSymbol;

@@ -5,7 +5,6 @@ using System.Windows;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.Mqtt;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
-using ZALVIRIO.SCADA.UICommon.View.CustomDataGrid;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

@@ -7,7 +7,6 @@ using ZALVIRIO.SCADA.DataService.Mqtt;
 using ZALVIRIO.SCADA.DataService.Templates;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.UICommon.View;
-using ZALVIRIO.SCADA.UICommon.View.CustomDataGrid;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

@@ -4,15 +4,11 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.OPCUAServer;
-using ZALVIRIO.SCADA.DataServiceConfig.Model;
-using ZALVIRIO.SCADA.UICommon.Add;
-using ZALVIRIO.SCADA.UICommon.Command;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using System;
 using System.ComponentModel.DataAnnotations;
-using ZALVIRIO.SCADA.DataServiceConfig.Properties;
 
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataService;
-using ZALVIRIO.SCADA.DataService.Modbus;
 using ZALVIRIO.SCADA.DataService.OPCUAServer;
 using ZALVIRIO.SCADA.DataService.Templates;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;

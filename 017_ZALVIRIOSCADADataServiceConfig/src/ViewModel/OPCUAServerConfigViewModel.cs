@@ -1,12 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using ZALVIRIO.SCADA.Config;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.OPCUAServer;
 using ZALVIRIO.SCADA.DataService.Templates;
 using ZALVIRIO.SCADA.UICommon;
-using ZALVIRIO.SCADA.UICommon.View.CustomDataGrid;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

@@ -400,7 +400,7 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 // Only numeric variables from these two module types can be chosen.
                 var path = UICmdContainer.GetInstance().OpenBrowser(
                     new List<ModuleType>() { ModuleType.ScadaLib, ModuleType.System }, FullTagPath,
-                    DataLinkView.CurrentProjectPath, enumVal: ValueEnum.数值);
+                    DataLinkView.CurrentProjectPath, valueEnum: ValueEnum.数值);
                 if (string.IsNullOrEmpty(path))
                 {
                     return null;

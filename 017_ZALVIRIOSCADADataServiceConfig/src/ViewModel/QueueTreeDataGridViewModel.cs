@@ -1,5 +1,4 @@
 using ZALVIRIO.SCADA.Common.Collection;
-using ZALVIRIO.SCADA.Common.I18N;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.UICommon;

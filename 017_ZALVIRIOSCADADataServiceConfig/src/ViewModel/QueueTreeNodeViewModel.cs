@@ -1,8 +1,6 @@
 using ZALVIRIO.SCADA.Common.Collection;
-using ZALVIRIO.SCADA.Common.I18N;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataService;
-using ZALVIRIO.SCADA.DataService.Topic;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Linq;

@@ -6,11 +6,7 @@ using ZALVIRIO.SCADA.Common.Command;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataService;
-using ZALVIRIO.SCADA.DataService.Interface;
 using ZALVIRIO.SCADA.DataService.RabbitMQ;
-using ZALVIRIO.SCADA.DataServiceConfig.Model;
-using ZALVIRIO.SCADA.DataServiceConfig.Properties;
-using ZALVIRIO.SCADA.UICommon.Command;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

@@ -6,14 +6,10 @@ using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.Templates;
-using ZALVIRIO.SCADA.DataService.Topic.Device;
-using ZALVIRIO.SCADA.DataServiceConfig.Message.DataService;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;
-using ZALVIRIO.SCADA.UICommon.Execption;
 using ZALVIRIO.SCADA.UICommon.Helper;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.Windows;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
 {

@@ -11,7 +11,6 @@ using ZALVIRIO.SCADA.DataService.Templates;
 using ZALVIRIO.SCADA.DataServiceConfig.View;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.Windows;
 using ZALVIRIO.SCADA.UICore.Workbench;
 
 namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel

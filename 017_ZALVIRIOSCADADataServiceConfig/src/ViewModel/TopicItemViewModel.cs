@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Diapatcher;
-using ZALVIRIO.SCADA.Common.Diapatcher.DataWriter;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
@@ -8,10 +7,8 @@ using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICore.Command;
-using ZALVIRIO.SCADA.UICore.Control.Behaiviors;
 using ZALVIRIO.SCADA.UICore.Dispatch.View;
 using ZALVIRIO.SCADA.UICore.Dispatch.ViewModel;
-using ZALVIRIO.SCADA.UICore.DragDrop;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using System;
 using System.Collections.Generic;
@@ -24,7 +21,6 @@ using ZALVIRIO.SCADA.DataService;
 using System.Globalization;
 using ZALVIRIO.SCADA.VariableBrowser;
 using ZALVIRIO.SCADA.DataServiceConfig.View;
-using ZALVIRIO.SCADA.UICommon.View.Attributes;
 using ZALVIRIO.SCADA.Common.Reference;
 using System.ComponentModel;
 

@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.HDAConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
-using ZALVIRIO.SCADA.UICore.Workbench.Interface;
 using System.Windows;
 using System.Windows.Controls;
 

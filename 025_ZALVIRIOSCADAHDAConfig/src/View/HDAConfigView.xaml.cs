@@ -22,6 +22,7 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.HDA.Common;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 
 namespace ZALVIRIO.SCADA.HDAConfig.View
 {

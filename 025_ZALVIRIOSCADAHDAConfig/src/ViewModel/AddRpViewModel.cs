@@ -2,8 +2,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.InfluxDB.Entities;
 using ZALVIRIO.SCADA.Language;
 using ZALVIRIO.SCADA.UICommon;
-using ZALVIRIO.SCADA.UICommon.CommonControlView;
-using ZALVIRIO.SCADA.UICommon.MessageBoxUI;
 
 
 namespace ZALVIRIO.SCADA.HDAConfig.ViewModel

@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using ZALVIRIO.SCADA.InfluxDB.Entities;
-using ZALVIRIO.SCADA.InfluxDB.Core;
 
 namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
 {

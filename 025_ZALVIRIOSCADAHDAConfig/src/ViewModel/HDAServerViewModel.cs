@@ -3,7 +3,6 @@ using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.ExtensionData;
 using ZALVIRIO.SCADA.Language;
 using ZALVIRIO.SCADA.UICommon;
-using ZALVIRIO.SCADA.UICommon.MessageBoxUI;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Collections.ObjectModel;

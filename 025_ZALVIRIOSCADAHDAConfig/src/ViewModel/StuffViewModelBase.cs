@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.HDA.Model;
-using ZALVIRIO.SCADA.HDA.ViewModel;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;

@@ -6,26 +6,19 @@ using System.Windows.Input;
 using CefSharp;
 using Newtonsoft.Json;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.IO;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.HMI;
 using ZALVIRIO.SCADA.HMI.Common;
-using ZALVIRIO.SCADA.HMI.Interface;
 using ZALVIRIO.SCADA.HMIConfig.Common;
-using ZALVIRIO.SCADA.HMIConfig.Function;
 using ZALVIRIO.SCADA.HMIConfig.ViewModel;
-using ZALVIRIO.SCADA.HMIRuntime.Common;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore;
 using ZALVIRIO.SCADA.UICore.Project.Model;
-using ZALVIRIO.SCADA.UICore.Resource.Interface;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.Helper;
-using ZALVIRIO.SCADA.UICommon.Message;
-using ZALVIRIO.SCADA.Common.Module;
 
 namespace ZALVIRIO.SCADA.HMIConfig.View
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
+using ZALVIRIO.SCADA.Common.Helper;
 
 namespace ZALVIRIO.SCADA.TaskScheduler.Helper
 {
@@ -93,8 +94,8 @@ namespace ZALVIRIO.SCADA.TaskScheduler.Helper
         /// <returns></returns>
         public static T DeepClone<T>(T t)
         {
-            //把对象进行序列化，然后再反序列化，此时反回来的对象就不是同一个对象了
-            return Derializable<T>(Serializable(t));
+            //把对象进行Json序列化，然后再反序列化（按对象的实际类型），此时反回来的对象就不是同一个对象了
+            return (T)JsonHelper.JsonDeserialize(JsonHelper.TransferObjectJsonSerialize(t, true), t.GetType());
         }
     }
 }

@@ -174,7 +174,7 @@ namespace ZALVIRIO.SCADA.UICore.Command
         /// <summary>
         /// With no module types the given path comes back unchanged and no window opens.
         /// </summary>
-        public string OpenBrowser(List<ModuleType> types, string path, string projectPath,
+        public string OpenBrowser(List<ModuleType> types, string path = null, string projectPath = null,
             ValueEnum valueEnum = default(ValueEnum), bool doubleClickTree = false)
         {
             if (types.Count <= 0)

@@ -1,3 +1,4 @@
+using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Alarm.Rules;
 using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Helper;

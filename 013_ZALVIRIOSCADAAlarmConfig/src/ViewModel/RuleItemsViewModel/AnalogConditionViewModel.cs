@@ -10,8 +10,6 @@ using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using Button = ZALVIRIO.SCADA.UICommon.View.Button;
-using ComboBox = ZALVIRIO.SCADA.UICommon.View.ComboBox;
 using ZALVIRIO.SCADA.UICore.Command;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.VariableBrowser;
@@ -21,7 +19,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
-using TextBox = ZALVIRIO.SCADA.UICommon.View.TextBox;
 
 namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
 {

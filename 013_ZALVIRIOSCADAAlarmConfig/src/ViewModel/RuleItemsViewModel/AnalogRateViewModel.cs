@@ -1,6 +1,7 @@
 using ZALVIRIO.SCADA.Alarm.Helper;
 using ZALVIRIO.SCADA.Alarm.Interface;
-using ZALVIRIO.SCADA.Alarm.PlatformView;
+using ZALVIRIO.SCADA.DataCheck.Rules.RuleItems;
+using Interfaces = ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.Alarm.Rules;
 using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;

@@ -10,10 +10,6 @@ using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using MessageBox = HMI.CtrlLibrary.Manager.MessageBox;
-using MessageBoxButton = HMI.CtrlLibrary.Enum.MessageBoxButton;
-using MessageBoxImage = HMI.CtrlLibrary.Enum.MessageBoxImage;
-using MessageBoxResult = HMI.CtrlLibrary.Enum.MessageBoxResult;
 
 namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
 {

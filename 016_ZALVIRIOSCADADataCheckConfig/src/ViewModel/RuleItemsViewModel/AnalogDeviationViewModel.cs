@@ -5,7 +5,6 @@ using ZALVIRIO.SCADA.DataCheck.Helper;
 using ZALVIRIO.SCADA.DataCheck.Rules.RuleItems;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.UICommon.NotifyPropertyChangedExtend;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICore.Command;

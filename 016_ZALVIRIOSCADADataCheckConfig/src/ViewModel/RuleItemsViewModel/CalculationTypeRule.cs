@@ -1,6 +1,7 @@
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.DataCheck.Rules;
 using ZALVIRIO.SCADA.Helper;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using System.Collections.Generic;
 
 namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel

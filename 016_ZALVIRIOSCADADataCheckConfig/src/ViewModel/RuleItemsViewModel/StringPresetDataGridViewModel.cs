@@ -7,18 +7,11 @@ using System.Windows;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.DataCheck.Interface;
 using ZALVIRIO.SCADA.DataCheck.Rules;
-using ZALVIRIO.SCADA.UICommon.Command;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using DataCheckConfig.ViewModel.RuleItemsViewModel.NumberCompareWithScridorjudge;
-using ZALVIRIO.SCADA.DataCheck.Engines.Event;
-using ZALVIRIO.SCADA.Common.EventAggregator;
-using ZALVIRIO.SCADA.DataCheck.Engines.Tasks;
-using ZALVIRIO.SCADA.DataCheck.Engines;
 using ZALVIRIO.SCADA.DataCheck.Rules.RuleItems;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.Helper;
-using DataCheckConfig.ViewModel.RuleItemsViewModel.NumberPresetRule;
 using Microsoft.Win32;
 
 namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.Database.Interfaces;
+using ZALVIRIO.SCADA.Database.Sugar;
+using ZALVIRIO.SCADA.InfluxDB;
+using ZALVIRIO.SCADA.InfluxDB.Entities;
+using ZALVIRIO.SCADA.SqlSugar;
+using DbType = ZALVIRIO.SCADA.SqlSugar.DbType;
+
+namespace ZALVIRIO.SCADA.HDA.Server
+{
+    /// <summary>
+    /// 历史库：一条记录为时间（Unix 毫秒）、变量全名 TagName、数值 Value（布尔记为 1/0）或文本 Text
+    /// </summary>
+    public abstract class HistoryStore
+    {
+        /// <summary>
+        /// InfluxDB for an InfluxDB connection, else a relational database; null without a connection.
+        /// </summary>
+        public static HistoryStore Create(DatabaseConfig config)
+        {
+            if (config?.Config is InfluxDbConnectionConfig influx)
+                return new InfluxHistoryStore(influx, config.DatabaseStrategies);
+            return config?.Config == null ? null : new SqlHistoryStore(config.Config);
+        }
+
+        public abstract void Write(string measurement, string tagName, object value, DateTime time);
+
+        public static long ToUnixMs(DateTime time)
+        {
+            return new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds();
+        }
+
+        /// <summary>
+        /// Numbers and booleans as a double, anything else null.
+        /// </summary>
+        public static double? ToNumber(object value)
+        {
+            if (value is bool b)
+                return b ? 1 : 0;
+            if (value is IConvertible && !(value is string) && !(value is DateTime) && !(value is char))
+                return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// 关系数据库（Sqlite、MySql、SqlServer、PostgreSQL）：每个测量一张表，首次写入时建表
+    /// </summary>
+    public class SqlHistoryStore : HistoryStore
+    {
+        private readonly DbType _dbType;
+        private readonly SqlSugarClient _client;
+        private readonly HashSet<string> _tables = new HashSet<string>();
+
+        public SqlHistoryStore(IConnectionConfig config)
+        {
+            _dbType = (DbType)Enum.Parse(typeof(DbType), config.DbType?.DbName ?? nameof(DbType.Sqlite), true);
+            _client = new SqlSugarClient(SugarConnection.Create(_dbType, config.ServerName, config.DatabaseName, config.UserName, config.Password));
+        }
+
+        public override void Write(string measurement, string tagName, object value, DateTime time)
+        {
+            lock (_tables)
+            {
+                EnsureTable(measurement, ("TagName", "VARCHAR(255)"), ("Value", "DOUBLE PRECISION"), ("Text", "TEXT"));
+                double? number = ToNumber(value);
+                _client.Ado.ExecuteCommand($"INSERT INTO {Quote(measurement)} ({Quote("time")}, {Quote("TagName")}, {Quote("Value")}, {Quote("Text")}) VALUES (@time, @tag, @value, @text)",
+                    new { time = ToUnixMs(time), tag = tagName, value = number, text = number == null ? value?.ToString() : null });
+            }
+        }
+
+        /// <summary>
+        /// The rule's aggregations of the source measurement's rows in [from, to), one row a group
+        /// interval (its start time in "time") and group value; an empty interval gives no row.
+        /// Methods other than those of AggregationMethod are left out.
+        /// </summary>
+        public DataTable Aggregate(QueryRuleConfig rule, long from, long to)
+        {
+            long group = (long)rule.GroupInterval.ToTimeSpan().TotalMilliseconds;
+            string bucket = $"({Quote("time")} - {Quote("time")} % {group})";
+            var groups = GroupColumns(rule).Select(Quote).ToList();
+            var functions = new List<string>();
+            foreach (var stuff in rule.AggregationStuffs)
+            {
+                if (!System.Enum.TryParse(stuff.MethodName, out AggregationMethod method) || string.IsNullOrEmpty(stuff.ColumnName))
+                    continue;
+                string function = method == AggregationMethod.mean ? "AVG" : method.ToString().ToUpperInvariant();
+                functions.Add($"{function}({Quote(stuff.ColumnName)}) AS {Quote(Alias(stuff))}");
+            }
+            string select = string.Join(", ", new[] { bucket + " AS " + Quote("time") }.Concat(groups).Concat(functions));
+            string groupBy = string.Join(", ", new[] { bucket }.Concat(groups));
+            return _client.Ado.GetDataTable($"SELECT {select} FROM {Quote(rule.SourceMearsuremnt)} WHERE {Quote("time")} >= @from AND {Quote("time")} < @to GROUP BY {groupBy}",
+                new { from, to });
+        }
+
+        /// <summary>
+        /// Replaces the rows of the rule's target measurement in [from, to) with the given ones.
+        /// </summary>
+        public void Replace(QueryRuleConfig rule, DataTable rows, long from, long to)
+        {
+            string table = rule.DestinationMearsuremnt;
+            var columns = rows.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList();
+            var groups = GroupColumns(rule);
+            lock (_tables)
+            {
+                EnsureTable(table, columns.Skip(1).Select(c => (c, groups.Contains(c) ? "VARCHAR(255)" : "DOUBLE PRECISION")).ToArray());
+                string names = string.Join(", ", columns.Select(Quote));
+                string values = string.Join(", ", columns.Select((c, i) => "@p" + i));
+                _client.Ado.UseTran(() =>
+                {
+                    _client.Ado.ExecuteCommand($"DELETE FROM {Quote(table)} WHERE {Quote("time")} >= @from AND {Quote("time")} < @to", new { from, to });
+                    foreach (DataRow row in rows.Rows)
+                    {
+                        var parameters = row.ItemArray.Select((v, i) => new KeyValuePair<string, object>("p" + i, v is DBNull ? null : v));
+                        _client.Ado.ExecuteCommand($"INSERT INTO {Quote(table)} ({names}) VALUES ({values})", parameters.ToDictionary(p => p.Key, p => p.Value));
+                    }
+                });
+            }
+        }
+
+        private static List<string> GroupColumns(QueryRuleConfig rule)
+        {
+            return (rule.Tags ?? "").Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).ToList();
+        }
+
+        private static string Alias(AggregationStuff stuff)
+        {
+            return string.IsNullOrEmpty(stuff.OtherName) ? stuff.ColumnName + "_" + stuff.MethodName : stuff.OtherName;
+        }
+
+        /// <summary>
+        /// Creates the table with "time" and the given columns when it is missing.
+        /// </summary>
+        private void EnsureTable(string table, params (string name, string type)[] columns)
+        {
+            if (_tables.Contains(table))
+                return;
+            string body = $"{Quote(table)} ({Quote("time")} BIGINT NOT NULL{string.Concat(columns.Select(c => ", " + Quote(c.name) + " " + c.type))})";
+            if (_dbType == DbType.SqlServer)
+                _client.Ado.ExecuteCommand($"IF OBJECT_ID(@table, N'U') IS NULL CREATE TABLE {body}", new { table });
+            else
+                _client.Ado.ExecuteCommand($"CREATE TABLE IF NOT EXISTS {body}");
+            _tables.Add(table);
+        }
+
+        private string Quote(string name)
+        {
+            switch (_dbType)
+            {
+                case DbType.MySql: return "`" + name.Replace("`", "``") + "`";
+                case DbType.SqlServer: return "[" + name.Replace("]", "]]") + "]";
+                default: return "\"" + name.Replace("\"", "\"\"") + "\"";
+            }
+        }
+    }
+
+    /// <summary>
+    /// InfluxDB：TagName 为标签，Value 或 Text 为字段；写入数据库配置的库，以及存储策略的保留策略
+    /// （没有时按过期时间（小时，0 为永久）新建）
+    /// </summary>
+    public class InfluxHistoryStore : HistoryStore
+    {
+        private readonly InfluxDbClient _client;
+        private readonly string _dbName;
+        private readonly string _rpName;
+
+        public InfluxHistoryStore(InfluxDbConnectionConfig config, DatabaseStrategies strategies)
+        {
+            _client = new InfluxDbClient(config);
+            _dbName = config.DatabaseName;
+            _rpName = strategies?.RpName;
+            _client.CreateDatabase(_dbName);
+            if (!string.IsNullOrEmpty(_rpName) && !_client.GetRetentionPoliciesName(_dbName).Contains(_rpName))
+            {
+                int hours = strategies.ExpirationTime;
+                _client.CreateRetentionPolicy(_dbName, new RetentionPolicy { Name = _rpName, Duration = hours > 0 ? hours + "h" : "INF" });
+            }
+        }
+
+        public override void Write(string measurement, string tagName, object value, DateTime time)
+        {
+            double? number = ToNumber(value);
+            string field = number != null
+                ? "Value=" + number.Value.ToString("R", CultureInfo.InvariantCulture)
+                : "Text=\"" + (value?.ToString() ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+            _client.Write(_dbName, _rpName, $"{Escape(measurement, false)},TagName={Escape(tagName, true)} {field} {ToUnixMs(time)}");
+        }
+
+        private static string Escape(string text, bool isTag)
+        {
+            text = text.Replace(",", "\\,").Replace(" ", "\\ ");
+            return isTag ? text.Replace("=", "\\=") : text;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using ZALVIRIO.SCADA.Common.Collection;
+using ZALVIRIO.SCADA.IOCore.Device;
+
+namespace ZALVIRIO.SCADA.IOCore
+{
+    /// <summary>
+    /// 设备管理：工程的全部IO设备，在对象表中名为"IO"
+    /// </summary>
+    public class DAQManager : BaseObjCollection<BaseDevice>
+    {
+        public DAQManager()
+        {
+            Name = "IO";
+            Devices = new ObjectCollection<DAQManager, BaseDevice>(this);
+        }
+
+        public ObjectCollection<DAQManager, BaseDevice> Devices { get; set; }
+
+        /// <summary>
+        /// "IO" whatever holds it, so the devices are named "IO.&lt;设备名&gt;"
+        /// </summary>
+        public override string FullName
+        {
+            get { return Name; }
+        }
+
+        public override BaseDevice this[string name]
+        {
+            get { return Devices[name]; }
+        }
+
+        public override List<string> GetKeys()
+        {
+            return Devices.Keys;
+        }
+
+        public override List<BaseDevice> GetValues()
+        {
+            return Devices.Values;
+        }
+
+        public override bool IsUniqueName(string name, IObjCollection parent)
+        {
+            return Devices[name] == null;
+        }
+    }
+}

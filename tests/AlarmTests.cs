@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using ZALVIRIO.SCADA.Alarm;
+using ZALVIRIO.SCADA.Alarm.Conditions;
+using ZALVIRIO.SCADA.Alarm.Interface;
+using ZALVIRIO.SCADA.Alarm.Rules;
+using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Object;
+using ZALVIRIO.SCADA.Common.PlugIn;
+
+namespace Tests
+{
+    /// <summary>The alarm module run by a project, then the alarm rule kinds it evaluates.</summary>
+    [Collection("ServerHost")]
+    public class AlarmTests
+    {
+        private const string RunType = "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll";
+
+        /// <summary>A tag as the tag modules put it into the project.</summary>
+        private class TestTag : BaseObject, IRealTag
+        {
+            private object _value;
+            public object Value
+            {
+                get => _value;
+                set { _value = value; ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value, EventType = ValueChangedType.Update }); }
+            }
+            public Type ValueType => _value?.GetType() ?? typeof(object);
+            public object InitValue { get; set; }
+            public bool IsSaveInitValue { get; set; }
+            public bool IsReadOnly { get; set; }
+            public bool IsSysTag { get; set; }
+            public string ExtendedDomain { get; set; }
+            public ushort QualityStamp { get; set; }
+            public DateTime TimeStamp { get; set; }
+            public object MaxValue { get; set; }
+            public object MinValue { get; set; }
+            public byte Digits { get; set; }
+            public string Unit { get; set; }
+            public event EventHandler<TagChangedEventArgs> ValueChanged;
+        }
+
+        /// <summary>
+        /// Writes a project whose alarm module holds one item per (tag, template) pair, runs it on
+        /// the given tags and hands the running server to the body.
+        /// </summary>
+        private static void Run(string templates, (string tag, string template)[] items, Dictionary<string, TestTag> tags, Action<AlarmServer, string> body)
+        {
+            var dir = Directory.CreateTempSubdirectory("alarm").FullName;
+            var itemsJson = string.Join(",", items.Select(i => $$"""{ "Name": "{{i.template}}On{{i.tag.Replace(".", "")}}", "TagPath": "{{i.tag}}", "TemplateLink": "{{i.template}}" }"""));
+            File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
+                $$"""{ "Name": "Demo", "Modules": [ { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules\\Alarm.scfg" } ] }""");
+            Directory.CreateDirectory(Path.Combine(dir, "Modules"));
+            File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"),
+                $$"""{ "RootGroup": { "Name": "Alarm", "AlarmGroups": [ { "Name": "Line1", "AlarmItems": [ {{itemsJson}} ] } ] }, "AlarmTemplate": { "Templates": [ {{templates}} ] } }""");
+            var host = ServerHostManager.GetServerHost();
+            try
+            {
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                foreach (var tag in tags)
+                {
+                    host.Project.Objects[tag.Key] = tag.Value;
+                }
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+                body((AlarmServer)host.Project.PlugIns["AlarmServer"], dir);
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static string[] Active(AlarmServer server)
+        {
+            return server.AlarmRecords.Select(r => r.Name).OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void Project_runs_the_alarm_module_raising_and_clearing_limit_alarms_and_saves_it()
+        {
+            const string template = """
+                { "Name": "Limits", "AlarmType": 0, "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "DeadBand": 2, "ChildRules": [
+                  { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "AlarmLevel": 1, "AlarmContent": "high", "Enable": true },
+                  { "ClassType": "AnalogCalculatorRuleItem", "Name": "Low", "CalculationType": 4, "LimitValue": "Tag.Min", "AlarmLevel": 3, "Enable": true },
+                  { "ClassType": "AnalogCalculatorRuleItem", "Name": "HiHi", "CalculationType": 2, "LimitValue": "90", "Enable": false } ] } ] }
+                """;
+            var t1 = new TestTag { Name = "T1", Value = 50.0 };
+            var min = new TestTag { Name = "Min", Value = 20.0 };
+            Run(template, new[] { ("Tag.T1", "Limits") }, new Dictionary<string, TestTag> { ["Tag.T1"] = t1, ["Tag.Min"] = min }, (server, dir) =>
+            {
+                var changes = new List<(string, AlarmStatus)>();
+                server.AlarmChanged += (s, r) => changes.Add((r.Name, r.AlarmStatus));
+                Assert.Empty(server.AlarmRecords);
+
+                t1.Value = 95.0; // HiHi is off
+                var hi = Assert.Single(server.AlarmRecords);
+                Assert.Equal(("Hi", "Alarm.Line1.LimitsOnTagT1", "Tag.T1", AlarmLevel.Caution, "high", AlarmRuleType.AnalogLimit),
+                    (hi.Name, hi.AlarmSource, hi.LinkAlarmPath, hi.AlarmLevel, hi.AlarmContent, hi.AlarmRuleType));
+                t1.Value = 79.0; // within the dead band
+                Assert.Equal(new[] { "Hi" }, Active(server));
+                t1.Value = 77.0;
+                Assert.Empty(server.AlarmRecords);
+                Assert.Equal(AlarmStatus.AlarmRevocery, hi.AlarmStatus);
+                min.Value = 30.0; // the lower limit follows its tag
+                t1.Value = 25.0;
+                Assert.Equal(new[] { "Low" }, Active(server));
+
+                Assert.True(((IController)ServerHostManager.GetServerHost().Project).Stop());
+                Assert.Empty(server.AlarmRecords);
+                Assert.Equal(new[] { ("Hi", AlarmStatus.Triggered), ("Hi", AlarmStatus.AlarmRevocery), ("Low", AlarmStatus.Triggered), ("Low", AlarmStatus.AlarmRevoceryUnknow) }, changes);
+
+                var item = server.AlarmManager.RootGroup.AlarmGroups["Line1"].AlarmItems[0];
+                item.ConditionConfig = new AlarmExpressionConditionConfig { Expression = "Tag.Run", AlarmCondition = ExpressionCondition.KeepToFalse };
+                Assert.True(server.Save());
+                var reloaded = new AlarmServer();
+                reloaded.Load(Path.Combine(dir, "Modules", "Alarm.scfg"));
+                var again = reloaded.AlarmManager.RootGroup.AlarmGroups["Line1"].AlarmItems[0];
+                Assert.Equal(("Tag.T1", "Limits"), (again.TagPath, again.TemplateLink));
+                var condition = Assert.IsType<AlarmExpressionConditionConfig>(again.ConditionConfig);
+                Assert.Equal(("Tag.Run", ExpressionCondition.KeepToFalse), (condition.Expression, condition.AlarmCondition));
+                var rule = Assert.IsType<AnalogLimitRule>(Assert.Single(reloaded.AlarmManager.DicRuleTemplate["Limits"].RulesTemplate));
+                Assert.Equal(2, rule.DeadBand);
+                var low = Assert.IsType<AnalogCalculatorRuleItem>(rule.ChildRules["Low"]);
+                Assert.Equal(("Tag.Min", CalculationType.Lessthan, AlarmLevel.Serious), (low.LimitValue, low.CalculationType, low.AlarmLevel));
+            });
+        }
+
+        [Fact]
+        public void Deviation_condition_and_rate_rules()
+        {
+            const string templates = """
+                { "Name": "Deviation", "RulesTemplate": [ { "ClassType": "AnalogDeviationRule", "DeadBand": 1, "ChildRules": [
+                  { "ClassType": "DeviationRuleItem", "Name": "Dev", "LimitValue": "50", "DeviationValue": "5", "Enable": true } ] } ] },
+                { "Name": "Condition", "RulesTemplate": [ { "ClassType": "AnalogConditionRule", "ChildRules": [
+                  { "ClassType": "AnalogCalculatorRuleItem", "Name": "Seven", "CalculationType": 1, "LimitValue": 7, "Enable": true },
+                  { "ClassType": "AnalogCalculatorRuleItem", "Name": "Bad", "CalculationType": 2, "LimitValue": "abc", "Enable": true } ] } ] },
+                { "Name": "Rate", "RulesTemplate": [ { "ClassType": "AnalogRateRule", "ChildRules": [
+                  { "ClassType": "RateOfChangeRuleItem", "Name": "Rise", "LimitValue": 1, "IsOneWay": true, "RateOneWayType": 1, "ROCUnitType": 4, "Enable": true },
+                  { "ClassType": "RateOfChangeLowRuleItem", "Name": "Still", "LimitValue": 0.5, "ROCUnitType": 4, "Enable": true } ] } ] }
+                """;
+            var a = new TestTag { Name = "A", Value = 50.0 };
+            var b = new TestTag { Name = "B", Value = 0.0 };
+            var c = new TestTag { Name = "C", Value = 10.0 };
+            Run(templates, new[] { ("Tag.A", "Deviation"), ("Tag.B", "Condition"), ("Tag.C", "Rate") },
+                new Dictionary<string, TestTag> { ["Tag.A"] = a, ["Tag.B"] = b, ["Tag.C"] = c }, (server, dir) =>
+            {
+                void Expect(TestTag tag, object value, params string[] active)
+                {
+                    Thread.Sleep(2);
+                    tag.Value = value;
+                    Assert.Equal(active, server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag.Name).Select(r => r.Name).OrderBy(n => n).ToArray());
+                }
+                Expect(a, 55.0);
+                Expect(a, 44.9, "Dev");
+                Expect(a, 45.5, "Dev"); // back inside the band, but not by the dead band
+                Expect(a, 46.0);
+                Expect(a, "x");
+                Expect(b, 7.00000001, "Seven"); // a limit that is no number never raises
+                Expect(b, 1000.0);
+                Expect(c, 11.0, "Rise");
+                Expect(c, 10.0); // one way: a fall is no rise
+                Expect(c, 10.0, "Still");
+            });
+        }
+
+        [Fact]
+        public void Digital_preset_and_change_and_string_rules()
+        {
+            const string templates = """
+                { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
+                  { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "Enable": true },
+                  { "ClassType": "DigitalCalculatorRuleItem", "Name": "Off", "Enable": true },
+                  { "ClassType": "DigitagChangedRuleItem", "Name": "BoolChanged", "Enable": true } ] } ] },
+                { "Name": "Text", "AlarmType": 2, "RulesTemplate": [ { "ClassType": "StringPresetRule", "ChildRules": [
+                  { "ClassType": "StringCalculatorRuleItem", "Name": "Fault", "LimitValue": "FAULT", "Enable": true } ] },
+                  { "ClassType": "StringChangedRule", "ChildRules": [ { "ClassType": "StringChangedRuleItem", "Name": "Changed", "Enable": true } ] } ] }
+                """;
+            var sw = new TestTag { Name = "Sw", Value = true };
+            var text = new TestTag { Name = "Text", Value = "OK" };
+            Run(templates, new[] { ("Tag.Sw", "Switch"), ("Tag.Text", "Text") },
+                new Dictionary<string, TestTag> { ["Tag.Sw"] = sw, ["Tag.Text"] = text }, (server, dir) =>
+            {
+                string[] On(TestTag tag) => server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag.Name).Select(r => r.Name).OrderBy(n => n).ToArray();
+                Assert.Equal(new[] { "On" }, On(sw));
+                sw.Value = false;
+                Assert.Equal(new[] { "BoolChanged", "Off" }, On(sw));
+                sw.Value = "False";
+                Assert.Equal(new[] { "Off" }, On(sw));
+                Assert.Empty(On(text));
+                text.Value = "FAULT";
+                Assert.Equal(new[] { "Changed", "Fault" }, On(text));
+                text.Value = "FAULT";
+                Assert.Equal(new[] { "Fault" }, On(text));
+                text.Value = "fault";
+                Assert.Equal(new[] { "Changed" }, On(text));
+            });
+        }
+
+        [Fact]
+        public void Items_without_their_tag_or_template_stay_idle_and_an_unreadable_file_loads_empty()
+        {
+            Run("""{ "Name": "Empty", "RulesTemplate": [] }""", new[] { ("Tag.Missing", "Empty"), ("Tag.T", "NoSuchTemplate") },
+                new Dictionary<string, TestTag> { ["Tag.T"] = new TestTag { Name = "T", Value = 1 } }, (server, dir) =>
+            {
+                Assert.True(server.IsRunning);
+                Assert.Empty(server.AlarmRecords);
+                var broken = Path.Combine(dir, "Broken.scfg");
+                File.WriteAllText(broken, "not json");
+                var empty = new AlarmServer();
+                Assert.True(empty.Load(broken));
+                Assert.Empty(empty.AlarmManager.RootGroup.AlarmItems);
+                Assert.Equal("Alarm", empty.AlarmManager.RootGroup.FullName);
+            });
+        }
+    }
+}

@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using MQTTnet;
+using Xunit;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Diapatcher;
+using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.Object;
+using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.Cache;
+using ZALVIRIO.SCADA.DataService.Mqtt;
+using ZALVIRIO.SCADA.DataService.OPCUAServer;
+using ZALVIRIO.SCADA.DataService.Queue;
+using ZALVIRIO.SCADA.DataService.RabbitMQ;
+using ZALVIRIO.SCADA.DataService.Templates;
+using ZALVIRIO.SCADA.DataService.WebAPI;
+
+namespace Tests
+{
+    /// <summary>The data service module: links configured and saved, an MQTT link run through ServerHost against a local broker, then the format and dispatch rules.</summary>
+    [Collection("ServerHost")]
+    public class DataServiceTests
+    {
+        private const string RunType = "ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll";
+
+        /// <summary>A tag as the tag module puts it into the project.</summary>
+        private class Tag : BaseObject, ITag
+        {
+            private object _value;
+            public object Value
+            {
+                get => _value;
+                set { _value = value; ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value }); }
+            }
+            public Type ValueType => typeof(object);
+            public object InitValue { get; set; }
+            public bool IsSaveInitValue { get; set; }
+            public bool IsReadOnly { get; set; }
+            public bool IsSysTag { get; set; }
+            public string ExtendedDomain { get; set; }
+            public ushort QualityStamp { get; set; }
+            public DateTime TimeStamp { get; set; }
+            public event EventHandler<TagChangedEventArgs> ValueChanged;
+        }
+
+        private class Channel : IDataChannel
+        {
+            public readonly ConcurrentQueue<string> Sent = new ConcurrentQueue<string>();
+            public void Open() { }
+            public void Close() { }
+            public void Publish(TopicItem item, string topic, string message) => Sent.Enqueue(topic + " " + message);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        [Fact]
+        public async Task Project_publishes_tag_values_over_a_configured_mqtt_link_to_a_local_broker()
+        {
+            var port = FreePort();
+            using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
+            var dir = Directory.CreateTempSubdirectory("dataservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            using var subscriber = new MqttClientFactory().CreateMqttClient();
+            try
+            {
+                // Configured as the views do it, then saved in the project's Modules folder.
+                var server = new DataServer();
+                server.Load(Path.Combine(dir, "Modules", "DataService.scfg"));
+                var mqtt = new GroupLink { Name = "Mqtt1", LinkConfig = new MqttLinkConfig { Enable = true, Ip = "127.0.0.1", Port = port, IsLinkMQTTStatus = "Tag.Online" } };
+                mqtt.Templates.Add(new Template
+                {
+                    Name = "Json",
+                    TopicTemplate = new CustomFormat { Format = "plant/$Key$" },
+                    MessageTemplate = new JsonFormat { Format = "{\"name\":\"$Key$\",\"value\":\"$Value$\",\"unit\":\"$Tag.T1#Description$\"}" }
+                });
+                var line = new BaseDataServiceGroup { Name = "Line1" };
+                line.Items.Add(new MqttItem { Name = "Temp", FullTagPath = "Tag.T1", TemplateName = "Json", PublishQosLevel = 1,
+                    DispatcherConfig = new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = 0.5 } });
+                line.Items.Add(new MqttItem { Name = "Raw", FullTagPath = "Tag.T1" });
+                mqtt.Groups.Add(line);
+                server.DataLinkGroup.DataLinks.Add(mqtt);
+                server.DataLinkGroup.DataLinks.Add(new GroupLink { Name = "RabbitMQ1", LinkConfig = new RabbitMQLinkConfig { Enable = true } });
+                Assert.True(server.Save());
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
+                    $$"""{ "Name": "Demo", "Modules": [ { "Name": "DataService", "RunType": "{{RunType}}", "FileName": "Modules\\DataService.scfg" } ] }""");
+
+                var received = new ConcurrentQueue<string>();
+                subscriber.ApplicationMessageReceivedAsync += e =>
+                {
+                    received.Enqueue(e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString());
+                    return Task.CompletedTask;
+                };
+                var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build();
+                WaitFor(() => { try { subscriber.ConnectAsync(options).Wait(); return true; } catch (AggregateException) { return false; } });
+                await subscriber.SubscribeAsync(new MqttClientSubscribeOptionsBuilder().WithTopicFilter("#").Build());
+
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                var project = host.Project;
+                var t1 = new Tag { Name = "T1", Description = "°C" };
+                var online = new Tag { Name = "Online", Value = false };
+                project.Objects["Tag.T1"] = t1;
+                project.Objects["Tag.Online"] = online;
+                Assert.True(((IController)project).Init());
+                Assert.True(((IController)project).Start());
+                WaitFor(() => Equals(online.Value, true));
+                t1.Value = 20.0;
+                t1.Value = 20.25; // within the dead zone of Temp
+                t1.Value = 21.5;
+                WaitFor(() => received.Count >= 5);
+                Assert.Equal(new[] { "plant/Temp {\"name\":\"Temp\",\"value\":20.0,\"unit\":\"°C\"}", "plant/Temp {\"name\":\"Temp\",\"value\":21.5,\"unit\":\"°C\"}" },
+                    received.Where(m => m.StartsWith("plant/")));
+                Assert.Equal(new[] { "DataService/Mqtt1/Line1/Raw 20", "DataService/Mqtt1/Line1/Raw 20.25", "DataService/Mqtt1/Line1/Raw 21.5" },
+                    received.Where(m => m.StartsWith("DataService/")));
+
+                Assert.True(((IController)project).Stop());
+                Assert.Equal(false, online.Value);
+                var links = ((DataServer)project.PlugIns["DataService"]).DataLinkGroup.DataLinks;
+                Assert.Equal(new[] { "WebAPI", "Mqtt1", "RabbitMQ1" }, links.Select(l => l.Name));
+            }
+            finally
+            {
+                host.CloseProject();
+                broker.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Saved_links_keep_their_kinds_and_a_missing_or_broken_file_gives_the_webapi_link()
+        {
+            var dir = Directory.CreateTempSubdirectory("dataservice").FullName;
+            try
+            {
+                var file = Path.Combine(dir, "DataService.scfg");
+                var server = new DataServer { Name = "DataService" };
+                Assert.True(server.Load(file));
+                Assert.IsType<WebApiLink>(Assert.Single(server.DataLinkGroup.DataLinks));
+                var link = new GroupLink { Name = "Opc", LinkConfig = new OPCUAServerLinkConfig { Port = 7780 } };
+                link.Templates.Add(new Template { Name = "T", MessageTemplate = new XmlFormat { VariableSymbol = '%' } });
+                var group = new BaseDataServiceGroup { Name = "G" };
+                group.Groups.Add(new BaseDataServiceGroup { Name = "Sub" });
+                group.Groups[0].Items.Add(new OPCUAServerAddrItem { Name = "P", DataType = "Double" });
+                group.Items.Add(new RabbitMQItem { Name = "R", Durable = true });
+                group.Items.Add(new QueueItem { Name = "Q", RWModel = "WriteOnly" });
+                link.Groups.Add(group);
+                server.DataLinkGroup.DataLinks.Add(link);
+                server.DataLinkGroup.DataLinks.Add(new GroupLink { Name = "Q1", LinkConfig = new QueueLinkConfig { SendMode = SendMode.Oneway } });
+                server.SaveAs(file);
+
+                var loaded = new DataServer { Name = "DataService" };
+                loaded.Load(file);
+                var opc = (GroupLink)loaded.DataLinkGroup.DataLinks["Opc"];
+                Assert.Equal(7780, Assert.IsType<OPCUAServerLinkConfig>(opc.LinkConfig).Port);
+                Assert.Equal(SendMode.Oneway, ((QueueLinkConfig)loaded.DataLinkGroup.DataLinks["Q1"].LinkConfig).SendMode);
+                Assert.IsType<WebApiConfig>(loaded.DataLinkGroup.DataLinks["WebAPI"].LinkConfig);
+                Assert.Equal(new[] { "R", "Q", "P" }, opc.GetItems().Select(i => i.Name));
+                Assert.True(Assert.IsType<RabbitMQItem>(opc.GetItems()[0]).Durable);
+                Assert.IsType<QueueItem>(opc.GetItems()[1]);
+                Assert.Equal("Double", Assert.IsType<OPCUAServerAddrItem>(opc.GetItems()[2]).DataType);
+                Assert.Equal("DataService.Opc.G.Sub.P", opc.GetItems()[2].FullName);
+                Assert.Equal("DataService.Opc.Templates.T", opc.Templates["T"].FullName);
+                Assert.Equal('%', Assert.IsType<XmlFormat>(opc.Templates["T"].MessageTemplate).VariableSymbol);
+
+                File.WriteAllText(file, "not json");
+                var broken = new DataServer();
+                Assert.True(broken.Load(file));
+                Assert.IsType<WebApiLink>(Assert.Single(broken.DataLinkGroup.DataLinks));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Formats_fill_their_variables_by_kind_and_read_back_by_format_type()
+        {
+            var time = new DateTime(2024, 3, 5, 9, 7, 4, 120);
+            Func<string, string, object> values = (path, name) =>
+                path == "Tag.A" ? name + "@A" : name switch { "Value" => 1.5, "On" => true, "Text" => "a<b&\"c\"", "Time" => time, _ => null };
+
+            var json = new JsonFormat { Format = "{\"v\":\"$Value$\",\"on\":\"$On$\",\"t\":\"$Text$\",\"at\":\"$Time$\",\"mix\":\"$Value$ of $Tag.A#Unit$\",\"x\":\"$Nope$\"}" };
+            Assert.Equal("{\"v\":1.5,\"on\":true,\"t\":\"a<b&\\\"c\\\"\",\"at\":\"2024-03-05 09:07:04.120\",\"mix\":\"1.5 of Unit@A\",\"x\":\"$Nope$\"}", json.Fill(values));
+            Assert.Equal("value=1.5 $", new JsonFormat { Format = "value=$Value$ $" }.Fill(values)); // not JSON: filled as text
+            Assert.Equal("<v>a&lt;b&amp;&quot;c&quot;</v>", new XmlFormat { Format = "<v>$Text$</v>" }.Fill(values));
+            var custom = new CustomFormat { Format = "cost $5 %Value% %Tag.A:Unit% %Tag.A#Unit%", VariableSymbol = '%', KeyValueSymbol = ':' };
+            Assert.Equal("cost $5 1.5 Unit@A %Tag.A#Unit%", custom.Fill(values));
+
+            Assert.IsType<CustomFormat>(JsonHelper.JsonDeserialize<IFormat>(JsonHelper.JsonSerialize(custom)));
+            Assert.IsType<JsonFormat>(JsonHelper.JsonDeserialize<IFormat>("{\"FormatType\":1,\"Format\":\"{}\"}"));
+            var xml = JsonHelper.JsonDeserialize<IFormat>("{\"FormatType\":\"Xml\",\"VariableSymbol\":\"!\"}");
+            Assert.Equal('!', Assert.IsType<XmlFormat>(xml).VariableSymbol);
+        }
+
+        [Fact]
+        public void Items_are_published_by_their_dispatch_pattern_on_their_topic()
+        {
+            var tag = new Tag { Name = "T" };
+            var objects = new Dictionary<string, IBaseObject> { ["Tag.T"] = tag };
+            var link = new GroupLink { Name = "L" };
+            link.Templates.Add(new Template { Name = "Topic", TopicTemplate = new CustomFormat { Format = "t/$Key$" } });
+            var group = new BaseDataServiceGroup { Name = "G" };
+            void Add(string name, DispatcherPattern pattern, double deadZone = 0, string rw = "ReadOnly", string path = "Tag.T") =>
+                group.Items.Add(new TopicItem { Name = name, FullTagPath = path, RWModel = rw, TemplateName = "Topic",
+                    DispatcherConfig = new DispatcherSetting { DispatcherPattern = pattern, DeadZone = deadZone, Interval = 150 } });
+            Add("Every", DispatcherPattern.OnDemand);
+            Add("Band", DispatcherPattern.OnDemandWithConsistentOnChange, 1);
+            Add("Never", DispatcherPattern.Never);
+            Add("Consumer", DispatcherPattern.OnDemand, rw: "WriteOnly");
+            Add("Missing", DispatcherPattern.OnDemand, path: "Tag.None");
+            group.Items.Add(new TopicItem { Name = "Own", FullTagPath = "Tag.T", CustomTopic = "own", DispatcherConfig = new DispatcherSetting() });
+            link.Groups.Add(group);
+            var channel = new Channel();
+            var publisher = new TopicPublisher(link, channel, path => objects.GetValueOrDefault(path));
+            publisher.Start();
+            foreach (var value in new object[] { 1, 1, 1.5, 2.5, "x" })
+            {
+                tag.Value = value;
+            }
+            publisher.Stop();
+            tag.Value = 9;
+            Assert.Equal(new[] { "1", "1", "1.5", "2.5", "x" }, channel.Sent.Where(m => m.StartsWith("t/Every")).Select(m => m.Split(' ')[1]));
+            Assert.Equal(new[] { "1", "2.5", "x" }, channel.Sent.Where(m => m.StartsWith("t/Band")).Select(m => m.Split(' ')[1]));
+            Assert.Equal(5, channel.Sent.Count(m => m.StartsWith("own ")));
+            Assert.Equal(13, channel.Sent.Count);
+
+            // On a timer: every period, or only when the value moved since the last one sent.
+            group.Items.Clear();
+            Add("Timer", DispatcherPattern.Timer);
+            Add("Rate", DispatcherPattern.OnDemandAtTimerRate);
+            var timed = new Channel();
+            publisher = new TopicPublisher(link, timed, path => objects.GetValueOrDefault(path));
+            publisher.Start();
+            WaitFor(() => timed.Sent.Count(m => m.StartsWith("t/Timer")) >= 3);
+            tag.Value = 10;
+            WaitFor(() => timed.Sent.Count(m => m.StartsWith("t/Timer 10")) >= 2);
+            publisher.Stop();
+            Assert.Equal(new[] { "t/Rate 9", "t/Rate 10" }, timed.Sent.Where(m => m.StartsWith("t/Rate")));
+        }
+    }
+}

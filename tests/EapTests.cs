@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using MesServer;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.EAP;
+using ZALVIRIO.SCADA.ElectronToolKit;
+using ZALVIRIO.SCADA.IOCore;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.Recipe.CacheManager;
+using ZALVIRIO.SCADA.Resource.MesResource;
+using ZALVIRIO.SCADA.TaskScheduler;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// EAP and ElectronToolKit run through ServerHost on a project folder the test writes, against the MES
+    /// stand-in on a free loopback port whose address goes into the project's settings.
+    /// </summary>
+    [Collection("ServerHost")]
+    public class EapTests : IDisposable
+    {
+        private const string MesSource = "Resource.MESConfig.MesResource1";
+        private readonly string _dir = Directory.CreateTempSubdirectory("eap").FullName;
+        private readonly MesHttpServer _mes;
+
+        public EapTests()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _mes = new MesHttpServer("http://127.0.0.1:" + port + "/");
+            _mes.Start();
+        }
+
+        public void Dispose()
+        {
+            ServerHostManager.GetServerHost().CloseProject();
+            _mes.Dispose();
+        }
+
+        private IProject Load(string module, string runType, string config)
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "Modules"));
+            File.WriteAllText(Path.Combine(_dir, "Modules", module + ".scfg"), config);
+            File.WriteAllText(Path.Combine(_dir, "P.sproj"), "{\"Name\":\"P\",\"Modules\":[{\"Name\":\"" + module + "\",\"RunType\":\"" + runType
+                + "\",\"FileName\":\"Modules/" + module + ".scfg\"}]}");
+            var host = ServerHostManager.GetServerHost();
+            Assert.True(host.LoadProject(Path.Combine(_dir, "P.sproj")));
+            return host.Project;
+        }
+
+        /// <summary>
+        /// The MES resource and the IO devices (objects of the resource and IO modules) are put into
+        /// the object table between loading and Init, as the runtime does with its own objects.
+        /// </summary>
+        private EapCommand StartEap()
+        {
+            var project = Load("EapServer", "ZALVIRIO.SCADA.EAP.EapServer,ZALVIRIO.SCADA.EAP.dll",
+                "{\"Enabled\":true,\"SourceName\":\"" + MesSource + "\",\"DbName\":\"Eap\"}");
+            project.Objects[MesSource] = new MesUrlResource { Name = "MesResource1", MesServerUrl = _mes.Url, UserName = "eap", Password = "pw" };
+            var io = new DAQManager();
+            io.Devices.Add(new VirtualDevice { Name = "Dev1", AssetsCode = "E1" });
+            project.Objects[io.FullName] = io;
+            ((IController)project).Init();
+            ((IController)project).Start();
+            return (EapCommand)project.Commands["EapCommand"];
+        }
+
+        [Fact]
+        public void EapTakesTasksFromTheMesKeepsThemWithItsRecipesAndMovesLotsInAndOut()
+        {
+            var eap = StartEap();
+            var tasks = ServerHostManager.GetServerHost().Project.PlugIns.OfType<EapServer>().Single().TaskScheduler;
+
+            var task = eap.CallTask("E1");
+            Assert.Equal("E1-LOT1", task.LotCode);
+            Assert.Equal((int)TaskStatus.InProduction, task.DispatchStatus);
+            Assert.Equal("RCP-E1", task.EquipRecipeInfo.RecipeName);
+            Assert.Equal(new[] { "E1-LOT1-P1" }, task.PnlList);
+
+            var lot = eap.LotCodeCallTask("E1", "L2");
+            Assert.True(lot.IsSuccess);
+            Assert.Equal("L2", lot.Data.LotCode);
+            Assert.True(eap.UpdateTaskStatus("E1", "L2", (int)TaskStatus.ProductionCompleted).Data);
+            Assert.Equal(new int?[] { 30, 40 }, tasks.GetEquipCacheList("E1").OrderBy(t => t.LotCode).Select(t => t.DispatchStatus));
+
+            // A downloaded lot with two recipes becomes one task for each recipe's equipment.
+            var download = new TaskItem
+            {
+                EquipmentCode = "E9", LotCode = "L9", DispatchStatus = (int)TaskStatus.WorkAssigned,
+                RecipeInfo = new List<RecipeInfo> { new RecipeInfo { EquipmentCode = "E2", RecipeName = "R2" }, new RecipeInfo { EquipmentCode = "E3", RecipeName = "R3" } }
+            };
+            Assert.True(eap.DownloadTask(new List<TaskItem> { download }).Data);
+            Assert.Equal("R2", tasks.GetCacheItem("E2", "L9").RecipeName);
+            Assert.Equal("R3", tasks.GetCacheItem("E3", "L9").RecipeName);
+
+            Assert.True(eap.DownloadRecipe(new List<RecipeItem> { new RecipeItem { EquipmentCode = "E1", RecipeNo = "R1", Paras = "{\"Speed\":10}" } }).Data);
+            Assert.Equal("{\"Speed\":10}", eap.CallRecipe("E1", "R1").Data.Paras);
+
+            Assert.True(eap.MoveIn("E1", "L2"));
+            Assert.True(eap.MoveOut("E1", "L2"));
+            var moveOut = _mes.Requests.Last();
+            Assert.Equal("EapMoveOut", (string)moveOut["Method"]);
+            Assert.Equal("T-eap", (string)moveOut["Context"]["Ticket"]);
+            Assert.Equal("E1", (string)moveOut["Parameters"][0]["equipmentCode"]);
+        }
+
+        [Fact]
+        public void MoveInNeedsTheEquipmentInTheProjectAndALotTheMesAccepts()
+        {
+            var eap = StartEap();
+            Assert.False(eap.MoveIn("E7", "L1"));
+            Assert.DoesNotContain(_mes.Requests, r => (string)r["Method"] == "EapMoveIn");
+            Assert.False(eap.MoveIn("E1", ""));
+        }
+
+        [Fact]
+        public void ALotTheMesHasNotAndAnUnknownTaskComeBackAsFailures()
+        {
+            var eap = StartEap();
+            var lot = eap.LotCodeCallTask("E1", "");
+            Assert.False(lot.IsSuccess);
+            Assert.Equal("没找到该设备的任务！", lot.Error.Message);
+            var update = eap.UpdateTaskStatus("E1", "L404", (int)TaskStatus.ProductionCompleted);
+            Assert.False(update.IsSuccess);
+            Assert.Equal("任务不存在!", update.Error.Message);
+            Assert.Null(eap.CallRecipe("E1", "R404").Data);
+        }
+
+        private IProject LoadElectronToolKit()
+        {
+            var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
+                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{},\"Enabled\":true}");
+            ((IController)project).Init();
+            return project;
+        }
+
+        [Fact]
+        public void ElectronToolKitAsksTheMesForItsOrganisationAndWhetherADeviceMustStop()
+        {
+            var project = LoadElectronToolKit();
+            var command = (ElectronToolKitCommand)project.Commands["ElectronToolKitCommand"];
+            ((IController)project).Start();
+            try
+            {
+                Assert.Equal(1, command.GetOrg().Single().Id);
+                // Start logs in on the module's ticket thread; the stop status is answered from then on.
+                bool? stop = null;
+                for (int i = 0; i < 50 && stop == null; i++)
+                {
+                    stop = command.IsMesStop("STOP-1");
+                    Thread.Sleep(stop == null ? 100 : 0);
+                }
+                Assert.True(stop);
+                Assert.False(command.IsMesStop("D1"));
+            }
+            finally
+            {
+                ((IController)project).Stop();
+            }
+        }
+
+        [Fact]
+        public void BeforeTheModuleLogsInOnlyTheOrganisationIsAnswered()
+        {
+            var command = (ElectronToolKitCommand)LoadElectronToolKit().Commands["ElectronToolKitCommand"];
+            Assert.Equal("Org1", command.GetOrg().Single().Name);
+            Assert.Null(command.IsMesStop("STOP-1"));
+            command.RefreshMesTick("etk", "pw");
+            Assert.True(command.IsMesStop("STOP-1"));
+        }
+    }
+}

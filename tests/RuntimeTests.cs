@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Message;
+using ZALVIRIO.SCADA.Common.Object;
+using ZALVIRIO.SCADA.Common.PublishSubscribe;
+using ZALVIRIO.SCADA.Common.SystemConfiguration;
+using ZALVIRIO.SCADA.DataCheck;
+using ZALVIRIO.SCADA.EventBus;
+using ZALVIRIO.SCADA.Gateway.Monitor;
+using ZALVIRIO.SCADA.NetService;
+using ZALVIRIO.SCADA.NetService.Helper;
+using ZALVIRIO.SCADA.Server;
+using ZALVIRIO.SCADA.SuperSocket.Rpc;
+using ZALVIRIO.SCADA.SuperSocket.Server;
+using ZALVIRIO.SCADA.Tag;
+using ZALVIRIO.SCADA.TaskScheduler;
+
+namespace Tests
+{
+    [Collection("ServerHost")]
+    public class RuntimeTests
+    {
+        /// <summary>The gateway service's side of the monitor link.</summary>
+        public class GatewayStandIn
+        {
+            public readonly ConcurrentQueue<RunnerState> Reports = new ConcurrentQueue<RunnerState>();
+            public bool ReportRunnerState(RunnerState state) { Reports.Enqueue(state); return true; }
+        }
+
+        /// <summary>The members of the alarm module's command that the net service calls.</summary>
+        public class AlarmCommandStandIn : BaseObject
+        {
+            public readonly ConcurrentQueue<object> Calls = new ConcurrentQueue<object>();
+            public void SetIntiAlarmsFromRemote(string alarms) => Calls.Enqueue(alarms);
+            public void UpdateAlarmsFromRemote(List<Msg> msgs) => Calls.Enqueue(msgs);
+        }
+
+        public class AlarmCollection : BaseObject
+        {
+            private int _count;
+            public int Count { get => _count; set { _count = value; OnPropertyChanged(); } }
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static void WaitUntil(Func<bool> condition, int ms = 10000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); !condition() && DateTime.Now < end;) Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        /// <summary>Writes P.sproj and the module files under Modules/.</summary>
+        static string WriteProject(string dir, params (string name, string runType, string content)[] modules)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "Modules"));
+            foreach (var m in modules.Where(m => m.content != null))
+                File.WriteAllText(Path.Combine(dir, "Modules", m.name + ".scfg"), m.content);
+            var list = modules.Select(m => $"{{\"Name\":\"{m.name}\",\"RunType\":\"{m.runType}\",\"FileName\":\"Modules\\\\{m.name}.scfg\"}}");
+            var file = Path.Combine(dir, "P.sproj");
+            File.WriteAllText(file, "{\"Name\":\"P\",\"Modules\":[" + string.Join(",", list) + "]}");
+            return file;
+        }
+
+        static BoolTag Tag(IProject project, params string[] path)
+        {
+            IBaseObject parent = null;
+            foreach (var name in path.Take(path.Length - 1)) parent = new TagGroup { Name = name, Parent = parent };
+            var tag = new BoolTag { Name = path.Last(), Parent = parent };
+            project.Objects.TryAdd(tag.FullName, tag);
+            return tag;
+        }
+
+        [Fact]
+        public void TheRuntimeLoadsAProjectRunsItsModulesAndReportsToTheGateway()
+        {
+            var dir = Directory.CreateTempSubdirectory("runtime").FullName;
+            var dbFile = Path.Combine(dir, "Task.db");
+            // Module files are named with '\\' as on Windows; the Missing module names no type.
+            var projectFile = WriteProject(dir,
+                ("DataCheck", "ZALVIRIO.SCADA.DataCheck.DataCheckServer,ZALVIRIO.SCADA.DataCheck.dll", null),
+                ("Missing", "No.Such.Server,No.Such.dll", null),
+                ("TaskScheduler", "ZALVIRIO.SCADA.TaskScheduler.TaskSchedulerServer,ZALVIRIO.SCADA.TaskScheduler.dll",
+                    "{\"ServerName\":\"" + dbFile.Replace("\\", "\\\\") + "\"}"));
+            var gateway = new GatewayStandIn();
+            var gatewayPort = FreePort();
+            var gatewayServer = new RpcServer(new SocketServerConfig { ListenPort = gatewayPort }, gateway);
+            var config = SystemConfigService.GetInstance().SystemConfig;
+            var errors = new List<Exception>();
+            var host = ServerHost.GetInstance(false);
+            EventHandler<ExceptionArgs> onError = (s, e) => errors.Add(e.Exception);
+            host.Error += onError;
+            try
+            {
+                Assert.False(host.LoadProject(Path.Combine(dir, "None.sproj")));
+                Assert.IsType<FileNotFoundException>(Assert.Single(errors));
+                Assert.Null(host.Project);
+
+                Assert.True(host.LoadProject(projectFile));
+                var project = host.Project;
+                Assert.Single(errors);
+                var dataCheck = project.PlugIns.OfType<DataCheckServer>().Single();
+                var tasks = project.PlugIns.OfType<TaskSchedulerServer>().Single();
+                Assert.Equal(2, project.PlugIns.Count);
+                Assert.Equal(dbFile, tasks.Config.ServerName);
+
+                config.EnableMortoring = false;
+                Assert.Null(ListenMonitor.GetInstance());
+                config.EnableMortoring = true;
+                var monitor = ListenMonitor.GetInstance();
+                monitor.Port = gatewayPort;
+                Assert.True(gatewayServer.Start());
+                project.Objects.TryAdd(monitor.FullName, monitor);
+
+                project.Init();
+                Assert.Equal(ControllerStatus.Normal, dataCheck.Status);
+                Assert.True(project.Commands.ContainsKey("DataCheckCommand"));
+                project.Start();
+                Assert.True(dataCheck.IsRunning && tasks.IsRunning);
+                Assert.True(project.Commands.ContainsKey("TaskCommand"));
+                Assert.True(monitor.ClientSendMesssage());
+                var report = gateway.Reports.Last();
+                Assert.Equal(("P", projectFile, true), (report.ProjectName, report.ProjectFullPath, report.IsRunning));
+
+                project.Stop();
+                Assert.False(dataCheck.IsRunning || tasks.IsRunning);
+                MonitorHelper.ExitRunnerKillListener("MenualExitRun");
+                report = gateway.Reports.Last();
+                Assert.Equal(("MenualExitRun", false), (report.ExitReason, report.IsRunning));
+                Assert.Same(monitor, project.Objects["ListenMonitor"]);
+            }
+            finally
+            {
+                host.Error -= onError;
+                host.CloseProject();
+                gatewayServer.Stop();
+                config.EnableMortoring = false;
+            }
+        }
+
+        [Fact]
+        public void TheNetServiceServesAlarmIOAndTagModulesToAServiceOnLoopback()
+        {
+            var dir = Directory.CreateTempSubdirectory("netservice").FullName;
+            var port = FreePort();
+            // The one service S1 links the project to its own server: remote Tag.X is copied to S1.Tag.X.
+            var projectFile = WriteProject(dir, ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
+                "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\"," +
+                "\"Config\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + ",\"Services\":{\"Alarm\":[{\"GroupFullName\":\"Alarm\",\"IsUsed\":true}]}}," +
+                "\"ServiceModules\":[{\"ClassType\":\"AlarmServiceModel\"},{\"ClassType\":\"IOServiceModule\"},{\"ClassType\":\"TagServiceModule\"}]}]}"));
+            var host = ServerHost.GetInstance(false);
+            Assert.True(host.LoadProject(projectFile));
+            var project = host.Project;
+            try
+            {
+                var run = Tag(project, "Tag", "Run");
+                var localRun = Tag(project, "S1", "Tag", "Run");
+                var cmd = Tag(project, "Tag", "Cmd");
+                var localCmd = Tag(project, "S1", "Tag", "Cmd");
+                Tag(project, "Tag", "Old");
+                var stale = Tag(project, "S1", "Tag", "Old");
+                stale.Value = true;
+                var io = Tag(project, "IO", "D1", "X");
+                var localIo = Tag(project, "S1", "IO", "D1", "X");
+                var alarmCommand = new AlarmCommandStandIn { Name = "AlarmCommand" };
+                var alarms = new AlarmCollection { Name = "_AlarmCollection", Parent = new BaseObject { Name = "_AlarmRecordCollection", Parent = new BaseObject { Name = "Alarm" } } };
+                project.Objects.TryAdd("AlarmCommand", alarmCommand);
+                project.Objects.TryAdd(alarms.FullName, alarms);
+                var connected = new ConcurrentQueue<string>();
+                project.EventManager.EventServer.Subscribe(new EventInfo { ModuleName = "Net", EventName = "Connected" },
+                    (i, a) => connected.Enqueue(((ZALVIRIO.SCADA.Common.Event.EventArg)a).FullName));
+
+                project.Init();
+                project.Start();
+                WaitUntil(() => connected.Contains("NetService.Net.S1"));
+                WaitUntil(() => alarmCommand.Calls.Count == 1);
+                Assert.Contains("\"Count\":0", (string)alarmCommand.Calls.Single());
+                // A local copy takes the remote value; its value from before the link is not sent.
+                WaitUntil(() => Equals(stale.Value, false));
+
+                run.Value = true;
+                io.Value = true;
+                localCmd.Value = true;
+                alarms.Count = 2;
+                WaitUntil(() => Equals(localRun.Value, true) && Equals(localIo.Value, true) && Equals(cmd.Value, true));
+                WaitUntil(() => alarmCommand.Calls.Count == 2);
+                var msg = Assert.IsType<PropertyMsg>(Assert.Single((List<Msg>)alarmCommand.Calls.Last()));
+                Assert.Equal((alarms.FullName, "Count", 2L), (msg.FullName, msg.PropertyName, msg.Value));
+
+                // After a restart the modules subscribe again on the new server.
+                project.Stop();
+                project.Start();
+                run.Value = false;
+                io.Value = false;
+                // The alarms are read again; a change before the new subscription is lost, so the count keeps changing.
+                WaitUntil(() => { alarms.Count++; return alarmCommand.Calls.Skip(3).OfType<List<Msg>>().Any(); });
+                Assert.IsType<string>(alarmCommand.Calls.ElementAt(2));
+                WaitUntil(() => Equals(localRun.Value, false) && Equals(localIo.Value, false));
+                Assert.DoesNotContain(alarmCommand.Calls.OfType<List<Msg>>().SelectMany(l => l), m => m is ValueMsg);
+
+                project.Stop();
+                using var client = new SocketApiClient("127.0.0.1", port);
+                Assert.False(client.IsConnection());
+            }
+            finally
+            {
+                host.CloseProject();
+            }
+        }
+
+        [Fact]
+        public void SubscriptionsKeepTheNewestChangeUnlessAllValuesAreAskedAndWritesSkipWhatIsNoWritableTag()
+        {
+            var dir = Directory.CreateTempSubdirectory("netapi").FullName;
+            var host = ServerHost.GetInstance(false);
+            Assert.True(host.CreateProject("P", "", Path.Combine(dir, "P.sproj"), null));
+            try
+            {
+                var a = Tag(host.Project, "Tag", "A");
+                var b = Tag(host.Project, "Tag", "B");
+                Tag(host.Project, "Tag", "RO").IsReadOnly = true;
+                var api = new ApiService();
+                var newest = api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Tag.?" }, DataCacheMode = DataCacheMode.LastValue });
+                var all = api.Subscribe(new PullSubSetting { ObjectPaths = new List<string> { "Tag.A", "Tag.None" }, DataCacheMode = DataCacheMode.AllValue });
+                Func<int, List<(string, object)>> take = id => api.GetSubscribedMessage(id).Data.Cast<ValueMsg>().Select(m => (m.FullName, m.Value)).ToList();
+                Assert.Equal(new[] { ("Tag.A", (object)false), ("Tag.B", false) }, take(newest).OrderBy(m => m.Item1));
+
+                a.Value = true;
+                a.Value = false;
+                Assert.False(api.WriteValues(new List<ValueMsg>
+                {
+                    new ValueMsg { FullName = "Tag.B", Value = 1L },
+                    new ValueMsg { FullName = "Tag.RO", Value = true },
+                    new ValueMsg { FullName = "Tag.None", Value = true }
+                }));
+                Assert.Equal(new[] { ("Tag.A", (object)false), ("Tag.B", true) }, take(newest));
+                Assert.Equal(new[] { ("Tag.A", (object)false), ("Tag.A", true), ("Tag.A", false) }, take(all));
+
+                Assert.True(api.UnSubscribe(all));
+                Assert.False(api.GetSubscribedMessage(all).Succeed);
+                Assert.True(api.GetSubscribedMessage(newest).Succeed);
+            }
+            finally
+            {
+                host.CloseProject();
+            }
+        }
+    }
+}
