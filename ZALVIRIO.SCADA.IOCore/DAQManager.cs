@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ZALVIRIO.SCADA.Common.Collection;
 using ZALVIRIO.SCADA.IOCore.Device;
 
@@ -16,6 +17,30 @@ namespace ZALVIRIO.SCADA.IOCore
         }
 
         public ObjectCollection<DAQManager, BaseDevice> Devices { get; set; }
+
+        /// <summary>
+        /// 设备组（首项为根组 "IO"）
+        /// </summary>
+        public List<DeviceGroupName> DeviceGroupNames { get; set; } = new List<DeviceGroupName>();
+
+        /// <summary>
+        /// 启动每个启用的设备的采集循环
+        /// </summary>
+        public void Start()
+        {
+            foreach (var device in Devices.ToList())
+            {
+                device.Start();
+            }
+        }
+
+        public void Stop()
+        {
+            foreach (var device in Devices.ToList())
+            {
+                device.Stop();
+            }
+        }
 
         /// <summary>
         /// "IO" whatever holds it, so the devices are named "IO.&lt;设备名&gt;"

@@ -138,7 +138,7 @@ namespace Tests
             Assert.Equal(0x16, request[15]);
             stream.Write(Dlt645Reply(request, new byte[] { 0x05, 0x22 }));
             Assert.True(WaitFor(() => meter["A相电压"].Double == 220.5));
-            Assert.Equal(ConnectStates.Connected, meter.ConnectState);
+            Assert.True(WaitFor(() => meter.ConnectState == ConnectStates.Connected));
             Assert.Contains((int?)220, changes);
 
             stream.Write(Dlt645Reply(Read(stream, 16), new byte[] { 0x06, 0x22 }, checksumError: 1));

@@ -51,5 +51,7 @@ namespace ZALVIRIO.SCADA.VariableBrowser
         AnyType = AllType,
         Except = Filter,
         Tag = 524288,
+        BitAddress = BoolVarType,
+        ClassificationVar = Tag,
     }
 }

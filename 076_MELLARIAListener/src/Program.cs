@@ -20,7 +20,6 @@ namespace MELLARIAListener
         static void Main()
         {
             Logger.Info(string.Format("{0}启动", AppDomain.CurrentDomain.FriendlyName));
-            Process.GetCurrentProcess().StartInfo.CreateNoWindow = true;
             if (RunningInstance() != null)
             {
                 return;
@@ -55,8 +54,7 @@ namespace MELLARIAListener
             foreach (var process in processes)
             {
                 if (process.Id != current.Id &&
-                    Assembly.GetExecutingAssembly().Location.Replace("/", @"//") ==
-                    current.MainModule.FileName)
+                    Environment.ProcessPath == current.MainModule.FileName)
                 {
                     return process;
                 }

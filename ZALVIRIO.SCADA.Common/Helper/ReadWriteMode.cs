@@ -7,6 +7,7 @@ namespace ZALVIRIO.SCADA.Common.Helper
     {
         ReadOnly,
         WriteOnly,
-        ReadWrite
+        ReadWrite,
+        Read = ReadOnly
     }
 }

@@ -12,5 +12,7 @@ namespace ZALVIRIO.SCADA.IOCore.Command
         public string Message { get; set; }
 
         public ErrorCode ErrorCode { get; set; }
+
+        public object Data { get; set; }
     }
 }

@@ -1,15 +1,13 @@
 using ZALVIRIO.SCADA.Common;
+using Log = ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.EdgeConfig.ViewModel;
 using ZALVIRIO.SCADA.EdgeGateway;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.Controls.Buttons;
-using ZALVIRIO.SCADA.UICommon.CoreService;
-using ZALVIRIO.SCADA.UICommon.Utils;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore;
-using ZALVIRIO.SCADA.UICore.Utils;
 using System;
 using System.Windows;
 using System.Windows.Controls;

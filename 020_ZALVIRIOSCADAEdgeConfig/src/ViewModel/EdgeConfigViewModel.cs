@@ -1,14 +1,12 @@
 using ZALVIRIO.SCADA.Common;
+using Log = ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.EdgeGateway;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
-using ZALVIRIO.SCADA.UICommon.Utils;
 using System;
 using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Text;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.CoreService;
-using ZALVIRIO.SCADA.UICommon.Models;
 
 namespace ZALVIRIO.SCADA.EdgeConfig.ViewModel
 {

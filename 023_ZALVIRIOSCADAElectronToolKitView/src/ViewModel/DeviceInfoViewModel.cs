@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.ElectronToolKit;
 using ZALVIRIO.SCADA.ElectronToolKit.Model;
-using ZALVIRIO.SCADA.UICommon.Command;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -502,6 +502,24 @@ namespace ZALVIRIO.SCADA.ElectronToolKitView.ViewModel
             return channelJoinResult;
         }
 
+        private string JoinNetChannelInfo(int i)
+        {
+            var channel = (NetChannel)Device.Channels[i];
+            var channelRemoteConfig = (NetConfig)channel.RemoteConfig;
+            var channelLocalConfig = (NetConfig)channel.LocalConfig;
+            string remoteIpandPort = channelRemoteConfig.Ip;
+            if (!string.IsNullOrEmpty(remoteIpandPort))
+            {
+                remoteIpandPort += channelRemoteConfig.Port != 0 ? "," + channelRemoteConfig.Port + "," : ",";
+            }
+            string localIpandPort = channelLocalConfig?.Ip;
+            if (!string.IsNullOrEmpty(localIpandPort))
+            {
+                localIpandPort += channelLocalConfig.Port != 0 ? "," + channelLocalConfig.Port + "," : ",";
+            }
+            return $"{channel.Name},{remoteIpandPort}{localIpandPort}{channelRemoteConfig.Role},{channelRemoteConfig.ProtocolType},{channel.Description}";
+        }
+
         private string JoinVirtualChannelInfo()
         {
             string joinResult = "";

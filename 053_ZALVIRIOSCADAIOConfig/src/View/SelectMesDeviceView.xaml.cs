@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ZALVIRIO.SCADA.IOConfig.ViewModel.ConfigData.IOUIConfig;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.IOCore.Tag;
 namespace ZALVIRIO.SCADA.IOConfig.View

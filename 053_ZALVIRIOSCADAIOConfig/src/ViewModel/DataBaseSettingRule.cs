@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ZALVIRIO.SCADA.Helper;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel
 {

@@ -1,5 +1,6 @@
 using System;
 using ZALVIRIO.SCADA.Helper;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.Common.Log;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel

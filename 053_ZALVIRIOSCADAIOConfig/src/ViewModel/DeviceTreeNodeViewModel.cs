@@ -7,8 +7,6 @@ using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.IOConfig.ViewModel.IODevice;
-using ZALVIRIO.SCADA.IOConfig.Model;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Command;
 using ZALVIRIO.SCADA.UICommon.View;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Helper;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.IOCore.Tag;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel

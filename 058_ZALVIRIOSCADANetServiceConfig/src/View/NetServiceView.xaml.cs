@@ -15,7 +15,6 @@ using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.VariableBrowser;
 using Button = System.Windows.Controls.Button;
 using MessageBox = ZALVIRIO.SCADA.UICore.Workbench.ScadaWorkbenchManager;
-using ZALVIRIO.SCADA.UICommon.ViewModel.Tag;
 
 namespace ZALVIRIO.SCADA.NetServiceConfig.View
 {

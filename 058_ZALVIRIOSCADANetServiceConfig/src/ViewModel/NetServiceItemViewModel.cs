@@ -12,7 +12,6 @@ using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.ViewModel.Tag;
 using ZALVIRIO.SCADA.UICore.Command;
 using ZALVIRIO.SCADA.VariableBrowser;
 

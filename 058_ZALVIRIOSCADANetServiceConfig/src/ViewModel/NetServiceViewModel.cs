@@ -5,7 +5,6 @@ using System.Windows;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Security;
 using ZALVIRIO.SCADA.NetService;
 using ZALVIRIO.SCADA.NetService.NetServiceModules;
 using ZALVIRIO.SCADA.UICommon.ViewModel;

@@ -28,5 +28,7 @@ namespace ZALVIRIO.SCADA.UICore.Command
         Const = 21,
         CommonAdvance_IO信号 = 22,
         CommonBasic_模拟量 = 23,
+        ScadaH = Tag,
+        MonitorVariable = Tag,
     }
 }

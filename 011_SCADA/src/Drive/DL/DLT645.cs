@@ -24,6 +24,11 @@ namespace SCADA.Drive.DL
         public string MeterAddress { get; set; }
 
         /// <summary>
+        /// 可读的点名（FuntionCode 的键）
+        /// </summary>
+        public List<string> PointNames => FuntionCode.Keys.ToList();
+
+        /// <summary>
         /// 功能码
         /// </summary>
         private Dictionary<string, DLT645DetectionItem> FuntionCode { get; } = new Dictionary<string, DLT645DetectionItem>()

@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Command;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.IOConfig.ViewModel.DAL;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.Resource.MesResource;
 using ZALVIRIO.SCADA.Resource.System;

@@ -1,0 +1,267 @@
+using System;
+using System.Buffers.Binary;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using ZALVIRIO.SCADA.IOCore.Channel.Net;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOCore.Tag;
+
+namespace ZALVIRIO.SCADA.IO.Modbus
+{
+    /// <summary>
+    /// Modbus TCP 设备。变量寄存器为 Modicon 地址：首位为区（0 线圈、1 离散输入、3 输入寄存器、4 保持寄存器），
+    /// 其后为从1起的序号，如 "40001"；字数由数据类型定（字符串为 Length 字节），字节序按 ModbusConfig。
+    /// 保持寄存器中的布尔变量取 Address.BitNo 位。串口 RTU 未实现：串口通道连接失败
+    /// </summary>
+    public class ModbusDevice : BaseDevice
+    {
+        private TcpClient _client;
+        private NetworkStream _stream;
+        private int _transactionId;
+
+        public ModbusDevice()
+        {
+            ProtocolConfig = new ModbusConfig();
+        }
+
+        private ModbusConfig Config
+        {
+            get { return ProtocolConfig as ModbusConfig ?? new ModbusConfig(); }
+        }
+
+        public override IOCore.Channel.Channel CreateDefalutChannel()
+        {
+            return new NetChannel
+            {
+                Name = "Channel1",
+                LocalConfig = new NetConfig { Role = NetRole.Server },
+                RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = 502, Role = NetRole.Client }
+            };
+        }
+
+        protected override bool Connect(IOCore.Channel.Channel channel)
+        {
+            if (!(channel?.RemoteConfig is NetConfig remote))
+            {
+                return false;
+            }
+            var timeout = Timeout > 0 ? Timeout : 3000;
+            var client = new TcpClient();
+            if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
+            {
+                client.Dispose();
+                return false;
+            }
+            _client = client;
+            _stream = client.GetStream();
+            _stream.ReadTimeout = timeout;
+            _stream.WriteTimeout = timeout;
+            return true;
+        }
+
+        protected override void Disconnect()
+        {
+            _client?.Dispose();
+            _client = null;
+            _stream = null;
+        }
+
+        protected override bool ReadTags()
+        {
+            foreach (var tag in IoTags)
+            {
+                if (!TryParse(tag.Address, out int area, out int offset))
+                {
+                    tag.UpdateQuality((ushort)DataQuality.Bad);
+                    continue;
+                }
+                if (area == 0 || area == 1)
+                {
+                    var bits = Transact(area == 0 ? 1 : 2, offset, 1, null);
+                    Update(tag, bits == null ? null : (object)((bits[1] & 1) == 1));
+                    continue;
+                }
+                var words = Transact(area == 3 ? 4 : 3, offset, WordCount(tag), null);
+                Update(tag, words == null ? null : Decode(tag, words.Skip(1).ToArray()));
+            }
+            return true;
+        }
+
+        protected override bool WriteTag(IIOTag tag, object value)
+        {
+            if (!TryParse(tag.Address, out int area, out int offset) || area == 1 || area == 3)
+            {
+                return false;
+            }
+            if (area == 0)
+            {
+                return Transact(5, offset, 1, Convert.ToBoolean(value) ? new byte[] { 0xFF, 0 } : new byte[] { 0, 0 }) != null;
+            }
+            byte[] data;
+            if (tag.ValueType == typeof(bool))
+            {
+                var old = Transact(3, offset, 1, null);
+                if (old == null)
+                {
+                    return false;
+                }
+                var word = old[1] << 8 | old[2];
+                word = Convert.ToBoolean(value) ? word | 1 << tag.Address.BitNo : word & ~(1 << tag.Address.BitNo);
+                data = new[] { (byte)(word >> 8), (byte)word };
+            }
+            else
+            {
+                data = Encode(tag, value);
+            }
+            return data.Length == 2 ? Transact(6, offset, 1, data) != null : Transact(16, offset, data.Length / 2, data) != null;
+        }
+
+        private void Update(IIOTag tag, object value)
+        {
+            if (value == null)
+            {
+                tag.UpdateQuality((ushort)DataQuality.Bad);
+                return;
+            }
+            tag.UpdateValue(value, (ushort)DataQuality.Good);
+        }
+
+        private static bool TryParse(IOAddress address, out int area, out int offset)
+        {
+            var register = address?.Register?.Trim() ?? string.Empty;
+            area = register.Length > 1 ? register[0] - '0' : -1;
+            offset = 0;
+            return (area == 0 || area == 1 || area == 3 || area == 4)
+                && int.TryParse(register.Substring(1), out offset) && offset-- > 0 && offset <= 0xFFFF;
+        }
+
+        private static int WordCount(IIOTag tag)
+        {
+            switch (tag.Address.DataType)
+            {
+                case DataType.Int32:
+                case DataType.UInt32:
+                case DataType.Float:
+                    return 2;
+                case DataType.Int64:
+                case DataType.ULong:
+                case DataType.Double:
+                    return 4;
+                case DataType.String:
+                    return Math.Max(1, (tag.Address.Length + 1) / 2);
+                default:
+                    return 1;
+            }
+        }
+
+        /// <summary>
+        /// 字节序名：线上第 i 个字节是值（大端）的第 (名[i]-'A') 个字节
+        /// </summary>
+        private string Order(IIOTag tag)
+        {
+            var config = Config;
+            switch (tag.Address.DataType)
+            {
+                case DataType.Int32:
+                case DataType.UInt32:
+                    return config.Int32Swap.ToString();
+                case DataType.Float:
+                    return config.Real32Swap.ToString();
+                case DataType.Int64:
+                case DataType.ULong:
+                    return config.Int64Swap.ToString();
+                case DataType.Double:
+                    return config.Real64Swap.ToString();
+                case DataType.String:
+                    return config.StringSwap.ToString();
+                default:
+                    return config.Int16Swap.ToString();
+            }
+        }
+
+        private object Decode(IIOTag tag, byte[] wire)
+        {
+            var order = Order(tag);
+            var value = new byte[wire.Length];
+            for (int i = 0; i < wire.Length; i++)
+            {
+                value[i / order.Length * order.Length + order[i % order.Length] - 'A'] = wire[i];
+            }
+            switch (tag.Address.DataType)
+            {
+                case DataType.Bool: return (BinaryPrimitives.ReadUInt16BigEndian(value) >> tag.Address.BitNo & 1) == 1;
+                case DataType.Int32: return BinaryPrimitives.ReadInt32BigEndian(value);
+                case DataType.UInt32: return BinaryPrimitives.ReadUInt32BigEndian(value);
+                case DataType.Float: return BinaryPrimitives.ReadSingleBigEndian(value);
+                case DataType.Int64: return BinaryPrimitives.ReadInt64BigEndian(value);
+                case DataType.ULong: return BinaryPrimitives.ReadUInt64BigEndian(value);
+                case DataType.Double: return BinaryPrimitives.ReadDoubleBigEndian(value);
+                case DataType.String: return Encoding.ASCII.GetString(value, 0, Math.Min(value.Length, tag.Address.Length > 0 ? tag.Address.Length : value.Length)).TrimEnd('\0');
+                case DataType.UInt16: return BinaryPrimitives.ReadUInt16BigEndian(value);
+                default: return BinaryPrimitives.ReadInt16BigEndian(value);
+            }
+        }
+
+        private byte[] Encode(IIOTag tag, object value)
+        {
+            var type = IOAddress.ConvertToType(tag.Address.DataType);
+            var v = IOAddress.ChangeType(value, type == typeof(object) || type == typeof(sbyte) || type == typeof(byte) ? typeof(short) : type);
+            var data = new byte[WordCount(tag) * 2];
+            switch (v)
+            {
+                case int i: BinaryPrimitives.WriteInt32BigEndian(data, i); break;
+                case uint u: BinaryPrimitives.WriteUInt32BigEndian(data, u); break;
+                case float f: BinaryPrimitives.WriteSingleBigEndian(data, f); break;
+                case long l: BinaryPrimitives.WriteInt64BigEndian(data, l); break;
+                case ulong ul: BinaryPrimitives.WriteUInt64BigEndian(data, ul); break;
+                case double d: BinaryPrimitives.WriteDoubleBigEndian(data, d); break;
+                case string s: Encoding.ASCII.GetBytes(s, 0, Math.Min(s.Length, data.Length), data, 0); break;
+                case ushort us: BinaryPrimitives.WriteUInt16BigEndian(data, us); break;
+                default: BinaryPrimitives.WriteInt16BigEndian(data, Convert.ToInt16(v)); break;
+            }
+            var order = Order(tag);
+            var wire = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                wire[i] = data[i / order.Length * order.Length + order[i % order.Length] - 'A'];
+            }
+            return wire;
+        }
+
+        /// <summary>
+        /// 一次请求应答：读时返回字节数加数据，写时返回应答的地址与数量；设备返回异常码时为 null，链路错误抛出
+        /// </summary>
+        private byte[] Transact(int function, int address, int count, byte[] data)
+        {
+            var pdu = new List<byte> { (byte)function, (byte)(address >> 8), (byte)address };
+            if (data == null || function == 16)
+            {
+                pdu.AddRange(new[] { (byte)(count >> 8), (byte)count });
+            }
+            if (function == 16)
+            {
+                pdu.Add((byte)data.Length);
+            }
+            if (data != null)
+            {
+                pdu.AddRange(data);
+            }
+            var tid = ++_transactionId & 0xFFFF;
+            var frame = new List<byte> { (byte)(tid >> 8), (byte)tid, 0, 0, (byte)((pdu.Count + 1) >> 8), (byte)(pdu.Count + 1), Config.DeviceNo };
+            frame.AddRange(pdu);
+            _stream.Write(frame.ToArray());
+            var head = new byte[7];
+            _stream.ReadExactly(head);
+            var body = new byte[(head[4] << 8 | head[5]) - 1];
+            _stream.ReadExactly(body);
+            if ((head[0] << 8 | head[1]) != tid || head[6] != Config.DeviceNo || (body[0] & 0x7F) != function)
+            {
+                throw new InvalidDataException("Modbus 应答与请求不对应");
+            }
+            return (body[0] & 0x80) != 0 ? null : body.Skip(1).ToArray();
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.Message;
+using ZALVIRIO.SCADA.Common.PublishSubscribe;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.Gateway;
+using ZALVIRIO.SCADA.IOCore.Command;
+using ZALVIRIO.SCADA.SuperSocket.Rpc;
+using ZALVIRIO.SCADA.Tag;
+
+namespace Tests
+{
+    /// <summary>
+    /// MELLARIAListener runs as its own process from a folder each test makes; the client speaks
+    /// as the development tool's GatewaySocketChannel does (TokenId header, DES passwords).
+    /// </summary>
+    public class GatewayTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("gateway").FullName;
+        private readonly int _port = FreePort();
+        private readonly Process _listener;
+        private readonly RpcClient _client;
+        private string _token = "";
+
+        public GatewayTests()
+        {
+            // The program folder: the listener with the files its deps.json names, and its port.
+            var bin = AppContext.BaseDirectory;
+            var deps = JObject.Parse(File.ReadAllText(Path.Combine(bin, "MELLARIAListener.deps.json")));
+            var files = deps["targets"].First.First.Children<JProperty>().SelectMany(l => (l.Value["runtime"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+                .Select(p => Path.GetFileName(p.Name)).Concat(new[] { "MELLARIAListener", "MELLARIAListener.deps.json", "MELLARIAListener.runtimeconfig.json" });
+            foreach (var file in files.Distinct()) File.Copy(Path.Combine(bin, file), Path.Combine(_dir, file));
+            Directory.CreateDirectory(Path.Combine(_dir, "Config"));
+            File.WriteAllText(Path.Combine(_dir, "Config", "GatewayConfig.json"), "{\"Port\":" + _port + "}");
+            _listener = Start();
+            _client = new RpcClient("127.0.0.1", _port, false);
+            for (var end = DateTime.Now.AddSeconds(20); !Call<bool>("IsConnection") && DateTime.Now < end;) Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            _client.Dispose();
+            _listener.Kill(true);
+            _listener.WaitForExit(10000);
+            Directory.Delete(_dir, true);
+        }
+
+        private Process Start() => Process.Start(new ProcessStartInfo(Path.Combine(_dir, "MELLARIAListener")) { WorkingDirectory = _dir, UseShellExecute = false });
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private T Call<T>(string method, params object[] paras) =>
+            _client.Call<T>(new RpcPara { MethodName = method, Paras = paras, Headers = new Dictionary<string, string> { { "TokenId", _token } } }, 15000);
+
+        /// <summary>As the tool's GatewayHelper encrypts passwords for a gateway of this version.</summary>
+        private static string Des(string text) => SafetyUtil.DesEncrypt(text, "KEY_HERE", "IV_PLACEHOLDER_24_CHARS_");
+
+        private InvokeResult Login(string user, string password)
+        {
+            var result = Call<InvokeResult>("Login", user, Des(password));
+            if (result.IsSuccess) _token = result.Message;
+            return result;
+        }
+
+        [Fact]
+        public void TheServiceStartsASecondCopyExitsAndAClientLogsInAndGetsItsInfo()
+        {
+            using (var second = Start())
+            {
+                Assert.True(second.WaitForExit(20000));
+            }
+            Assert.False(_listener.HasExited);
+            Assert.True(Call<bool>("IsConnection"));
+            Assert.Null(Call<GatewayStateInfo>("NoSuchMethod"));
+            Assert.True(_client.GetLastRequestResult("NoSuchMethod").Error.SearchError("Method is not found"));
+
+            Assert.True(Login("admin", "123456").IsSuccess);
+            Assert.Equal("admin", Call<string>("GetCurrentUserName", _token));
+            var info = Call<GatewayStateInfo>("GetGateWayInfo");
+            Assert.Equal(Environment.MachineName, info.MachineName);
+            Assert.True(long.Parse(info.Version.Split('.').Last()) > 20210903000000);
+            Assert.Equal((false, 1, 0), (info.IsRunning, info.WorkStatus, info.AuthorizationStatus));
+        }
+
+        [Fact]
+        public void AProjectIsDownloadedStartedItsTagsReadAndWrittenThenStoppedAndUploaded()
+        {
+            // The tool's project: a tag module with Tag.Line1.Run, zipped and put where the gateway
+            // takes uploads (the file transfer itself is not part of the RPC).
+            var project = Directory.CreateTempSubdirectory("proj").FullName;
+            File.WriteAllText(Path.Combine(project, "P.sproj"),
+                "{\"Name\":\"P\",\"Modules\":[{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"}]}");
+            var tags = new TagServer();
+            var line = new TagGroup { Name = "Line1" };
+            line.Tags.Add(new BoolTag { Name = "Run" });
+            tags.RootTagGroup.TagGroups.Add(line);
+            tags.SaveAs(Path.Combine(project, "Modules", "TagInfo.scfg"));
+
+            Assert.True(Login("admin", "123456").IsSuccess);
+            var dir = Call<InvokeMessage>("GetDownloadProDir").ReturnBody;
+            ZipFile.CreateFromDirectory(project, Path.Combine(dir, "P.zip"));
+            Assert.True(Call<InvokeMessage>("DownLoadProject", Path.Combine(dir, "P.zip")).IsSuccess);
+            Assert.True(Call<InvokeMessage>("StartRunner").IsSuccess);
+            var info = Call<GatewayStateInfo>("GetGateWayInfo");
+            Assert.Equal(("P", true, 1), (info.ProjectName, info.IsRunning, info.TagCount));
+            Assert.NotNull(Call<JObject>("GetTagServer")["RootTagGroup"]);
+
+            var id = Call<int>("Subscribe", new PullSubSetting { WildCardPatterns = new List<string> { "Tag.*" }, DataCacheMode = DataCacheMode.AllValue });
+            Assert.True(id > 0);
+            Assert.Contains("TRUE", Call<string>("WriteTagValue", new ValueItem("Tag.Line1.Run", "true")).ToUpper().Split(';'));
+            Assert.StartsWith("False", Call<string>("WriteTagValue", new ValueItem("Tag.Line1.None", true)));
+            Assert.Equal(true, Call<ValueItem>("ReadProperty", "path=Tag.Line1.Run&propertyName=Value").Value);
+            var messages = Call<SubscribedMessage>("GetSubscribedMessage", id);
+            Assert.Equal(new object[] { false, true }, messages.Data.OfType<ValueMsg>().Select(m => m.Value));
+            Assert.True(Call<bool>("UnSubscribe", id));
+            Assert.False(Call<SubscribedMessage>("GetSubscribedMessage", id).Succeed);
+
+            var modules = Call<InvokeMessage>("ZipProjectModulesFile", info.ProjectFullPath).ReturnBody;
+            Assert.Equal(new[] { "TagInfo.scfg" }, ZipFile.OpenRead(modules).Entries.Select(e => e.FullName));
+            Assert.True(Call<InvokeMessage>("StopRunner").IsSuccess);
+            Assert.False(Call<GatewayStateInfo>("GetGateWayInfo").IsRunning);
+            var upload = Call<InvokeMessage>("UpLoadProject", info.ProjectFullPath);
+            Assert.Contains("P.sproj", ZipFile.OpenRead(upload.ReturnBody).Entries.Select(e => e.FullName));
+        }
+
+        [Fact]
+        public void UsersChangeAndResetPasswordsAndAreAddedRaisedAndDeletedAndAWrongPasswordIsRefused()
+        {
+            Assert.False(Login("admin", "wrong").IsSuccess);
+            Assert.Null(Call<object>("GetTagServer"));
+            Assert.Contains("Premission", _client.GetLastRequestResult("GetTagServer").Error.Message);
+
+            Assert.True(Login("admin", "123456").IsSuccess);
+            var admin = _token;
+            Assert.False(Call<InvokeResult>("ModifyPassword", _token, Des("bad"), Des("s3cret")).IsSuccess);
+            Assert.True(Call<InvokeResult>("ModifyPassword", _token, Des("123456"), Des("s3cret")).IsSuccess);
+            Assert.False(Login("admin", "123456").IsSuccess);
+            Assert.True(Login("admin", "s3cret").IsSuccess);
+            Assert.True(Call<InvokeResult>("ResetPassword", _token, "admin", "123456").IsSuccess);
+            Assert.True(Login("admin", "123456").IsSuccess);
+
+            Assert.True(Call<InvokeResult>("AddUser", _token, "op", "pw", "").IsSuccess);
+            Assert.False(Call<InvokeResult>("AddUser", _token, "op", "pw", "").IsSuccess);
+            Assert.True(Login("op", "pw").IsSuccess);
+            Assert.False(Call<InvokeResult>("DeleteUser", _token, "admin").IsSuccess);
+            Assert.False(Call<InvokeMessage>("UpLoadProject", "").IsSuccess);
+            _token = admin;
+            Assert.True(Call<InvokeResult>("UpdateUserLevel", _token, "op", "Administrator").IsSuccess);
+            Assert.True(Call<InvokeResult>("UpdateUserInfos", _token, "op", new List<string> { "_GatewayService_UpLoadProject" }).IsSuccess);
+            var op = Call<JArray>("GetUserInfos", _token).Single(u => (string)u["Name"] == "op");
+            Assert.Equal((2, "_GatewayService_UpLoadProject"), ((int)op["UserLevel"], (string)op["Permissions"].Single()));
+            Assert.True(Call<InvokeResult>("DeleteUser", _token, "op").IsSuccess);
+            Assert.False(Login("op", "pw").IsSuccess);
+        }
+
+        [Fact]
+        public void LogsAreZippedAndUploadedAndNtpInfoIsRead()
+        {
+            Assert.True(Login("admin", "123456").IsSuccess);
+            var zip = Call<InvokeMessage>("UpLoadLog", new LogInfo { Days = 1 }).ReturnBody;
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + ".log", ZipFile.OpenRead(zip).Entries.Single().FullName);
+            Assert.True(Call<InvokeMessage>("DeleteLogTmpFile").IsSuccess);
+            Assert.False(File.Exists(zip));
+            Assert.NotNull(Call<NTPInfo>("GetNTPInfo"));
+            Assert.False(Call<InvokeMessage>("AddAuthorization", new byte[] { 1, 2, 3 }).IsSuccess);
+        }
+    }
+}

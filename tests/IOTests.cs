@@ -1,0 +1,226 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using MQTTnet;
+using CheckSumExtension = SCADA.ListExtersion;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.IO.DLT645;
+using ZALVIRIO.SCADA.IO.Modbus;
+using ZALVIRIO.SCADA.IO.MQTT;
+using ZALVIRIO.SCADA.IO.Mqtt;
+using ZALVIRIO.SCADA.IO.Simulator;
+using ZALVIRIO.SCADA.IOCore;
+using ZALVIRIO.SCADA.IOCore.Channel.Net;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOCore.Tag;
+using Xunit;
+
+namespace Tests
+{
+    public class IOTests
+    {
+        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static NetChannel Loopback(int port) => new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = port } };
+
+        private static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
+            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
+
+        [Collection("ServerHost")]
+        public class Runtime
+        {
+            [Fact]
+            public void AProjectsIOLinkPollsASimulatorWritesBackAndKeepsRunningBesideADeadDevice()
+            {
+                var dir = Directory.CreateTempSubdirectory("iolink").FullName;
+                // The module file is written as the configuration does: IOLinkServer saving its DAQManager.
+                var link = new IOLinkServer();
+                var sim = new SimulatorDevice { Name = "Sim1", DeviceGroupName = "IO.Line1", ProtocolConfig = new SimulatorConfig { Cycle = 50, MinValue = 0, MaxValue = 1000 } };
+                sim.Channels.Add(sim.CreateDefalutChannel());
+                sim.IoTags.Add(Tag<Int32IOTag>("Ramp1", "Ramp", DataType.Int32));
+                sim.IoTags.Add(Tag<Int32IOTag>("Mem", "M1", DataType.Int32));
+                var fixedTag = Tag<Int32IOTag>("Fixed", "M2", DataType.Int32);
+                fixedTag.ReadWriteMode = ReadWriteMode.ReadOnly;
+                sim.IoTags.Add(fixedTag);
+                var plc = new ModbusDevice { Name = "Plc1", DeviceGroupName = "IO", FaultConfig = new FaultConfig { RetryInterval = 100 } };
+                plc.Channels.Add(Loopback(FreePort()));
+                plc.IoTags.Add(Tag<Int16IOTag>("R1", "40001"));
+                link.DAQManager.Devices.Add(sim);
+                link.DAQManager.Devices.Add(plc);
+                link.DAQManager.DeviceGroupNames.Add(new DeviceGroupName { Name = "IO.Line1" });
+                Assert.True(link.SaveAs(Path.Combine(dir, "Modules", "IOLink.scfg")));
+                File.WriteAllText(Path.Combine(dir, "P.sproj"), "{\"Name\":\"P\",\"Modules\":[{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}]}");
+
+                var host = ServerHostManager.GetServerHost();
+                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+                var project = host.Project;
+                try
+                {
+                    ((IController)project).Init();
+                    ((IController)project).Start();
+                    var ramp = (IIOTag)project.Objects["IO.Line1.Sim1.Ramp1"];
+                    var mem = (IIOTag)project.Objects["IO.Line1.Sim1.Mem"];
+                    var dead = (BaseDevice)project.Objects["IO.Plc1"];
+                    Assert.IsType<SimulatorDevice>(project.Objects["IO.Line1.Sim1"]);
+                    Assert.Equal("IO.Line1", ((DAQManager)project.Objects["IO"]).DeviceGroupNames.Single().Name);
+
+                    Assert.True(WaitFor(() => ramp.QualityStamp == (ushort)DataQuality.Good && ramp.Value is int v && v > 2));
+                    var seen = (int)ramp.Value;
+                    Assert.True(WaitFor(() => (int)ramp.Value != seen));
+
+                    mem.Value = "42";
+                    Assert.True(WaitFor(() => Equals(mem.Value, 42) && mem.WriteValueStatus == WriteValueStatus.Success));
+                    var fixedRuntime = (IIOTag)project.Objects["IO.Line1.Sim1.Fixed"];
+                    fixedRuntime.Value = 5;
+                    Thread.Sleep(200);
+                    Assert.Null(fixedRuntime.Value);
+
+                    Assert.True(WaitFor(() => dead.ChannelStatus == ChannelStatus.Disconnect && dead.IoTags[0].QualityStamp == (ushort)DataQuality.NotConnected));
+                    seen = (int)ramp.Value;
+                    Assert.True(WaitFor(() => (int)ramp.Value != seen));
+                    var status = ((IOCommand)project.Commands["IOCommand"]).GetAllDevicesStatuInfo();
+                    Assert.Equal((byte)ChannelStatus.Normal, status.Single(s => s.DevicePath == "IO.Line1.Sim1").ChannelStatus);
+
+                    Assert.True(((IOCommand)project.Commands["IOCommand"]).StopDevice("IO.Line1.Sim1").IsSuccess);
+                    Assert.Equal(DeviceStatus.Stop, ((BaseDevice)project.Objects["IO.Line1.Sim1"]).DeviceStatus);
+                }
+                finally
+                {
+                    host.CloseProject();
+                }
+            }
+        }
+
+        [Fact]
+        public void AModbusTcpDeviceReadsWordsInItsByteOrderAndWritesThemBack()
+        {
+            using var peer = new ModbusPeer();
+            peer.Regs[0] = -5;
+            peer.Regs[2] = 0x4148;                 // 12.5f, high word first
+            peer.Regs[4] = 0x0001;                 // 0x00020001 with the words swapped (CDAB)
+            peer.Regs[5] = 0x0002;
+            peer.Regs[7] = 1;
+            var device = new ModbusDevice { Name = "Plc1", ProtocolConfig = new ModbusConfig { Int32Swap = DWordSwap.CDAB } };
+            device.Channels.Add(Loopback(peer.Port));
+            var word = Tag<Int16IOTag>("W", "40001");
+            var real = Tag<FloatIOTag>("F", "40003", DataType.Float);
+            var dword = Tag<Int32IOTag>("D", "40005", DataType.Int32);
+            var coil = Tag<BoolIOTag>("C", "00008", DataType.Bool);
+            var bad = Tag<Int16IOTag>("X", "90001");    // no such Modbus area
+            foreach (var tag in new IIOTag[] { word, real, dword, coil, bad })
+                device.IoTags.Add(tag);
+            device.Start();
+            try
+            {
+                Assert.True(WaitFor(() => Equals(word.Value, (short)-5) && Equals(real.Value, 12.5f) && Equals(dword.Value, 0x20001) && Equals(coil.Value, true)));
+                Assert.Equal((ushort)DataQuality.Bad, bad.QualityStamp);
+                Assert.Equal(ChannelStatus.Normal, device.ChannelStatus);
+
+                dword.Value = 0x30004;
+                word.Value = 300;
+                Assert.True(WaitFor(() => Equals(word.Value, (short)300) && Equals(dword.Value, 0x30004)));
+                Assert.Equal(new[] { 300, 4, 3 }, new[] { peer.Regs[0], peer.Regs[4], peer.Regs[5] });
+                Assert.Contains(peer.Log, l => l.Fc == 16 && l.Address == 4 && l.Count == 2);
+            }
+            finally
+            {
+                device.Stop();
+            }
+        }
+
+        [Fact]
+        public void ADlt645MeterIsReadThroughTheScadaDriver()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            _ = Task.Run(() =>
+            {
+                try
+                {
+                    using var client = listener.AcceptTcpClient();
+                    var stream = client.GetStream();
+                    var request = new byte[16];
+                    while (true)
+                    {
+                        stream.ReadExactly(request);
+                        // Reply: the request's address and identifier, 0x91, data 0x05 0x22 (+0x33) = 220.5 V.
+                        var frame = request.Take(8).Concat(new byte[] { 0x91, 6 }).Concat(request.Skip(10).Take(4)).Concat(new byte[] { 0x38, 0x55 }).ToList();
+                        frame.Add(CheckSumExtension.CheckSum(frame));
+                        frame.Add(0x16);
+                        stream.Write(new byte[] { 0xFE, 0xFE, 0xFE, 0xFE }.Concat(frame).ToArray());
+                    }
+                }
+                catch (Exception) { }
+            });
+            var meter = new DLT645Device { Name = "M1", ProtocolConfig = new DLT645Config { MeterAddress = "000000001234" } };
+            meter.Channels.Add(Loopback(port));
+            var ua = Tag<DoubleIOTag>("Ua", "A相电压", DataType.Double);
+            meter.IoTags.Add(ua);
+            Assert.Contains("A相电压", meter.GetRegisters());
+            meter.Start();
+            try
+            {
+                Assert.True(WaitFor(() => Equals(ua.Value, 220.5) && ua.QualityStamp == (ushort)DataQuality.Good));
+            }
+            finally
+            {
+                meter.Stop();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task AnMqttDeviceTakesThePublishedValuesOfItsTopicsAndPublishesWrites()
+        {
+            var port = FreePort();
+            using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
+            var device = new MqttDevice { Name = "Mq1", FaultConfig = new FaultConfig { RetryInterval = 100 } };
+            ((MqttConfig)device.ProtocolConfig).Port = port;
+            device.Channels.Add(device.CreateDefalutChannel());
+            var temp = Tag<FloatIOTag>("Temp", "plant/temp", DataType.Float);
+            var run = Tag<BoolIOTag>("Run", "plant/run", DataType.Bool);
+            var count = Tag<Int32IOTag>("Count", "plant/count", DataType.Int32);
+            device.IoTags.Add(temp);
+            device.IoTags.Add(run);
+            device.IoTags.Add(count);
+            device.Start();
+            using var publisher = new MqttClientFactory().CreateMqttClient();
+            try
+            {
+                Assert.True(WaitFor(() => device.ChannelStatus == ChannelStatus.Normal));
+                await publisher.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build());
+                await publisher.PublishStringAsync("plant/temp", "21.5");
+                await publisher.PublishStringAsync("plant/run", "1");
+                await publisher.PublishStringAsync("plant/count", "not a number");
+                Assert.True(WaitFor(() => Equals(temp.Value, 21.5f) && Equals(run.Value, true)));
+                Assert.True(WaitFor(() => count.QualityStamp == (ushort)DataQuality.Bad));
+                Assert.Equal(ChannelStatus.Normal, device.ChannelStatus);
+
+                temp.Value = 30;
+                Assert.True(WaitFor(() => Equals(temp.Value, 30f) && temp.WriteValueStatus == WriteValueStatus.Success));
+            }
+            finally
+            {
+                device.Stop();
+                broker.Kill();
+            }
+        }
+    }
+}
