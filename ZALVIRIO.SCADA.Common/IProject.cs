@@ -46,6 +46,8 @@ namespace ZALVIRIO.SCADA.Common
 
         IReference References { get; set; }
 
+        object ScriptObject { get; set; }
+
         bool Save();
     }
 }

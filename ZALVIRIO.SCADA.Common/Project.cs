@@ -51,6 +51,11 @@ namespace ZALVIRIO.SCADA.Common
 
         public IReference References { get; set; }
 
+        /// <summary>
+        /// The object scripts see as "mellaria"; null until a script runtime sets it.
+        /// </summary>
+        public object ScriptObject { get; set; }
+
         public bool IsRunning { get; set; }
 
         public ControllerStatus Status { get; set; }

@@ -18,6 +18,7 @@ using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.NetService.Helper;
+using ZALVIRIO.SCADA.RDDC;
 using ZALVIRIO.SCADA.Server;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
 
@@ -511,12 +512,14 @@ namespace ZALVIRIO.SCADA.Gateway
         }
 
         /// <summary>
-        /// The runtime here has no redundancy partner, so there is nothing to switch to.
+        /// Forces a redundancy switch through the project's RDDC module; false when the project has
+        /// none, redundancy is off in its settings, or it is not running.
         /// </summary>
         public bool RddcSwitch()
         {
             Demand(null);
-            return false;
+            var rddc = Project?.PlugIns.OfType<RedundancyServer>().FirstOrDefault();
+            return rddc != null && rddc.Switch();
         }
 
         #endregion

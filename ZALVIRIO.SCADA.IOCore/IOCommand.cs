@@ -11,7 +11,7 @@ namespace ZALVIRIO.SCADA.IOCore
     /// <summary>
     /// IO模块的命令对象
     /// </summary>
-    public class IOCommand : BaseObject, IBaseCommand
+    public partial class IOCommand : BaseObject, IBaseCommand
     {
         private readonly DAQManager _daqManager;
 

@@ -14,6 +14,7 @@ namespace ZALVIRIO.SCADA.Tag
         public TagServer()
         {
             Name = "TagServer";
+            Command = new TagCommand(this);
         }
 
         public TagGroup RootTagGroup { get; set; } = new TagGroup { Name = "Tag" };

@@ -9,6 +9,11 @@ using ZALVIRIO.SCADA.EdgeConfig.ViewModel;
 using ZALVIRIO.SCADA.EdgeGateway;
 using ZALVIRIO.SCADA.ElectronToolKit;
 using ZALVIRIO.SCADA.ElectronToolKitView.ViewModel;
+using ZALVIRIO.SCADA.IOTService;
+using ZALVIRIO.SCADA.IOTServiceConfig.ViewModel;
+using ZALVIRIO.SCADA.RDDC;
+using ZALVIRIO.SCADA.RDDCConfig.ViewModel;
+using ZALVIRIO.SCADA.Reference.ReferenceModel;
 using Xunit;
 
 namespace Tests
@@ -95,6 +100,131 @@ namespace Tests
             server = (ElectronToolKitServer)Load(("ElectronToolKit", runType, null)).Objects["ElectronToolKit"];
             Assert.Equal(("http://127.0.0.1:1/", "etk", "pw"), (server.Setting.MesServerUrl, server.Setting.UserName, server.Setting.Password));
             Assert.Empty(server.Setting.ElectornDevices);
+        }
+
+        [Fact]
+        public void RedundancySettingsEditedInTheRddcViewAreWhatTheSwitchReadsNext()
+        {
+            const string runType = "ZALVIRIO.SCADA.RDDC.RedundancyServer,ZALVIRIO.SCADA.RDDC.dll";
+            var server = (RedundancyServer)Load(("RDDC", runType, null), EdgeModule).Objects["RDDC"];
+            var view = new ConfigViewModel(server.Settings);
+            view.LoadModel();
+            var com = view.CommunicationViewModel;
+            com.ProjectRddcEnabled = true;
+            com.LocalIP = "127.0.0.1";
+            com.RemoteIP = "127.0.0.2";
+            com.LocalPort = 7777;
+            com.LocalPort = 9000;
+            com.RemotePort = 7888;
+            view.ProvidedServicesViewModel.DefaultPrimary = true;
+            view.ProvidedServicesViewModel.ClockSync_Cycle = 45;
+            view.ProvidedServicesViewModel.MoudleRddcStatus["Edge"] = true;
+            view.SaveModel();
+            server.Save();
+
+            var project = Load(("RDDC", runType, null), EdgeModule);
+            server = (RedundancyServer)project.Objects["RDDC"];
+            // The export joins the module file name to another project folder, so it stays relative.
+            Assert.False(Path.IsPathRooted(server.FileName));
+            var s = server.Settings;
+            Assert.Equal((true, "127.0.0.1", 7777, "127.0.0.2", 7888, 5000), (s.Enabled, s.Communication.Local.IPs.Single(), s.Communication.Local.Port,
+                s.Communication.Remote.IPs.Single(), s.Communication.Remote.Port, s.Communication.ConnectTimeout));
+            Assert.Equal((true, 30, "Edge"), (s.ProvidedServices.DefaultPrimary, s.ProvidedServices.ClockSync.SyncCycleTime, s.ProvidedServices.Services.Single()));
+            Assert.False(server.Switch());
+            ((IController)project).Start();
+            Assert.True(server.IsPrimary);
+            Assert.True(server.Switch());
+            Assert.False(server.IsPrimary);
+            // With project redundancy off there is no partner to hand over to.
+            s.Enabled = false;
+            Assert.False(server.Switch());
+        }
+        private const string IotRunType = "ZALVIRIO.SCADA.IOTService.IOTServiceManage,ZALVIRIO.SCADA.IOTService.dll";
+
+        private IOTServiceManage LoadIot() => (IOTServiceManage)Load(("IOTService", IotRunType, null)).Objects["IOTService"];
+
+        [Fact]
+        public void IotServerAndEntitiesEditedInTheIotViewAreWhatTheModuleLoadsNext()
+        {
+            var manage = LoadIot();
+            var view = new IOTServiceManageViewModel(manage);
+            var server = view.ServiceConfigViewModel;
+            (server.MqttServer, server.MqttPort, server.MqttID, server.MaxCacheDiskRate, server.CacheSize) = ("127.0.0.1", 1883, "GW1", 120, -5);
+            var entity = new EntityViewModel(new EntityEto { Id = "E1", Name = "Line", Properties = { new Property { Id = "P1", Name = "Temp", Unit = "C" } } });
+            view.EntitysViewModel.AddChild(entity);
+            entity.Properties.ChildViewModels[0].TagPath = "Tag.G1.T1";
+            view.SaveModel();
+            manage.Save();
+
+            manage = LoadIot();
+            var c = manage.ServerConfig;
+            // The cache rate stops at 95 % and the cache size at 1 G.
+            Assert.Equal(("127.0.0.1", 1883, "GW1", 95, 1L), (c.MqttServer, c.MqttPort, c.MqttID, c.MaxCacheDiskRate, c.CacheSize));
+            var p = manage.Entitys.Single().Properties.Single();
+            Assert.Equal(("E1", "Temp", "C", "Tag.G1.T1"), (manage.Entitys[0].Id, p.Name, p.Unit, p.TagPath));
+        }
+
+        [Fact]
+        public void MovingAnMqttDataLinkWritesItsPointsAsIotEntitiesAndSwitchesTheLinkOff()
+        {
+            var view = new IOTServiceManageViewModel(LoadIot());
+            File.WriteAllText(Path.Combine(_dir, "Modules", "TagInfo.scfg"), "{'Name':'Tag','TagGroups':[{'Name':'G1','TagGroups':[],'Tags':[{'Name':'Entity','InitValue':'E100'}]}]}".Replace('\'', '"'));
+            var item = "{'Description':'temp','FullTagPath':'IO.D1.T1','TemplateName':'T','DispatcherConfig':{'DispatcherPattern':1,'DeadZone':0,'Interval':1000}}";
+            var format = "{\\'id\\': \\'$Tag.G1.Entity#v\\', \\'reporter\\': \\'$R1#v\\', \\'v\\': 1}";
+            File.WriteAllText(Path.Combine(_dir, "Modules", "DataService.scfg"), ("{'DataLinks':[{'LinkConfig':{'Enable':true,'Ip':'127.0.0.1','Port':1883,'BrokerCount':'u','BrokerPassword':'p','ClientId':'GW1'},"
+                + "'Groups':[{'Items':[],'Groups':[{'Items':[" + item + "],'Groups':[]}]}],'Templates':[{'Name':'T','MessageTemplate':{'Format':'" + format + "'}}]}]}").Replace('\'', '"'));
+            var previous = ServerHostManager.GetCurrentProject();
+            // The view takes the project folder from the current project's path up to its last '\'.
+            ServerHostManager.SetCurrentProject(_dir + "\\P.sproj");
+            try
+            {
+                view.TransferDataService("127.0.0.1");
+                Assert.False((bool)JObject.Parse(File.ReadAllText(Path.Combine(_dir, "Modules", "DataService.scfg")))["DataLinks"][0]["LinkConfig"]["Enable"]);
+                // A link that is off has nothing more to move.
+                Assert.Throws<Exception>(() => view.TransferDataService("127.0.0.1"));
+            }
+            finally
+            {
+                ServerHostManager.SetCurrentProject(previous);
+            }
+
+            var manage = LoadIot();
+            var c = manage.ServerConfig;
+            Assert.Equal(("127.0.0.1", 1883, "u", "GW1", "GW1"), (c.MqttServer, c.MqttPort, c.MqttAccount, c.MqttID, c.GatewaySN));
+            var entity = manage.PropertyUpdataModel.Single();
+            var property = entity["Properties"].Single();
+            Assert.Equal(("E100", "temp", "IO.D1.T1", "Timer", 1000), ((string)entity["Id"], (string)property["Id"], (string)property["LinkTag"],
+                (string)property["ReportMode"]["Type"], (int)property["ReportMode"]["Interval"]));
+        }
+
+        [Fact]
+        public void TheReferencePickerListsTheProjectsReferencesAndRenamesThem()
+        {
+            var project = Load(("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
+                "{\"Name\":\"Net\",\"NetServices\":[{\"Name\":\"S1\",\"ConnectionPath\":\"Tag.Link\"}]}"));
+            var service = project.Objects.Values.OfType<ZALVIRIO.SCADA.NetService.NetService>().Single();
+            var access = new ReferenceAccess();
+            access.ResetManagerInstance();
+            try
+            {
+                Assert.Contains(service.FullName, access.GetAllRefObjects().Keys);
+                var use = access.GetObjectUse(service.FullName).Single();
+                Assert.Equal(("ConnectionPath", "Tag.Link"), (use.Key.PropertyName, use.Value.Single().Value));
+                Assert.Same(service, access.GetRefObjects("Tag.Link").Single().RefProperty.Parent);
+                // Nothing named Tag.Link exists in the project, so the reference shows as an error.
+                Assert.Equal("Tag.Link", access.SearchError().Single().Value);
+
+                var saved = new System.Collections.Generic.List<string>();
+                access.NeedSave += (s, e) => saved.AddRange(e.ModuleNames);
+                access.Replace("Tag.Link", "Tag.Other");
+                Assert.Equal("Tag.Other", service.ConnectionPath);
+                Assert.Equal("NetService", saved.Single());
+                Assert.Null(access.GetRefObjects("Tag.Link"));
+            }
+            finally
+            {
+                access.ClearManagerInstance();
+            }
         }
     }
 }

@@ -108,6 +108,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TopicSearchesListTheDevicesAndPageTheTagsBeneathAnEntityOrGroup()
+        {
+            var link = new IOLinkServer();
+            var a = new SimulatorDevice { Name = "A", DeviceGroupName = "IO.L1" };
+            a.IoTags.Add(Tag<Int32IOTag>("T1", "M1"));
+            a.IoTags.Add(Tag<Int32IOTag>("T2", "M2"));
+            var b = new SimulatorDevice { Name = "B", DeviceGroupName = "IO.L10" };
+            b.IoTags.Add(Tag<Int32IOTag>("T3", "M3"));
+            link.DAQManager.Devices.Add(a);
+            link.DAQManager.Devices.Add(b);
+            var io = (IOCommand)link.Command;
+            Assert.Equal(new[] { "IO.L1.A", "IO.L10.B" }, io.SearchEntities());
+            // A group holds its own devices' tags, not those of a group that only shares its name's start.
+            Assert.Equal(new[] { "IO.L1.A.T2" }, io.SearchProperties("IO.L1", 1, 5));
+            Assert.Equal(new[] { "IO.L10.B.T3" }, io.SearchProperties("IO.L10.B", 0, 1000));
+
+            var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+            var g = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "G" };
+            var sub = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "S" };
+            tags.RootTagGroup.TagGroups.Add(g);
+            g.TagGroups.Add(sub);
+            g.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "B1" });
+            sub.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "B2" });
+            var tagCommand = (ZALVIRIO.SCADA.Tag.TagCommand)tags.Command;
+            Assert.Equal(new[] { "Tag.G.B1", "Tag.G.S.B2" }, tagCommand.SearchProperties("Tag.G", 0, 1000));
+            Assert.Equal(new[] { "Tag.G.S.B2" }, tagCommand.SearchProperties("Tag", 1, 1));
+            Assert.Empty(tagCommand.SearchProperties("Tag.X", 0, 1000));
+        }
+
+        [Fact]
         public void AModbusTcpDeviceReadsWordsInItsByteOrderAndWritesThemBack()
         {
             using var peer = new ModbusPeer();

@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
-using ZALVIRIO.SCADA.UICommon.MellariaMessageBox;
 
 namespace ZALVIRIO.SCADA.IOConfig
 {

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.ScriptConfig.ScriptObject;
 using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.Object;
 using System.Text.RegularExpressions;
 
 namespace ZALVIRIO.SCADA.ScriptConfig
@@ -184,7 +185,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                             object d = Scope.Engine.CreateScriptSourceFromString(dirCommand, Microsoft.Scripting.SourceCodeKind.Statements).Execute(Scope);
                             AutocompletionInProgress = false;
 
-                            IronPython.Runtime.List list = d as IronPython.Runtime.List;
+                            IronPython.Runtime.PythonList list = d as IronPython.Runtime.PythonList;
                             foreach (var m in list)
                             {
                                 items.Add(new PythonCompletionData((string)m, name, PythonEngine, false, ScriptObjectManager.GetImageSource(ImageType.Method)));

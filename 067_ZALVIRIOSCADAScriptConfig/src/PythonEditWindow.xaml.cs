@@ -4,7 +4,6 @@ using ICSharpCode.AvalonEdit.Editing;
 using Microsoft.Win32;
 using ZALVIRIO.SCADA.ScriptConfig.ScriptObject;
 using ZALVIRIO.SCADA.ScriptConfig.View;
-using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.ScriptConfig.ScriptObject;
 using System.Windows;
-using ZALVIRIO.SCADA.ScriptConfig.ScriptHelper;
 using System.Linq;
 
 using System.Threading;
@@ -396,7 +395,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
             {
                 return;
             }
-            foreach (var node in parentNode.ChildViewModels)
+            foreach (ScriptObjectGroup node in parentNode.ChildViewModels)
             {
                 if (node.GroupType == type)
                 {

@@ -51,7 +51,9 @@ namespace ZALVIRIO.SCADA.VariableBrowser
         AnyType = AllType,
         Except = Filter,
         Tag = 524288,
+        ByteString = 1048576,
         BitAddress = BoolVarType,
         ClassificationVar = Tag,
+        Value = 数值,
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using ZALVIRIO.SCADA.Common.Object;
 
 namespace ZALVIRIO.SCADA.Common.Collection
@@ -17,9 +18,9 @@ namespace ZALVIRIO.SCADA.Common.Collection
 
         public abstract bool IsUniqueName(string name, IObjCollection parent);
 
-        IList IObjCollection.GetValues()
+        List<IBaseObject> IObjCollection.GetValues()
         {
-            return GetValues();
+            return GetValues().OfType<IBaseObject>().ToList();
         }
     }
 }

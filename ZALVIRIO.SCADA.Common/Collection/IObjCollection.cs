@@ -1,4 +1,4 @@
-using System.Collections;
+using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common.Object;
 
 namespace ZALVIRIO.SCADA.Common.Collection
@@ -8,7 +8,7 @@ namespace ZALVIRIO.SCADA.Common.Collection
     /// </summary>
     public interface IObjCollection : IBaseObject
     {
-        IList GetValues();
+        List<IBaseObject> GetValues();
 
         bool IsUniqueName(string name, IObjCollection parent);
     }

@@ -8,7 +8,7 @@ namespace ZALVIRIO.SCADA.Common.Object
     /// <summary>
     /// 对象模型基类
     /// </summary>
-    public class BaseObject : IBaseObject, INotifyPropertyChanged
+    public class BaseObject : IBaseObject, IRefObject
     {
         private string _classType;
 

@@ -7,6 +7,8 @@ namespace ZALVIRIO.SCADA.Common.Object
     /// </summary>
     public interface IRefObject : INotifyPropertyChanged
     {
+        string Name { get; }
+
         string FullName { get; }
 
         object GetPropertyValue(string propertyName);

@@ -111,6 +111,44 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
         }
     }
 
+    /// <summary>
+    /// 数字规则：值须能转换为数字
+    /// </summary>
+    public class NumberRule : IRule
+    {
+        public bool IsValidValue(object value, out string outMsg)
+        {
+            outMsg = string.Empty;
+            if (value == null || !double.TryParse(value.ToString().Trim(), out _))
+            {
+                outMsg = "值必须是数字";
+                return false;
+            }
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Cells hold the member name; only a member name reads back, anything else gives null.
+    /// </summary>
+    public class EnumConverter<T> : IExcelConverter where T : struct, Enum
+    {
+        public object Convert(object value)
+        {
+            return value?.ToString();
+        }
+
+        public object ConvertBack(object value)
+        {
+            string text = value?.ToString().Trim();
+            if (string.IsNullOrEmpty(text) || Array.IndexOf(Enum.GetNames(typeof(T)), text) < 0)
+            {
+                return null;
+            }
+            return Enum.Parse(typeof(T), text);
+        }
+    }
+
     public static class ImportOrExportHelp
     {
         public static ColumnInfo GetColumnInfo(string propertyName, string displayName, IRule NoNullRule = null, IExcelConverter InnerConvert = null)

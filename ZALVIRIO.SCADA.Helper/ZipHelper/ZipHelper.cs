@@ -46,6 +46,14 @@ namespace ZALVIRIO.SCADA.Helper.ZipHelper
         }
 
         /// <summary>
+        /// 解压到目标目录（覆盖同名文件）
+        /// </summary>
+        public static bool Decompress(string zipFile, string targetDir)
+        {
+            return Decompress(zipFile, targetDir, out _);
+        }
+
+        /// <summary>
         /// 解压到目标目录（覆盖同名文件）；file 为第一个文件条目解压后的全路径
         /// </summary>
         public static bool Decompress(string zipFile, string targetDir, out string file)

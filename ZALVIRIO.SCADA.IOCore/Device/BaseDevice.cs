@@ -81,6 +81,20 @@ namespace ZALVIRIO.SCADA.IOCore.Device
         public string WorkDeviceTag { get; set; }
 
         /// <summary>
+        /// 冗余通道（通道名，按切换顺序）与默认通道
+        /// </summary>
+        public List<string> RddcChannels { get; set; } = new List<string>();
+
+        public string DefaultChannel { get; set; }
+
+        /// <summary>
+        /// 冗余设备组（设备全名，按切换顺序）与默认设备
+        /// </summary>
+        public List<string> RddcDevices { get; set; } = new List<string>();
+
+        public string DefaultDevice { get; set; }
+
+        /// <summary>
         /// 通讯超时（毫秒）
         /// </summary>
         public int Timeout { get; set; }

@@ -23,6 +23,19 @@ namespace ZALVIRIO.SCADA.IOCore.Tag
 
         public string ConvertToUserTypeValue { get; set; }
 
+        /// <summary>
+        /// 配置界面设定的数据转换：方式、工程值类型序号、值表、表达式
+        /// </summary>
+        public IoDataConverterMode ConverterMode { get; set; }
+
+        public int ConvertType { get; set; }
+
+        public System.Collections.Generic.Dictionary<object, object> ValueTable { get; set; } = new System.Collections.Generic.Dictionary<object, object>();
+
+        public string IOTagToEngineerExpression { get; set; }
+
+        public string EngineerToIOTagExpression { get; set; }
+
         public override string ToString()
         {
             return Register;

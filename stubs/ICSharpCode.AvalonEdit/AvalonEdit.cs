@@ -1,6 +1,7 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit): a text editor control that keeps its text in a
 // TextDocument, with selection, caret line, file load/save, foldings and registered highlighting
 // definitions held as data. It draws no text area of its own.
+// Its completion window keeps its entries as data and shows no popup.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -138,6 +139,26 @@ namespace ICSharpCode.AvalonEdit.Editing
 
 namespace ICSharpCode.AvalonEdit.Document
 {
+    public interface ISegment
+    {
+        int Offset { get; }
+
+        int Length { get; }
+
+        int EndOffset { get; }
+    }
+
+    public class TextSegment : ISegment
+    {
+        public int StartOffset { get; set; }
+
+        public int Length { get; set; }
+
+        public int Offset { get { return StartOffset; } }
+
+        public int EndOffset { get { return StartOffset + Length; } }
+    }
+
     public interface ITextSource
     {
         string Text { get; }
@@ -268,6 +289,78 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 {
     public interface ICompletionData
     {
+        System.Windows.Media.ImageSource Image { get; }
+
         string Text { get; }
+
+        object Content { get; }
+
+        object Description { get; }
+
+        double Priority { get; }
+
+        void Complete(TextArea textArea, ISegment completionSegment, EventArgs insertionRequestEventArgs);
+    }
+
+    /// <summary>
+    /// The completion list of a CompletionWindow: its entries and the selected one (no list drawn).
+    /// </summary>
+    public class CompletionList
+    {
+        internal CompletionWindow Window;
+
+        public IList<ICompletionData> CompletionData { get; } = new List<ICompletionData>();
+
+        public ICompletionData SelectedItem { get; set; }
+
+        /// <summary>
+        /// Closes the window and completes the selected entry, if any, over the text typed since the window opened.
+        /// </summary>
+        public void RequestInsertion(EventArgs e)
+        {
+            var item = SelectedItem;
+            if (item != null)
+            {
+                int end = Math.Max(Window.StartOffset, Window.TextArea.Caret.Offset);
+                item.Complete(Window.TextArea, new TextSegment { StartOffset = Window.StartOffset, Length = end - Window.StartOffset }, e);
+            }
+            Window.Close();
+        }
+    }
+
+    /// <summary>
+    /// Completion window over a text area, starting at the caret; kept as data, no popup is shown.
+    /// </summary>
+    public class CompletionWindow
+    {
+        public CompletionWindow(TextArea textArea)
+        {
+            TextArea = textArea;
+            StartOffset = textArea.Caret.Offset;
+            CompletionList = new CompletionList { Window = this };
+        }
+
+        public TextArea TextArea { get; }
+
+        public CompletionList CompletionList { get; }
+
+        public int StartOffset { get; set; }
+
+        public bool IsOpen { get; private set; }
+
+        public event EventHandler Closed;
+
+        public void Show()
+        {
+            IsOpen = true;
+        }
+
+        public void Close()
+        {
+            if (!IsOpen)
+                return;
+            IsOpen = false;
+            Closed?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

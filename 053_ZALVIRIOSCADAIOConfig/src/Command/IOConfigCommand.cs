@@ -23,6 +23,8 @@ using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.VariableBrowser;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
+using Log = ZALVIRIO.SCADA.Common.Log;
 
 namespace ZALVIRIO.SCADA.IOConfig.Command
 {

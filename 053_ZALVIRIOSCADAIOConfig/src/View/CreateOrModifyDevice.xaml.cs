@@ -154,6 +154,7 @@ namespace ZALVIRIO.SCADA.IOConfig.View
             {
                 SaveModel();
                 _deviceComConfigView.RddcConfirm();
+                Window.GetWindow(this).DialogResult = true;
                 return;
             }
             // Marks the click as handled when validation fails.

@@ -1,5 +1,4 @@
 using System.Windows;
-using ZALVIRIO.SCADA.Common.Extension;
 using ZALVIRIO.SCADA.IOConfig.View.Redundancy;
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOConfig.ViewModel.Redundancy;

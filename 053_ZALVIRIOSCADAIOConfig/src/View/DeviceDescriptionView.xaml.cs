@@ -11,7 +11,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
-using ZALVIRIO.SCADA.UICore.WorkReport.Model;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICore.Workbench;
 

@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.PlugIn;
-using ZALVIRIO.SCADA.Common.WorkReport;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore;
@@ -15,9 +14,7 @@ using ZALVIRIO.SCADA.UICommon.Helper;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
-using ZALVIRIO.SCADA.UICommon.WindowManage.Commands;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
-using ZALVIRIO.SCADA.UICommon.Tree;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICore;
 using ZALVIRIO.SCADA.UICore.Project.Model;
@@ -32,8 +29,8 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using ZALVIRIO.SCADA.Resource;
 using System.IO;
-using ZALVIRIO.SCADA.UICore.WorkReport.Model;
 using ZALVIRIO.SCADA.UICore.Style;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 
 namespace ZALVIRIO.SCADA.IOConfig.View
 {
@@ -54,7 +51,7 @@ namespace ZALVIRIO.SCADA.IOConfig.View
         public string Id { get; set; } = "ZALVIRIO.SCADA.IOConfig.View.DeviceListView,ZALVIRIO.SCADA.IOConfig.dll";
         public string ProjectPath { get; set; }
         private Thread _thread { get; set; }
-        public CustomTreeView CustomTreeView { get; set; }
+        public UICommon.View.CustomTreeView CustomTreeView { get; set; }
         public DeviceDataGridView DeviceDataGridView { get; set; }
         public event AfterSelectItem FinishSelect;
 
@@ -147,7 +144,7 @@ namespace ZALVIRIO.SCADA.IOConfig.View
                     Dispatcher.Invoke(() =>
                     {
                         DataContext = ViewModel;
-                        CustomTreeView = new CustomTreeView(ViewModel.TreeViewModel, false, false);
+                        CustomTreeView = new UICommon.View.CustomTreeView(ViewModel.TreeViewModel, false, false);
                         CustomTreeView.TreeViewSelectedItemChangeHandler += TreeViewChangeSelectedItem;
                         tree.Children.Add(CustomTreeView);
                         DeviceDataGridView = new DeviceDataGridView();
@@ -211,7 +208,7 @@ namespace ZALVIRIO.SCADA.IOConfig.View
         }
 
 
-        public void Init(object[] paramers)
+        public void Init(params object[] paramers)
         {
             object obj1 = ScadaWorkbenchExtension.GetModuleDataObject(Id, DisplayName,ModuleName, paramers);
             if (obj1 != null)

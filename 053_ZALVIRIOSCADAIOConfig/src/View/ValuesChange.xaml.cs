@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOConfig.View;
-using ZALVIRIO.SCADA.UICore.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.IOCore.Tag;
-using ZALVIRIO.SCADA.UICommon.Interface;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 namespace ZALVIRIO.SCADA.IOConfig.View

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ZALVIRIO.SCADA.Common.Serialization;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.IOCore.Channel.Serial;

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
-using ZALVIRIO.SCADA.Common.Serialization;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel

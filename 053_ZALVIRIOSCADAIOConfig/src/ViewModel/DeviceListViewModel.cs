@@ -6,7 +6,6 @@ using System.Windows;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Diapatcher;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Serialization;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.Common;

@@ -12,7 +12,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
 
         public string NewName { get; set; }
 
-        public NameChangedArgs (string oldName, string newName, bool groupNameChanged)
+        public NameChangedArgs (string oldName, string newName, bool groupNameChanged = false)
         {
             GroupNameChanged = groupNameChanged;
             OldName = oldName;

@@ -7,7 +7,6 @@ using ZALVIRIO.SCADA.Common.Repository;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.IOCore.Config;
 using ZALVIRIO.SCADA.IOCore.Device;
-using ZALVIRIO.SCADA.UICommon.UserControl;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel
 {

@@ -15,9 +15,9 @@ using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
-using ZALVIRIO.SCADA.UICore.Dialog;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.VariableBrowser;
+using DataType = ZALVIRIO.SCADA.IOCore.Tag.DataType;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel
 {

@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Diapatcher;
 using ZALVIRIO.SCADA.IOTService;
 using ZALVIRIO.SCADA.IOTServiceConfig.Model;
-using ZALVIRIO.SCADA.UICommon.Command;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICore.Dispatch.View;
 using ZALVIRIO.SCADA.UICore.Dispatch.ViewModel;

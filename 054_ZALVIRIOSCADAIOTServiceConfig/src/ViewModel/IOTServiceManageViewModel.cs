@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Manager;
 using ZALVIRIO.SCADA.IOTService;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
@@ -184,7 +183,7 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                         JToken[] groups = dataLink["Groups"].ToArray();
 
                         var items = GetItems(groups);
-                        JToken[] Temps = json["Templates"].ToArray();
+                        JToken[] Temps = dataLink["Templates"].ToArray();
 
                         // Spaces are stripped from Format before these patterns run, so they match
                         // only the compact form "key":"$...",.
@@ -397,7 +396,7 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                     ""LinkTag"": ""{1}"",
                     ""Name"": ""{2}"",
                     ""ReportMode"": {{
-                        ""Deadand"": {3},
+                        ""Deadband"": {3},
                         ""Interval"": {4},
                         ""Type"": ""{5}""
                     }}

@@ -12,7 +12,6 @@ using ZALVIRIO.SCADA.UICore.Dispatch.ViewModel;
 using ZALVIRIO.SCADA.UICore.Dispatch.View;
 using System.Windows;
 using ZALVIRIO.SCADA.Common.Diapatcher;
-using ZALVIRIO.SCADA.Common.Manager;
 using ZALVIRIO.SCADA.Common.Helper;
 
 namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel

@@ -1,5 +1,4 @@
 using ZALVIRIO.SCADA.Common.PlugIn;
-using ZALVIRIO.SCADA.Common.Utility;
 using ZALVIRIO.SCADA.RDDC.Model.ProvidedServices;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Collections.Generic;

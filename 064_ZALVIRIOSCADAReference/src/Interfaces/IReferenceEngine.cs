@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.Reference;
-using ZALVIRIO.SCADA.UICommon.FlowCart;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -25,6 +24,7 @@ namespace ZALVIRIO.SCADA.Reference.Interfaces
         /// </summary>
         /// <returns></returns>
         List<RefValue> SearchError();
+        int SearchTypeCount(Type targetType);
 		Dictionary<string, IRefObject> GetAllRefObjects();
 		#region 引用替换
         List<string> Replace(IEnumerable<Tuple<string, string>> replacePaths);

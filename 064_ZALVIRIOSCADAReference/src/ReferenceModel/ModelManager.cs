@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Common.Reference;
-using ZALVIRIO.SCADA.Common.Version;
 using ZALVIRIO.SCADA.Reference.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,16 +1,11 @@
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Object.GraphicData;
+using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Common.Reference;
-using ZALVIRIO.SCADA.Common.Resource;
-using ZALVIRIO.SCADA.Common.UserManager;
-using ZALVIRIO.SCADA.Common.Version;
 using ZALVIRIO.SCADA.Reference.Interfaces;
 using ZALVIRIO.SCADA.Reference.ReferenceModel;
 using ZALVIRIO.SCADA.Reference.Utility;
-using ZALVIRIO.SCADA.UICommon.FlowCart;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.UICommon.IOMap;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
@@ -80,6 +75,14 @@ namespace ZALVIRIO.SCADA.Reference.ReferenceModel
 		public List<RefValue> SearchError()
 		{
 			return _referenceEngine.SearchError();
+		}
+
+		/// <summary>
+		/// 特定类型的实例数量
+		/// </summary>
+		public int SearchType(Type type)
+		{
+			return _referenceEngine.SearchTypeCount(type);
 		}
 
 

@@ -3,7 +3,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Common.Reference;
-using ZALVIRIO.SCADA.Common.Version;
 using ZALVIRIO.SCADA.Reference.Interfaces;
 using ZALVIRIO.SCADA.Reference.Utility;
 using ZALVIRIO.SCADA.UICommon.Interfaces;

@@ -3,7 +3,6 @@ using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.Script;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.UICommon.StyleTree;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.PlugIn;

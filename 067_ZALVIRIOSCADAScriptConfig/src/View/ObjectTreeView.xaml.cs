@@ -2,6 +2,7 @@ using System.Threading;
 using System.Windows.Controls;
 using ZALVIRIO.SCADA.ScriptConfig.ScriptObject;
 using ZALVIRIO.SCADA.UICommon.Controls;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 using ZALVIRIO.SCADA.UICommon.View;
 
 namespace ZALVIRIO.SCADA.ScriptConfig.View

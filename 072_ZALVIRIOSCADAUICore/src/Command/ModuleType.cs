@@ -28,7 +28,11 @@ namespace ZALVIRIO.SCADA.UICore.Command
         Const = 21,
         CommonAdvance_IO信号 = 22,
         CommonBasic_模拟量 = 23,
+        IOConfig = 24,
+        DAQ = 25,
         ScadaH = Tag,
         MonitorVariable = Tag,
+        ModuleTag = Tag,
+        ServiceTag = Service,
     }
 }

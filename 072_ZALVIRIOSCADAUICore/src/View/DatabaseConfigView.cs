@@ -26,6 +26,12 @@ namespace ZALVIRIO.SCADA.UICore.View
             Content = panel;
         }
 
+        public new DatabaseConfigViewModel ViewModel
+        {
+            get { return (DatabaseConfigViewModel)base.ViewModel; }
+            set { base.ViewModel = value; }
+        }
+
         public DatabaseConnectConfigView DatabaseConnectConfigView { get; }
 
         /// <summary>
