@@ -12,6 +12,10 @@ using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.IO.Simulator;
+using ZALVIRIO.SCADA.IOCore;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOCore.Tag;
 
 namespace Tests
 {
@@ -47,15 +51,16 @@ namespace Tests
 
         /// <summary>
         /// Writes a project whose alarm module holds one item per (tag, template) pair, runs it on
-        /// the given tags and hands the running server to the body.
+        /// the given tags (and the IO link module, if given) and hands the running server to the body.
         /// </summary>
-        private static void Run(string templates, (string tag, string template)[] items, Dictionary<string, TestTag> tags, Action<AlarmServer, string> body)
+        private static void Run(string templates, (string tag, string template)[] items, Dictionary<string, TestTag> tags, Action<AlarmServer, string> body, IOLinkServer link = null)
         {
             var dir = Directory.CreateTempSubdirectory("alarm").FullName;
             var itemsJson = string.Join(",", items.Select(i => $$"""{ "Name": "{{i.template}}On{{i.tag.Replace(".", "")}}", "TagPath": "{{i.tag}}", "TemplateLink": "{{i.template}}" }"""));
             File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
-                $$"""{ "Name": "Demo", "Modules": [ { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules\\Alarm.scfg" } ] }""");
+                $$"""{ "Name": "Demo", "Modules": [ {{(link == null ? "" : "{ \"Name\": \"IOLink\", \"RunType\": \"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\", \"FileName\": \"Modules/IOLink.scfg\" },")}} { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules\\Alarm.scfg" } ] }""");
             Directory.CreateDirectory(Path.Combine(dir, "Modules"));
+            link?.SaveAs(Path.Combine(dir, "Modules", "IOLink.scfg"));
             File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"),
                 $$"""{ "RootGroup": { "Name": "Alarm", "AlarmGroups": [ { "Name": "Line1", "AlarmItems": [ {{itemsJson}} ] } ] }, "AlarmTemplate": { "Templates": [ {{templates}} ] } }""");
             var host = ServerHostManager.GetServerHost();
@@ -91,29 +96,38 @@ namespace Tests
                   { "ClassType": "AnalogCalculatorRuleItem", "Name": "Low", "CalculationType": 4, "LimitValue": "Tag.Min", "AlarmLevel": 3, "Enable": true },
                   { "ClassType": "AnalogCalculatorRuleItem", "Name": "HiHi", "CalculationType": 2, "LimitValue": "90", "Enable": false } ] } ] }
                 """;
-            var t1 = new TestTag { Name = "T1", Value = 50.0 };
-            var min = new TestTag { Name = "Min", Value = 20.0 };
-            Run(template, new[] { ("Tag.T1", "Limits") }, new Dictionary<string, TestTag> { ["Tag.T1"] = t1, ["Tag.Min"] = min }, (server, dir) =>
+            // The alarmed tag is a memory tag of a Simulator device: a written value reads back.
+            var link = new IOLinkServer();
+            var sim = new SimulatorDevice { Name = "Sim1", DeviceGroupName = "IO.Line1", ProtocolConfig = new SimulatorConfig { Cycle = 20 } };
+            sim.Channels.Add(sim.CreateDefalutChannel());
+            sim.IoTags.Add(new DoubleIOTag { Name = "T1", Address = new IOAddress { Register = "M1", DataType = DataType.Double } });
+            link.DAQManager.Devices.Add(sim);
+            link.DAQManager.DeviceGroupNames.Add(new DeviceGroupName { Name = "IO.Line1" });
+            var min = new TestTag { Name = "Min", Value = -10.0 }; // below the unwritten memory tag (null, read as 0)
+            Run(template, new[] { ("IO.Line1.Sim1.T1", "Limits") }, new Dictionary<string, TestTag> { ["Tag.Min"] = min }, (server, dir) =>
             {
                 var changes = new List<(string, AlarmStatus)>();
                 server.AlarmChanged += (s, r) => changes.Add((r.Name, r.AlarmStatus));
                 Assert.Empty(server.AlarmRecords);
+                var t1 = (IIOTag)ServerHostManager.GetServerHost().Project.Objects["IO.Line1.Sim1.T1"];
+                void Write(double value, params string[] active)
+                {
+                    t1.Value = value;
+                    Assert.True(SpinWait.SpinUntil(() => Equals(t1.Value, value) && Active(server).SequenceEqual(active), 5000));
+                }
 
-                t1.Value = 95.0; // HiHi is off
+                Write(95.0, "Hi"); // HiHi is off
                 var hi = Assert.Single(server.AlarmRecords);
-                Assert.Equal(("Hi", "Alarm.Line1.LimitsOnTagT1", "Tag.T1", AlarmLevel.Caution, "high", AlarmRuleType.AnalogLimit),
+                Assert.Equal(("Hi", "Alarm.Line1.LimitsOnIOLine1Sim1T1", "IO.Line1.Sim1.T1", AlarmLevel.Caution, "high", AlarmRuleType.AnalogLimit),
                     (hi.Name, hi.AlarmSource, hi.LinkAlarmPath, hi.AlarmLevel, hi.AlarmContent, hi.AlarmRuleType));
-                t1.Value = 79.0; // within the dead band
-                Assert.Equal(new[] { "Hi" }, Active(server));
-                t1.Value = 77.0;
-                Assert.Empty(server.AlarmRecords);
-                Assert.Equal(AlarmStatus.AlarmRevocery, hi.AlarmStatus);
+                Write(79.0, "Hi"); // within the dead band
+                Write(77.0);
                 min.Value = 30.0; // the lower limit follows its tag
-                t1.Value = 25.0;
-                Assert.Equal(new[] { "Low" }, Active(server));
+                Write(25.0, "Low");
 
                 Assert.True(((IController)ServerHostManager.GetServerHost().Project).Stop());
                 Assert.Empty(server.AlarmRecords);
+                Assert.Equal(AlarmStatus.AlarmRevocery, hi.AlarmStatus);
                 Assert.Equal(new[] { ("Hi", AlarmStatus.Triggered), ("Hi", AlarmStatus.AlarmRevocery), ("Low", AlarmStatus.Triggered), ("Low", AlarmStatus.AlarmRevoceryUnknow) }, changes);
 
                 var item = server.AlarmManager.RootGroup.AlarmGroups["Line1"].AlarmItems[0];
@@ -122,14 +136,14 @@ namespace Tests
                 var reloaded = new AlarmServer();
                 reloaded.Load(Path.Combine(dir, "Modules", "Alarm.scfg"));
                 var again = reloaded.AlarmManager.RootGroup.AlarmGroups["Line1"].AlarmItems[0];
-                Assert.Equal(("Tag.T1", "Limits"), (again.TagPath, again.TemplateLink));
+                Assert.Equal(("IO.Line1.Sim1.T1", "Limits"), (again.TagPath, again.TemplateLink));
                 var condition = Assert.IsType<AlarmExpressionConditionConfig>(again.ConditionConfig);
                 Assert.Equal(("Tag.Run", ExpressionCondition.KeepToFalse), (condition.Expression, condition.AlarmCondition));
                 var rule = Assert.IsType<AnalogLimitRule>(Assert.Single(reloaded.AlarmManager.DicRuleTemplate["Limits"].RulesTemplate));
                 Assert.Equal(2, rule.DeadBand);
                 var low = Assert.IsType<AnalogCalculatorRuleItem>(rule.ChildRules["Low"]);
                 Assert.Equal(("Tag.Min", CalculationType.Lessthan, AlarmLevel.Serious), (low.LimitValue, low.CalculationType, low.AlarmLevel));
-            });
+            }, link);
         }
 
         [Fact]
