@@ -31,7 +31,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
             var tmp1 = _dicDataType.GetKeyFromDicWithValue(value != null ? value.ToString() : null);
             int tmpValue;
             // The key found must print as an integer; text with no matching entry fails here.
-            if (int.TryParse(tmp1.ToString(), out tmpValue) == false)
+            if (!_dicDataType.ContainsValue(value.ToString()) || int.TryParse(tmp1.ToString(), out tmpValue) == false)
             {
                 outMsg = string.Format("数据类型的值非法");
                 return false;

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using ZALVIRIO.SCADA.Common.Diapatcher;
+using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
@@ -31,6 +33,28 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         /// 保存时收集的变量历史存储设置（变量全名, 设置）
         /// </summary>
         public List<KeyValuePair<string, DispatcherSetting>> DataBaseList { get; } = new List<KeyValuePair<string, DispatcherSetting>>();
+
+        private List<ColumnInfo> _columnInfos;
+
+        /// <summary>
+        /// 导入导出的列：属性、表头、导入时每格须通过的规则及转换；行以 (this, null) 构造
+        /// </summary>
+        public List<ColumnInfo> ColumnInfos => _columnInfos ?? (_columnInfos = new List<ColumnInfo>
+        {
+            new ColumnInfo("Name", "名称") { Rule = new NameRule(), ModelConstructParameters = new object[] { this, null } },
+            ImportOrExportHelp.GetColumnInfo("Description", "描述"),
+            ImportOrExportHelp.GetColumnInfo("DataTypeText", "数据类型", new IOTagDataTypeRule()),
+            ImportOrExportHelp.GetColumnInfo("Register", "寄存器"),
+            ImportOrExportHelp.GetColumnInfo("Length", "长度", new AllowNullNumberRule()),
+            ImportOrExportHelp.GetColumnInfo("BitNo", "位", new AllowNullNumberRule()),
+            ImportOrExportHelp.GetColumnInfo("Cycle", "采集周期", new AllowNullNumberRule()),
+            ImportOrExportHelp.GetColumnInfo("ReadWriteMode", "读写模式", new RWModeRule(), new IntAndStringEnumConverter<ReadWriteMode>()),
+            ImportOrExportHelp.GetColumnInfo("ConverterMode", "值转换模式", new ValueConvertModeRule(), new EnumConverter<IoDataConverterMode>()),
+            ImportOrExportHelp.GetColumnInfo("ConvertType", "转换类型", new IoDataConvertTypeRule(), new IntAndStringEnumConverter<IoDataConvertType>()),
+            ImportOrExportHelp.GetColumnInfo("MaxValue", "最大值", new AllowNullNumberRule()),
+            ImportOrExportHelp.GetColumnInfo("MinValue", "最小值", new AllowNullNumberRule()),
+            ImportOrExportHelp.GetColumnInfo("ValueTable", "值表", new ValueTableRule(), new ValueTableConverter())
+        });
 
         public override void LoadModel()
         {
@@ -101,6 +125,32 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
             }
             IsModify = true;
             return true;
+        }
+
+        /// <summary>
+        /// 从 Excel 导入变量：每行经列规则检查后追加到本设备，与已有变量重名的改用新名称；有一格不合规则则不导入
+        /// </summary>
+        public override bool Import(string fileName, out string error)
+        {
+            var list = ImportAndExportHelper.Import<IOTagViewModel>(fileName, ColumnInfos, out error);
+            if (list == null) return false;
+            foreach (var row in list)
+            {
+                if (CheckExistSameName(row.Name))
+                {
+                    string front = GetIOTagFrontName(row.Name);
+                    row.Name = GetNewName(front, GetMaxNum(front) + 1);
+                }
+                AddChild(row);
+            }
+            error = "共" + list.Count + "行";
+            IsModify = true;
+            return true;
+        }
+
+        public override bool Export(string fileName, out string error)
+        {
+            return ImportAndExportHelper.Export(fileName, ChildViewModels.OfType<IOTagViewModel>(), ColumnInfos, out error);
         }
     }
 }
