@@ -1,5 +1,4 @@
 using ZALVIRIO.SCADA.IO.ASM.OIB;
-using ZALVIRIO.SCADA.IOConfig.AS_Device;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.AutoUI;

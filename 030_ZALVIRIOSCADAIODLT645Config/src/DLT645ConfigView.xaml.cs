@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.IOConfig.Helper;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.UICommon.View;

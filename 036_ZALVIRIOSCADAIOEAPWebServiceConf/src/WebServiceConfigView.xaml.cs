@@ -1,8 +1,6 @@
 using ZALVIRIO.SCADA.IO.EAP.WebService;
-using ZALVIRIO.SCADA.IOConfig.Model;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
-using ZALVIRIO.SCADA.UICommon.UICustom;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;

@@ -6,10 +6,6 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOLConfig
     using ZALVIRIO.SCADA.UICommon.AutoUI;
     using ZALVIRIO.SCADA.UICommon.View;
     using ZALVIRIO.SCADA.UICommon.ViewModel;
-    using ZALVIRIO.SCADA.UICommon.ViewModel.DataCollect;
-    using ZALVIRIO.SCADA.UICommon.ViewModel.IO;
-    using ZALVIRIO.SCADA.UICommon.ViewModel.Monitor;
-    using ZALVIRIO.SCADA.UICommon.ViewModel.Writer;
 
     /// <summary>
     /// MEWTOCOLConfigView.xaml 的交互逻辑

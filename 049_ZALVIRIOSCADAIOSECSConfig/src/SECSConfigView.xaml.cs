@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
-using ZALVIRIO.SCADA.UICommon.PropertyViewModel;
 using System.ComponentModel;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 

@@ -475,3 +475,11 @@ namespace ZALVIRIO.SCADA.IO.VBL10
         public int WaveScanRate { get; set; }
     }
 }
+
+namespace ZALVIRIO.SCADA.IO.FINSSerial
+{
+    public class FINSSerialConfig : ProtocolConfig
+    {
+        public StringFormat StringFormat { get; set; }
+    }
+}

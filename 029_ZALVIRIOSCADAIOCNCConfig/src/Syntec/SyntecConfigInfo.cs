@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.IOConfig;
 using ZALVIRIO.SCADA.IOCore.Device;
-using ZALVIRIO.SCADA.IOConfig.UnitConfig;
 
 namespace ZALVIRIO.SCADA.IO.CNCConfig.Syntec
 {
