@@ -22,7 +22,6 @@ using System.Net.Sockets;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
 using ZALVIRIO.SCADA.SuperSocket;
 using System.Threading;
-using ZALVIRIO.SCADA.IOCore.Common;
 
 namespace ZALVIRIO.SCADA.GatewayConfig
 {

@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.IOCore.BaseModel;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.UICommon.Common;

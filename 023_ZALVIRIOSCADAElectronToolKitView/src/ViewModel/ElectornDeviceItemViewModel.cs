@@ -21,7 +21,6 @@ using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.VariableBrowser;
 using System.Windows;
-using ZALVIRIO.SCADA.IOCore.Variable;
 using ZALVIRIO.SCADA.VariableBrowser.ViewModel;
 
 namespace ZALVIRIO.SCADA.ElectronToolKitView.ViewModel

@@ -11,7 +11,6 @@ using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore.Device;
-using ZALVIRIO.SCADA.IOCore.IO;
 using ZALVIRIO.SCADA.UICommon.Controls.Buttons;
 using ZALVIRIO.SCADA.UICommon.Controls.ProgressBars.ProgressBar;
 using ZALVIRIO.SCADA.UICommon.View;

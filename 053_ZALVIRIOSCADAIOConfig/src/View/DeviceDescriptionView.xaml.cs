@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.UICore;
 using ZALVIRIO.SCADA.IOCore;
-using ZALVIRIO.SCADA.IOCore.Plugins;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.Common;
 using System.Windows.Controls.Primitives;

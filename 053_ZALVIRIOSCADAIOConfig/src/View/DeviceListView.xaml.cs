@@ -4,8 +4,6 @@ using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore;
-using ZALVIRIO.SCADA.IOCore.Manager;
-using ZALVIRIO.SCADA.IOCore.Plugins;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.IOCore.Channels;
-using ZALVIRIO.SCADA.IOCore.Drivers;
-using ZALVIRIO.SCADA.IOCore.Networks;
-using ZALVIRIO.SCADA.IOCore.Nodes;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.Runner.Model;
 using ZALVIRIO.SCADA.Runner.View.Tag;
