@@ -34,14 +34,3 @@ namespace Syncfusion.Licensing
         }
     }
 }
-
-// Namespaces the code imports without using a type from them.
-namespace Syncfusion.Windows.Shared
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Syncfusion.Windows.Controls.Grid
-{
-    internal static class NamespaceMarker { }
-}

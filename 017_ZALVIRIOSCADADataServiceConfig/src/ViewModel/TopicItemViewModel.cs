@@ -14,8 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Syncfusion.Windows.Controls.Grid;
-using Syncfusion.Windows.Shared;
 using System.Windows;
 using ZALVIRIO.SCADA.DataService;
 using System.Globalization;
