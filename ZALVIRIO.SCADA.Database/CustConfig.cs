@@ -22,6 +22,21 @@ namespace ZALVIRIO.SCADA.Database
 
         public bool IsShardSameThread { get; set; }
 
+        /// <summary>
+        /// 以低权限用户（用户名和密码）登录，而非集成安全
+        /// </summary>
+        public bool IsAdmin { get; set; }
+
+        /// <summary>
+        /// 端口（Oracle）
+        /// </summary>
+        public int PortNo { get; set; }
+
+        /// <summary>
+        /// 表空间（Oracle）
+        /// </summary>
+        public string TableSpace { get; set; }
+
         public IDbType DbType { get; set; } = new SugarDbType();
     }
 

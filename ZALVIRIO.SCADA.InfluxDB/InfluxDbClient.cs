@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.InfluxDB.Entities;
 
 namespace ZALVIRIO.SCADA.InfluxDB
@@ -13,7 +14,7 @@ namespace ZALVIRIO.SCADA.InfluxDB
     /// InfluxDB 1.x 客户端（HTTP 接口）：库、测量、字段、保留策略、连续查询与写入。
     /// A statement the server refuses throws InvalidOperationException with its message.
     /// </summary>
-    public class InfluxDbClient
+    public class InfluxDbClient : IDBClient
     {
         private static readonly HttpClient Http = new HttpClient();
         private readonly InfluxDbConnectionConfig _config;
@@ -50,6 +51,22 @@ namespace ZALVIRIO.SCADA.InfluxDB
         {
             Query($"CREATE DATABASE {Id(dbName)}", null);
             return true;
+        }
+
+        /// <summary>
+        /// InfluxDB lists its databases by its own statement; the query is not used.
+        /// </summary>
+        public List<string> ShowDatabases(string sql)
+        {
+            return ShowDatabases();
+        }
+
+        /// <summary>
+        /// The measurements of the database (InfluxDB has no views).
+        /// </summary>
+        public List<string> ShowTables(string dbName, bool includeViews)
+        {
+            return ShowMeasurements(dbName);
         }
 
         public List<string> ShowMeasurements(string dbName)

@@ -16,8 +16,23 @@ namespace ZALVIRIO.SCADA.RDDC
             set { }
         }
 
+        public RedundancyServer()
+        {
+            ServiceManager = new ServiceManager(this);
+            Command = new RDDCCommand();
+        }
+
         [JsonIgnore]
         public RDDCSettings Settings { get; set; } = new RDDCSettings();
+
+        [JsonIgnore]
+        public ServiceManager ServiceManager { get; }
+
+        /// <summary>
+        /// 模块所在的工程
+        /// </summary>
+        [JsonIgnore]
+        public RDDCModuleContext ModuleContext { get; } = new RDDCModuleContext();
 
         /// <summary>
         /// 本机当前是否为主机（提供服务的一端）
@@ -62,11 +77,16 @@ namespace ZALVIRIO.SCADA.RDDC
             IsPrimary = !Settings.Enabled || Settings.ProvidedServices.DefaultPrimary;
             IsRunning = true;
             Status = ControllerStatus.Running;
+            if (Settings.Enabled)
+            {
+                ServiceManager.Start();
+            }
             return true;
         }
 
         public override bool Stop()
         {
+            ServiceManager.Stop();
             IsRunning = false;
             Status = ControllerStatus.Stopped;
             return true;
@@ -88,6 +108,17 @@ namespace ZALVIRIO.SCADA.RDDC
             }
             IsPrimary = !IsPrimary;
             return true;
+        }
+    }
+
+    /// <summary>
+    /// 模块运行环境
+    /// </summary>
+    public class RDDCModuleContext
+    {
+        public IProject Host
+        {
+            get { return ServerHostManager.GetServerHost()?.Project; }
         }
     }
 }

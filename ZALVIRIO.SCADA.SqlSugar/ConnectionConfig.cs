@@ -8,7 +8,15 @@ namespace ZALVIRIO.SCADA.SqlSugar
         MySql,
         SqlServer,
         Sqlite,
-        PostgreSQL
+        PostgreSQL,
+        /// <summary>
+        /// 即 SqlServer
+        /// </summary>
+        MsSql = SqlServer,
+        /// <summary>
+        /// 无 Oracle 驱动：连接时抛出 NotSupportedException
+        /// </summary>
+        Oracle
     }
 
     /// <summary>

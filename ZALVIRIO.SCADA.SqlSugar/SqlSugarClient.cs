@@ -223,6 +223,14 @@ namespace ZALVIRIO.SCADA.SqlSugar
             });
         }
 
+        /// <summary>
+        /// The first column of each row of a query, converted to T.
+        /// </summary>
+        public List<T> SqlQuery<T>(string sql, object parameters = null)
+        {
+            return GetDataTable(sql, parameters).Rows.Cast<DataRow>().Select(row => (T)SqlSugarClient.ToPropertyValue(row[0], typeof(T))).ToList();
+        }
+
         private static SqlParameters ToParameters(object parameters)
         {
             var list = new SqlParameters();

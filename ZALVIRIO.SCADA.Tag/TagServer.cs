@@ -1,6 +1,10 @@
 using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Log;
 
 namespace ZALVIRIO.SCADA.Tag
 {
@@ -18,6 +22,11 @@ namespace ZALVIRIO.SCADA.Tag
         }
 
         public TagGroup RootTagGroup { get; set; } = new TagGroup { Name = "Tag" };
+
+        /// <summary>
+        /// 网络服务的变量组，按服务名
+        /// </summary>
+        public Dictionary<string, TagGroup> NetServiceTagGroups { get; } = new Dictionary<string, TagGroup>();
 
         /// <summary>
         /// A missing file leaves an empty root group.
@@ -38,8 +47,25 @@ namespace ZALVIRIO.SCADA.Tag
             return true;
         }
 
+        /// <summary>
+        /// Each tag starts at its initial value; one that does not convert is logged and left as it is.
+        /// </summary>
         public override bool Init()
         {
+            foreach (var tag in AllTags(RootTagGroup))
+            {
+                try
+                {
+                    if (tag.InitValue != null)
+                    {
+                        tag.Value = tag.InitValue;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn(tag.FullName + " 初始值无效：" + e.Message);
+                }
+            }
             Status = ControllerStatus.Normal;
             return true;
         }
@@ -61,6 +87,11 @@ namespace ZALVIRIO.SCADA.Tag
         public override bool Exit()
         {
             return Stop();
+        }
+
+        private static IEnumerable<ITag> AllTags(TagGroup group)
+        {
+            return group.Tags.Concat(group.TagGroups.SelectMany(AllTags));
         }
     }
 }

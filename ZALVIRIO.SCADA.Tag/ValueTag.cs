@@ -1,13 +1,12 @@
 using System;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.Object;
 
 namespace ZALVIRIO.SCADA.Tag
 {
     /// <summary>
-    /// 单值变量：布尔、字符串、时间变量的共同部分
+    /// 单值变量：各类变量的值、值类型与值变化事件
     /// </summary>
-    public abstract class ValueTag<T> : BaseObject, ITag
+    public abstract class ValueTag<T> : BaseTag, ITag
     {
         private T _value;
 
@@ -37,20 +36,6 @@ namespace ZALVIRIO.SCADA.Tag
         {
             get { return typeof(T); }
         }
-
-        public object InitValue { get; set; }
-
-        public bool IsSaveInitValue { get; set; }
-
-        public bool IsReadOnly { get; set; }
-
-        public bool IsSysTag { get; set; }
-
-        public string ExtendedDomain { get; set; }
-
-        public ushort QualityStamp { get; set; }
-
-        public DateTime TimeStamp { get; set; }
 
         protected abstract T ConvertValue(object value);
     }

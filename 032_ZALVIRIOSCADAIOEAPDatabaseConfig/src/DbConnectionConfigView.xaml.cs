@@ -1,6 +1,4 @@
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.Utils;
-using ZALVIRIO.SCADA.Interfaces;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.UICommon.View;

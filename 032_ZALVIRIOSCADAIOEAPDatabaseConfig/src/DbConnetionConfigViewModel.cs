@@ -1,11 +1,9 @@
 using ZALVIRIO.SCADA.IO.EAP.DataBase;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel;
-using ZALVIRIO.SCADA.UICommon.NotifyCommon;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.IOCore.Device;
 using System.Collections.Generic;
-using ZALVIRIO.SCADA.UICommon.Commands;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;

@@ -191,6 +191,7 @@ namespace ZALVIRIO.SCADA.IO.OPCUAConfig
             _client?.Disconnect();
             StopThread = true;
             _gridSourceThread = null;
+            NotifyClose?.Invoke(this, new DialogResultEventArgs(true));
         }
 
         private void Button_Cancle(object sender, RoutedEventArgs e)
@@ -198,6 +199,7 @@ namespace ZALVIRIO.SCADA.IO.OPCUAConfig
             StopThread = true;
             _gridSourceThread = null;
             _client?.Disconnect();
+            NotifyClose?.Invoke(this, new DialogResultEventArgs(false));
         }
         
         /// <summary>

@@ -1,12 +1,8 @@
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.COMStore;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
-using ZALVIRIO.SCADA.Common.ServerModel.Interface;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
-using ZALVIRIO.SCADA.Common.UILanguage.Service;
-using ZALVIRIO.SCADA.Language.Service;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.Gateway.Monitor;
 using ZALVIRIO.SCADA.Runner.Helper;
@@ -77,15 +73,15 @@ namespace ZALVIRIO.SCADA.Runner
             _notifyIcon = new System.Windows.Forms.NotifyIcon { Text = Title, Visible = true };
             _notifyIcon.BalloonTipTitle = Resource.SIESCADAServiceStatus;
             _notifyIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
-            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
+            _notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
         }
 
         private void AddSysMenu()
         {
-            System.Windows.Forms.MenuItem miExit = new System.Windows.Forms.MenuItem("Exit");
+            System.Windows.Forms.ToolStripMenuItem miExit = new System.Windows.Forms.ToolStripMenuItem("Exit");
             miExit.Click += Close;
-            System.Windows.Forms.MenuItem[] mms = { miExit };
-            _notifyIcon.ContextMenu.MenuItems.AddRange(mms);
+            System.Windows.Forms.ToolStripMenuItem[] mms = { miExit };
+            _notifyIcon.ContextMenuStrip.Items.AddRange(mms);
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace ZALVIRIO.SCADA.Runner
                             ((IBaseObject) plugIn).GetPropertyValue(configName) as List<UserNotifyIconMenu>;
                         if (option != null)
                         {
-                            _notifyIcon.ContextMenu.MenuItems.AddRange(GetUserMenuItems(option));
+                            _notifyIcon.ContextMenuStrip.Items.AddRange(GetUserMenuItems(option));
                         }          
                         
                     }
@@ -210,18 +210,18 @@ namespace ZALVIRIO.SCADA.Runner
         /// Builds WinForms menu items recursively from the configured tree. Each ChildConfigs list
         /// must be non-null; an empty list gives a leaf item.
         /// </summary>
-        private System.Windows.Forms.MenuItem[] GetUserMenuItems(List<UserNotifyIconMenu> commands)
+        private System.Windows.Forms.ToolStripMenuItem[] GetUserMenuItems(List<UserNotifyIconMenu> commands)
         {
-            System.Windows.Forms.MenuItem[] children = new System.Windows.Forms.MenuItem[commands.Count];
+            System.Windows.Forms.ToolStripMenuItem[] children = new System.Windows.Forms.ToolStripMenuItem[commands.Count];
             for (int i = 0; i < commands.Count; i++)
             {
                 // A new local is declared in every pass, so each click handler runs its own
                 // command and not the last one in the list.
                 UserNotifyIconMenu commad = commands[i];
-                System.Windows.Forms.MenuItem item = new System.Windows.Forms.MenuItem(commad.Command.DisplayName);
+                System.Windows.Forms.ToolStripMenuItem item = new System.Windows.Forms.ToolStripMenuItem(commad.Command.DisplayName);
                 children[i] = item;
                 item.Click += (s, e) => ((Common.Command.Command)commad.Command).Execute(s);
-                children[i].MenuItems.AddRange(GetUserMenuItems(commands[i].ChildConfigs));
+                children[i].DropDownItems.AddRange(GetUserMenuItems(commands[i].ChildConfigs));
             }
             return children;
         }
@@ -279,7 +279,7 @@ namespace ZALVIRIO.SCADA.Runner
 
             _notifyIcon.BalloonTipTitle = Resource.SIESCADAServiceStatus;
             _notifyIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
-            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
+            _notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
 
         }
 
@@ -290,14 +290,14 @@ namespace ZALVIRIO.SCADA.Runner
         private void AddSysMenu()
         {
 
-            System.Windows.Forms.MenuItem menuItemShow = new System.Windows.Forms.MenuItem("Hide") { Name = "Open_HideItem" };
+            System.Windows.Forms.ToolStripMenuItem menuItemShow = new System.Windows.Forms.ToolStripMenuItem("Hide") { Name = "Open_HideItem" };
             menuItemShow.Click += Show;
-            System.Windows.Forms.MenuItem menuItemExit = new System.Windows.Forms.MenuItem("Exit");
+            System.Windows.Forms.ToolStripMenuItem menuItemExit = new System.Windows.Forms.ToolStripMenuItem("Exit");
             menuItemExit.Click += Close;
-            System.Windows.Forms.MenuItem menuItemSetting = new System.Windows.Forms.MenuItem("Setting");
+            System.Windows.Forms.ToolStripMenuItem menuItemSetting = new System.Windows.Forms.ToolStripMenuItem("Setting");
             menuItemSetting.Click += SetConfig;
-            System.Windows.Forms.MenuItem[] commands = { menuItemSetting, menuItemShow, menuItemExit };
-            _notifyIcon.ContextMenu.MenuItems.AddRange(commands);
+            System.Windows.Forms.ToolStripMenuItem[] commands = { menuItemSetting, menuItemShow, menuItemExit };
+            _notifyIcon.ContextMenuStrip.Items.AddRange(commands);
             _notifyIcon.MouseDoubleClick += (o, e) =>
             {
                 // Only a left double-click toggles the window.
@@ -313,8 +313,8 @@ namespace ZALVIRIO.SCADA.Runner
         private void ElectronToolKitMenuItem_Click(object sender, EventArgs e)
         {
             
-            (sender as System.Windows.Forms.MenuItem).Enabled = false;
-            var elecMenu = sender as System.Windows.Forms.MenuItem;
+            (sender as System.Windows.Forms.ToolStripMenuItem).Enabled = false;
+            var elecMenu = sender as System.Windows.Forms.ToolStripMenuItem;
             ElectronToolKitWindow elecWindow =new ElectronToolKitWindow();
             elecWindow.Owner = this;
             elecWindow.Show();
@@ -427,7 +427,7 @@ namespace ZALVIRIO.SCADA.Runner
                 ShowInTaskbar = false;
                 Visibility = Visibility.Collapsed;
                 Hide();
-                var item = sender as System.Windows.Forms.MenuItem;
+                var item = sender as System.Windows.Forms.ToolStripMenuItem;
                 if (item != null)
                 {
                     item.Text = "Open";
@@ -446,7 +446,7 @@ namespace ZALVIRIO.SCADA.Runner
                 Visibility = Visibility.Visible;
                 ShowInTaskbar = true;
                 Activate();
-                var item = sender as System.Windows.Forms.MenuItem;
+                var item = sender as System.Windows.Forms.ToolStripMenuItem;
                 if (item != null)
                 {
                     item.Text = "Hide";
@@ -510,9 +510,9 @@ namespace ZALVIRIO.SCADA.Runner
             // collapsed.
             if (Visibility == Visibility.Visible)
             {
-                foreach (object obj in _notifyIcon.ContextMenu.MenuItems)
+                foreach (object obj in _notifyIcon.ContextMenuStrip.Items)
                 {
-                    System.Windows.Forms.MenuItem item = obj as System.Windows.Forms.MenuItem;
+                    System.Windows.Forms.ToolStripMenuItem item = obj as System.Windows.Forms.ToolStripMenuItem;
                     if (item != null)
                     {
                         if (item != null)

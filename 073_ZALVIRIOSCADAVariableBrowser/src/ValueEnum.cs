@@ -55,5 +55,11 @@ namespace ZALVIRIO.SCADA.VariableBrowser
         BitAddress = BoolVarType,
         ClassificationVar = Tag,
         Value = 数值,
+        Internal_Value = Show,
+        Basic_Type = Show,
+        Switch_Type = Boolean,
+        StringValue = String,
+        DateValue = Datetime,
+        Digit = Long | Int32 | Int16 | SByte | ULong | Uint32 | Uint16 | Byte | Double,
     }
 }

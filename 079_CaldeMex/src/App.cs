@@ -34,7 +34,7 @@ namespace CaldeMex
                 // This process itself is skipped, as it always shares its own name.
                 if (process.Id != currentProcess.Id)
                 {
-                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "//") == currentProcess.MainModule.FileName)
+                    if (Environment.ProcessPath == currentProcess.MainModule.FileName)
                     {
                         return process;
                     }

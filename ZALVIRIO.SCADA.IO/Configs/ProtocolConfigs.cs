@@ -171,7 +171,13 @@ namespace ZALVIRIO.SCADA.IO.DVP
 
 namespace ZALVIRIO.SCADA.IO.EAP.DataBase
 {
-    public class DataBaseConfig : ProtocolConfig { }
+    public class DataBaseConfig : ProtocolConfig
+    {
+        /// <summary>
+        /// 数据库连接（类型、连接配置、表名）
+        /// </summary>
+        public ZALVIRIO.SCADA.Resource.ConnectionStrResource ConnectionStrResource { get; set; }
+    }
 }
 
 namespace ZALVIRIO.SCADA.IO.EAP.LogFile
@@ -387,6 +393,8 @@ namespace ZALVIRIO.SCADA.IO.OPCUA
         public string CertKey { get; set; }
 
         public bool UseSecurity { get; set; }
+
+        public UpdateType UpdateType { get; set; }
     }
 
     public enum LoginMode

@@ -1,5 +1,4 @@
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.UICommon.NotifyCommon;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 

@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.UICommon.NotifyCommon;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;

@@ -60,6 +60,20 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         /// </summary>
         public int ReadWriteMode { get; set; } = (int)Common.Helper.ReadWriteMode.ReadWrite;
 
+        /// <summary>
+        /// 按寄存器的访问权限设定读写方式："R" 只读，"W" 只写，其他为读写
+        /// </summary>
+        public void ChangeSelectableRWMode(string mode)
+        {
+            ReadWriteMode = (int)(mode == "R" ? Common.Helper.ReadWriteMode.ReadOnly
+                : mode == "W" ? Common.Helper.ReadWriteMode.WriteOnly : Common.Helper.ReadWriteMode.ReadWrite);
+        }
+
+        /// <summary>
+        /// 所在的变量列表
+        /// </summary>
+        public IOTagListViewModel IOTagListViewModel => Parent as IOTagListViewModel;
+
         public IoDataConverterMode ConverterMode { get; set; }
 
         public int ConvertType { get; set; }

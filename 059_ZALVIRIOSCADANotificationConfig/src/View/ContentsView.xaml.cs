@@ -32,6 +32,10 @@ namespace ZALVIRIO.SCADA.NotificationConfig.View
             DesContentsControl.Content = _desContentView;
 
             this.DataContext = contentViewModel;
+            Btn_ChooseSourceContent.Click += (s, e) => _contentViewModel.ChooseSourceContents(_sourceContentView.DataGrid.SelectedItems);
+            Btn_RemoveContent.Click += (s, e) => _contentViewModel.RemoveContents(_desContentView.DataGrid.SelectedItems);
+            Btn_MoveUpContent.Click += (s, e) => _contentViewModel.MoveContent(_desContentView.DataGrid.SelectedItem, -1);
+            Btn_MoveDownContent.Click += (s, e) => _contentViewModel.MoveContent(_desContentView.DataGrid.SelectedItem, 1);
             _contentViewModel.RefreshDatagrid += _contentViewModel_RefreshDatagrid;
             // Runs the refresh handler once with null arguments so both grids show their rows as
             // soon as the dialog opens, not only after the view model first raises

@@ -21,6 +21,7 @@ using ZALVIRIO.SCADA.UICore.View;
 using ZALVIRIO.SCADA.Notification;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.Common;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 
 namespace ZALVIRIO.SCADA.NotificationConfig.View
 {

@@ -13,7 +13,7 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
             // Anything that is not an alarm condition config shows as empty text.
             BaseAlarmConditionConfig config = value as BaseAlarmConditionConfig;
             if (config == null) return string.Empty;
-            return config.ObjectState.ToString();
+            return config.ConditionType.ToString();
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.Event;
-using ZALVIRIO.SCADA.Common.Extension;
+using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Collection;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
@@ -18,7 +18,6 @@ using ZALVIRIO.SCADA.NotificationConfig.View;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Common.Event;
-using ZALVIRIO.SCADA.Common.Config;
 using System.Linq;
 using ZALVIRIO.SCADA.Helper;
 

@@ -283,7 +283,7 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                 // The storage node's model replaces every item in the notification group. After
                 // saving, the items hold only that one entry, whatever keys they held before.
                 NotificationServer?.NotificationGroup.Items.Clear();
-                NotificationServer?.NotificationGroup.Items.Add(CustomTreeViewModel.ChildViewModels[3].Model);
+                NotificationServer?.NotificationGroup.Items.Add((BaseNotificationItem)CustomTreeViewModel.ChildViewModels[3].Model);
                 //保存数据库连接配置
                 DatabaseConfigViewModel?.SaveModel();
 

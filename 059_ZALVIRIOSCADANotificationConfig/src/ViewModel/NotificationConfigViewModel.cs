@@ -9,9 +9,13 @@ using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.ResourceConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
+using UIAttribute = ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICore.Workbench;
+using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
+using ZALVIRIO.SCADA.VariableBrowser;
+using ZALVIRIO.SCADA.VariableBrowser.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -556,6 +560,70 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
             {
                 Contents = vm.ChooseContents;
                 IsModify = true;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Picks the sending resource (an e-mail or SMS resource, by TypeName) from the project's
+        /// resources in the variable browser.
+        /// </summary>
+        private object ChooseSender(object[] paremeters)
+        {
+            var resourceServer = ServerHostManager.GetServerHost().Project.PlugIns.OfType<ResourceServer>().FirstOrDefault();
+            Dictionary<string, object> source = new Dictionary<string, object>();
+            ModelSendSource(source, resourceServer?.RootGroup?.ResourceGroups, TypeName);
+            Dictionary<Type, SourceTypeModel> sourceType = new Dictionary<Type, SourceTypeModel>
+            {
+                { typeof(EmailResource), new SourceTypeModel { ColAndProperty = GetEmailColName() } },
+                { typeof(SMSResource), new SourceTypeModel { ColAndProperty = GetSmsColName() } }
+            };
+            string path = BrowseResource(source, sourceType, Sender, "发送设备");
+            if (path != null)
+            {
+                Sender = path;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Picks a contact (or a contact group) from the project's contacts as the receiver.
+        /// </summary>
+        private object ChooseReceives(object[] paremeters)
+        {
+            var resourceServer = ServerHostManager.GetServerHost().Project.PlugIns.OfType<ResourceServer>().FirstOrDefault();
+            Dictionary<string, object> source = new Dictionary<string, object>();
+            var contactGroup = resourceServer?.RootGroup?.ResourceGroups.OfType<ContactGroup>().FirstOrDefault();
+            if (contactGroup != null)
+            {
+                GetContacSource(source, contactGroup, null);
+            }
+            Dictionary<Type, SourceTypeModel> sourceType = new Dictionary<Type, SourceTypeModel>
+            {
+                { typeof(Contact), new SourceTypeModel { ColAndProperty = GetContacColName() } }
+            };
+            string path = BrowseResource(source, sourceType, Receives.FirstOrDefault(), "收件人");
+            if (path != null)
+            {
+                Receives = new List<string> { path };
+            }
+            return null;
+        }
+
+        private string BrowseResource(Dictionary<string, object> source, Dictionary<Type, SourceTypeModel> sourceType, string path, string title)
+        {
+            VariableBrowserWindow window = new VariableBrowserWindow();
+            window.Init(source, sourceType, path, true, true);
+            if (Convert.ToBoolean(ScadaWorkbenchManager.ShowWindow(new MellariaWindowSetting
+            {
+                Title = title,
+                Height = 400,
+                Width = 600,
+                WindowStartupLocation = WindowStartupLocation.CenterScreen,
+                Content = window
+            })))
+            {
+                return window.Path;
             }
             return null;
         }

@@ -1,3 +1,4 @@
+using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Event;

@@ -6,7 +6,6 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.UICommon.View;
-using ZALVIRIO.SCADA.Resource.ResourceManager;
 using ZALVIRIO.SCADA.Common.Collection;
 using ZALVIRIO.SCADA.Notification;
 

@@ -9,7 +9,6 @@ using ZALVIRIO.SCADA.Permission;
 using ZALVIRIO.SCADA.PermissionConfig.View;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.Common.Utils;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.Common.Collection;

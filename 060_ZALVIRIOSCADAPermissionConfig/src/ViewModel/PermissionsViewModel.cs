@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Collection;
 using ZALVIRIO.SCADA.Permission;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.Common.Util;
 using System.Collections.Generic;
 using System.Linq;
 using ZALVIRIO.SCADA.UICommon.ViewModel;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.UICore.Workbench;
-using ZALVIRIO.SCADA.Common.Util;
 using System.Linq;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.Common.Constant;

@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.Common.Util;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Collection;

@@ -11,6 +11,7 @@ using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.UICommon.View;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 
 namespace ZALVIRIO.SCADA.ProgramConfig.View
 {

@@ -48,9 +48,9 @@ namespace ZALVIRIO.SCADA.ProgramConfig.View
             // incoming rule so that closing without pressing Yes leaves it unchanged.
             CacheRule = rule;
             //初始化时，校验一次
-            if (rule == null || rule.ScriptMode == ScriptConditionMode.NONE)
+            if (rule == null || rule.ScriptMode == ScriptConditionMode.None)
             {                
-                // A null rule and a NONE-mode rule both become a fresh NoneScriptRule, so
+                // A null rule and a None-mode rule both become a fresh NoneScriptRule, so
                 // CacheRule is never null after construction.
                 CacheRule = new NoneScriptRule();
                 NoneCondition.IsSelected = true;

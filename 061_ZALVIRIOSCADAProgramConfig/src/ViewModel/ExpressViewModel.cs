@@ -1,11 +1,5 @@
-using ZALVIRIO.SCADA.ScriptConfig.View.MessageWindow;
 using ZALVIRIO.SCADA.UICommon;
 using ZALVIRIO.SCADA.UICommon.Annotations;
-using ZALVIRIO.SCADA.UICommon.AnnotationCfg.Annotations;
-using ZALVIRIO.SCADA.UICommon.Command;
-using ZALVIRIO.SCADA.UICommon.Config.View.MessageWindow;
-using ZALVIRIO.SCADA.UICommon.Extension;
-using ZALVIRIO.SCADA.UICommon.Utilities;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel

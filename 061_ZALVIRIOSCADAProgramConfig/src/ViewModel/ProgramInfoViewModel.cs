@@ -17,7 +17,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
     /// <summary>
     /// program的ViewModel类
     /// </summary>
-    public class ProgramInfoViewModel : UICommon.BaseCustomDataGridRow, ICloneable
+    public class ProgramInfoViewModel : UICommon.ViewModel.BaseCustomDataGridRow, ICloneable
     {
         #region 成员变量
         private bool _used;
@@ -265,7 +265,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
             {
                 case Program.ExecuteType.Once:
                     return "一次";
-                case Program.ExecuteType.Multiple:
+                case Program.ExecuteType.Recycle:
                     return "多次";
                 case Program.ExecuteType.Until:
                     return "直到";
@@ -277,7 +277,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
         {
             switch (type)
             {
-                case ScriptConditionMode.Unconditional:
+                case ScriptConditionMode.None:
                     return "无条件";
                 case ScriptConditionMode.Expression:
                     return "表达式";
@@ -900,7 +900,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
       
             // Every sibling is compared, including this row. Assigning a row its own current name
             // is therefore rejected, which leaves the name as it is.
-            foreach (UICommon.BaseViewModel vm in parent.ChildViewModels)
+            foreach (UICommon.ViewModel.BaseViewModel vm in parent.ChildViewModels)
             {
                 var tl = vm as ProgramInfoViewModel;
                 if (tl.Name == value)

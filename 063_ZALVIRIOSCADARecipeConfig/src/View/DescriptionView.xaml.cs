@@ -1,8 +1,5 @@
 using ZALVIRIO.SCADA.Recipe;
 using ZALVIRIO.SCADA.UICore;
-using ZALVIRIO.SCADA.UICore.ShellServices;
-using ZALVIRIO.SCADA.UICore.Tools;
-using ZALVIRIO.SCADA.UICore.ViewModel;
 using System;
 using System.Windows.Controls;
 

@@ -21,6 +21,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 
 namespace ZALVIRIO.SCADA.RecipeConfig.View
 {

@@ -408,8 +408,8 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
         /// </summary>
         public object Clone()
         {
-            // A null element gives a new empty Element. Because DataType is null on that new
-            // element, setting it here does not convert any record values.
+            // A null element gives a new empty Element. Because the new row has no parent yet,
+            // setting DataType here does not convert any record values.
             ElementViewModel newViewModel = new ElementViewModel(null);
 
             newViewModel.Name = Name;

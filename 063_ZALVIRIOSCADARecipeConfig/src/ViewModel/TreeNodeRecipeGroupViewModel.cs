@@ -139,7 +139,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
             Model = recipeGroup;
 
             //加载
-            base.LoadModel();
+            LoadModel();
 
             AllowMove = true;
 

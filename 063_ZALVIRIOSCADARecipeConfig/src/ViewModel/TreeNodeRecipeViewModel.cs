@@ -25,7 +25,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
             NewGroupDefaultName = "Recipe";
             IconType = IconType.Recipe;
             //加载
-            base.LoadModel();
+            LoadModel();
             AllowAddSubNode = false;
             AllowMove = true;
             AllowMoveToThisNode = false;

@@ -11,6 +11,7 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore;
 using ZALVIRIO.SCADA.UICore.Workbench;
+using CustomTreeView = ZALVIRIO.SCADA.UICommon.View.CustomTreeView;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using ZALVIRIO.SCADA.Resource;
 using System.Collections.Generic;
-using static ZALVIRIO.SCADA.Resource.MesResource;
+using ZALVIRIO.SCADA.Resource.MesResource;
 
 namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
 {
@@ -11,12 +11,12 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
     public class AddMesResourceViewModel : UICommon.ViewModel.UIModel
     {
         private string _name;
-        private MesResource.MesResourceType _notificationType;
+        private MesResourceType _notificationType;
         private string _description;
 
         public bool IsSave { get; set; }
 
-        public Dictionary<string, MesResource.MesResourceType> MesResourceTypeDic { get; set; }
+        public Dictionary<string, MesResourceType> MesResourceTypeDic { get; set; }
         public string Name
         {
             get => _name;
@@ -30,7 +30,7 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
                 }
             }
         }
-        public MesResource.MesResourceType MesResourceType
+        public MesResourceType MesResourceType
         {
             get => _notificationType;
             set

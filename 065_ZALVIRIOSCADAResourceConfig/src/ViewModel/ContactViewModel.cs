@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common.Collection;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.Common.UserManagement;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.Resource;

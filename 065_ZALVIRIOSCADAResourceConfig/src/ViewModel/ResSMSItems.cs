@@ -22,7 +22,7 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
         /// <summary>
         /// 名称
         /// </summary>
-        [CustomDatagridCol(UICommon.View.ColumnType.InputTextBox, "名称", "Name")]
+        [UICommon.View.CustomDatagridCol(UICommon.View.ColumnType.InputTextBox, "名称", "Name")]
         public override string Name
         {
             get { return base.Name; }

@@ -5,7 +5,6 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Collections.ObjectModel;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.UICommon.RightManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.Common.Collection;
 

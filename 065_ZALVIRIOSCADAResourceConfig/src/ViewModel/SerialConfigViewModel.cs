@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ZALVIRIO.SCADA.Common.Collection;
-using ZALVIRIO.SCADA.Common.ComplexString;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Language;
@@ -16,12 +15,8 @@ using System.Windows.Controls;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
-using ZALVIRIO.SCADA.UICommon.Components;
-using ZALVIRIO.SCADA.Resource.Tags;
 using System.Windows.Controls.Primitives;
-using ZALVIRIO.SCADA.UICommon.Utility;
 using ZALVIRIO.SCADA.ResourceConfig.View;
-using ZALVIRIO.SCADA.UICommon.AutoUI.AutoGrid.GridComponents;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 
 namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel

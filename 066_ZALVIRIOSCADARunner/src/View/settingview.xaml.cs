@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.SysConfigure.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using ZALVIRIO.SCADA.SysConfigure.Data;
-using ZALVIRIO.SCADA.Data.Model;
 using ZALVIRIO.SCADA.Language;
 
 namespace ZALVIRIO.SCADA.Runner.View

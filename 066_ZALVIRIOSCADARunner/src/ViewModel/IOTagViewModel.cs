@@ -115,8 +115,9 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
                 {
                     _changeTypeIndex = value;
                     // Format switches always start from _cacheValue, the raw engineer value, so
-                    // moving from hex to binary does not convert an already formatted string.
-                    EngineerValue = ChangeEngineer(_changeTypeIndex, _cacheValue);
+                    // moving from hex to binary does not convert an already formatted string; once
+                    // EngineerByteArray exists the EngineerValue setter formats it.
+                    EngineerValue = EngineerByteArray != null ? _cacheValue : ChangeEngineer(_changeTypeIndex, _cacheValue);
                     // The index must be a key of the current ChangeTypeDic; for example, 0 is
                     // missing for float tags, whose dictionary holds only 2 and 3.
                     ChangeTypeText = ChangeTypeDic[_changeTypeIndex];

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.IOCore.Tag;
-using ZALVIRIO.SCADA.Runner.Model;
-using ZALVIRIO.SCADA.Runner.View.Tag;
 using ZALVIRIO.SCADA.UICommon;
 
 namespace ZALVIRIO.SCADA.Runner.ViewModel

@@ -33,6 +33,11 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             LoadModel();
         }
 
+        public override ZALVIRIO.SCADA.UICommon.ViewModel.TreeNodeBaseViewModel CreateTreeNodeViewModel()
+        {
+            return new TagGroupTreeNodeViewModel(new TagGroup());
+        }
+
         public override void LoadModel()
         {
             TagGroup tagGroup = Model as TagGroup;

@@ -20,6 +20,7 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICore.Command;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.VariableBrowser;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 
 namespace ZALVIRIO.SCADA.TagConfig.Command
 {

@@ -110,7 +110,7 @@ namespace ZALVIRIO.SCADA.TagConfig.View
         /// </summary>
         private void GetSource()
         {
-            var source = UICmdContainer.GetInstance().GetUICmd(ModuleType.KeyValueDictionary).GetModuleObj();
+            var source = UICmdContainer.GetInstance().GetUICmd(ModuleType.KeyValueDictionary).GetModuleObj(null);
             var objSource = new ObjSource();
             objSource.MergeSource(source);
             this.Source = objSource.Source;

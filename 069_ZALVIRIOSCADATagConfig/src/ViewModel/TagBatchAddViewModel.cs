@@ -1,9 +1,11 @@
 namespace ZALVIRIO.SCADA.TagConfig.ViewModel
 {
     using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
+    using ZALVIRIO.SCADA.UICommon.ViewModel;
     using System;
     using System.ComponentModel;
     using System.ComponentModel.DataAnnotations;
+    using DataTypeWithoutBCD = ZALVIRIO.SCADA.IOConfig.ViewModel.DataTypeWithoutBCD;
 
     /// <summary>
     /// Holds the template for generating many tags at once: base name, type, description, count,

@@ -572,6 +572,14 @@ namespace ZALVIRIO.SCADA.TagConfig.ViewModel
             }
         }
 
+        /// <summary>
+        /// 死区（变量浏览中的列）
+        /// </summary>
+        public string Deadband
+        {
+            get { return (Model as BaseTag)?.Deadband.ToString(); }
+        }
+
         #endregion property
 
         #region 设定各种类型的输入判断

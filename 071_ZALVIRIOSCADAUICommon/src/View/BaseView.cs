@@ -23,6 +23,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
         /// </summary>
         public virtual bool SaveModel()
         {
+            ViewModel?.SaveModel();
             return true;
         }
     }

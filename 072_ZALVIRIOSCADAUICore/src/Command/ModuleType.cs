@@ -33,6 +33,10 @@ namespace ZALVIRIO.SCADA.UICore.Command
         ScadaH = Tag,
         MonitorVariable = Tag,
         ModuleTag = Tag,
+        TagServer = Tag,
+        KeyValueDictionary = Tag,
         ServiceTag = Service,
+        OPC = IO,
+        Recipe = 26,
     }
 }

@@ -2,8 +2,8 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.Resource;
-using ZALVIRIO.SCADA.Resource.Enums;
 using ZALVIRIO.SCADA.Resource.Helper;
+using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
@@ -564,7 +564,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
                 custConfig.ServerName = ServerName;
                 custConfig.DatabaseName = DbName;
                 custConfig.UserName = UserName;
-                custConfig.Password = Password == _cachePassword ? Password : ResourceHelper.DesEncrypt(Password); //为了配合现有的加密解密方式，重新利用反向密钥解密再加密
+                custConfig.Password = Password == _cachePassword ? config.ConnectionConfig?.Password : ResourceHelper.DesEncrypt(Password); //为了配合现有的加密解密方式，重新利用反向密钥解密再加密
                 custConfig.Timeout = Timeout;
                 custConfig.IsAdmin = UnAdmin;
                 config.ConnectionConfig = custConfig;

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
-using ZALVIRIO.SCADA.Database.Helper;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.Resource;

@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
-using ZALVIRIO.SCADA.Database.Helper;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.SqlSugar;
@@ -74,7 +73,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         protected override IDBClient GetClient()
         {
             ConnectionConfig config = new ConnectionConfig();
-            config.DbType = DbType.MySql;
+            config.DbType = SqlSugar.DbType.MySql;
             config.ConnectionString = string.Format(connectTemplete, Ip, DbName, UserName, Password, Timeout,PortNo);
             connectionStrResource.ClientProviderString = "ZALVIRIO.SCADA.SqlSugar.MellariaOrmClient,ZALVIRIO.SCADA.SqlSugar.dll";
             connectionStrResource.ConfigProviderString = "ZALVIRIO.SCADA.SqlSugar.ConnectionConfig,ZALVIRIO.SCADA.SqlSugar.dll";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
-using ZALVIRIO.SCADA.Database.Helper;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.Resource.Helper;
@@ -124,7 +123,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         protected override IDBClient GetClient()
         {
             ConnectionConfig config = new ConnectionConfig();
-            config.DbType = DbType.Oracle;
+            config.DbType = SqlSugar.DbType.Oracle;
             config.ConnectionString = string.Format(connectTemplete, ServerName, PortNo, DbName, UserName, Password, Timeout);
             connectionStrResource.ClientProviderString = "ZALVIRIO.SCADA.SqlSugar.MellariaOrmClient,ZALVIRIO.SCADA.SqlSugar.dll";
             connectionStrResource.ConfigProviderString = "ZALVIRIO.SCADA.SqlSugar.ConnectionConfig,ZALVIRIO.SCADA.SqlSugar.dll";
@@ -144,7 +143,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
                 custConfig.ServerName = ServerName;
                 custConfig.DatabaseName = DbName;
                 custConfig.UserName = UserName;
-                custConfig.Password = Password == _cachePassword ? Password : ResourceHelper.DesEncrypt(Password);//为了配合现有的加密解密方式，重新利用反向密钥解密再加密
+                custConfig.Password = Password == _cachePassword ? config.ConnectionConfig?.Password : ResourceHelper.DesEncrypt(Password);//为了配合现有的加密解密方式，重新利用反向密钥解密再加密
                 custConfig.Timeout = Timeout;
                 custConfig.IsAdmin = UnAdmin;
                 custConfig.TableSpace = TableSpace;

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Database;
-using ZALVIRIO.SCADA.Database.Helper;
 using ZALVIRIO.SCADA.SqlSugar;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.Resource;
@@ -60,7 +59,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         protected override IDBClient GetClient()
         {
             ConnectionConfig config = new ConnectionConfig();
-            config.DbType = DbType.SqlServer;
+            config.DbType = SqlSugar.DbType.SqlServer;
             if (PortNo != 0)
             {
                 var ipPort = $"{Ip},{PortNo}";

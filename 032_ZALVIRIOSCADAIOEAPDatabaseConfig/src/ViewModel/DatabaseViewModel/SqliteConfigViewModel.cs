@@ -1,6 +1,5 @@
 using ZALVIRIO.SCADA.SqlSugar;
 using ZALVIRIO.SCADA.Database.Interfaces;
-using ZALVIRIO.SCADA.Database.Helper;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.Database;
 
@@ -40,7 +39,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         protected override IDBClient GetClient()
         {
             ConnectionConfig config = new ConnectionConfig();
-            config.DbType = DbType.Sqlite;
+            config.DbType = SqlSugar.DbType.Sqlite;
             config.ConnectionString = "DataSource=" + ServerName;
             connectionStrResource.ClientProviderString = "ZALVIRIO.SCADA.SqlSugar.MellariaOrmClient,ZALVIRIO.SCADA.SqlSugar.dll";
             connectionStrResource.ConfigProviderString = "ZALVIRIO.SCADA.SqlSugar.ConnectionConfig,ZALVIRIO.SCADA.SqlSugar.dll";

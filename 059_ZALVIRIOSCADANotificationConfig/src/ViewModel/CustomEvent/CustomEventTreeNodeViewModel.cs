@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.CustomEvent;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
@@ -10,16 +9,17 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
     /// </summary>
     public class CustomEventTreeNodeViewModel : TreeNodeBaseViewModel
     {
-        public CustomEventServer CustomEventServer { get; set; }
-        public CustomEventServerViewModel CustomEventServerViewModel { get; set; }
         /// <summary>
         /// 是否是同步模式
         /// </summary>
         protected override bool IsModelMap { get; set; } = true;
 
+        public CustomEventServer EventServer { get; set; }
+
+        public EventServerViewModel EventServerViewModel { get; set; }
         public CustomEventTreeNodeViewModel(CustomEventServer eventServer)
         {
-            CustomEventServer = eventServer;
+            EventServer = eventServer;
             Model = eventServer;
         }
 
@@ -27,57 +27,41 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
         /// Node for one custom event group; its items are edited through a
         /// CustomEventItemsViewModel.
         /// </summary>
-        public CustomEventTreeNodeViewModel(CustomEventServerViewModel eventServerViewModel, CustomEventGroup group)
+        public CustomEventTreeNodeViewModel(EventServerViewModel eventServerViewModel, CustomEventGroup group)
         {
-            if (group is CustomEventGroup)
-            {
-                TreeItemIcon = (@"pack://application:,,,/ZALVIRIO.SCADA.UICommon;component/Resources/Images/EventGroup.svg");
-            }
+            // Only group nodes get the custom event icon; the server constructor sets no icon.
+            if (group != null)
+                TreeItemIcon = "pack://application:,,,/ZALVIRIO.SCADA.UICommon;component/Resources/Images/CustomEvent.svg";
+
             Model = group;
-            this.CustomEventServerViewModel = eventServerViewModel;
+            EventServerViewModel = eventServerViewModel;
             LoadModel();
             AllowMove = false;
         }
-
+        public CustomEventItemsViewModel EventItems { get; set; }
         /// <summary>
-        /// 初始化数据
+        /// Server nodes carry no group, so nothing is loaded for them here.
         /// </summary>
         public override void LoadModel()
         {
-            if (Model is CustomEventGroup)
+            CustomEventGroup group = Model as CustomEventGroup;
+            if (group != null)
             {
-                CustomEventGroup eventGroup = Model as CustomEventGroup;
-
-                Name = eventGroup.Name;
-
-                DataCollection = new CustomEventItemsViewModel(eventGroup.Items, this);
+                this.Name = group.Name;
+                // Items and grid data are rebuilt from the group on every load, replacing the
+                // earlier EventItems.
+                EventItems = new CustomEventItemsViewModel(group.Items, this);
+                DataCollection = EventItems;
             }
         }
+
         /// <summary>
         /// 保存数据
         /// </summary>
         public override void SaveModel()
         {
+            // Only the grid rows are written back; the node name is not saved to the group.
             DataCollection.SaveModel();
-        }
-
-        /// <summary>
-        /// 添加子节点
-        /// </summary>
-        public override bool Add()
-        {
-            try
-            {
-                TreeNodeBaseViewModel treeNodeViewModel = CreateTreeNodeViewModel();
-                // The new group is a sibling, so it takes this node's parent.
-                treeNodeViewModel.Parent = Parent;
-                AddChild(treeNodeViewModel, true);
-                return true;
-            }
-            catch (Exception)
-            {
-                throw;
-            }
         }
 
         /// <summary>
@@ -89,7 +73,9 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
             CustomEventTreeNodeViewModel treeNodeViewModel = null;
             try
             {
-                treeNodeViewModel = new CustomEventTreeNodeViewModel(this.CustomEventServerViewModel, new CustomEventGroup());
+                // The new child is a custom event group node that shares this node's
+                // EventServerViewModel, so saving it back yields a CustomEventGroup.
+                treeNodeViewModel = new CustomEventTreeNodeViewModel(this.EventServerViewModel, new CustomEventGroup());
             }
             catch (System.Exception)
             {
@@ -98,81 +84,10 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
             return treeNodeViewModel;
         }
 
-        /// <summary>
-        /// Copy only runs under a parent, because the copy's unique name and its placement both
-        /// come from the parent.
-        /// </summary>
-        public override void Copy()
-        {
-            if (this.Parent == null)
-            {
-                MessageBox.MessageBox.Show("请选择节点生成模板", "警告", MessageBox.MessageBoxButtons.YesNo, MessageBox.MessageBoxImage.Warning);
-                return;
-            }
-
-            // The returned name is discarded, so this call has no effect on the copy.
-            this.Parent.GetNewName(this.Name, this.Parent.GetMaxNum(this.Name) + 1);
-
-            TreeNodeBaseViewModel treeNodeViewModel = null;
-            try
-            {
-                // A failed clone is only logged and nothing is added.
-                treeNodeViewModel = (TreeNodeBaseViewModel)this.Clone();
-            }
-            catch (Exception exception)
-            {
-                Logger.Info("整体复制错误：" + exception.Message);
-            }
-            if (treeNodeViewModel != null)
-            {
-                treeNodeViewModel.Name = this.Parent.GetNewName(treeNodeViewModel.Name, this.Parent.GetMaxNum(treeNodeViewModel.Name) + 1);
-                treeNodeViewModel.Parent = this.Parent;
-                this.Parent.AddChild(treeNodeViewModel);
-            }
-        }
-
-        public override bool Move()
-        {
-            try
-            {
-                if (!base.Move() || Parent == null)
-                {
-                    return false;
-                }
-
-                // Re-parents the parent: a top-level parent goes under the server view model, any
-                // other one is detached.
-                if (Parent.Parent != Parent)
-                {
-                    if (Parent != null && Parent.Parent == null)
-                    {
-                        Parent.Parent = CustomEventServerViewModel;
-                    }
-                    else
-                    {
-                        Parent.Parent = null;
-                    }
-                }
-
-                if (Parent != null)
-                {
-                    Parent.Replace(this);
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("移动分组下的变量错误：" + ex.ToString());
-                return false;
-            }
-
-
-        }
-
         internal void SelectRowChanged(BaseViewModel baseViewModel)
         {
-            this.CustomEventServerViewModel?.SelectRowChanged(baseViewModel);
+            // Nothing is forwarded when the node was built without an EventServerViewModel.
+            EventServerViewModel?.SelectRowChanged(baseViewModel);
         }
     }
 }

@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using System;
 using System.Threading;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 using Enum = System.Enum;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICore.Workbench;

@@ -3,7 +3,6 @@ using ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel;
 using System;
 using System.Threading;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.Resource;

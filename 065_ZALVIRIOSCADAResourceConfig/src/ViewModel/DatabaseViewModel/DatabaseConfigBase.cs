@@ -1,8 +1,8 @@
-using ZALVIRIO.SCADA.Common.Cryptography;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.Resource.Helper;
+using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -635,7 +635,7 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
                 config.DatabaseName = DbName;
                 config.UserName = UserName;
                 config.Password = Password == _cachePassword
-                    ? Password
+                    ? conResource.ConnectionConfig?.Password
                     : ResourceHelper.DesEncrypt(Password);
                 config.Timeout = Timeout;
                 config.IsAdmin = UnAdmin;

@@ -125,7 +125,7 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
                 config.ServerName = ServerName;
                 config.DatabaseName = DbName;
                 config.UserName = UserName;
-                config.Password = Password == _cachePassword ? Password : ResourceHelper.DesEncrypt(Password);
+                config.Password = Password == _cachePassword ? conResource.ConnectionConfig?.Password : ResourceHelper.DesEncrypt(Password);
                 config.Timeout = Timeout;
                 config.IsAdmin = UnAdmin;
                 config.TableSpace = TableSpace;

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Text;
+using Xunit;
+using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.SystemConfiguration;
+using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOCore.Tag;
+using ZALVIRIO.SCADA.Runner.ViewModel;
+
+namespace Tests
+{
+    [Collection("ServerHost")]
+    public class RunnerTests
+    {
+        [Fact]
+        public void SystemConfigurationIsSavedAndReadBySystemConfigService()
+        {
+            var service = SystemConfigService.GetInstance();
+            var original = service.SystemConfig;
+            var file = SystemConfigService.ConfigFile;
+            var originalText = File.Exists(file) ? File.ReadAllText(file) : null;
+            try
+            {
+                // What the system configuration view saves: language, startup project, WPF or tray version.
+                var config = new SystemConfig { Language = "en-us", UseWPFVersion = true, RunnerExitNeedPassword = true };
+                config.ProjectConfig.DefaultProject = Path.Combine(Path.GetTempPath(), "Demo", "Demo.sproj");
+                config.RunnerExitPassword = SafetyUtil.MD5("abc", Encoding.UTF8);
+                service.Save(config);
+                Assert.Equal(config.ProjectConfig.DefaultProject, ServerHostManager.GetStartupProject());
+
+                // What the next start of the runtime reads from the file.
+                var read = ((SystemConfigService)Activator.CreateInstance(typeof(SystemConfigService), true)).SystemConfig;
+                Assert.Equal("en-us", read.Language);
+                Assert.True(read.UseWPFVersion);
+                Assert.True(read.RunnerExitNeedPassword);
+                Assert.Equal(config.RunnerExitPassword, read.RunnerExitPassword);
+                Assert.Equal(config.ProjectConfig.DefaultProject, read.ProjectConfig.DefaultProject);
+                Assert.Null(read.ProjectConfig.CurrentProject);
+
+                // An unreadable file gives the default configuration.
+                File.WriteAllText(file, "{ not json");
+                var defaults = ((SystemConfigService)Activator.CreateInstance(typeof(SystemConfigService), true)).SystemConfig;
+                Assert.Equal("zh-cn", defaults.Language);
+                Assert.False(defaults.UseWPFVersion);
+            }
+            finally
+            {
+                service.Save(original);
+                if (originalText == null)
+                {
+                    File.Delete(file);
+                }
+                else
+                {
+                    File.WriteAllText(file, originalText);
+                }
+            }
+        }
+
+        [Fact]
+        public void IOTagViewModelWritesTheTagAndFollowsItsValue()
+        {
+            var tag = new Int32IOTag { Name = "T1" };
+            tag.Address.DataType = DataType.Int32;
+            var viewModel = new IOTagViewModel(tag);
+
+            viewModel.Value = "12";
+            Assert.Equal(12, tag.Value);
+
+            tag.UpdateValue(5, (ushort)DataQuality.Good);
+            Assert.Equal(5, viewModel.Value);
+            Assert.Equal("Good", viewModel.DataQuality);
+            viewModel.ChangeTypeIndex = 0;
+            Assert.Equal("101B", viewModel.EngineerValue);
+            viewModel.ChangeTypeIndex = 3;
+            Assert.Equal("0x0000 0000 0000 0005", viewModel.EngineerValue);
+
+            viewModel.Dispose();
+            tag.UpdateValue(6, (ushort)DataQuality.Good);
+            Assert.Equal(5, viewModel.Value);
+        }
+    }
+}
