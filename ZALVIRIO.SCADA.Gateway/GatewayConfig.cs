@@ -20,6 +20,11 @@ namespace ZALVIRIO.SCADA.Gateway
         public int Port { get; set; } = 7668;
 
         /// <summary>
+        /// 组态工具上传、下载文件（工程、日志、升级包）的端口
+        /// </summary>
+        public int TransferPort { get; set; } = 7673;
+
+        /// <summary>
         /// 登录令牌无操作多少分钟后失效
         /// </summary>
         public int TokenTimeoutMinutes { get; set; } = 30;

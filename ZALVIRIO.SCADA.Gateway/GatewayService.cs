@@ -45,8 +45,8 @@ namespace ZALVIRIO.SCADA.Gateway
         private const string NoPermission = "No Premission: ";
 
         private static readonly string ProjectsDir = Path.Combine(AppContext.BaseDirectory, "Projects");
-        private static readonly string DownloadDir = Path.Combine(AppContext.BaseDirectory, "Temp", "Download");
-        private static readonly string UpdateDir = Path.Combine(AppContext.BaseDirectory, "Temp", "Update");
+        internal static readonly string DownloadDir = Path.Combine(AppContext.BaseDirectory, "Temp", "Download");
+        internal static readonly string UpdateDir = Path.Combine(AppContext.BaseDirectory, "Temp", "Update");
 
         private readonly object _runnerLock = new object();
         private readonly GatewayConfig _config;
@@ -502,6 +502,30 @@ namespace ZALVIRIO.SCADA.Gateway
         }
 
         /// <summary>
+        /// The IO devices' states, from the project's IOCommand; empty without one.
+        /// </summary>
+        public List<DeviceStatusInfo> GetAllDevicesStatuInfo()
+        {
+            Demand(null);
+            return GetIOCommand()?.GetAllDevicesStatuInfo() ?? new List<DeviceStatusInfo>();
+        }
+
+        /// <summary>
+        /// The IO tags' values by full name (null for an unknown one), from the project's IOCommand.
+        /// </summary>
+        public List<object> ReadIOTags(string[] names)
+        {
+            Demand(null);
+            return GetIOCommand()?.ReadIOTags(names?.ToList()) ?? new List<object>();
+        }
+
+        private IOCore.IOCommand GetIOCommand()
+        {
+            var project = Project;
+            return project != null && project.Commands.TryGetValue("IOCommand", out var command) ? command as IOCore.IOCommand : null;
+        }
+
+        /// <summary>
         /// The name of the channel the device uses now; "" for the IO root or a device without one.
         /// </summary>
         public string GetDeviceCurrentChannelName(string deviceFullName)
@@ -758,6 +782,33 @@ namespace ZALVIRIO.SCADA.Gateway
                 OSCommand.Run("systemctl", "restart systemd-timesyncd");
                 return Command("timedatectl", "set-ntp " + (info.EnableNTPClient ? "true" : "false"));
             });
+        }
+
+        /// <summary>
+        /// This machine's IPv4 network cards (loopback left out).
+        /// </summary>
+        public List<NetworkInfo> GetNetworkInfo()
+        {
+            Demand(null);
+            return System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                .Select(n =>
+                {
+                    var properties = n.GetIPProperties();
+                    var address = properties.UnicastAddresses.FirstOrDefault(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                    return new NetworkInfo
+                    {
+                        Name = n.Name,
+                        Description = n.Description,
+                        PhysicalAddress = n.GetPhysicalAddress().ToString(),
+                        Status = n.OperationalStatus.ToString(),
+                        Ipv4 = address?.Address.ToString(),
+                        SubnetMask = address?.IPv4Mask.ToString(),
+                        GatewayAddresses = properties.GatewayAddresses.FirstOrDefault(g => g.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)?.Address.ToString(),
+                        Dns = properties.DnsAddresses.Where(d => d.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).Select(d => d.ToString()).ToList(),
+                        IsDHCP = !string.IsNullOrWhiteSpace(OSCommand.Run("nmcli", $"-g DHCP4 device show {n.Name}"))
+                    };
+                }).ToList();
         }
 
         /// <summary>

@@ -15,6 +15,8 @@ namespace ZALVIRIO.SCADA.Gateway
         private static readonly object SyncRoot = new object();
         private static GatewayServiceManager _instance;
         private RpcServer _server;
+        private GatewayFinder _finder;
+        private FileTransferServer _transferServer;
         private Timer _watchdog;
 
         private GatewayServiceManager()
@@ -54,6 +56,12 @@ namespace ZALVIRIO.SCADA.Gateway
                 }
                 _server = server;
                 Logger.Info("网关服务已启动，端口 " + Config.Port);
+                // 组态工具上传工程、升级包到 Temp 下的目录，下载 Output 下的压缩包
+                _transferServer = new FileTransferServer(Config.TransferPort,
+                    new[] { GatewayService.DownloadDir, GatewayService.UpdateDir }, new[] { GatewayService.Str_OutputBaseDir });
+                _transferServer.Start();
+                _finder = new GatewayFinder(Config.Port);
+                _finder.Start();
                 var result = Service.StartRunner();
                 if (!result.IsSuccess)
                 {
@@ -71,6 +79,10 @@ namespace ZALVIRIO.SCADA.Gateway
                 _watchdog = null;
                 _server?.Stop();
                 _server = null;
+                _finder?.Stop();
+                _finder = null;
+                _transferServer?.Stop();
+                _transferServer = null;
                 Service?.StopProject();
             }
         }

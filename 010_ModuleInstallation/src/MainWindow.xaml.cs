@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using ZALVIRIO.SCADA.Helper.HelperBase;
-using ZALVIRIO.SCADA.Helper.InstallationHelper;
+using InstallationHelper = ZALVIRIO.SCADA.Helper.InstallationHelper;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using IODriveInfo = ZALVIRIO.SCADA.IOCore.Config.IODriveInfo;
 
@@ -212,12 +211,12 @@ namespace ModuleInstallation
         {
             // Opens the file by relative path with its associated program, so it depends on the
             // current directory and a registered handler.
-            System.Diagnostics.Process.Start("Modules.syscfg");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("Modules.syscfg") { UseShellExecute = true });
         }
 
         private void btn_drivesLook_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("IODrives.syscfg");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("IODrives.syscfg") { UseShellExecute = true });
         }
     }
     internal class NotifyPropertyChangedInvocatorAttribute : System.Attribute

@@ -4,9 +4,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.Common.ModelBase;
-using ZALVIRIO.SCADA.Common.Refection;
-using ZALVIRIO.SCADA.DataService.DataAccess;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
 using ZALVIRIO.SCADA.GatewayConfig.View;
@@ -28,7 +25,6 @@ using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore.Workbench;
-using ZALVIRIO.SCADA.UICore.Workbench.Interface;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,6 +52,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
     {
         public string Id { get; set; } = DefaultId;
         public const string DefaultId = "ZALVIRIO.SCADA.GatewayConfig.GatewayUserControl,ZALVIRIO.SCADA.GatewayConfig.dll";
+        public const string ViewKey = DefaultId;
 
         public UICommand StartCommand { get; set; }
         public UICommand DeleteCommand { get; set; }
@@ -1957,7 +1954,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
 
                 // The busy overlay is shown on the first BaseMELLARIAUserControl in the parent window,
                 // which may be a host control. This control is used only when none is found.
-                baseMellariaUserControl = this.FindParentObject<Window>().FindFirstVisualChild<BaseMELLARIAUserControl>(null);
+                baseMellariaUserControl = this.FindParentObject<Window>().FindFirstVisualChild<BaseMELLARIAUserControl>();
                 if (baseMellariaUserControl == null)
                 {
                     baseMellariaUserControl = this;
@@ -2024,7 +2021,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
             {
                 try
                 {
-                    baseMellariaUserControl = this.FindParentObject<Window>().FindFirstVisualChild<BaseMELLARIAUserControl>(null);
+                    baseMellariaUserControl = this.FindParentObject<Window>().FindFirstVisualChild<BaseMELLARIAUserControl>();
                     if (baseMellariaUserControl == null)
                     {
                         baseMellariaUserControl = this;

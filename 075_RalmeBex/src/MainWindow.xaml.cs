@@ -34,7 +34,6 @@ using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
 using ZALVIRIO.SCADA.UICore.Project.Model;
 using ZALVIRIO.SCADA.UICore.Project.View;
-using ZALVIRIO.SCADA.UICore.Properties;
 using ZALVIRIO.SCADA.UICore.View.ViewModel;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.Database;

@@ -12,7 +12,7 @@ namespace ZALVIRIO.SCADA.Common.Helper
     {
         private static readonly JsonSerializerSettings TypeAware = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
 
-        public static string JsonSerialize(object obj)
+        public static string JsonSerialize(this object obj)
         {
             return JsonConvert.SerializeObject(obj);
         }

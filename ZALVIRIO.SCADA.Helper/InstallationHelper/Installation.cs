@@ -10,6 +10,7 @@ namespace ZALVIRIO.SCADA.Helper.InstallationHelper
 {
     /// <summary>
     /// 工程文件（.sproj）中的模块列表：读取、加入、删除。其余内容原样保留。
+    /// 系统模组列表（程序目录下的 Modules.syscfg）：安装、卸载。
     /// </summary>
     public static class Installation
     {
@@ -62,6 +63,50 @@ namespace ZALVIRIO.SCADA.Helper.InstallationHelper
             module.Remove();
             File.WriteAllText(projectPath, project.ToString(Formatting.Indented));
             return true;
+        }
+
+        /// <summary>
+        /// 程序目录下的系统模组列表（ServerHostManager.GetModuleSysInfos 读取的文件）
+        /// </summary>
+        private static string ModulesFile
+        {
+            get { return Path.Combine(System.AppContext.BaseDirectory, "Modules.syscfg"); }
+        }
+
+        /// <summary>
+        /// 把模组登记到系统模组列表，同名的替换；列表中其余条目原样保留
+        /// </summary>
+        public static void InstallModules(IEnumerable<ModuleSysInfo> modules)
+        {
+            var list = LoadModules();
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            foreach (var module in modules)
+            {
+                list.Where(m => (string)m["Name"] == module.Name).ToList().ForEach(m => m.Remove());
+                list.Add(JObject.FromObject(module, serializer));
+            }
+            File.WriteAllText(ModulesFile, list.ToString(Formatting.Indented));
+        }
+
+        /// <summary>
+        /// 从系统模组列表删除模组（程序集文件保留）；列表中没有该模组时返回 false
+        /// </summary>
+        public static bool DeleteModules(string moduleName)
+        {
+            var list = LoadModules();
+            var module = list.FirstOrDefault(m => (string)m["Name"] == moduleName);
+            if (module == null)
+            {
+                return false;
+            }
+            module.Remove();
+            File.WriteAllText(ModulesFile, list.ToString(Formatting.Indented));
+            return true;
+        }
+
+        private static JArray LoadModules()
+        {
+            return File.Exists(ModulesFile) ? JArray.Parse(File.ReadAllText(ModulesFile)) : new JArray();
         }
 
         private static JObject LoadProject(string projectPath)

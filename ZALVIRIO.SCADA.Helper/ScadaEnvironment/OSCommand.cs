@@ -11,6 +11,14 @@ namespace ZALVIRIO.SCADA.Helper.ScadaEnvironment
     public static class OSCommand
     {
         /// <summary>
+        /// 本程序的临时目录（系统临时目录下的 MELLARIA），不存在时创建
+        /// </summary>
+        public static string GetSystemTmpDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "MELLARIA")).FullName;
+        }
+
+        /// <summary>
         /// The running processes of that name (without ".exe"); empty when there is none.
         /// </summary>
         public static List<Process> GetProcesses(string processName)

@@ -32,5 +32,13 @@ namespace ZALVIRIO.SCADA.Helper.ZipHelper
                 }
             }
         }
+
+        /// <summary>
+        /// 读取文件的全部内容
+        /// </summary>
+        public static byte[] FileToBytes(string fileName)
+        {
+            return File.ReadAllBytes(fileName);
+        }
     }
 }

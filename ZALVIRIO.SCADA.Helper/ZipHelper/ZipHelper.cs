@@ -46,6 +46,14 @@ namespace ZALVIRIO.SCADA.Helper.ZipHelper
         }
 
         /// <summary>
+        /// 解压到目标目录；overwrite 时覆盖同名文件
+        /// </summary>
+        public static void UnZip(string zipFile, string targetDir, bool overwrite = true)
+        {
+            ZipFile.ExtractToDirectory(zipFile, targetDir, overwrite);
+        }
+
+        /// <summary>
         /// 解压到目标目录（覆盖同名文件）
         /// </summary>
         public static bool Decompress(string zipFile, string targetDir)

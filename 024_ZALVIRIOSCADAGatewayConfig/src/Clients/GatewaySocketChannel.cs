@@ -5,7 +5,6 @@ using System.Threading;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.PublishSubscribe;
 using ZALVIRIO.SCADA.DataService;
-using ZALVIRIO.SCADA.DataService.AutoTest;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
 using ZALVIRIO.SCADA.GatewayConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore.Command;

@@ -1,10 +1,8 @@
 using ZALVIRIO.SCADA.Common.Helper;
-using ZALVIRIO.SCADA.UICore.Dialog;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.UICommon.AutoUI;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.Windows;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -13,7 +11,6 @@ using System.Windows.Input;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
-using ZALVIRIO.SCADA.UICommon.ShareCollection.Model;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.View
 {

@@ -2,7 +2,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.ViewModel;
-using ZALVIRIO.SCADA.RemoteLink.Gateway.Interface;
 using ZALVIRIO.SCADA.UICommon.Controls;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;

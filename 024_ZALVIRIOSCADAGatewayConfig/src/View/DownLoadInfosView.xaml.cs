@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
-using ZALVIRIO.SCADA.UICommon.ShareCollection.Model;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Effects;

@@ -6,16 +6,10 @@ using System.Linq.Expressions;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
-using ZALVIRIO.SCADA.UICommon.Check;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
-using ZALVIRIO.SCADA.UICommon.ShareCollection.Model;
-using ZALVIRIO.SCADA.UICommon.Helpers;
-using ZALVIRIO.SCADA.UICommon.ViewData;
 using ZALVIRIO.SCADA.Common.Log;
 using System.ComponentModel.DataAnnotations;
-using ZALVIRIO.SCADA.UICore.Authorization;
 using ZALVIRIO.SCADA.UICommon.WindowManage;
-using ZALVIRIO.SCADA.UICommon.Language;
 using ZALVIRIO.SCADA.UICore.Project.Model;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.View

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ZALVIRIO.SCADA.GatewayConfig.ViewModel;
-using ZALVIRIO.SCADA.GatewayConfig.ViewModel.ViewModelInterface;
 using ZALVIRIO.SCADA.UICore.Workbench;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.View

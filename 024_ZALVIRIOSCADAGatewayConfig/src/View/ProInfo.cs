@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.UICommon.ShareCollection.Model;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.View

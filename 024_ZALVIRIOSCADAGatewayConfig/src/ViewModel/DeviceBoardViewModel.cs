@@ -4,7 +4,6 @@ using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
-using ZALVIRIO.SCADA.GatewayConfig.Model;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -158,7 +157,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                         // Any gateway not in the Run state has all of its devices dropped on every
                         // pass, and this always flags a rebuild. While such a gateway stays
                         // offline, every pass therefore reruns the whole filter.
-                        if (gatewayViewModel.WorkStatus != RunnerStatusEnum.Run)
+                        if (gatewayViewModel.WorkStatus != WorkStatus.Running)
                         {
                             this.RemoveOfflineGateWayDevices(gatewayViewModel.Channel.IP);
                             hasAddOrRemoveDevice = true;

@@ -44,5 +44,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
         public override void SaveModel()
         {
         }
+
+        /// <summary>
+        /// 只读树，不新建节点
+        /// </summary>
+        public override TreeNodeBaseViewModel CreateTreeNodeViewModel()
+        {
+            return null;
+        }
     }
 }

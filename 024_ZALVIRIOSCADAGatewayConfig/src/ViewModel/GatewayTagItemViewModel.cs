@@ -1,7 +1,6 @@
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Message;
-using ZALVIRIO.SCADA.Common.Unit;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.Helper;
 using ZALVIRIO.SCADA.IOCore.Device;

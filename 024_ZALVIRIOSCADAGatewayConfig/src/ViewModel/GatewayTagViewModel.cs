@@ -9,7 +9,6 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Message;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PublishSubscribe;
-using ZALVIRIO.SCADA.Common.Unit;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.GatewayConfig.Clients;
 using ZALVIRIO.SCADA.Helper;

@@ -653,7 +653,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                 return;
             }
 
-            if (WorkStatus != WorkStatus.Work)
+            if (WorkStatus != WorkStatus.Running)
             {
                 ScadaWorkbenchManager.ShowMessage("SMDC服务未启动", "提示");
                 return;

@@ -7,16 +7,12 @@ using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
 
-using ZALVIRIO.SCADA.UICommon.Extensions;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.Common.Helper;
-using ZALVIRIO.SCADA.Common.Models.Enums;
 using ZALVIRIO.SCADA.Gateway;
-using ZALVIRIO.SCADA.Helper.OS;
 using Microsoft.Win32;
-using ZALVIRIO.SCADA.UI.Common.Helpers;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
 {

@@ -1,7 +1,5 @@
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.Gateway;
-using ZALVIRIO.SCADA.Helper.OS;
-using ZALVIRIO.SCADA.UI.Common.Helpers;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Windows;

@@ -5,18 +5,14 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 
-using ZALVIRIO.SCADA.UICommon.Extensions;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using ZALVIRIO.SCADA.UICommon.AutoUI.UIAttribute;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
-using ZALVIRIO.SCADA.Helper.OS;
 using ZALVIRIO.SCADA.Gateway;
 using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
-using ZALVIRIO.SCADA.Common.Languages;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
-using ZALVIRIO.SCADA.Helper.OS.OSCommand;
 
 namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
 {

@@ -1,4 +1,3 @@
-using ZALVIRIO.SCADA.UICommon.ViewModel.FilesOperate;
 using System;
 using System.Collections.Generic;
 

@@ -1,13 +1,10 @@
 using ZALVIRIO.SCADA.Common.Command.CustomDelegate;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.Common.Security;
-using ZALVIRIO.SCADA.Common.Unit;
 using ZALVIRIO.SCADA.GatewayConfig.Properties;
 using ZALVIRIO.SCADA.Language;
 using ZALVIRIO.SCADA.Runner;
 using ZALVIRIO.SCADA.Tag;
-using ZALVIRIO.SCADA.Tag.Models;
 using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
 using System.Windows;
