@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -6,6 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Log;
@@ -53,6 +55,11 @@ namespace ZALVIRIO.SCADA.Gateway
         private readonly GatewayUserManager _users;
         private readonly ApiService _api = new ApiService();
         private volatile RunnerState _lastReport;
+
+        /// <summary>
+        /// The alarm records raised or recovered since each alarm subscription's last read, by id.
+        /// </summary>
+        private readonly ConcurrentDictionary<long, List<AlarmRecord>> _alarmChanges = new ConcurrentDictionary<long, List<AlarmRecord>>();
 
         public GatewayService(GatewayConfig config)
         {
@@ -302,6 +309,7 @@ namespace ZALVIRIO.SCADA.Gateway
                     project.Objects.TryAdd(monitor.FullName, monitor);
                 }
                 _lastReport = null;
+                project.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += AlarmChanged);
                 project.Init();
                 project.Start();
                 RunnerWanted = true;
@@ -462,13 +470,64 @@ namespace ZALVIRIO.SCADA.Gateway
         public long SubscribeAlarm()
         {
             Demand(null);
-            return _api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Alarm.*" }, DataCacheMode = DataCacheMode.AllValue });
+            long id = _api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Alarm.*" }, DataCacheMode = DataCacheMode.AllValue });
+            if (id > 0)
+            {
+                _alarmChanges[id] = GetAllAlarmRecordsNoRevoceryAlarm();
+            }
+            return id;
         }
 
         public bool RemoveSubcribe(long id)
         {
             Demand(null);
+            _alarmChanges.TryRemove(id, out _);
             return id > 0 && id <= int.MaxValue && _api.UnSubscribe((int)id);
+        }
+
+        public List<long> GetCurrentSubscribeId()
+        {
+            Demand(null);
+            return _alarmChanges.Keys.ToList();
+        }
+
+        /// <summary>
+        /// The records raised or recovered since the subscription's last read (its first read starts
+        /// with the alarms not yet recovered); empty for an unknown id.
+        /// </summary>
+        public List<AlarmRecord> GetAllAlarmRecords(long id)
+        {
+            Demand(null);
+            if (!_alarmChanges.TryGetValue(id, out var changes))
+            {
+                return new List<AlarmRecord>();
+            }
+            lock (changes)
+            {
+                var records = changes.ToList();
+                changes.Clear();
+                return records;
+            }
+        }
+
+        /// <summary>
+        /// The alarms of the project's alarm modules raised and not yet recovered.
+        /// </summary>
+        public List<AlarmRecord> GetAllAlarmRecordsNoRevoceryAlarm()
+        {
+            Demand(null);
+            return Project?.PlugIns.OfType<AlarmServer>().SelectMany(a => a.AlarmRecords).ToList() ?? new List<AlarmRecord>();
+        }
+
+        private void AlarmChanged(object sender, AlarmRecord record)
+        {
+            foreach (var changes in _alarmChanges.Values)
+            {
+                lock (changes)
+                {
+                    changes.Add(record);
+                }
+            }
         }
 
         /// <summary>

@@ -37,7 +37,9 @@ namespace Tests
             var deps = JObject.Parse(File.ReadAllText(Path.Combine(bin, "MELLARIAListener.deps.json")));
             var files = deps["targets"].First.First.Children<JProperty>().SelectMany(l => (l.Value["runtime"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
                 .Select(p => Path.GetFileName(p.Name)).Concat(new[] { "MELLARIAListener", "MELLARIAListener.deps.json", "MELLARIAListener.runtimeconfig.json" });
-            foreach (var file in files.Distinct()) File.Copy(Path.Combine(bin, file), Path.Combine(_dir, file));
+            // What the test's ASP.NET framework supplies is not in the test folder: it is taken from that framework.
+            var web = Path.GetDirectoryName(typeof(Microsoft.Extensions.Options.Options).Assembly.Location);
+            foreach (var file in files.Distinct()) File.Copy(Path.Combine(File.Exists(Path.Combine(bin, file)) ? bin : web, file), Path.Combine(_dir, file));
             Directory.CreateDirectory(Path.Combine(_dir, "Config"));
             File.WriteAllText(Path.Combine(_dir, "Config", "GatewayConfig.json"), "{\"Port\":" + _port + ",\"TransferPort\":" + _transferPort + "}");
             _listener = Process.Start(new ProcessStartInfo(Path.Combine(_dir, "MELLARIAListener")) { WorkingDirectory = _dir, UseShellExecute = false });

@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.Clients;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
@@ -19,6 +22,7 @@ using ZALVIRIO.SCADA.Helper.ZipHelper;
 using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
+using ZALVIRIO.SCADA.Tag;
 
 namespace Tests
 {
@@ -42,7 +46,9 @@ namespace Tests
             var deps = JObject.Parse(File.ReadAllText(Path.Combine(bin, "MELLARIAListener.deps.json")));
             var files = deps["targets"].First.First.Children<JProperty>().SelectMany(t => (t.Value["runtime"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
                 .Select(p => Path.GetFileName(p.Name)).Concat(new[] { "MELLARIAListener", "MELLARIAListener.deps.json", "MELLARIAListener.runtimeconfig.json" });
-            foreach (var file in files.Distinct()) File.Copy(Path.Combine(bin, file), Path.Combine(_dir, file));
+            // What the test's ASP.NET framework supplies is not in the test folder: it is taken from that framework.
+            var web = Path.GetDirectoryName(typeof(Microsoft.Extensions.Options.Options).Assembly.Location);
+            foreach (var file in files.Distinct()) File.Copy(Path.Combine(File.Exists(Path.Combine(bin, file)) ? bin : web, file), Path.Combine(_dir, file));
             Directory.CreateDirectory(Path.Combine(_dir, "Config"));
             File.WriteAllText(Path.Combine(_dir, "Config", "GatewayConfig.json"), "{\"Port\":" + _port + "}");
             _listener = Process.Start(new ProcessStartInfo(Path.Combine(_dir, "MELLARIAListener")) { WorkingDirectory = _dir, UseShellExecute = false });
@@ -102,6 +108,47 @@ namespace Tests
                     Assert.Equal(Environment.MachineName, System.Text.Encoding.UTF8.GetString(udp.Receive(ref from)));
                 }
                 Directory.Delete(project, true);
+            }
+        }
+
+        [Fact]
+        public void TheAlarmTabReadsTheAlarmsTheRunningProjectRaises()
+        {
+            using (var channel = new GatewaySocketChannel("127.0.0.1", _port))
+            {
+                for (var end = DateTime.Now.AddSeconds(20); !channel.Connection && DateTime.Now < end;) Thread.Sleep(100);
+                var login = channel.ExecRemoteMethod<InvokeResult>("Login", new object[] { "admin", GatewayHelper.DesEncrypt("123456") });
+                TokenHelper.AddToken(channel.SessionId, login.Message, "admin");
+
+                // A project whose alarm module raises "On" while Tag.Line1.Run is true.
+                var project = Directory.CreateTempSubdirectory("P").FullName;
+                File.WriteAllText(Path.Combine(project, "P.sproj"), """
+                    { "Name": "P", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
+                      { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" } ] }
+                    """);
+                var tags = new TagServer();
+                tags.RootTagGroup.TagGroups.Add(new TagGroup { Name = "Line1" });
+                tags.RootTagGroup.TagGroups[0].Tags.Add(new BoolTag { Name = "Run" });
+                tags.SaveAs(Path.Combine(project, "Modules", "TagInfo.scfg"));
+                File.WriteAllText(Path.Combine(project, "Modules", "Alarm.scfg"), """
+                    { "RootGroup": { "Name": "Alarm", "AlarmGroups": [ { "Name": "Line1", "AlarmItems": [ { "Name": "Run", "TagPath": "Tag.Line1.Run", "TemplateLink": "Switch" } ] } ] },
+                      "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
+                        { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "Enable": true } ] } ] } ] } }
+                    """);
+                var zip = Path.Combine(channel.ExecRemoteMethod<InvokeMessage>("GetDownloadProDir").ReturnBody, "P.zip");
+                ZipFile.CreateFromDirectory(project, zip, CompressionLevel.Fastest, true);
+                Directory.Delete(project, true);
+                Assert.True(channel.ExecRemoteMethod<InvokeMessage>("DownLoadProject", new object[] { zip }, null, 60000).IsSuccess);
+                Assert.True(channel.ExecRemoteMethod<InvokeMessage>("StartRunner", timeout: 20000).IsSuccess);
+
+                // GatewayAlarmViewModel: the standby snapshot, and the changes of its subscription.
+                var id = channel.ExecRemoteMethod<long>("SubscribeAlarm");
+                Assert.Contains(id, channel.ExecRemoteMethod<List<long>>("GetCurrentSubscribeId"));
+                Assert.Empty(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecords", new object[] { id }));
+                Assert.StartsWith("True", channel.ExecRemoteMethod<string>("WriteTagValue", new object[] { new ValueItem("Tag.Line1.Run", true) }));
+                var alarm = Assert.Single(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecordsNoRevoceryAlarm"));
+                Assert.Equal(("On", "Alarm.Line1.Run", "Tag.Line1.Run"), (alarm.Name, alarm.AlarmSource, alarm.LinkAlarmPath));
+                Assert.Equal("On", Assert.Single(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecords", new object[] { id })).Name);
             }
         }
     }

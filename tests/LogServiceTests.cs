@@ -15,6 +15,7 @@ using Npgsql;
 using RabbitMQ.Client;
 using Xunit;
 using ZALVIRIO.SCADA.Common.Helper;
+using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.DataHelper.Core;
 using ZALVIRIO.SCADA.Log;
@@ -54,6 +55,7 @@ namespace Tests
                 LogClientPort = FreePort(),
                 LogRecordPath = Directory.CreateTempSubdirectory("logrecord").FullName
             };
+            config.LogSourcePort = FreePort();
             config.WebSocketConfig.Port = FreePort();
             config.WebApiConfig.Ip = ip;
             config.WebApiConfig.Port = FreePort();
@@ -292,6 +294,44 @@ namespace Tests
                     catch (SocketException) { return null; }
                 });
                 Assert.Equal(datagram, received);
+            }
+            finally
+            {
+                hostB.Stop();
+                hostA.Stop();
+            }
+        }
+
+        [Fact]
+        public void SourceAddedThroughTheLogSocketClientIsPulledAndListed()
+        {
+            // B starts without sources; the gateway tool's client adds A on B's source port.
+            var a = Config("127.0.0.1");
+            var b = Config("127.0.0.2");
+            b.LogClientPort = a.LogClientPort;
+            using var forwarded = new UdpClient(new IPEndPoint(IPAddress.Parse(b.IP), b.LogClientPort));
+            forwarded.Client.ReceiveTimeout = 300;
+            var hostA = Start(a);
+            var hostB = Start(b);
+            try
+            {
+                var client = LogSocketClient.GetInstance();
+                client.Port = b.LogSourcePort;
+                client.Connect();
+                Assert.Empty(client.IpList);
+                client.Send(new Dictionary<string, List<string>> { ["AddSource"] = new List<string> { a.IP } });
+                client.DisConnect();
+                var datagram = Datagram(Guid.NewGuid().ToString("N"));
+                var received = WaitFor(() =>
+                {
+                    SendUdp(a.IP, a.LogServerPort, datagram);
+                    try { var from = new IPEndPoint(IPAddress.Any, 0); return forwarded.Receive(ref from); }
+                    catch (SocketException) { return null; }
+                });
+                Assert.Equal(datagram, received);
+                client.Connect();
+                Assert.True(client.IpList.ContainsKey(a.IP));
+                client.DisConnect();
             }
             finally
             {

@@ -27,6 +27,11 @@ namespace ZALVIRIO.SCADA.Log
         public List<string> RemoteLogSources { get; set; } = new List<string>();
 
         /// <summary>
+        /// TCP port on 127.0.0.1 where the development tool adds and removes remote log sources.
+        /// </summary>
+        public int LogSourcePort { get; set; } = 7681;
+
+        /// <summary>
         /// 日志文件目录 (one yyyy-MM-dd.slog a day)
         /// </summary>
         public string LogRecordPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "LogRecord");

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 namespace ZALVIRIO.SCADA.Common.Log
 {
     /// <summary>
-    /// 本机日志服务的日志源管理连接：Send 发出 {"AddSource"/"RemoveSource": [ip...]}，
+    /// 本机日志服务的日志源管理连接（LogServerConfig.LogSourcePort）：Send 发出 {"AddSource"/"RemoveSource": [ip...]}，
     /// IpList 是日志服务在连接时回送的已订阅日志源（每行一个 JSON 对象）
     /// </summary>
     public class LogSocketClient
@@ -24,7 +24,7 @@ namespace ZALVIRIO.SCADA.Common.Log
 
         public string Ip { get; set; } = "127.0.0.1";
 
-        public int Port { get; set; } = 7678;
+        public int Port { get; set; } = 7681;
 
         public bool Connected => _client?.Connected == true;
 

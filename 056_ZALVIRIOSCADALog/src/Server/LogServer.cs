@@ -24,6 +24,7 @@ namespace ZALVIRIO.SCADA.Log.Server
         private IPEndPoint _clientPoint;
         private LogRPCService _logRPCService;
         private LogRPCClient _logRPCClient;
+        private LogSourceService _logSourceService;
         public LogRPCClient LogRPCClient
         {
             get
@@ -71,6 +72,8 @@ namespace ZALVIRIO.SCADA.Log.Server
                 _logRPCClient = new LogRPCClient(_host.Config, this);
                 _logRPCService.Start();
                 _logRPCClient.Start();
+                _logSourceService = new LogSourceService(_host.Config, this);
+                _logSourceService.Start();
                 _recordLogService.Start();
             }
             catch (Exception)
@@ -159,6 +162,7 @@ namespace ZALVIRIO.SCADA.Log.Server
                 IsStarted = false;
                 _logRPCService?.Stop();
                 _logRPCClient?.Stop();
+                _logSourceService?.Stop();
             }
             catch
             {
