@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -147,6 +148,74 @@ namespace Tests
             {
                 host.CloseProject();
                 broker.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public async Task Web_api_link_reads_and_writes_tags_and_serves_topics_alarms_and_recipes_until_stopped()
+        {
+            var dir = Directory.CreateTempSubdirectory("dataservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            using var http = new HttpClient();
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.StringTag { Name = "Code" });
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                var recipes = new ZALVIRIO.SCADA.Recipe.RecipeServer();
+                var recipe = new ZALVIRIO.SCADA.Recipe.Recipe { Name = "R1" };
+                recipe.AddRecipeElement(new ZALVIRIO.SCADA.Recipe.Element { Name = "Code", DataType = typeof(string), LinkTagFullName = "Tag.Line1.Code" });
+                recipe.AddRecipeRecord(new ZALVIRIO.SCADA.Recipe.Record { Name = "A", Values = new object[] { "X1" } });
+                var group = new ZALVIRIO.SCADA.Recipe.RecipeGroup { Name = "Line1" };
+                group.Recipes.Add(recipe);
+                recipes.RootGroup.RecipeGroups.Add(group);
+                recipes.SaveAs(Path.Combine(dir, "Modules", "Recipe.scfg"));
+                var server = new DataServer();
+                server.Load(Path.Combine(dir, "Modules", "DataService.scfg"));
+                var port = FreePort();
+                server.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
+                Assert.True(server.Save());
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"RecipeServer\",\"RunType\":\"ZALVIRIO.SCADA.Recipe.RecipeServer,ZALVIRIO.SCADA.Recipe.dll\",\"FileName\":\"Modules\\\\Recipe.scfg\"},"
+                    + "{\"Name\":\"AlarmServer\",\"RunType\":\"ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll\",\"FileName\":\"Modules\\\\Alarm.scfg\"},"
+                    + "{\"Name\":\"DataService\",\"RunType\":\"" + RunType + "\",\"FileName\":\"Modules\\\\DataService.scfg\"}]}");
+                File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"), """
+                    { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A1", "TagPath": "Tag.Line1.Code", "TemplateLink": "Text" } ] },
+                      "AlarmTemplate": { "Templates": [ { "Name": "Text", "AlarmType": 2, "RulesTemplate": [ { "ClassType": "StringPresetRule", "ChildRules": [
+                        { "ClassType": "StringCalculatorRuleItem", "Name": "Fault", "LimitValue": "FAULT", "Enable": true } ] } ] } ] } }
+                    """);
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+
+                async Task<(HttpStatusCode, string)> Post(string path, string json)
+                {
+                    var reply = await http.PostAsync($"http://127.0.0.1:{port}/dataservice/webapi/{path}", new StringContent(json, System.Text.Encoding.UTF8, "application/json"));
+                    return (reply.StatusCode, await reply.Content.ReadAsStringAsync());
+                }
+                Assert.Equal((HttpStatusCode.OK, "\"True;Tag.Line1.Code\""), await Post("WriteTagValue", "{\"Key\":\"Tag.Line1.Code\",\"Value\":\"W\"}"));
+                Assert.Equal((HttpStatusCode.OK, "\"W\""), await Post("IO/ReadTag", "[\"Tag.Line1.Code\"]"));
+                Assert.Equal((HttpStatusCode.OK, "\"False;变量不存在：Tag.None\""), await Post("WriteTagValue", "{\"Key\":\"Tag.None\",\"Value\":1}"));
+                var id = (await Post("Alarm/SubscribeAlarm", "[]")).Item2;
+                Assert.Equal((HttpStatusCode.OK, "true"), await Post("Alarm/SubIDIsValid", $"[{id}]"));
+                await Post("WriteTagValue", "{\"Key\":\"Tag.Line1.Code\",\"Value\":\"FAULT\"}");
+                Assert.Contains("\"Name\":\"Fault\"", (await Post("Alarm/GetAllAlarmRecords", $"[{id}]")).Item2);
+                Assert.Equal((HttpStatusCode.OK, "[]"), await Post("Alarm/GetAllAlarmRecords", $"[{id}]"));
+                Assert.Equal((HttpStatusCode.OK, "true"), await Post("Recipe/LoadToTag", "[\"Recipe.Line1.R1\",\"A\"]"));
+                Assert.Equal((HttpStatusCode.OK, "\"X1\""), await Post("IO/ReadTag", "[\"Tag.Line1.Code\"]"));
+                Assert.Equal((HttpStatusCode.OK, "[\"Tag.Line1.Code\"]"), await Post("SearchTopics", "{\"SearchMode\":\"Properties\",\"StartPosition\":0,\"MaxSize\":9,\"ModelId\":\"Tag.Line1\"}"));
+                Assert.Equal(HttpStatusCode.NotFound, (await Post("Recipe/Nothing", "[]")).Item1);
+
+                Assert.True(((IController)host.Project).Stop());
+                await Assert.ThrowsAsync<HttpRequestException>(() => Post("IO/ReadTag", "[\"Tag.Line1.Code\"]"));
+            }
+            finally
+            {
+                host.CloseProject();
                 Directory.Delete(dir, true);
             }
         }
