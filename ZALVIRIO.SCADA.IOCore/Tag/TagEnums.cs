@@ -1,28 +1,30 @@
+using System.ComponentModel;
+
 namespace ZALVIRIO.SCADA.IOCore.Tag
 {
     /// <summary>
-    /// 变量数据类型；别名成员与基本成员同值
+    /// 变量数据类型；别名成员与基本成员同值，同值成员的说明相同（显示与导入导出用的类型名）
     /// </summary>
     public enum DataType
     {
         Null = -1,
-        Bool = 0, Boolean = Bool, BoolTag = Bool,
-        Int64 = 1, Long = Int64, LONGLONG = Int64, LongTag = Int64,
-        ULong = 2, UInt64 = ULong, ULongTag = ULong,
-        Double = 3, DoubleTag = Double,
-        String = 4, StringTag = String,
+        [Description("Boolean")] Bool = 0, [Description("Boolean")] Boolean = Bool, [Description("Boolean")] BoolTag = Bool,
+        [Description("Long")] Int64 = 1, [Description("Long")] Long = Int64, [Description("Long")] LONGLONG = Int64, [Description("Long")] LongTag = Int64,
+        [Description("ULong")] ULong = 2, [Description("ULong")] UInt64 = ULong, [Description("ULong")] ULongTag = ULong,
+        [Description("Double")] Double = 3, [Description("Double")] DoubleTag = Double,
+        [Description("String")] String = 4, [Description("String")] StringTag = String,
         BCD = 5,
-        SByte = 6, SBYTE = SByte, SByteTag = SByte,
-        Byte = 7, BYTE = Byte, ByteTag = Byte,
-        Int16 = 8, SHORT = Int16, Int16Tag = Int16,
-        UInt16 = 9, USHORT = UInt16, UInt16Tag = UInt16,
-        Int32 = 10, INT = Int32, LONG = Int32, Int32Tag = Int32,
-        UInt32 = 11, DWORD = UInt32, UInt32Tag = UInt32,
-        Float = 12, FLOAT = Float, SGIN = Float, FloatTag = Float,
-        DateTime = 13, DATE = DateTime, DateTimeTag = DateTime,
-        Dynamic = 14, DynamicTag = Dynamic,
+        [Description("SByte")] SByte = 6, [Description("SByte")] SBYTE = SByte, [Description("SByte")] SByteTag = SByte,
+        [Description("Byte")] Byte = 7, [Description("Byte")] BYTE = Byte, [Description("Byte")] ByteTag = Byte,
+        [Description("Int16")] Int16 = 8, [Description("Int16")] SHORT = Int16, [Description("Int16")] Int16Tag = Int16,
+        [Description("Uint16")] UInt16 = 9, [Description("Uint16")] USHORT = UInt16, [Description("Uint16")] UInt16Tag = UInt16, [Description("Uint16")] Uint16 = UInt16,
+        [Description("Int32")] Int32 = 10, [Description("Int32")] INT = Int32, [Description("Int32")] LONG = Int32, [Description("Int32")] Int32Tag = Int32,
+        [Description("Uint32")] UInt32 = 11, [Description("Uint32")] DWORD = UInt32, [Description("Uint32")] UInt32Tag = UInt32, [Description("Uint32")] Uint32 = UInt32,
+        [Description("Float")] Float = 12, [Description("Float")] FLOAT = Float, [Description("Float")] SGIN = Float, [Description("Float")] FloatTag = Float,
+        [Description("Datetime")] DateTime = 13, [Description("Datetime")] DATE = DateTime, [Description("Datetime")] DateTimeTag = DateTime, [Description("Datetime")] Datetime = DateTime,
+        [Description("Dynamic")] Dynamic = 14, [Description("Dynamic")] DynamicTag = Dynamic,
         BitString32 = 15,
-        ByteString = 16, BYTES = ByteString,
+        [Description("ByteString")] ByteString = 16, [Description("ByteString")] BYTES = ByteString,
         Number = 100
     }
 
