@@ -59,7 +59,7 @@ namespace ZALVIRIO.SCADA.Gateway
         /// <summary>
         /// The alarm records raised or recovered since each alarm subscription's last read, by id.
         /// </summary>
-        private readonly ConcurrentDictionary<long, List<AlarmRecord>> _alarmChanges = new ConcurrentDictionary<long, List<AlarmRecord>>();
+        private readonly AlarmSubscriptions _alarmChanges = new AlarmSubscriptions();
 
         public GatewayService(GatewayConfig config)
         {
@@ -309,7 +309,7 @@ namespace ZALVIRIO.SCADA.Gateway
                     project.Objects.TryAdd(monitor.FullName, monitor);
                 }
                 _lastReport = null;
-                project.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += AlarmChanged);
+                project.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += _alarmChanges.OnAlarmChanged);
                 project.Init();
                 project.Start();
                 RunnerWanted = true;
@@ -473,7 +473,7 @@ namespace ZALVIRIO.SCADA.Gateway
             long id = _api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Alarm.*" }, DataCacheMode = DataCacheMode.AllValue });
             if (id > 0)
             {
-                _alarmChanges[id] = GetAllAlarmRecordsNoRevoceryAlarm();
+                _alarmChanges.Add(id, GetAllAlarmRecordsNoRevoceryAlarm());
             }
             return id;
         }
@@ -481,14 +481,14 @@ namespace ZALVIRIO.SCADA.Gateway
         public bool RemoveSubcribe(long id)
         {
             Demand(null);
-            _alarmChanges.TryRemove(id, out _);
+            _alarmChanges.Remove(id);
             return id > 0 && id <= int.MaxValue && _api.UnSubscribe((int)id);
         }
 
         public List<long> GetCurrentSubscribeId()
         {
             Demand(null);
-            return _alarmChanges.Keys.ToList();
+            return _alarmChanges.Ids;
         }
 
         /// <summary>
@@ -498,16 +498,7 @@ namespace ZALVIRIO.SCADA.Gateway
         public List<AlarmRecord> GetAllAlarmRecords(long id)
         {
             Demand(null);
-            if (!_alarmChanges.TryGetValue(id, out var changes))
-            {
-                return new List<AlarmRecord>();
-            }
-            lock (changes)
-            {
-                var records = changes.ToList();
-                changes.Clear();
-                return records;
-            }
+            return _alarmChanges.Take(id);
         }
 
         /// <summary>
@@ -517,17 +508,6 @@ namespace ZALVIRIO.SCADA.Gateway
         {
             Demand(null);
             return Project?.PlugIns.OfType<AlarmServer>().SelectMany(a => a.AlarmRecords).ToList() ?? new List<AlarmRecord>();
-        }
-
-        private void AlarmChanged(object sender, AlarmRecord record)
-        {
-            foreach (var changes in _alarmChanges.Values)
-            {
-                lock (changes)
-                {
-                    changes.Add(record);
-                }
-            }
         }
 
         /// <summary>

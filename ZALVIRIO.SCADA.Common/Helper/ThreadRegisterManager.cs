@@ -1,26 +1,16 @@
-using System;
-
 namespace ZALVIRIO.SCADA.Common.Helper
 {
     /// <summary>
-    /// 标记当前线程正在读入配置（如从文件反序列化工程对象）；Register 与 UnRegister 成对调用
+    /// 读入配置（如从文件反序列化工程对象）前后成对调用 Register 与 UnRegister；本程序中没有读取这一标记的代码，调用不做任何事
     /// </summary>
     public static class ThreadRegisterManager
     {
-        [ThreadStatic]
-        private static int _count;
-
         public static void Register()
         {
-            _count++;
         }
 
         public static void UnRegister()
         {
-            if (_count > 0)
-            {
-                _count--;
-            }
         }
     }
 }

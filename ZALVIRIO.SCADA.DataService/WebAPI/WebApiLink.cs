@@ -36,7 +36,7 @@ namespace ZALVIRIO.SCADA.DataService.WebAPI
         /// <summary>
         /// 报警订阅 ID → 自上次读取以来产生或恢复的报警
         /// </summary>
-        private readonly ConcurrentDictionary<long, List<AlarmRecord>> _alarmChanges = new ConcurrentDictionary<long, List<AlarmRecord>>();
+        private readonly AlarmSubscriptions _alarmChanges = new AlarmSubscriptions();
 
         private long _lastSubscribeId;
 
@@ -61,7 +61,7 @@ namespace ZALVIRIO.SCADA.DataService.WebAPI
                 _listener = null;
                 return false;
             }
-            ServerHostManager.GetServerHost().Project?.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += AlarmChanged);
+            ServerHostManager.GetServerHost().Project?.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += _alarmChanges.OnAlarmChanged);
             var listener = _listener;
             Task.Run(async () =>
             {
@@ -85,7 +85,7 @@ namespace ZALVIRIO.SCADA.DataService.WebAPI
         {
             _listener?.Close();
             _listener = null;
-            ServerHostManager.GetServerHost().Project?.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged -= AlarmChanged);
+            ServerHostManager.GetServerHost().Project?.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged -= _alarmChanges.OnAlarmChanged);
             _alarmChanges.Clear();
             return true;
         }
@@ -177,37 +177,17 @@ namespace ZALVIRIO.SCADA.DataService.WebAPI
             {
                 case "SubscribeAlarm":
                     var id = Interlocked.Increment(ref _lastSubscribeId);
-                    _alarmChanges[id] = project.PlugIns.OfType<AlarmServer>().SelectMany(a => a.AlarmRecords).ToList();
+                    _alarmChanges.Add(id, project.PlugIns.OfType<AlarmServer>().SelectMany(a => a.AlarmRecords));
                     result = id;
                     return true;
                 case "SubIDIsValid":
-                    result = _alarmChanges.ContainsKey((long)args[0]);
+                    result = _alarmChanges.Contains((long)args[0]);
                     return true;
                 case "GetAllAlarmRecords":
-                    var records = new List<AlarmRecord>();
-                    if (_alarmChanges.TryGetValue((long)args[0], out var changes))
-                    {
-                        lock (changes)
-                        {
-                            records.AddRange(changes);
-                            changes.Clear();
-                        }
-                    }
-                    result = records;
+                    result = _alarmChanges.Take((long)args[0]);
                     return true;
             }
             return false;
-        }
-
-        private void AlarmChanged(object sender, AlarmRecord record)
-        {
-            foreach (var changes in _alarmChanges.Values)
-            {
-                lock (changes)
-                {
-                    changes.Add(record);
-                }
-            }
         }
 
         private static bool Call(IProject project, string commandName, string methodName, object[] args, out object result)

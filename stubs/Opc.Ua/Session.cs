@@ -1,5 +1,5 @@
 // Stand-in for the OPC UA .NET Standard client (Opc.Ua.Client.Session): no OPC UA stack is available
-// here, so creating a session fails with a ServiceResultException (BadNotConnected) naming the
+// here, so creating a session fails with a ServiceResultException naming the
 // endpoint, and no session ever exists. Browse and Read are cut-down forms of the stack's calls of
 // the same names (the node to browse; the attributes to read).
 namespace Opc.Ua.Client
@@ -36,7 +36,7 @@ namespace Opc.Ua.Client
 
         private static ServiceResultException NoStack(string what)
         {
-            return new ServiceResultException(StatusCodes.BadNotConnected, "No OPC UA stack is installed here: " + what + ".");
+            return new ServiceResultException("No OPC UA stack is installed here: " + what + ".");
         }
     }
 }

@@ -13,9 +13,7 @@ namespace Opc.Ua
     public enum IdType
     {
         Numeric,
-        String,
-        Guid,
-        Opaque
+        String
     }
 
     /// <summary>
@@ -26,10 +24,6 @@ namespace Opc.Ua
         public NodeId(uint value, ushort namespaceIndex = 0) : this(IdType.Numeric, value, namespaceIndex) { }
 
         public NodeId(string value, ushort namespaceIndex) : this(IdType.String, value, namespaceIndex) { }
-
-        public NodeId(Guid value, ushort namespaceIndex) : this(IdType.Guid, value, namespaceIndex) { }
-
-        public NodeId(byte[] value, ushort namespaceIndex) : this(IdType.Opaque, value, namespaceIndex) { }
 
         private NodeId(IdType idType, object identifier, ushort namespaceIndex)
         {
@@ -47,13 +41,7 @@ namespace Opc.Ua
         public override string ToString()
         {
             string prefix = NamespaceIndex == 0 ? string.Empty : "ns=" + NamespaceIndex + ";";
-            switch (IdType)
-            {
-                case IdType.Numeric: return prefix + "i=" + Identifier;
-                case IdType.String: return prefix + "s=" + Identifier;
-                case IdType.Guid: return prefix + "g=" + Identifier;
-                default: return prefix + "b=" + Convert.ToBase64String((byte[])Identifier);
-            }
+            return prefix + (IdType == IdType.Numeric ? "i=" : "s=") + Identifier;
         }
 
         public bool Equals(NodeId other)
@@ -107,13 +95,7 @@ namespace Opc.Ua
                 return null;
             }
             NodeId inner = nodeId.InnerNodeId;
-            switch (inner.IdType)
-            {
-                case IdType.Numeric: return new NodeId((uint)inner.Identifier, (ushort)index);
-                case IdType.String: return new NodeId((string)inner.Identifier, (ushort)index);
-                case IdType.Guid: return new NodeId((Guid)inner.Identifier, (ushort)index);
-                default: return new NodeId((byte[])inner.Identifier, (ushort)index);
-            }
+            return inner.IdType == IdType.Numeric ? new NodeId((uint)inner.Identifier, (ushort)index) : new NodeId((string)inner.Identifier, (ushort)index);
         }
     }
 
@@ -164,11 +146,6 @@ namespace Opc.Ua
         {
             return (code.Code & 0xC0000000) == 0x80000000;
         }
-    }
-
-    public static class StatusCodes
-    {
-        public const uint BadNotConnected = 0x808A0000;
     }
 
     /// <summary>
@@ -235,24 +212,19 @@ namespace Opc.Ua
 
     public class ServiceResultException : Exception
     {
-        public ServiceResultException(uint statusCode, string message) : base(message)
+        public ServiceResultException(string message) : base(message)
         {
-            StatusCode = statusCode;
         }
-
-        public uint StatusCode { get; }
     }
 
-    public abstract class UserIdentityToken { }
-
-    public class AnonymousIdentityToken : UserIdentityToken { }
+    public class AnonymousIdentityToken { }
 
     /// <summary>
     /// Who a session logs in as: anonymous, a user name and password, or an X.509 certificate.
     /// </summary>
     public class UserIdentity
     {
-        public UserIdentity(UserIdentityToken token) { }
+        public UserIdentity(AnonymousIdentityToken token) { }
 
         public UserIdentity(string username, string password) { }
 

@@ -16,7 +16,6 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
         public ContentsViewModel(Dictionary<string, string> sourceContentsDic, List<string> chooseContents, bool containTitle)
         {
             ChooseContents = chooseContents?.ToList() ?? new List<string>();
-            ContainTitle = containTitle;
             SourceContentItemsViewModel = new SourceContentItemsViewModel(sourceContentsDic, ChooseContents);
             SourceContentItemsViewModel.LoadModel();
             DesContentItemsViewModel = new DesContentItemsViewModel(sourceContentsDic, ChooseContents);
@@ -28,8 +27,6 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
         public DesContentItemsViewModel DesContentItemsViewModel { get; }
 
         public List<string> ChooseContents { get; set; }
-
-        public bool ContainTitle { get; set; }
 
         /// <summary>
         /// 两边表格需刷新

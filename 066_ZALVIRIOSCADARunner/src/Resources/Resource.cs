@@ -87,25 +87,5 @@ namespace ZALVIRIO.SCADA.Runner.Resources
         {
             get { return ResourceManager.GetString("ErrorTip", Culture); }
         }
-
-        public static string OK
-        {
-            get { return ResourceManager.GetString("OK", Culture); }
-        }
-
-        public static string Cancel
-        {
-            get { return ResourceManager.GetString("Cancel", Culture); }
-        }
-
-        public static string Yes
-        {
-            get { return ResourceManager.GetString("Yes", Culture); }
-        }
-
-        public static string No
-        {
-            get { return ResourceManager.GetString("No", Culture); }
-        }
     }
 }

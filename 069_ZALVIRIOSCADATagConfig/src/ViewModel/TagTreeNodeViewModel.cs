@@ -10,11 +10,8 @@ namespace ZALVIRIO.SCADA.TagConfig.ViewModel
     {
         protected override bool IsModelMap { get; set; } = true;
 
-        public TagServer TagServer { get; }
-
         public TagTreeNodeViewModel(TagServer tagServer)
         {
-            TagServer = tagServer;
         }
 
         public TagTreeNodeViewModel(TagGroup tagGroup)
