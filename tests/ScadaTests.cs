@@ -133,7 +133,7 @@ namespace Tests
             stream.ReadTimeout = 5000;
 
             var request = Read(stream, 16);
-            Assert.Equal(new byte[] { 0x68, 0x34, 0x12, 0, 0, 0, 0, 0x68, 0x11, 0x04 }, request.Take(10));
+            Assert.Equal(new byte[] { 0x68, 0x34, 0x12, 0, 0, 0, 0, 0x68, 0x11, 0x04, 0x33, 0x34, 0x34, 0x35 }, request.Take(14));
             Assert.Equal(request.Take(14).CheckSum(), request[14]);
             Assert.Equal(0x16, request[15]);
             stream.Write(Dlt645Reply(request, new byte[] { 0x05, 0x22 }));

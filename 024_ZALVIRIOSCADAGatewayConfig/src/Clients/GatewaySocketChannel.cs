@@ -46,13 +46,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig.Clients
             _started = true;
             IP = ip;
             Port = port;
+            GatewayClient = new RpcClient(IP, Port, false);
             Thread thread = new Thread(Scan);
             thread.Start();
         }
 
         private void Scan()
         {
-            GatewayClient = new RpcClient(IP, Port, false);
             while (_started)
             {
                 try

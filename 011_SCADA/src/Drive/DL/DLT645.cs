@@ -425,10 +425,10 @@ namespace SCADA.Drive.DL
 
             //指标1
             List<byte> bto = new List<byte>();
-            foreach (var fn in functioncode)
+            foreach (var fn in Enumerable.Reverse(functioncode))
             {
                 // Every identifier byte is offset by 0x33 on the wire. The table holds the
-                // identifiers low byte first and unoffset.
+                // identifiers DI3 first and unoffset; the wire takes DI0 first.
                 bto.Add((byte)(fn + 0x33));
             }
 
