@@ -18,6 +18,11 @@ namespace ZALVIRIO.SCADA.HDA
     {
         private readonly List<IDisposable> _workers = new List<IDisposable>();
 
+        public HDAServer()
+        {
+            Command = new HDACommand(this);
+        }
+
         public override string ClassType
         {
             get { return typeof(HDAServer).FullName + "," + typeof(HDAServer).Assembly.ManifestModule.Name; }

@@ -181,13 +181,15 @@ namespace ZALVIRIO.SCADA.InfluxDB
         }
 
         /// <summary>
-        /// The series of the statement's result.
+        /// The series of the statement's result; the parameters' properties are bound to its $names.
         /// </summary>
-        public List<JToken> Query(string influxQl, string dbName)
+        public List<JToken> Query(string influxQl, string dbName, object parameters = null)
         {
             var form = new Dictionary<string, string> { { "q", influxQl } };
             if (!string.IsNullOrEmpty(dbName))
                 form["db"] = dbName;
+            if (parameters != null)
+                form["params"] = JObject.FromObject(parameters).ToString(Newtonsoft.Json.Formatting.None);
             var result = Send(HttpMethod.Post, "/query", form, null);
             var series = new List<JToken>();
             foreach (var statement in result?["results"] ?? new JArray())
@@ -247,7 +249,7 @@ namespace ZALVIRIO.SCADA.InfluxDB
         /// <summary>
         /// A quoted identifier; nothing for an empty name (the default retention policy).
         /// </summary>
-        private static string Id(string name)
+        public static string Id(string name)
         {
             return string.IsNullOrEmpty(name) ? "" : "\"" + name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }

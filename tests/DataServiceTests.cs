@@ -61,7 +61,7 @@ namespace Tests
             public void Publish(TopicItem item, string topic, string message) => Sent.Enqueue(topic + " " + message);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Diapatcher;
@@ -12,6 +17,8 @@ using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.DataHelper;
 using ZALVIRIO.SCADA.DataHelper.Enums;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.WebAPI;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.Common;
 using ZALVIRIO.SCADA.HDA.Manager;
@@ -26,9 +33,16 @@ namespace Tests
 {
     /// <summary>The history module run by a project on tags the test provides, then the aggregation and query rules.</summary>
     [Collection("ServerHost")]
-    public class HDATests
+    public class HDATests : IClassFixture<APIProxyFixture>
     {
         private const string RunType = "ZALVIRIO.SCADA.HDA.HDAServer,ZALVIRIO.SCADA.HDA.dll";
+
+        private readonly APIProxyFixture _proxy;
+
+        public HDATests(APIProxyFixture proxy)
+        {
+            _proxy = proxy;
+        }
 
         private class RealTag : BaseObject, IRealTag
         {
@@ -132,6 +146,74 @@ namespace Tests
             finally
             {
                 host.CloseProject();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task History_trend_through_the_api_proxy_gives_a_tags_recorded_values_by_interval(bool onInfluxDb)
+        {
+            var dir = Directory.CreateTempSubdirectory("hda").FullName;
+            var host = ServerHostManager.GetServerHost();
+            var influx = new InfluxDbClient(new InfluxDbConnectionConfig { ServerName = "http://127.0.0.1:8086", DatabaseName = "hdatrend" });
+            influx.Query("DROP DATABASE hdatrend", null);
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1" });
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                var hda = new HDAServer();
+                hda.Load(Path.Combine(dir, "Modules", "HDA.scfg"));
+                var db = onInfluxDb ? new DatabaseConfig { Config = new InfluxDbConnectionConfig { ServerName = "http://127.0.0.1:8086", DatabaseName = "hdatrend" } } : Sqlite(Path.Combine(dir, "History.db"));
+                var everyUpdate = new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange };
+                Assert.True(HDAConfigHelper.AddDataSource(HDAConfigHelper.CreateNewDataSource(new[] { KeyValuePair.Create("Tag.Line1.T1", everyUpdate) }, "TagServer", db), hda, true));
+                var dataService = new DataServer();
+                dataService.Load(Path.Combine(dir, "Modules", "DataService.scfg"));
+                var port = DataServiceTests.FreePort();
+                dataService.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
+                Assert.True(dataService.Save());
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"HDA\",\"RunType\":\"" + RunType + "\",\"FileName\":\"Modules\\\\HDA.scfg\"},"
+                    + "{\"Name\":\"DataService\",\"RunType\":\"ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll\",\"FileName\":\"Modules\\\\DataService.scfg\"}]}");
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+
+                // The HMI server's route table for the project: every call to the data service's Web API.
+                var id = Guid.NewGuid().ToString();
+                var table = new JsonObject { ["guid"] = id, ["routes"] = new JsonArray(new JsonObject { ["upstreamPathTemplate"] = "/*", ["downstreamPathTemplate"] = "/*", ["downstreamAddress"] = $"http://127.0.0.1:{port}", ["proxyStrategy"] = "mellaria" }) };
+                (await _proxy.Client.PutAsync("api/register", new StringContent(table.ToJsonString(), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                async Task<string> Post(string path, object body)
+                {
+                    using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(body), Encoding.UTF8, "application/json") };
+                    request.Headers.Add("app-id", id);
+                    return await (await _proxy.Client.SendAsync(request)).Content.ReadAsStringAsync();
+                }
+                async Task<List<double>> Trend(DateTime start, DateTime end, string topic, int aggregate, int interval, int timeUnit, int maxCount, bool isDesc) =>
+                    ((JArray)JObject.Parse(await Post("history-trend/queryByInterval", new { topics = new[] { topic }, startTime = start, endTime = end, aggregate, interval, timeUnit, maxCount, isDesc }))[topic])
+                        .Select(p => (double)p["Value"]).ToList();
+
+                var before = DateTime.Now;
+                foreach (var value in new[] { 10, 20, 30 })
+                {
+                    Thread.Sleep(5); // each write in its own millisecond
+                    Assert.Contains("Tag.Line1.T1", await Post("writeTopicValue", new { key = "Tag.Line1.T1", value }));
+                }
+                var end = DateTime.Now.AddMinutes(1);
+                Assert.Equal(new[] { 30.0, 20.0 }, await Trend(before, end, "Tag.Line1.T1", (int)AggregationMethod.max, 1, (int)AggregateTimeUnit.ms, 2, true));
+                Assert.Equal(new[] { 3.0 }, await Trend(before, end, "Tag.Line1.T1", (int)AggregationMethod.count, 1, (int)AggregateTimeUnit.h, 9, false));
+                Assert.Empty(await Trend(before.AddHours(-1), before, "Tag.Line1.T1", (int)AggregationMethod.mean, 1, (int)AggregateTimeUnit.m, 9, false));
+                Assert.Empty(await Trend(before, end, "Tag.None", (int)AggregationMethod.mean, 1, (int)AggregateTimeUnit.m, 9, false));
+            }
+            finally
+            {
+                host.CloseProject();
+                influx.Query("DROP DATABASE hdatrend", null);
                 Directory.Delete(dir, true);
             }
         }

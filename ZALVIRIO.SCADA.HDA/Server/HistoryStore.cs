@@ -30,6 +30,13 @@ namespace ZALVIRIO.SCADA.HDA.Server
 
         public abstract void Write(string measurement, string tagName, object value, DateTime time);
 
+        /// <summary>
+        /// The tag's numbers in [from, to) aggregated by method per interval (aligned to whole
+        /// intervals since 1970, the point's time its start), oldest first; an interval without
+        /// records gives no point.
+        /// </summary>
+        public abstract List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to);
+
         public static long ToUnixMs(DateTime time)
         {
             return new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds();
@@ -67,19 +74,35 @@ namespace ZALVIRIO.SCADA.HDA.Server
         {
             lock (_tables)
             {
-                EnsureTable(measurement, ("TagName", "VARCHAR(255)"), ("Value", "DOUBLE PRECISION"), ("Text", "TEXT"));
+                EnsureHistoryTable(measurement);
                 double? number = ToNumber(value);
                 _client.Ado.ExecuteCommand($"INSERT INTO {Quote(measurement)} ({Quote("time")}, {Quote("TagName")}, {Quote("Value")}, {Quote("Text")}) VALUES (@time, @tag, @value, @text)",
                     new { time = ToUnixMs(time), tag = tagName, value = number, text = number == null ? value?.ToString() : null });
             }
         }
 
+        public override List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to)
+        {
+            lock (_tables)
+            {
+                EnsureHistoryTable(measurement);
+            }
+            var rule = new QueryRuleConfig { SourceMearsuremnt = measurement, GroupInterval = interval };
+            rule.AggregationStuffs.Add(new AggregationStuff { ColumnName = "Value", MethodName = method.ToString(), OtherName = "Value" });
+            return Aggregate(rule, ToUnixMs(from), ToUnixMs(to), tagName).Rows.Cast<DataRow>().Select(r => new HistoryPoint
+            {
+                Time = DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(r[0])).LocalDateTime,
+                Value = r[1] is DBNull ? null : Convert.ToDouble(r[1], CultureInfo.InvariantCulture)
+            }).OrderBy(p => p.Time).ToList();
+        }
+
         /// <summary>
-        /// The rule's aggregations of the source measurement's rows in [from, to), one row a group
-        /// interval (its start time in "time") and group value; an empty interval gives no row.
-        /// Methods other than those of AggregationMethod are left out.
+        /// The rule's aggregations of the source measurement's rows in [from, to) (of one TagName
+        /// when tagName is given), one row a group interval (its start time in "time") and group
+        /// value; an empty interval gives no row. Methods other than those of AggregationMethod are
+        /// left out.
         /// </summary>
-        public DataTable Aggregate(QueryRuleConfig rule, long from, long to)
+        public DataTable Aggregate(QueryRuleConfig rule, long from, long to, string tagName = null)
         {
             long group = (long)rule.GroupInterval.ToTimeSpan().TotalMilliseconds;
             string bucket = $"({Quote("time")} - {Quote("time")} % {group})";
@@ -94,8 +117,9 @@ namespace ZALVIRIO.SCADA.HDA.Server
             }
             string select = string.Join(", ", new[] { bucket + " AS " + Quote("time") }.Concat(groups).Concat(functions));
             string groupBy = string.Join(", ", new[] { bucket }.Concat(groups));
-            return _client.Ado.GetDataTable($"SELECT {select} FROM {Quote(rule.SourceMearsuremnt)} WHERE {Quote("time")} >= @from AND {Quote("time")} < @to GROUP BY {groupBy}",
-                new { from, to });
+            string where = $"{Quote("time")} >= @from AND {Quote("time")} < @to" + (tagName == null ? "" : $" AND {Quote("TagName")} = @tag");
+            return _client.Ado.GetDataTable($"SELECT {select} FROM {Quote(rule.SourceMearsuremnt)} WHERE {where} GROUP BY {groupBy}",
+                tagName == null ? new { from, to } : (object)new { from, to, tag = tagName });
         }
 
         /// <summary>
@@ -131,6 +155,11 @@ namespace ZALVIRIO.SCADA.HDA.Server
         private static string Alias(AggregationStuff stuff)
         {
             return string.IsNullOrEmpty(stuff.OtherName) ? stuff.ColumnName + "_" + stuff.MethodName : stuff.OtherName;
+        }
+
+        private void EnsureHistoryTable(string measurement)
+        {
+            EnsureTable(measurement, ("TagName", "VARCHAR(255)"), ("Value", "DOUBLE PRECISION"), ("Text", "TEXT"));
         }
 
         /// <summary>
@@ -191,10 +220,29 @@ namespace ZALVIRIO.SCADA.HDA.Server
             _client.Write(_dbName, _rpName, $"{Escape(measurement, false)},TagName={Escape(tagName, true)} {field} {ToUnixMs(time)}");
         }
 
+        public override List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to)
+        {
+            string source = $"{InfluxDbClient.Id(_dbName)}.{InfluxDbClient.Id(_rpName)}.{InfluxDbClient.Id(measurement)}";
+            string range = $"time >= {ToUnixMs(from)}ms AND time < {ToUnixMs(to)}ms";
+            var series = _client.Query($"SELECT {method}(\"Value\") FROM {source} WHERE \"TagName\" = $tag AND {range} GROUP BY time({(long)interval.ToTimeSpan().TotalMilliseconds}ms) fill(none)",
+                _dbName, new { tag = tagName });
+            return series.SelectMany(s => s["values"]).Select(row => new HistoryPoint { Time = ((DateTime)row[0]).ToLocalTime(), Value = (double?)row[1] }).ToList();
+        }
+
         private static string Escape(string text, bool isTag)
         {
             text = text.Replace(",", "\\,").Replace(" ", "\\ ");
             return isTag ? text.Replace("=", "\\=") : text;
         }
+    }
+
+    /// <summary>
+    /// 历史曲线的一个点：时间间隔的起点与其聚合值
+    /// </summary>
+    public class HistoryPoint
+    {
+        public DateTime Time { get; set; }
+
+        public double? Value { get; set; }
     }
 }
