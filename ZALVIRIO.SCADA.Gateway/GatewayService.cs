@@ -29,7 +29,8 @@ namespace ZALVIRIO.SCADA.Gateway
     /// <summary>
     /// 网关服务的远程方法（组态工具按名称调用）。除 IsConnection、GetGateWayInfo、GetAllUserNames、
     /// Login、StartRunner 与运行程序的 ReportRunnerState 外，都要求请求头 TokenId 为有效的登录令牌；
-    /// 权限名为 "_GatewayService_&lt;方法名&gt;"。工程在本进程中经 ServerHost 运行。
+    /// 权限名为 "_GatewayService_&lt;方法名&gt;"。没有有效的运行授权时不启动工程；作用于运行中工程的
+    /// 调用对本进程 ServerHost 中已加载并运行的工程起作用。
     /// </summary>
     public class GatewayService
     {
@@ -45,6 +46,7 @@ namespace ZALVIRIO.SCADA.Gateway
         private const string DesIv = "IV_PLACEHOLDER_24_CHARS_";
         private const string PermissionPrefix = "_GatewayService_";
         private const string NoPermission = "No Premission: ";
+        private const string NotAuthorized = "未检测到有效的运行授权，工程不能启动";
 
         private static readonly string ProjectsDir = Path.Combine(AppContext.BaseDirectory, "Projects");
         internal static readonly string DownloadDir = Path.Combine(AppContext.BaseDirectory, "Temp", "Download");
@@ -106,7 +108,7 @@ namespace ZALVIRIO.SCADA.Gateway
                 FileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version,
                 SN = Environment.MachineName,
                 OSVersion = RuntimeInformation.OSDescription,
-                AuthorizationStatus = 0,
+                AuthorizationStatus = IsAuthorized() ? 1 : 0,
                 WorkStatus = running ? 0 : 1
             };
         }
@@ -276,12 +278,26 @@ namespace ZALVIRIO.SCADA.Gateway
         #region 运行程序
 
         /// <summary>
-        /// Loads the startup project (current, else default) into this process's server host,
-        /// puts the ListenMonitor (when monitoring is on) into its objects, then inits and
-        /// starts it, as the runtime program does.
+        /// The licence and how it is verified are not part of this source, so no licence is found
+        /// and the gateway is not authorized to run a project.
+        /// </summary>
+        public static bool IsAuthorized()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Refused (logged) while not authorized. Else loads the startup project (current, else
+        /// default) into this process's server host, puts the ListenMonitor (when monitoring is
+        /// on) into its objects, then inits and starts it, as the runtime program does.
         /// </summary>
         public InvokeMessage StartRunner()
         {
+            if (!IsAuthorized())
+            {
+                Logger.Error(NotAuthorized);
+                return new InvokeMessage { ErrorMsg = NotAuthorized };
+            }
             lock (_runnerLock)
             {
                 var host = ServerHost.GetInstance(false);
@@ -309,7 +325,7 @@ namespace ZALVIRIO.SCADA.Gateway
                     project.Objects.TryAdd(monitor.FullName, monitor);
                 }
                 _lastReport = null;
-                project.PlugIns.OfType<AlarmServer>().ToList().ForEach(a => a.AlarmChanged += _alarmChanges.OnAlarmChanged);
+                HookAlarms(project);
                 project.Init();
                 project.Start();
                 RunnerWanted = true;
@@ -355,9 +371,15 @@ namespace ZALVIRIO.SCADA.Gateway
             }
         }
 
+        /// <summary>
+        /// While not authorized the running project is not stopped and the start is refused.
+        /// </summary>
         private InvokeMessage Restart()
         {
-            StopProject();
+            if (IsAuthorized())
+            {
+                StopProject();
+            }
             return StartRunner();
         }
 
@@ -473,6 +495,7 @@ namespace ZALVIRIO.SCADA.Gateway
             long id = _api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Alarm.*" }, DataCacheMode = DataCacheMode.AllValue });
             if (id > 0)
             {
+                HookAlarms(Project);
                 _alarmChanges.Add(id, GetAllAlarmRecordsNoRevoceryAlarm());
             }
             return id;
@@ -929,6 +952,18 @@ namespace ZALVIRIO.SCADA.Gateway
         {
             var project = Project;
             return project != null && path != null && project.Objects.TryGetValue(path, out var obj) ? obj : null;
+        }
+
+        /// <summary>
+        /// The alarm subscriptions gather the changes of the project's alarm modules (each hooked once).
+        /// </summary>
+        private void HookAlarms(IProject project)
+        {
+            project?.PlugIns.OfType<AlarmServer>().ToList().ForEach(a =>
+            {
+                a.AlarmChanged -= _alarmChanges.OnAlarmChanged;
+                a.AlarmChanged += _alarmChanges.OnAlarmChanged;
+            });
         }
 
         private static InvokeMessage DeviceAction(string deviceName, Func<BaseDevice, bool> action)

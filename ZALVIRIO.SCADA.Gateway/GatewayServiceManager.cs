@@ -37,7 +37,7 @@ namespace ZALVIRIO.SCADA.Gateway
 
         /// <summary>
         /// Listens on Config.Port (throws when the port is taken) and starts the startup project
-        /// when one is set.
+        /// when one is set (refused while the gateway is not authorized).
         /// </summary>
         public void Start()
         {

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common.Helper;
-using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.Clients;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
@@ -22,7 +19,6 @@ using ZALVIRIO.SCADA.Helper.ZipHelper;
 using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
-using ZALVIRIO.SCADA.Tag;
 
 namespace Tests
 {
@@ -62,7 +58,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheToolConnectsLogsInWritesAProjectStartsItReadsItsStateAndFindsTheGateway()
+        public void TheToolConnectsLogsInWritesAProjectIsRefusedItsStartReadsTheStateAndFindsTheGateway()
         {
             using (var channel = new GatewaySocketChannel("127.0.0.1", _port))
             {
@@ -92,10 +88,10 @@ namespace Tests
                 Assert.True(installed.IsSuccess, installed.ErrorMsg);
                 Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(installed.ReturnBody), "Modules", "Old.scfg")));
 
-                // GatewayViewModel.StartRunner, then its Scan reads the state.
-                Assert.True(channel.ExecRemoteMethod<InvokeMessage>("StartRunner", timeout: 20000).IsSuccess);
+                // GatewayViewModel.StartRunner is refused (the gateway is not authorized), then its Scan reads the state.
+                Assert.Contains("授权", channel.ExecRemoteMethod<InvokeMessage>("StartRunner", timeout: 20000).ErrorMsg);
                 var state = channel.GetGateWayStateInfo();
-                Assert.Equal(("P", true, WorkStatus.Running), (state.ProjectName, state.IsRunning, state.WorkStatus));
+                Assert.Equal((null, false, WorkStatus.NotStart, 0), (state.ProjectName, state.IsRunning, state.WorkStatus, state.AuthorizationStatus));
                 Assert.Empty(channel.ExecRemoteMethod<List<DeviceStatusInfo>>("GetAllDevicesStatuInfo"));
                 Assert.NotNull(channel.ExecRemoteMethod<List<NetworkInfo>>("GetNetworkInfo"));
 
@@ -108,47 +104,6 @@ namespace Tests
                     Assert.Equal(Environment.MachineName, System.Text.Encoding.UTF8.GetString(udp.Receive(ref from)));
                 }
                 Directory.Delete(project, true);
-            }
-        }
-
-        [Fact]
-        public void TheAlarmTabReadsTheAlarmsTheRunningProjectRaises()
-        {
-            using (var channel = new GatewaySocketChannel("127.0.0.1", _port))
-            {
-                for (var end = DateTime.Now.AddSeconds(20); !channel.Connection && DateTime.Now < end;) Thread.Sleep(100);
-                var login = channel.ExecRemoteMethod<InvokeResult>("Login", new object[] { "admin", GatewayHelper.DesEncrypt("123456") });
-                TokenHelper.AddToken(channel.SessionId, login.Message, "admin");
-
-                // A project whose alarm module raises "On" while Tag.Line1.Run is true.
-                var project = Directory.CreateTempSubdirectory("P").FullName;
-                File.WriteAllText(Path.Combine(project, "P.sproj"), """
-                    { "Name": "P", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
-                      { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" } ] }
-                    """);
-                var tags = new TagServer();
-                tags.RootTagGroup.TagGroups.Add(new TagGroup { Name = "Line1" });
-                tags.RootTagGroup.TagGroups[0].Tags.Add(new BoolTag { Name = "Run" });
-                tags.SaveAs(Path.Combine(project, "Modules", "TagInfo.scfg"));
-                File.WriteAllText(Path.Combine(project, "Modules", "Alarm.scfg"), """
-                    { "RootGroup": { "Name": "Alarm", "AlarmGroups": [ { "Name": "Line1", "AlarmItems": [ { "Name": "Run", "TagPath": "Tag.Line1.Run", "TemplateLink": "Switch" } ] } ] },
-                      "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
-                        { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "Enable": true } ] } ] } ] } }
-                    """);
-                var zip = Path.Combine(channel.ExecRemoteMethod<InvokeMessage>("GetDownloadProDir").ReturnBody, "P.zip");
-                ZipFile.CreateFromDirectory(project, zip, CompressionLevel.Fastest, true);
-                Directory.Delete(project, true);
-                Assert.True(channel.ExecRemoteMethod<InvokeMessage>("DownLoadProject", new object[] { zip }, null, 60000).IsSuccess);
-                Assert.True(channel.ExecRemoteMethod<InvokeMessage>("StartRunner", timeout: 20000).IsSuccess);
-
-                // GatewayAlarmViewModel: the standby snapshot, and the changes of its subscription.
-                var id = channel.ExecRemoteMethod<long>("SubscribeAlarm");
-                Assert.Contains(id, channel.ExecRemoteMethod<List<long>>("GetCurrentSubscribeId"));
-                Assert.Empty(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecords", new object[] { id }));
-                Assert.StartsWith("True", channel.ExecRemoteMethod<string>("WriteTagValue", new object[] { new ValueItem("Tag.Line1.Run", true) }));
-                var alarm = Assert.Single(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecordsNoRevoceryAlarm"));
-                Assert.Equal(("On", "Alarm.Line1.Run", "Tag.Line1.Run"), (alarm.Name, alarm.AlarmSource, alarm.LinkAlarmPath));
-                Assert.Equal("On", Assert.Single(channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecords", new object[] { id })).Name);
             }
         }
     }

@@ -10,9 +10,6 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common.Helper;
-using ZALVIRIO.SCADA.Common.Message;
-using ZALVIRIO.SCADA.Common.PublishSubscribe;
-using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
@@ -28,8 +25,8 @@ namespace Tests
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("gateway").FullName;
         private readonly int _port = FreePort();
-        private readonly Process _listener;
-        private readonly RpcClient _client;
+        private Process _listener;
+        private RpcClient _client;
         private string _token = "";
 
         public GatewayTests()
@@ -44,6 +41,11 @@ namespace Tests
             foreach (var file in files.Distinct()) File.Copy(Path.Combine(File.Exists(Path.Combine(bin, file)) ? bin : web, file), Path.Combine(_dir, file));
             Directory.CreateDirectory(Path.Combine(_dir, "Config"));
             File.WriteAllText(Path.Combine(_dir, "Config", "GatewayConfig.json"), "{\"Port\":" + _port + "}");
+            Launch();
+        }
+
+        private void Launch()
+        {
             _listener = Start();
             _client = new RpcClient("127.0.0.1", _port, false);
             for (var end = DateTime.Now.AddSeconds(20); !Call<bool>("IsConnection") && DateTime.Now < end;) Thread.Sleep(100);
@@ -92,53 +94,51 @@ namespace Tests
             Assert.True(Call<bool>("IsConnection"));
             Assert.Null(Call<GatewayStateInfo>("NoSuchMethod"));
             Assert.True(_client.GetLastRequestResult("NoSuchMethod").Error.SearchError("Method is not found"));
+            var refused = Call<InvokeMessage>("StartRunner");
+            Assert.Equal((false, "未检测到有效的运行授权，工程不能启动"), (refused.IsSuccess, refused.ErrorMsg));
 
             Assert.True(Login("admin", "123456").IsSuccess);
             Assert.Equal("admin", Call<string>("GetCurrentUserName", _token));
             var info = Call<GatewayStateInfo>("GetGateWayInfo");
             Assert.Equal(Environment.MachineName, info.MachineName);
             Assert.True(long.Parse(info.Version.Split('.').Last()) > 20210903000000);
-            Assert.Equal((false, 1, 0), (info.IsRunning, info.WorkStatus, info.AuthorizationStatus));
+            Assert.Equal((null, false, 1, 0), (info.ProjectName, info.IsRunning, info.WorkStatus, info.AuthorizationStatus));
         }
 
         [Fact]
-        public void AProjectIsDownloadedStartedItsTagsReadAndWrittenThenStoppedAndUploaded()
+        public void AProjectIsDownloadedButTheGatewayRunsItNeitherAtLaunchNorOnRequestAndItIsUploaded()
         {
-            // The tool's project: a tag module with Tag.Line1.Run, zipped and put where the gateway
-            // takes uploads (the file transfer itself is not part of the RPC).
+            // The tool's project: a tag module, zipped and put where the gateway takes uploads
+            // (the file transfer itself is not part of the RPC).
             var project = Directory.CreateTempSubdirectory("proj").FullName;
             File.WriteAllText(Path.Combine(project, "P.sproj"),
                 "{\"Name\":\"P\",\"Modules\":[{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"}]}");
-            var tags = new TagServer();
-            var line = new TagGroup { Name = "Line1" };
-            line.Tags.Add(new BoolTag { Name = "Run" });
-            tags.RootTagGroup.TagGroups.Add(line);
-            tags.SaveAs(Path.Combine(project, "Modules", "TagInfo.scfg"));
+            new TagServer().SaveAs(Path.Combine(project, "Modules", "TagInfo.scfg"));
 
             Assert.True(Login("admin", "123456").IsSuccess);
             var dir = Call<InvokeMessage>("GetDownloadProDir").ReturnBody;
             ZipFile.CreateFromDirectory(project, Path.Combine(dir, "P.zip"));
-            Assert.True(Call<InvokeMessage>("DownLoadProject", Path.Combine(dir, "P.zip")).IsSuccess);
-            Assert.True(Call<InvokeMessage>("StartRunner").IsSuccess);
+            var installed = Call<InvokeMessage>("DownLoadProject", Path.Combine(dir, "P.zip")).ReturnBody;
+            Assert.EndsWith("P.sproj", installed);
+
+            // Launched again with the project current: the start at launch is refused and logged.
+            _client.Dispose();
+            _listener.Kill(true);
+            _listener.WaitForExit(10000);
+            Launch();
+            var log = Path.Combine(_dir, "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            Func<string> read = () => { using var r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)); return r.ReadToEnd(); };
+            for (var end = DateTime.Now.AddSeconds(20); !read().Contains("未检测到有效的运行授权") && DateTime.Now < end;) Thread.Sleep(100);
+            Assert.Contains("未检测到有效的运行授权", read());
+            Assert.True(Login("admin", "123456").IsSuccess);
+            Assert.False(Call<InvokeMessage>("StartRunner").IsSuccess);
+            Assert.Contains("授权", Call<InvokeMessage>("RestartRunner").ErrorMsg);
             var info = Call<GatewayStateInfo>("GetGateWayInfo");
-            Assert.Equal(("P", true, 1), (info.ProjectName, info.IsRunning, info.TagCount));
-            Assert.NotNull(Call<JObject>("GetTagServer")["RootTagGroup"]);
+            Assert.Equal((null, false, installed), (info.ProjectName, info.IsRunning, info.ProjectFullPath));
 
-            var id = Call<int>("Subscribe", new PullSubSetting { WildCardPatterns = new List<string> { "Tag.*" }, DataCacheMode = DataCacheMode.AllValue });
-            Assert.True(id > 0);
-            Assert.Contains("TRUE", Call<string>("WriteTagValue", new ValueItem("Tag.Line1.Run", "true")).ToUpper().Split(';'));
-            Assert.StartsWith("False", Call<string>("WriteTagValue", new ValueItem("Tag.Line1.None", true)));
-            Assert.Equal(true, Call<ValueItem>("ReadProperty", "path=Tag.Line1.Run&propertyName=Value").Value);
-            var messages = Call<SubscribedMessage>("GetSubscribedMessage", id);
-            Assert.Equal(new object[] { false, true }, messages.Data.OfType<ValueMsg>().Select(m => m.Value));
-            Assert.True(Call<bool>("UnSubscribe", id));
-            Assert.False(Call<SubscribedMessage>("GetSubscribedMessage", id).Succeed);
-
-            var modules = Call<InvokeMessage>("ZipProjectModulesFile", info.ProjectFullPath).ReturnBody;
+            var modules = Call<InvokeMessage>("ZipProjectModulesFile", installed).ReturnBody;
             Assert.Equal(new[] { "TagInfo.scfg" }, ZipFile.OpenRead(modules).Entries.Select(e => e.FullName));
-            Assert.True(Call<InvokeMessage>("StopRunner").IsSuccess);
-            Assert.False(Call<GatewayStateInfo>("GetGateWayInfo").IsRunning);
-            var upload = Call<InvokeMessage>("UpLoadProject", info.ProjectFullPath);
+            var upload = Call<InvokeMessage>("UpLoadProject", installed);
             Assert.Contains("P.sproj", ZipFile.OpenRead(upload.ReturnBody).Entries.Select(e => e.FullName));
         }
 

@@ -52,13 +52,31 @@ namespace ZALVIRIO.SCADA.Runner.Helper
                 return;
             }
             Logger.Error("未检测到有效的运行授权，程序退出");
+            // The runtime ends even when showing the message or reporting the exit throws: the
+            // dispatcher's handler would mark the exception handled and no check would follow.
             _dispatcher.BeginInvoke(new Action(() =>
             {
-                var messageBox = new AuthorizationExitMessageBox("未检测到有效的运行授权！");
-                ScadaWindowManager.ShowWindow(messageBox.CreateWindowSetting("授权提示"));
-                Stop();
-                MonitorHelper.ExitRunnerKillListener(ExitReason);
-                Environment.Exit(0);
+                try
+                {
+                    try
+                    {
+                        var messageBox = new AuthorizationExitMessageBox("未检测到有效的运行授权！");
+                        ScadaWindowManager.ShowWindow(messageBox.CreateWindowSetting("授权提示"));
+                    }
+                    finally
+                    {
+                        Stop();
+                        MonitorHelper.ExitRunnerKillListener(ExitReason);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Exception(ex);
+                }
+                finally
+                {
+                    Environment.Exit(0);
+                }
             }));
         }
     }
