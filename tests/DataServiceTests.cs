@@ -27,7 +27,7 @@ using ZALVIRIO.SCADA.DataService.WebAPI;
 
 namespace Tests
 {
-    /// <summary>The data service module: links configured and saved, an MQTT link run through ServerHost against a local broker, then the format and dispatch rules.</summary>
+    /// <summary>The data service module: links configured and saved, an MQTT link and a RabbitMQ link run through ServerHost against local brokers, then the format and dispatch rules.</summary>
     [Collection("ServerHost")]
     public class DataServiceTests
     {
@@ -148,6 +148,80 @@ namespace Tests
             {
                 host.CloseProject();
                 broker.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Project_publishes_tag_values_to_the_local_rabbitmq_queues_of_an_enabled_rabbitmq_link()
+        {
+            var dir = Directory.CreateTempSubdirectory("dataservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            var id = Guid.NewGuid().ToString("N");
+            using var connection = new RabbitMQ.Client.ConnectionFactory { HostName = "127.0.0.1" }.CreateConnection();
+            using var consumer = connection.CreateModel();
+            var queues = new[] { "Rmq", "Off" }.SelectMany(name => new[] { (name + id + "/DataService/" + name + "/G/A", false, true), (name + id + "/b", true, false) }).ToList();
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "A" });
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "B" });
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Online" });
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                var server = new DataServer();
+                server.Load(Path.Combine(dir, "Modules", "DataService.scfg"));
+                GroupLink Link(string name, bool enable)
+                {
+                    var link = new GroupLink { Name = name, LinkConfig = new RabbitMQLinkConfig { Enable = enable, HostName = "127.0.0.1", SendTopic = name + id, IsLinkRMQStatus = "Tag.Line1.Online" } };
+                    var group = new BaseDataServiceGroup { Name = "G" };
+                    group.Items.Add(new RabbitMQItem { Name = "A", FullTagPath = "Tag.Line1.A", AutoDelete = true });
+                    group.Items.Add(new RabbitMQItem { Name = "B", FullTagPath = "Tag.Line1.B", CustomTopic = "b", Durable = true });
+                    link.Groups.Add(group);
+                    server.DataLinkGroup.DataLinks.Add(link);
+                    return link;
+                }
+                Link("Rmq", true);
+                Link("Off", false);
+                Assert.True(server.Save());
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"DataService\",\"RunType\":\"" + RunType + "\",\"FileName\":\"Modules\\\\DataService.scfg\"}]}");
+                // The consumer's queues, declared as the items say; a link declaring them otherwise would fail.
+                queues.ForEach(q => consumer.QueueDeclare(q.Item1, q.Item2, false, q.Item3, null));
+                List<string> Take(string queue)
+                {
+                    var messages = new List<string>();
+                    for (var got = consumer.BasicGet(queue, true); got != null; got = consumer.BasicGet(queue, true))
+                    {
+                        messages.Add(System.Text.Encoding.UTF8.GetString(got.Body));
+                    }
+                    return messages;
+                }
+
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                var project = host.Project;
+                Assert.True(((IController)project).Init());
+                Assert.True(((IController)project).Start());
+                var online = (ITag)project.Objects["Tag.Line1.Online"];
+                WaitFor(() => Equals(online.Value, true));
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 1.5;
+                ((ITag)project.Objects["Tag.Line1.B"]).Value = 2;
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 3;
+                var a = new List<string>();
+                var b = new List<string>();
+                WaitFor(() => { a.AddRange(Take(queues[0].Item1)); b.AddRange(Take(queues[1].Item1)); return a.Count >= 2 && b.Count >= 1; });
+                Assert.Equal(new[] { "1.5", "3" }, a);
+                Assert.Equal(new[] { "2" }, b);
+                Assert.True(((IController)project).Stop());
+                Assert.Equal(false, online.Value);
+                Assert.Empty(Take(queues[2].Item1).Concat(Take(queues[3].Item1)));
+            }
+            finally
+            {
+                host.CloseProject();
+                queues.ForEach(q => consumer.QueueDelete(q.Item1, false, false));
                 Directory.Delete(dir, true);
             }
         }

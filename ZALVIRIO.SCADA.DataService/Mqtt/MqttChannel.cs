@@ -27,10 +27,10 @@ namespace ZALVIRIO.SCADA.DataService.Mqtt
         public MqttChannel(MqttLinkConfig config)
         {
             _config = config;
-            _client.ConnectedAsync += e => { SetStatus(true); return Task.CompletedTask; };
+            _client.ConnectedAsync += e => { SetStatus(_config.IsLinkMQTTStatus, true); return Task.CompletedTask; };
             _client.DisconnectedAsync += e =>
             {
-                SetStatus(false);
+                SetStatus(_config.IsLinkMQTTStatus, false);
                 _signal.Release();
                 return Task.CompletedTask;
             };
@@ -70,7 +70,7 @@ namespace ZALVIRIO.SCADA.DataService.Mqtt
                 Logger.WarnException(ex);
             }
             _client.Dispose();
-            SetStatus(false);
+            SetStatus(_config.IsLinkMQTTStatus, false);
         }
 
         public void Publish(TopicItem item, string topic, string message)
@@ -174,14 +174,17 @@ namespace ZALVIRIO.SCADA.DataService.Mqtt
             }
         }
 
-        private void SetStatus(bool isConnected)
+        /// <summary>
+        /// Writes a link's connection state to its status tag (none when the path is empty).
+        /// </summary>
+        internal static void SetStatus(string statusTag, bool isConnected)
         {
-            if (string.IsNullOrEmpty(_config.IsLinkMQTTStatus))
+            if (string.IsNullOrEmpty(statusTag))
             {
                 return;
             }
             var objects = ServerHostManager.GetServerHost().Project?.Objects;
-            if (objects != null && objects.TryGetValue(_config.IsLinkMQTTStatus, out var obj) && obj is ITag tag)
+            if (objects != null && objects.TryGetValue(statusTag, out var obj) && obj is ITag tag)
             {
                 tag.Value = isConnected;
             }

@@ -71,5 +71,10 @@ namespace ZALVIRIO.SCADA.DataService.RabbitMQ
         /// 关联通讯状态：连接状态写入的变量路径
         /// </summary>
         public string IsLinkRMQStatus { get; set; }
+
+        public override IDataChannel CreateChannel()
+        {
+            return new RabbitMQChannel(this);
+        }
     }
 }
