@@ -1,8 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Diapatcher;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.Mqtt;
+using ZALVIRIO.SCADA.DataService.Templates;
 
 namespace ZALVIRIO.SCADA.IOTService
 {
@@ -11,6 +16,8 @@ namespace ZALVIRIO.SCADA.IOTService
     /// </summary>
     public class IOTServiceManage : Runner
     {
+        private GroupLink _link;
+
         public TargetServerConfig ServerConfig { get; set; } = new TargetServerConfig();
 
         public List<EntityEto> Entitys { get; set; } = new List<EntityEto>();
@@ -65,6 +72,11 @@ namespace ZALVIRIO.SCADA.IOTService
 
         public override bool Start()
         {
+            if (ServerConfig.Enable && _link == null)
+            {
+                _link = CreateLink();
+                _link.Start();
+            }
             IsRunning = true;
             Status = ControllerStatus.Running;
             return true;
@@ -72,6 +84,8 @@ namespace ZALVIRIO.SCADA.IOTService
 
         public override bool Stop()
         {
+            _link?.Stop();
+            _link = null;
             IsRunning = false;
             Status = ControllerStatus.Stopped;
             return true;
@@ -80,6 +94,39 @@ namespace ZALVIRIO.SCADA.IOTService
         public override bool Exit()
         {
             return Stop();
+        }
+
+        /// <summary>
+        /// The properties of Entitys (TagPath, DispatcherConfig) and of PropertyUpdataModel (LinkTag,
+        /// ReportMode) as the items of an MQTT data link to MqttServer:MqttPort: each reports
+        /// {"id": entity, "reporter": Reporter, property id: value} on "GatewaySN/entity".
+        /// </summary>
+        private GroupLink CreateLink()
+        {
+            var config = ServerConfig;
+            var link = new GroupLink { Name = "IOTService", LinkConfig = new MqttLinkConfig { Ip = config.MqttServer, Port = config.MqttPort,
+                ClientId = config.MqttID, BrokerCount = config.MqttAccount, BrokerPassword = config.MqttPassword } };
+            var group = new BaseDataServiceGroup { Name = "Entitys" };
+            link.Groups.Add(group);
+            var properties = Entitys.SelectMany(e => e.Properties.Select(p => (Entity: e.Id, p.Id, p.TagPath, p.DispatcherConfig)))
+                .Concat(PropertyUpdataModel.SelectMany(e => e["Properties"].Select(p => (Entity: (string)e["Id"], Id: (string)p["Id"], TagPath: (string)p["LinkTag"], DispatcherConfig: ReportMode(p["ReportMode"])))));
+            foreach (var property in properties)
+            {
+                var name = "P" + group.Items.Count;
+                link.Templates.Add(new Template { Name = name, MessageTemplate = new JsonFormat { Format = new JObject { ["id"] = property.Entity, ["reporter"] = config.Reporter, [property.Id] = "$Value$" }.ToString() } });
+                group.Items.Add(new TopicItem { Name = name, FullTagPath = property.TagPath, DispatcherConfig = property.DispatcherConfig, TemplateName = name, CustomTopic = config.GatewaySN + "/" + property.Entity });
+            }
+            return link;
+        }
+
+        /// <summary>
+        /// "Timer" reports every Interval ms, any other type on a change beyond Deadband.
+        /// </summary>
+        private static DispatcherSetting ReportMode(JToken mode)
+        {
+            return (string)mode?["Type"] == "Timer"
+                ? new DispatcherSetting { DispatcherPattern = DispatcherPattern.Timer, Interval = (int?)mode["Interval"] ?? 0 }
+                : new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = (double?)mode?["Deadband"] ?? 0 };
         }
     }
 }

@@ -27,7 +27,7 @@ using ZALVIRIO.SCADA.DataService.WebAPI;
 
 namespace Tests
 {
-    /// <summary>The data service module: links configured and saved, an MQTT link and a RabbitMQ link run through ServerHost against local brokers, then the format and dispatch rules.</summary>
+    /// <summary>The data service module: links configured and saved, an MQTT link, a RabbitMQ link and the IOT service run through ServerHost against local brokers, then the format and dispatch rules.</summary>
     [Collection("ServerHost")]
     public class DataServiceTests
     {
@@ -80,6 +80,21 @@ namespace Tests
             }
         }
 
+        /// <summary>Every message the broker on port passes on, as "topic payload".</summary>
+        private static async Task<ConcurrentQueue<string>> SubscribeAll(IMqttClient subscriber, int port)
+        {
+            var received = new ConcurrentQueue<string>();
+            subscriber.ApplicationMessageReceivedAsync += e =>
+            {
+                received.Enqueue(e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString());
+                return Task.CompletedTask;
+            };
+            var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build();
+            WaitFor(() => { try { subscriber.ConnectAsync(options).Wait(); return true; } catch (AggregateException) { return false; } });
+            await subscriber.SubscribeAsync(new MqttClientSubscribeOptionsBuilder().WithTopicFilter("#").Build());
+            return received;
+        }
+
         [Fact]
         public async Task Project_publishes_tag_values_over_a_configured_mqtt_link_to_a_local_broker()
         {
@@ -111,15 +126,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
                     $$"""{ "Name": "Demo", "Modules": [ { "Name": "DataService", "RunType": "{{RunType}}", "FileName": "Modules\\DataService.scfg" } ] }""");
 
-                var received = new ConcurrentQueue<string>();
-                subscriber.ApplicationMessageReceivedAsync += e =>
-                {
-                    received.Enqueue(e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString());
-                    return Task.CompletedTask;
-                };
-                var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build();
-                WaitFor(() => { try { subscriber.ConnectAsync(options).Wait(); return true; } catch (AggregateException) { return false; } });
-                await subscriber.SubscribeAsync(new MqttClientSubscribeOptionsBuilder().WithTopicFilter("#").Build());
+                var received = await SubscribeAll(subscriber, port);
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
@@ -222,6 +229,71 @@ namespace Tests
             {
                 host.CloseProject();
                 queues.ForEach(q => consumer.QueueDelete(q.Item1, false, false));
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public async Task Iot_service_reports_its_entities_properties_over_mqtt_by_their_report_mode_while_enabled()
+        {
+            var port = FreePort();
+            using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
+            var dir = Directory.CreateTempSubdirectory("iotservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            using var subscriber = new MqttClientFactory().CreateMqttClient();
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                foreach (var name in new[] { "A", "B", "C" })
+                {
+                    line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
+                }
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                // One entity as the IOT view saves it, one as the move from a data service link writes it.
+                var iot = new ZALVIRIO.SCADA.IOTService.IOTServiceManage
+                {
+                    ServerConfig = new ZALVIRIO.SCADA.IOTService.TargetServerConfig { Enable = true, MqttServer = "127.0.0.1", MqttPort = port, MqttID = "GW1", GatewaySN = "GW1", Reporter = "R" },
+                    Entitys = { new ZALVIRIO.SCADA.IOTService.EntityEto { Id = "E1", Properties = { new ZALVIRIO.SCADA.IOTService.Property { Id = "P1", TagPath = "Tag.Line1.A",
+                        DispatcherConfig = new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = 1 } } } } },
+                    PropertyUpdataModel = Newtonsoft.Json.Linq.JArray.Parse("""
+                        [ { "Id": "E2", "Properties": [ { "Id": "P2", "LinkTag": "Tag.Line1.B", "ReportMode": { "Deadband": 0.5, "Interval": 0, "Type": "ValueChanged" } },
+                                                        { "Id": "P3", "LinkTag": "Tag.Line1.C", "ReportMode": { "Deadband": 0, "Interval": 200, "Type": "Timer" } } ] } ]
+                        """)
+                };
+                iot.SaveAs(Path.Combine(dir, "Modules", "IOTService.scfg"));
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"IOTService\",\"RunType\":\"ZALVIRIO.SCADA.IOTService.IOTServiceManage,ZALVIRIO.SCADA.IOTService.dll\",\"FileName\":\"Modules\\\\IOTService.scfg\"}]}");
+                var received = await SubscribeAll(subscriber, port);
+
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                var project = host.Project;
+                Assert.True(((IController)project).Init());
+                Assert.True(((IController)project).Start());
+                WaitFor(() => received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":0.0}"));
+                foreach (var (tag, value) in new[] { ("A", 1.0), ("A", 1.5), ("A", 3.0), ("B", 1.0), ("B", 1.2), ("B", 2.0), ("C", 7.0) })
+                {
+                    ((ITag)project.Objects["Tag.Line1." + tag]).Value = value;
+                }
+                WaitFor(() => received.Count(m => m.Contains("\"P2\"")) >= 2 && received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":7.0}"));
+                Assert.Equal(new[] { "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":1.0}", "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":3.0}" }, received.Where(m => m.StartsWith("GW1/E1 ")));
+                Assert.Equal(new[] { "1.0", "2.0" }, received.Where(m => m.Contains("\"P2\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
+                Assert.True(((IController)project).Stop());
+
+                // Switched off, the module reports nothing.
+                ((ZALVIRIO.SCADA.IOTService.IOTServiceManage)project.PlugIns["IOTService"]).ServerConfig.Enable = false;
+                Assert.True(((IController)project).Start());
+                received.Clear();
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 9.0;
+                Thread.Sleep(600);
+                Assert.Empty(received);
+            }
+            finally
+            {
+                host.CloseProject();
+                broker.Kill();
                 Directory.Delete(dir, true);
             }
         }
