@@ -27,7 +27,7 @@ using ZALVIRIO.SCADA.DataService.WebAPI;
 
 namespace Tests
 {
-    /// <summary>The data service module: links configured and saved, an MQTT link run through ServerHost against a local broker, then the format and dispatch rules.</summary>
+    /// <summary>The data service module: links configured and saved, an MQTT link, a RabbitMQ link and the IOT service run through ServerHost against local brokers, then the format and dispatch rules.</summary>
     [Collection("ServerHost")]
     public class DataServiceTests
     {
@@ -80,6 +80,21 @@ namespace Tests
             }
         }
 
+        /// <summary>Every message the broker on port passes on, as "topic payload".</summary>
+        private static async Task<ConcurrentQueue<string>> SubscribeAll(IMqttClient subscriber, int port)
+        {
+            var received = new ConcurrentQueue<string>();
+            subscriber.ApplicationMessageReceivedAsync += e =>
+            {
+                received.Enqueue(e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString());
+                return Task.CompletedTask;
+            };
+            var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build();
+            WaitFor(() => { try { subscriber.ConnectAsync(options).Wait(); return true; } catch (AggregateException) { return false; } });
+            await subscriber.SubscribeAsync(new MqttClientSubscribeOptionsBuilder().WithTopicFilter("#").Build());
+            return received;
+        }
+
         [Fact]
         public async Task Project_publishes_tag_values_over_a_configured_mqtt_link_to_a_local_broker()
         {
@@ -111,15 +126,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
                     $$"""{ "Name": "Demo", "Modules": [ { "Name": "DataService", "RunType": "{{RunType}}", "FileName": "Modules\\DataService.scfg" } ] }""");
 
-                var received = new ConcurrentQueue<string>();
-                subscriber.ApplicationMessageReceivedAsync += e =>
-                {
-                    received.Enqueue(e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString());
-                    return Task.CompletedTask;
-                };
-                var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build();
-                WaitFor(() => { try { subscriber.ConnectAsync(options).Wait(); return true; } catch (AggregateException) { return false; } });
-                await subscriber.SubscribeAsync(new MqttClientSubscribeOptionsBuilder().WithTopicFilter("#").Build());
+                var received = await SubscribeAll(subscriber, port);
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
@@ -143,6 +150,145 @@ namespace Tests
                 Assert.Equal(false, online.Value);
                 var links = ((DataServer)project.PlugIns["DataService"]).DataLinkGroup.DataLinks;
                 Assert.Equal(new[] { "WebAPI", "Mqtt1", "RabbitMQ1" }, links.Select(l => l.Name));
+            }
+            finally
+            {
+                host.CloseProject();
+                broker.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Project_publishes_tag_values_to_the_local_rabbitmq_queues_of_an_enabled_rabbitmq_link()
+        {
+            var dir = Directory.CreateTempSubdirectory("dataservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            var id = Guid.NewGuid().ToString("N");
+            using var connection = new RabbitMQ.Client.ConnectionFactory { HostName = "127.0.0.1" }.CreateConnection();
+            using var consumer = connection.CreateModel();
+            var queues = new[] { "Rmq", "Off" }.SelectMany(name => new[] { (name + id + "/DataService/" + name + "/G/A", false, true), (name + id + "/b", true, false) }).ToList();
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "A" });
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "B" });
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Online" });
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                var server = new DataServer();
+                server.Load(Path.Combine(dir, "Modules", "DataService.scfg"));
+                GroupLink Link(string name, bool enable)
+                {
+                    var link = new GroupLink { Name = name, LinkConfig = new RabbitMQLinkConfig { Enable = enable, HostName = "127.0.0.1", SendTopic = name + id, IsLinkRMQStatus = "Tag.Line1.Online" } };
+                    var group = new BaseDataServiceGroup { Name = "G" };
+                    group.Items.Add(new RabbitMQItem { Name = "A", FullTagPath = "Tag.Line1.A", AutoDelete = true });
+                    group.Items.Add(new RabbitMQItem { Name = "B", FullTagPath = "Tag.Line1.B", CustomTopic = "b", Durable = true });
+                    link.Groups.Add(group);
+                    server.DataLinkGroup.DataLinks.Add(link);
+                    return link;
+                }
+                Link("Rmq", true);
+                Link("Off", false);
+                Assert.True(server.Save());
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"DataService\",\"RunType\":\"" + RunType + "\",\"FileName\":\"Modules\\\\DataService.scfg\"}]}");
+                // The consumer's queues, declared as the items say; a link declaring them otherwise would fail.
+                queues.ForEach(q => consumer.QueueDeclare(q.Item1, q.Item2, false, q.Item3, null));
+                List<string> Take(string queue)
+                {
+                    var messages = new List<string>();
+                    for (var got = consumer.BasicGet(queue, true); got != null; got = consumer.BasicGet(queue, true))
+                    {
+                        messages.Add(System.Text.Encoding.UTF8.GetString(got.Body));
+                    }
+                    return messages;
+                }
+
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                var project = host.Project;
+                Assert.True(((IController)project).Init());
+                Assert.True(((IController)project).Start());
+                var online = (ITag)project.Objects["Tag.Line1.Online"];
+                WaitFor(() => Equals(online.Value, true));
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 1.5;
+                ((ITag)project.Objects["Tag.Line1.B"]).Value = 2;
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 3;
+                var a = new List<string>();
+                var b = new List<string>();
+                WaitFor(() => { a.AddRange(Take(queues[0].Item1)); b.AddRange(Take(queues[1].Item1)); return a.Count >= 2 && b.Count >= 1; });
+                Assert.Equal(new[] { "1.5", "3" }, a);
+                Assert.Equal(new[] { "2" }, b);
+                Assert.True(((IController)project).Stop());
+                Assert.Equal(false, online.Value);
+                Assert.Empty(Take(queues[2].Item1).Concat(Take(queues[3].Item1)));
+            }
+            finally
+            {
+                host.CloseProject();
+                queues.ForEach(q => consumer.QueueDelete(q.Item1, false, false));
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public async Task Iot_service_reports_its_entities_properties_over_mqtt_by_their_report_mode_while_enabled()
+        {
+            var port = FreePort();
+            using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
+            var dir = Directory.CreateTempSubdirectory("iotservice").FullName;
+            var host = ServerHostManager.GetServerHost();
+            using var subscriber = new MqttClientFactory().CreateMqttClient();
+            try
+            {
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
+                foreach (var name in new[] { "A", "B", "C" })
+                {
+                    line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
+                }
+                tags.RootTagGroup.TagGroups.Add(line);
+                tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+                // One entity as the IOT view saves it, one as the move from a data service link writes it.
+                var iot = new ZALVIRIO.SCADA.IOTService.IOTServiceManage
+                {
+                    ServerConfig = new ZALVIRIO.SCADA.IOTService.TargetServerConfig { Enable = true, MqttServer = "127.0.0.1", MqttPort = port, MqttID = "GW1", GatewaySN = "GW1", Reporter = "R" },
+                    Entitys = { new ZALVIRIO.SCADA.IOTService.EntityEto { Id = "E1", Properties = { new ZALVIRIO.SCADA.IOTService.Property { Id = "P1", TagPath = "Tag.Line1.A",
+                        DispatcherConfig = new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = 1 } } } } },
+                    PropertyUpdataModel = Newtonsoft.Json.Linq.JArray.Parse("""
+                        [ { "Id": "E2", "Properties": [ { "Id": "P2", "LinkTag": "Tag.Line1.B", "ReportMode": { "Deadband": 0.5, "Interval": 0, "Type": "ValueChanged" } },
+                                                        { "Id": "P3", "LinkTag": "Tag.Line1.C", "ReportMode": { "Deadband": 0, "Interval": 200, "Type": "Timer" } } ] } ]
+                        """)
+                };
+                iot.SaveAs(Path.Combine(dir, "Modules", "IOTService.scfg"));
+                File.WriteAllText(Path.Combine(dir, "Demo.sproj"), "{\"Name\":\"Demo\",\"Modules\":["
+                    + "{\"Name\":\"TagServer\",\"RunType\":\"ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll\",\"FileName\":\"Modules\\\\TagInfo.scfg\"},"
+                    + "{\"Name\":\"IOTService\",\"RunType\":\"ZALVIRIO.SCADA.IOTService.IOTServiceManage,ZALVIRIO.SCADA.IOTService.dll\",\"FileName\":\"Modules\\\\IOTService.scfg\"}]}");
+                var received = await SubscribeAll(subscriber, port);
+
+                Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
+                var project = host.Project;
+                Assert.True(((IController)project).Init());
+                Assert.True(((IController)project).Start());
+                WaitFor(() => received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":0.0}"));
+                foreach (var (tag, value) in new[] { ("A", 1.0), ("A", 1.5), ("A", 3.0), ("B", 1.0), ("B", 1.2), ("B", 2.0), ("C", 7.0) })
+                {
+                    ((ITag)project.Objects["Tag.Line1." + tag]).Value = value;
+                }
+                WaitFor(() => received.Count(m => m.Contains("\"P2\"")) >= 2 && received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":7.0}"));
+                Assert.Equal(new[] { "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":1.0}", "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":3.0}" }, received.Where(m => m.StartsWith("GW1/E1 ")));
+                Assert.Equal(new[] { "1.0", "2.0" }, received.Where(m => m.Contains("\"P2\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
+                Assert.True(((IController)project).Stop());
+
+                // Switched off, the module reports nothing.
+                ((ZALVIRIO.SCADA.IOTService.IOTServiceManage)project.PlugIns["IOTService"]).ServerConfig.Enable = false;
+                Assert.True(((IController)project).Start());
+                received.Clear();
+                ((ITag)project.Objects["Tag.Line1.A"]).Value = 9.0;
+                Thread.Sleep(600);
+                Assert.Empty(received);
             }
             finally
             {
