@@ -169,7 +169,7 @@ namespace Tests
         {
             var view = new IOTServiceManageViewModel(LoadIot());
             File.WriteAllText(Path.Combine(_dir, "Modules", "TagInfo.scfg"), "{'Name':'Tag','TagGroups':[{'Name':'G1','TagGroups':[],'Tags':[{'Name':'Entity','InitValue':'E100'}]}]}".Replace('\'', '"'));
-            var item = "{'Description':'temp','FullTagPath':'IO.D1.T1','TemplateName':'T','DispatcherConfig':{'DispatcherPattern':1,'DeadZone':0,'Interval':1000}}";
+            var item = "{'Description':'temp','FullTagPath':'IO.D1.T1','TemplateName':'T','DispatcherConfig':{'DispatcherPattern':" + (int)ZALVIRIO.SCADA.Common.Diapatcher.DispatcherPattern.Timer + ",'DeadZone':0,'Interval':1000}}";
             var format = "{\\'id\\': \\'$Tag.G1.Entity#v\\', \\'reporter\\': \\'$R1#v\\', \\'v\\': 1}";
             File.WriteAllText(Path.Combine(_dir, "Modules", "DataService.scfg"), ("{'DataLinks':[{'LinkConfig':{'Enable':true,'Ip':'127.0.0.1','Port':1883,'BrokerCount':'u','BrokerPassword':'p','ClientId':'GW1'},"
                 + "'Groups':[{'Items':[],'Groups':[{'Items':[" + item + "],'Groups':[]}]}],'Templates':[{'Name':'T','MessageTemplate':{'Format':'" + format + "'}}]}]}").Replace('\'', '"'));

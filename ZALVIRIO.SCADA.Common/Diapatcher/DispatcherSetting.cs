@@ -8,8 +8,8 @@ namespace ZALVIRIO.SCADA.Common.Diapatcher
     public enum DispatcherPattern
     {
         None,
-        OnDemand,
         Timer,
+        OnDemand,
         OnDemandAtTimerRate,
         OnDemandWithConsistentOnChange,
         Manual,
