@@ -105,8 +105,13 @@ namespace ZALVIRIO.SCADA.Common
             return true;
         }
 
+        /// <summary>
+        /// The objects are registered before the modules' Init, so a module finds another's objects
+        /// there, and again after it for the objects Init makes.
+        /// </summary>
         public bool Init()
         {
+            RegisterObjects();
             foreach (var controller in PlugIns.OfType<IController>())
             {
                 controller.Init();

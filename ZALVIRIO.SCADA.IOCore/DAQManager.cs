@@ -24,6 +24,11 @@ namespace ZALVIRIO.SCADA.IOCore
         public List<DeviceGroupName> DeviceGroupNames { get; set; } = new List<DeviceGroupName>();
 
         /// <summary>
+        /// 各网络服务的IO变量副本组（键为服务名，其下"IO"组）
+        /// </summary>
+        public Dictionary<string, ZALVIRIO.SCADA.Tag.TagGroup> NetServiceIOGroups { get; } = new Dictionary<string, ZALVIRIO.SCADA.Tag.TagGroup>();
+
+        /// <summary>
         /// 启动每个启用的设备的采集循环
         /// </summary>
         public void Start()

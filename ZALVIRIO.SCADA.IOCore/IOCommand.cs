@@ -103,72 +103,58 @@ namespace ZALVIRIO.SCADA.IOCore
         }
 
         /// <summary>
-        /// 服务的IO变量组，没有时为null
+        /// 服务的IO变量副本组（服务名下的"IO"组，其下按设备全名分组），没有时为null
         /// </summary>
         public ZALVIRIO.SCADA.Tag.TagGroup GetNetIOTagGroup(string serviceName)
         {
             var groups = (_daqManager?.Parent as IOLinkServer)?.NetServiceIOGroups;
-            return groups != null && serviceName != null && groups.TryGetValue(serviceName, out var group) ? group : null;
+            return groups != null && serviceName != null && groups.TryGetValue(serviceName, out var group) ? group.TagGroups.FirstOrDefault() : null;
         }
 
         /// <summary>
-        /// 服务所选分组的变量全名，JSON数组
+        /// 本工程所选设备组或设备（全名，如"IO"、"IO.组1"、"IO.组1.设备1"）的变量，按设备全名分组写成模块根组"IO"的JSON
         /// </summary>
         public string GetNetServiceModuleStr(string serviceName, List<string> groups)
         {
-            return JsonHelper.JsonSerialize(GetNetServiceTagNames(serviceName, groups, false));
+            var module = new ZALVIRIO.SCADA.Tag.TagGroup { Name = _daqManager.Name };
+            foreach (var device in _daqManager.Devices)
+            {
+                var group = module;
+                foreach (var name in device.FullName.Split('.').Skip(1))
+                {
+                    var next = group.TagGroups[name];
+                    if (next == null)
+                    {
+                        group.TagGroups.Add(next = new ZALVIRIO.SCADA.Tag.TagGroup { Name = name });
+                    }
+                    group = next;
+                }
+                group.Tags.AddRange(JsonHelper.JsonDeserialize<List<IIOTag>>(JsonHelper.TransferObjectJsonSerialize(device.IoTags, true)));
+            }
+            return ZALVIRIO.SCADA.Tag.TagCommand.ServiceModuleStr(module, groups);
         }
 
         /// <summary>
-        /// 服务所选分组（为空时全部）的变量全名
+        /// 服务所选分组（远程全名；为空时全部）的副本变量全名，addServiceName时前加服务名
         /// </summary>
         public List<string> GetNetServiceTagNames(string serviceName, List<string> groups, bool addServiceName)
         {
-            var root = GetNetIOTagGroup(serviceName);
-            if (root == null)
-            {
-                return new List<string>();
-            }
-            return root.TagGroups.Where(g => groups == null || groups.Count == 0 || groups.Contains(g.Name))
-                .SelectMany(g => g.Tags.Select(t => (addServiceName ? serviceName + "." : "") + g.Name + "." + t.Name)).ToList();
+            return ZALVIRIO.SCADA.Tag.TagCommand.ServiceTagNames(GetNetIOTagGroup(serviceName), serviceName, groups, addServiceName);
         }
 
         public bool AddServiceModuleGroup(string serviceName, string group)
         {
-            var groups = (_daqManager?.Parent as IOLinkServer)?.NetServiceIOGroups;
-            if (groups == null || string.IsNullOrEmpty(serviceName) || string.IsNullOrEmpty(group))
-            {
-                return false;
-            }
-            if (!groups.TryGetValue(serviceName, out var root))
-            {
-                groups[serviceName] = root = new ZALVIRIO.SCADA.Tag.TagGroup { Name = serviceName };
-            }
-            if (root.TagGroups[group] == null)
-            {
-                root.TagGroups.Add(new ZALVIRIO.SCADA.Tag.TagGroup { Name = group });
-            }
-            return true;
+            return ZALVIRIO.SCADA.Tag.TagCommand.AddServiceGroup((_daqManager?.Parent as IOLinkServer)?.NetServiceIOGroups, serviceName, group);
         }
 
         public bool DeleteServiceModuleGroup(string serviceName, List<string> groups)
         {
-            var root = GetNetIOTagGroup(serviceName);
-            if (root == null)
-            {
-                return false;
-            }
-            foreach (var group in root.TagGroups.Where(g => groups != null && groups.Contains(g.Name)).ToList())
-            {
-                root.TagGroups.Remove(group);
-            }
-            return true;
+            return ZALVIRIO.SCADA.Tag.TagCommand.DeleteServiceGroups((_daqManager?.Parent as IOLinkServer)?.NetServiceIOGroups, serviceName, groups);
         }
 
         public List<string> GetNetServiceGroups(string serviceName, bool addServiceName = false)
         {
-            var root = GetNetIOTagGroup(serviceName);
-            return root == null ? new List<string>() : root.TagGroups.Select(g => addServiceName ? serviceName + "." + g.Name : g.Name).ToList();
+            return ZALVIRIO.SCADA.Tag.TagCommand.ServiceGroups(GetNetIOTagGroup(serviceName), serviceName, addServiceName);
         }
 
         private static IIOTag FindTag(ZALVIRIO.SCADA.Tag.TagGroup group, string path)

@@ -33,10 +33,10 @@ namespace ZALVIRIO.SCADA.IOCore
         }
 
         /// <summary>
-        /// 各网络服务的IO变量组（键为服务名）
+        /// 各网络服务的IO变量副本组（键为服务名），随设备表存于模块文件
         /// </summary>
         [JsonIgnore]
-        public Dictionary<string, ZALVIRIO.SCADA.Tag.TagGroup> NetServiceIOGroups { get; } = new Dictionary<string, ZALVIRIO.SCADA.Tag.TagGroup>();
+        public Dictionary<string, ZALVIRIO.SCADA.Tag.TagGroup> NetServiceIOGroups => DAQManager.NetServiceIOGroups;
 
         [JsonIgnore]
         public IOTagManager IOTagManager { get; } = new IOTagManager();

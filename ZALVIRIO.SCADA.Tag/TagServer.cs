@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +25,7 @@ namespace ZALVIRIO.SCADA.Tag
         public TagGroup RootTagGroup { get; set; } = new TagGroup { Name = "Tag" };
 
         /// <summary>
-        /// 网络服务的变量组，按服务名
+        /// 网络服务的变量副本组，按服务名（组名为服务名，其下"Tag"组）；存于模块文件中根组旁的同名成员
         /// </summary>
         public Dictionary<string, TagGroup> NetServiceTagGroups { get; } = new Dictionary<string, TagGroup>();
 
@@ -35,7 +36,13 @@ namespace ZALVIRIO.SCADA.Tag
         {
             if (File.Exists(fileName))
             {
-                RootTagGroup = JsonConvert.DeserializeObject<TagGroup>(File.ReadAllText(fileName), Settings) ?? RootTagGroup;
+                var text = File.ReadAllText(fileName);
+                RootTagGroup = JsonConvert.DeserializeObject<TagGroup>(text, Settings) ?? RootTagGroup;
+                var file = JsonConvert.DeserializeAnonymousType(text, new { NetServiceTagGroups = new Dictionary<string, TagGroup>() }, Settings);
+                foreach (var pair in file?.NetServiceTagGroups ?? new Dictionary<string, TagGroup>())
+                {
+                    NetServiceTagGroups[pair.Key] = pair.Value;
+                }
             }
             return true;
         }
@@ -43,7 +50,10 @@ namespace ZALVIRIO.SCADA.Tag
         public override bool SaveAs(string fileName)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
-            File.WriteAllText(fileName, JsonConvert.SerializeObject(RootTagGroup, Formatting.Indented, Settings));
+            var serializer = JsonSerializer.Create(Settings);
+            var json = JObject.FromObject(RootTagGroup, serializer);
+            json[nameof(NetServiceTagGroups)] = JObject.FromObject(NetServiceTagGroups, serializer);
+            File.WriteAllText(fileName, json.ToString());
             return true;
         }
 

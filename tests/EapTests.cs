@@ -13,6 +13,7 @@ using ZALVIRIO.SCADA.ElectronToolKit;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.Recipe.CacheManager;
+using ZALVIRIO.SCADA.Resource;
 using ZALVIRIO.SCADA.Resource.MesResource;
 using ZALVIRIO.SCADA.TaskScheduler;
 using Xunit;
@@ -46,29 +47,35 @@ namespace Tests
             _mes.Dispose();
         }
 
-        private IProject Load(string module, string runType, string config)
+        /// <summary>Writes the module's file and a project of it and the other modules (their module entries) and loads it.</summary>
+        private IProject Load(string module, string runType, string config, params string[] others)
         {
             Directory.CreateDirectory(Path.Combine(_dir, "Modules"));
             File.WriteAllText(Path.Combine(_dir, "Modules", module + ".scfg"), config);
             File.WriteAllText(Path.Combine(_dir, "P.sproj"), "{\"Name\":\"P\",\"Modules\":[{\"Name\":\"" + module + "\",\"RunType\":\"" + runType
-                + "\",\"FileName\":\"Modules/" + module + ".scfg\"}]}");
+                + "\",\"FileName\":\"Modules/" + module + ".scfg\"}" + string.Concat(others.Select(o => "," + o)) + "]}");
             var host = ServerHostManager.GetServerHost();
             Assert.True(host.LoadProject(Path.Combine(_dir, "P.sproj")));
             return host.Project;
         }
 
         /// <summary>
-        /// The MES resource and the IO devices (objects of the resource and IO modules) are put into
-        /// the object table between loading and Init, as the runtime does with its own objects.
+        /// The MES resource and the IO device come from the project's resource and IO modules, whose
+        /// files are written as their configuration saves them.
         /// </summary>
         private EapCommand StartEap()
         {
+            var resource = new ResourceServer();
+            resource.Load(Path.Combine(_dir, "Modules", "Resource.scfg"));
+            ((MesConfigGroup)resource.RootGroup.ResourceGroups["MESConfig"]).MesConfigs.Add(new MesUrlResource { Name = "MesResource1", MesServerUrl = _mes.Url, UserName = "eap", Password = "pw" });
+            resource.SaveAs(resource.FileName);
+            var io = new IOLinkServer();
+            io.DAQManager.Devices.Add(new VirtualDevice { Name = "Dev1", AssetsCode = "E1" });
+            io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
             var project = Load("EapServer", "ZALVIRIO.SCADA.EAP.EapServer,ZALVIRIO.SCADA.EAP.dll",
-                "{\"Enabled\":true,\"SourceName\":\"" + MesSource + "\",\"DbName\":\"Eap\"}");
-            project.Objects[MesSource] = new MesUrlResource { Name = "MesResource1", MesServerUrl = _mes.Url, UserName = "eap", Password = "pw" };
-            var io = new DAQManager();
-            io.Devices.Add(new VirtualDevice { Name = "Dev1", AssetsCode = "E1" });
-            project.Objects[io.FullName] = io;
+                "{\"Enabled\":true,\"SourceName\":\"" + MesSource + "\",\"DbName\":\"Eap\"}",
+                "{\"Name\":\"ResourceServer\",\"RunType\":\"ZALVIRIO.SCADA.Resource.ResourceServer,ZALVIRIO.SCADA.Resource.dll\",\"FileName\":\"Modules/Resource.scfg\"}",
+                "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
             ((IController)project).Init();
             ((IController)project).Start();
             return (EapCommand)project.Commands["EapCommand"];

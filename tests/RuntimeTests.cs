@@ -14,6 +14,9 @@ using ZALVIRIO.SCADA.Common.PublishSubscribe;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.DataCheck;
 using ZALVIRIO.SCADA.EventBus;
+using ZALVIRIO.SCADA.IO.Simulator;
+using ZALVIRIO.SCADA.IOCore;
+using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.Gateway.Monitor;
 using ZALVIRIO.SCADA.NetService;
 using ZALVIRIO.SCADA.NetService.Helper;
@@ -157,7 +160,7 @@ namespace Tests
         {
             var dir = Directory.CreateTempSubdirectory("netservice").FullName;
             var port = FreePort();
-            // The one service S1 links the project to its own server: remote Tag.X is copied to S1.Tag.X.
+            // The one service S1 links the project to its own server.
             var projectFile = WriteProject(dir, ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
                 "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\"," +
                 "\"Config\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + ",\"Services\":{\"Alarm\":[{\"GroupFullName\":\"Alarm\",\"IsUsed\":true}]}}," +
@@ -167,15 +170,6 @@ namespace Tests
             var project = host.Project;
             try
             {
-                var run = Tag(project, "Tag", "Run");
-                var localRun = Tag(project, "S1", "Tag", "Run");
-                var cmd = Tag(project, "Tag", "Cmd");
-                var localCmd = Tag(project, "S1", "Tag", "Cmd");
-                Tag(project, "Tag", "Old");
-                var stale = Tag(project, "S1", "Tag", "Old");
-                stale.Value = true;
-                var io = Tag(project, "IO", "D1", "X");
-                var localIo = Tag(project, "S1", "IO", "D1", "X");
                 var alarmCommand = new AlarmCommandStandIn { Name = "AlarmCommand" };
                 var alarms = new AlarmCollection { Name = "_AlarmCollection", Parent = new BaseObject { Name = "_AlarmRecordCollection", Parent = new BaseObject { Name = "Alarm" } } };
                 project.Objects.TryAdd("AlarmCommand", alarmCommand);
@@ -189,14 +183,8 @@ namespace Tests
                 WaitUntil(() => connected.Contains("NetService.Net.S1"));
                 WaitUntil(() => alarmCommand.Calls.Count == 1);
                 Assert.Contains("\"Count\":0", (string)alarmCommand.Calls.Single());
-                // A local copy takes the remote value; its value from before the link is not sent.
-                WaitUntil(() => Equals(stale.Value, false));
 
-                run.Value = true;
-                io.Value = true;
-                localCmd.Value = true;
                 alarms.Count = 2;
-                WaitUntil(() => Equals(localRun.Value, true) && Equals(localIo.Value, true) && Equals(cmd.Value, true));
                 WaitUntil(() => alarmCommand.Calls.Count == 2);
                 var msg = Assert.IsType<PropertyMsg>(Assert.Single((List<Msg>)alarmCommand.Calls.Last()));
                 Assert.Equal((alarms.FullName, "Count", 2L), (msg.FullName, msg.PropertyName, msg.Value));
@@ -204,17 +192,89 @@ namespace Tests
                 // After a restart the modules subscribe again on the new server.
                 project.Stop();
                 project.Start();
-                run.Value = false;
-                io.Value = false;
                 // The alarms are read again; a change before the new subscription is lost, so the count keeps changing.
                 WaitUntil(() => { alarms.Count++; return alarmCommand.Calls.Skip(3).OfType<List<Msg>>().Any(); });
                 Assert.IsType<string>(alarmCommand.Calls.ElementAt(2));
-                WaitUntil(() => Equals(localRun.Value, false) && Equals(localIo.Value, false));
                 Assert.DoesNotContain(alarmCommand.Calls.OfType<List<Msg>>().SelectMany(l => l), m => m is ValueMsg);
 
                 project.Stop();
                 using var client = new SocketApiClient("127.0.0.1", port);
                 Assert.False(client.IsConnection());
+            }
+            finally
+            {
+                host.CloseProject();
+            }
+        }
+
+        [Fact]
+        public void TheNetServiceKeepsTheOtherNodesTagsAndIOTagsAsLocalCopiesEqualBothWays()
+        {
+            var dir = Directory.CreateTempSubdirectory("netcopies").FullName;
+            var port = FreePort();
+            // Node A's tags and Simulator memory tag, saved as their configuration saves them; the
+            // service S1 links the project to its own server, so it is node B as well.
+            var tagServer = new TagServer();
+            foreach (var name in new[] { "Line1", "Line2" })
+            {
+                var group = new TagGroup { Name = name };
+                group.Tags.Add(new Int32Tag { Name = "Cmd" });
+                tagServer.RootTagGroup.TagGroups.Add(group);
+            }
+            tagServer.SaveAs(Path.Combine(dir, "Modules", "TagServer.scfg"));
+            var link = new IOLinkServer();
+            var sim = new SimulatorDevice { Name = "Sim1", DeviceGroupName = "IO.Line1", ProtocolConfig = new SimulatorConfig { Cycle = 20 } };
+            sim.Channels.Add(sim.CreateDefalutChannel());
+            sim.IoTags.Add(new Int32IOTag { Name = "X", Address = new IOAddress { Register = "M1", DataType = DataType.Int32 } });
+            link.DAQManager.Devices.Add(sim);
+            link.SaveAs(Path.Combine(dir, "Modules", "IOLink.scfg"));
+            var projectFile = WriteProject(dir, ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
+                "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\"," +
+                "\"Config\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + ",\"Services\":{\"Tag\":[{\"GroupFullName\":\"Tag.Line1\",\"IsUsed\":true}]," +
+                "\"IO\":[{\"GroupFullName\":\"IO.Line1\",\"IsUsed\":true}]}},\"ServiceModules\":[{\"ClassType\":\"IOServiceModule\"},{\"ClassType\":\"TagServiceModule\"}]}]}"),
+                ("TagServer", "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", null),
+                ("IOLink", "ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll", null));
+            var host = ServerHost.GetInstance(false);
+            try
+            {
+                // A exports its chosen groups of S1, B imports them, as the net service view does, and saves.
+                Assert.True(host.LoadProject(projectFile));
+                var tags = host.Project.PlugIns.OfType<TagServer>().Single();
+                var tagCommand = (TagCommand)tags.Command;
+                Assert.True(tagCommand.AddServiceModuleGroup("S1", tagCommand.GetNetServiceModuleStr("S1", new List<string> { "Tag.Line1" })));
+                Assert.Equal(new[] { "Tag.Line1" }, tagCommand.GetNetServiceGroups("S1"));
+                var ioLink = host.Project.PlugIns.OfType<IOLinkServer>().Single();
+                var ioCommand = (IOCommand)ioLink.Command;
+                Assert.True(ioCommand.AddServiceModuleGroup("S1", ioCommand.GetNetServiceModuleStr("S1", new List<string> { "IO" })));
+                Assert.Equal(new[] { "IO.Line1" }, ioCommand.GetNetServiceGroups("S1"));
+                tagCommand.GetNetServiceTag("S1.Tag.Line1.Cmd").Value = 3;
+                Assert.True(tags.Save() && ioLink.Save());
+
+                Assert.True(host.LoadProject(projectFile));
+                var project = host.Project;
+                project.Init();
+                var cmd = (ITag)project.Objects["Tag.Line1.Cmd"];
+                var copy = (ITag)project.Objects["S1.Tag.Line1.Cmd"];
+                Assert.Equal(3, copy.Value);
+                Assert.False(project.Objects.ContainsKey("S1.Tag.Line2.Cmd"));
+                var x = (ITag)project.Objects["IO.Line1.Sim1.X"];
+                var xCopy = (ITag)project.Objects["S1.IO.Line1.Sim1.X"];
+                project.Start();
+                // A copy takes the remote value; its value from before the link is not sent.
+                WaitUntil(() => Equals(copy.Value, 0));
+                cmd.Value = 7;
+                x.Value = 5;
+                WaitUntil(() => Equals(copy.Value, 7) && Equals(xCopy.Value, 5));
+                copy.Value = 8;
+                xCopy.Value = 6;
+                WaitUntil(() => Equals(cmd.Value, 8) && Equals(x.Value, 6));
+
+                // After a restart the modules subscribe again.
+                project.Stop();
+                project.Start();
+                cmd.Value = 9;
+                WaitUntil(() => Equals(copy.Value, 9));
+                project.Stop();
             }
             finally
             {
