@@ -139,13 +139,16 @@ namespace Tests
             s.Enabled = false;
             Assert.False(server.Switch());
         }
-        private const string IotRunType = "ZALVIRIO.SCADA.IOTService.IOTServiceManage,ZALVIRIO.SCADA.IOTService.dll";
-
-        private IOTServiceManage LoadIot() => (IOTServiceManage)Load(("IOTService", IotRunType, null)).Objects["IOTService"];
+        // The module as the development environment lists it (Modules.syscfg).
+        private IOTServiceManage LoadIot() => (IOTServiceManage)Load(("IOTService", ServerHostManager.GetModuleSysInfos()["IOTService"].RunType, null)).Objects["IOTService"];
 
         [Fact]
         public void IotServerAndEntitiesEditedInTheIotViewAreWhatTheModuleLoadsNext()
         {
+            // The project view opens the module's DevType view and hands it the module; the view
+            // builds this view model over it and, on saving, saves the view model and the module.
+            var info = ServerHostManager.GetModuleSysInfos()["IOTService"];
+            Assert.Equal("ZALVIRIO.SCADA.IOTServiceConfig.View.PropertyConfigView," + typeof(IOTServiceManageViewModel).Assembly.GetName().Name + ".dll", info.DevType);
             var manage = LoadIot();
             var view = new IOTServiceManageViewModel(manage);
             var server = view.ServiceConfigViewModel;

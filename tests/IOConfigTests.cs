@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Repository;
+using ZALVIRIO.SCADA.IOConfig;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
@@ -12,6 +14,7 @@ using ZALVIRIO.SCADA.IOCore.Config;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using DriveInfo = ZALVIRIO.SCADA.IOCore.Config.DriveInfo;
+using V = ZALVIRIO.SCADA.IO;
 
 namespace Tests
 {
@@ -81,6 +84,137 @@ namespace Tests
                     Directory.Delete(dir, true);
                 }
             }
+        }
+
+        // Each driver's device view builds this view model over the device (the database view's
+        // forms are WPF views, so it has none here).
+        private static readonly Dictionary<string, Func<BaseDevice, IOConfigBaseViewModel>> ViewModels = new()
+        {
+            ["Simulator"] = d => new V.SimulatorConfig.SimulatorViewModel(d),
+            ["ModbusTCP"] = d => new V.ModbusConfig.ViewModel.ModbusConfigViewModel(d),
+            ["DLT645"] = d => new V.DLT645Config.DLT645ConfigViewModel(d),
+            ["MQTT"] = d => new V.MqttConfig.MqttViewModel(d),
+            ["SYTERIA104"] = d => new V.SYTERIA104Config.SYTERIA104ConfigViewModel(d),
+            ["OPCUA"] = d => new V.OPCUAConfig.ViewModel.OpcUaConfigViewModel(d),
+            ["PW3335"] = d => new V.PW3335Config.PW3335ConfigViewModel(d),
+            ["PW3337"] = d => new V.PW3337Config.PW3337ConfigViewModel(d),
+            ["NPM"] = d => new V.NPMConfig.NPMConfigViewModel(d),
+            ["FINSSerial"] = d => new V.FINSSerialConfig.FINSSerialViewModel(d),
+            ["OmronAOI"] = d => new V.OmronAOIConfig.OmronAOIViewModel(d),
+            ["FuJiNXT"] = d => new V.FuJiNXTConfig.FuJiNXTViewModel(d),
+            ["AiKe"] = d => new V.AiKeConfig.AiKeConfigConfigViewModel(d),
+            ["ASMOIB"] = d => Internal(typeof(V.ASM.OIBConfig.OIBConfigInfo), "OIBViewModel", d),
+            ["Focas"] = d => new V.CNCConfig.Fanuc.FanucConfigViewModel(d),
+            ["Siemens840D"] = d => new V.CNCConfig.CNC840DA.Siemens840DslConfigViewModel(d),
+            ["Haas"] = d => new V.CNCConfig.Haas.HaasConfigViewModel(d),
+            ["Syntec"] = d => new V.CNCConfig.Syntec.SyntecConfigViewModel(d),
+            ["DVP"] = d => new V.DVPConfig.DVPViewModel(d),
+            ["EAPDatabase"] = null,
+            ["EAPLogFile"] = d => new V.EAP.LogFileConfig.LogFileConfigViewModel(d),
+            ["EAPSocket"] = d => new V.EAP.SOCKETConfig.SocketConfigViewModel(d),
+            ["EAPWebApi"] = d => new V.EAP.WebapiConfig.WebapiConfigModel(d),
+            ["EAPWebService"] = d => new V.EAP.WebServiceConfig.WebServiceConfigModel(d),
+            ["EUROMAP63"] = d => Internal(typeof(V.EUROMAP63Config.EUROMAP63ConfigInfo), "EUMAP63ViewModel", d),
+            ["HJ212_2017"] = d => new V.HJ212_2017Config.HJ212_2017ViewModel(d),
+            ["SYTERIA102"] = d => new V.SYTERIA102Config.SYTERIA102ConfigViewModel(d),
+            ["JuShui"] = d => new V.JuShuiConfig.JuShuiConfigViewModel(d),
+            ["Memobus"] = d => new V.MemobusConfig.MemobusViewModel(d),
+            ["SolvaLor"] = d => new V.SolvaLor.SolvaLorViewModel(d),
+            ["MEWTOCOL"] = d => new V.MEWTOCOLConfig.MEWTOCOLViewModel(d),
+            ["PF4000"] = d => new V.PF4000Config.PF4000ConfigViewModel(d),
+            ["SECS"] = d => new V.SECSConfig.SECSConfigViewModel(d),
+            ["VBL10"] = d => new V.VBL10Config.VBL10ConfigViewModel(d),
+        };
+
+        [Fact]
+        public void EveryDeviceViewSavesItsSettingsIntoTheDeviceAndIOLinkKeepsThem()
+        {
+            var server = new IOLinkServer();
+            server.DAQManager.DeviceGroupNames.Add(new DeviceGroupName { Name = "IO" });
+            var edits = new Dictionary<string, List<(string Name, object Value)>>();
+            foreach (IODriveInfo entry in IODriveInfo.GetAllDrives())
+            {
+                var (device, info) = CreateDevice(entry.Name);
+                device.Name = entry.Name;
+                device.DeviceGroupName = "IO";
+                server.DAQManager.Devices.Add(device);
+                // As the device dialog does: the config info names the view in its own assembly (the
+                // log file's reads the name off the view's type, a WPF type that cannot load here).
+                DeviceConfigInfo configInfo = DeviceInfoHelper.GetDeviceConfigInfo(entry.Name);
+                string assembly = info.DevType.Split(',')[1];
+                Assert.True(configInfo?.ProtocolType.EndsWith("," + assembly) ?? entry.Name == "EAPLogFile", entry.Name);
+                Assert.True(ViewModels.TryGetValue(entry.Name, out var create), entry.Name);
+                if (create == null)
+                {
+                    continue;
+                }
+                IOConfigBaseViewModel viewModel = create(device);
+                Assert.Equal(assembly, viewModel.GetType().Assembly.GetName().Name + ".dll");
+                // Every setting the view shows under its protocol config's name is edited; saving
+                // writes each into the config.
+                object config = device.ProtocolConfig;
+                var shared = Shared(viewModel, config).ToList();
+                var before = shared.Select(p => config.GetType().GetProperty(p.Name).GetValue(config)).ToList();
+                foreach (var property in shared)
+                {
+                    Type type = property.PropertyType;
+                    property.SetValue(viewModel, type == typeof(string) ? "10.0.0.7" : type == typeof(bool) ? !(bool)property.GetValue(viewModel)
+                        : type.IsEnum ? Enum.GetValues(type).Cast<object>().Last() : Convert.ChangeType(7, type));
+                }
+                viewModel.SaveModel();
+                var edited = edits[entry.Name] = shared.Select(p => (p.Name, config.GetType().GetProperty(p.Name).GetValue(config))).ToList();
+                for (int i = 0; i < shared.Count; i++)
+                {
+                    Assert.False(Equals(before[i], edited[i].Value), entry.Name + "." + shared[i].Name);
+                }
+            }
+            Assert.NotEmpty(edits.Values.SelectMany(e => e));
+
+            string dir = Path.Combine(Path.GetTempPath(), "iodevs-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string file = Path.Combine(dir, "Modules", "IOLink.scfg");
+                Assert.True(server.SaveAs(file));
+                var loaded = new IOLinkServer();
+                Assert.True(loaded.Load(file));
+                foreach (BaseDevice back in loaded.DAQManager.Devices.Values)
+                {
+                    Assert.IsType(server.DAQManager.Devices[back.Name].GetType(), back);
+                    Assert.Equal(server.DAQManager.Devices[back.Name].ProtocolConfig?.GetType(), back.ProtocolConfig?.GetType());
+                    if (!edits.TryGetValue(back.Name, out var edited))
+                    {
+                        continue;
+                    }
+                    IOConfigBaseViewModel viewModel = ViewModels[back.Name](back);
+                    foreach (var (name, value) in edited)
+                    {
+                        Assert.True(Equals(value, back.ProtocolConfig.GetType().GetProperty(name).GetValue(back.ProtocolConfig)), back.Name + "." + name);
+                        Assert.True(Equals(value, viewModel.GetType().GetProperty(name).GetValue(viewModel)), back.Name + " view " + name);
+                    }
+                }
+                Assert.Equal(server.DAQManager.Devices.Count, loaded.DAQManager.Devices.Count);
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        // A view model its assembly keeps internal, built as its view builds it.
+        private static IOConfigBaseViewModel Internal(Type configInfo, string name, BaseDevice device)
+        {
+            return (IOConfigBaseViewModel)Activator.CreateInstance(configInfo.Assembly.GetType(configInfo.Namespace + "." + name), device);
+        }
+
+        // The view model's plain settings that its device's protocol config keeps under the same name.
+        private static IEnumerable<System.Reflection.PropertyInfo> Shared(object viewModel, object config)
+        {
+            return viewModel.GetType().GetProperties().Where(p => p.DeclaringType.Assembly == viewModel.GetType().Assembly && p.CanWrite
+                && (p.PropertyType.IsPrimitive || p.PropertyType.IsEnum || p.PropertyType == typeof(string))
+                && config.GetType().GetProperty(p.Name)?.PropertyType == p.PropertyType);
         }
 
         [Fact]

@@ -28,6 +28,7 @@ namespace ZALVIRIO.SCADA.IO.PW3335Config
 
             /// 初始化数据层
             this._viewModel = new PW3335ConfigViewModel(device);
+            this.ViewModel = this._viewModel;
         }
 
         public override bool SaveModel()

@@ -24,6 +24,7 @@ namespace ZALVIRIO.SCADA.IO.PW3337Config
         {
             this.InitializeComponent();
             _viewModel = new PW3337ConfigViewModel(device);
+            ViewModel = _viewModel;
         }
         #endregion
 

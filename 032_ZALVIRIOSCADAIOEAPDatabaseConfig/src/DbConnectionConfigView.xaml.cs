@@ -30,6 +30,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig
         {
             InitializeComponent();
             this.DbConnetionConfig = viewModel;
+            this.ViewModel = viewModel;
             this.DataContext = this.DbConnetionConfig;
             // The combo box is filled from the enum, so a new DbType value appears in the list
             // without any change here.

@@ -27,6 +27,7 @@ namespace ZALVIRIO.SCADA.IO.SolvaLor
             InitializeComponent();
             // Only this constructor creates the view model; the parameterless one leaves it null.
             _viewModel = new SolvaLorViewModel(device);
+            ViewModel = _viewModel;
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using ZALVIRIO.SCADA.IOTService;
 using ZALVIRIO.SCADA.IOTService.Helper;
 using ZALVIRIO.SCADA.IOTServiceConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
+using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
+using ZALVIRIO.SCADA.UICore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +16,17 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.View
     /// <summary>
     /// PropertyConfigView.xaml 的交互逻辑
     /// </summary>
-    public partial class PropertyConfigView : UICommon.Controls.BaseMELLARIAUserControl
+    public partial class PropertyConfigView : UICommon.Controls.BaseMELLARIAUserControl, IView, IUIModule
     {
         private EntitysViewModel _entitys;
         private IOTServiceManageViewModel _viewModel;
+        private IOTServiceManage _iotServiceManage;
+
+        public event EventHandler NotifySave;
+
+        public string Id { get; set; } = "ZALVIRIO.SCADA.IOTServiceConfig.View.PropertyConfigView,ZALVIRIO.SCADA.IOTServiceConfig.dll";
+
+        public string DisplayName { get; set; } = "物联服务";
 
         public PropertyConfigView()
         {
@@ -26,6 +35,41 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.View
        
         public PropertyConfigView(IOTServiceManageViewModel viewModel)
             : this()
+        {
+            SetViewModel(viewModel);
+        }
+
+        /// <summary>
+        /// The project view creates this view by the module's DevType and hands it the module.
+        /// </summary>
+        public void Init(params object[] paramers)
+        {
+            _iotServiceManage = paramers?.FirstOrDefault() as IOTServiceManage;
+            if (_iotServiceManage != null)
+            {
+                SetViewModel(new IOTServiceManageViewModel(_iotServiceManage));
+            }
+        }
+
+        /// <summary>
+        /// Writes the edits into the module and the module into its file.
+        /// </summary>
+        public void Save()
+        {
+            _viewModel?.SaveModel();
+            _iotServiceManage?.Save();
+        }
+
+        public void Close()
+        {
+        }
+
+        private void Bt_Save_Click(object sender, RoutedEventArgs e)
+        {
+            NotifySave?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void SetViewModel(IOTServiceManageViewModel viewModel)
         {
             InitializeComponent();
             DataGridColumn col1 = new DataGridColTextDialog("绑定地址", "TagPath", "ChooseLinkTagCommand", "DeleteLinkTagCommand", false, false) { MinWidth = 150, MaxWidth = 400 }.CreateColumn();
