@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Repository;
 using ZALVIRIO.SCADA.IOConfig;
+using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
@@ -54,6 +56,9 @@ namespace Tests
             device.DeviceGroupName = "IO.Line1";
             device.Parent = null;
             server.DAQManager.Devices.Add(device);
+            var (second, _) = CreateDevice("ModbusTCP");
+            (second.Name, second.DeviceGroupName, second.Description) = ("Plc1", "IO.Line1", "press");
+            server.DAQManager.Devices.Add(second);
 
             string dir = Path.Combine(Path.GetTempPath(), "iocfg-" + Guid.NewGuid().ToString("N"));
             try
@@ -68,7 +73,7 @@ namespace Tests
 
                 var loaded = new IOLinkServer();
                 Assert.True(loaded.Load(file));
-                BaseDevice back = loaded.DAQManager.Devices.Values.Single();
+                BaseDevice back = loaded.DAQManager.Devices["Sim1"];
                 Assert.Equal(device.GetType(), back.GetType());
                 Assert.Equal("Simulator", back.DeviceType);
                 Assert.Equal("IO.Line1.Sim1", back.FullName);
@@ -76,6 +81,21 @@ namespace Tests
                 Assert.Equal(device.ProtocolConfig.GetType(), back.ProtocolConfig.GetType());
                 var tag = Assert.IsType<Int32IOTag>(back.IoTags["T1"]);
                 Assert.Equal("Ramp", tag.Address.Register);
+
+                // The group's device grid exports its devices as a workbook (its rows, DeviceViewModel,
+                // are WPF rows that cannot load here, so the group's devices are handed on directly).
+                var group = loaded.DAQManager.Devices.Values.Where(d => d.DeviceGroupName == "IO.Line1");
+                string xlsx = Path.Combine(dir, "devices.xlsx");
+                Assert.True(DeviceDataGridViewModel.ExportDevices(xlsx, group, out string result), result);
+                Assert.Equal("共导出2个设备", result);
+                using (var book = new XLWorkbook(xlsx))
+                {
+                    var rows = book.Worksheet(1).RowsUsed().Skip(1).Select(r => string.Join("|", r.Cells(1, 4).Select(c => c.GetString())));
+                    Assert.Equal(new[] { "Sim1|Simulator|IO.Line1|", "Plc1|ModbusTCP|IO.Line1|press" }, rows);
+                }
+                // A folder that cannot be made (a file stands in its place) gives false and the reason.
+                Assert.False(DeviceDataGridViewModel.ExportDevices(Path.Combine(xlsx, "devices.xlsx"), group, out result));
+                Assert.Contains("devices.xlsx", result);
             }
             finally
             {

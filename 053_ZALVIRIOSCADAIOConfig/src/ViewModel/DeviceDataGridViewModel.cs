@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
-using ZALVIRIO.SCADA.Common.Log;
+using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.IOConfig.View;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
@@ -133,27 +131,26 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         }
 
         /// <summary>
-        /// 导出设备列表（名称、类型、组、描述）到文件
+        /// 导出设备列表（名称、类型、组、描述）到 Excel 文件
         /// </summary>
         public bool ExportDevice(string fileName, out string result)
         {
-            try
+            return ExportDevices(fileName, ChildViewModels.OfType<DeviceViewModel>().Select(d => d.Device), out result);
+        }
+
+        /// <summary>
+        /// 每个设备一行：名称、类型、组、描述
+        /// </summary>
+        public static bool ExportDevices(string fileName, IEnumerable<BaseDevice> devices, out string result)
+        {
+            var list = devices.ToList();
+            var columns = new List<ColumnInfo> { new ColumnInfo("Name", "名称"), new ColumnInfo("DeviceType", "设备类型"), new ColumnInfo("DeviceGroupName", "设备组"), new ColumnInfo("Description", "描述") };
+            if (!ImportAndExportHelper.Export(fileName, list, columns, out result))
             {
-                var lines = new List<string> { "Name\tDeviceType\tDeviceGroupName\tDescription" };
-                foreach (DeviceViewModel item in ChildViewModels.OfType<DeviceViewModel>())
-                {
-                    lines.Add(string.Join("\t", item.Name, item.Device?.DeviceType, item.Device?.DeviceGroupName, item.Device?.Description));
-                }
-                File.WriteAllLines(fileName, lines);
-                result = "共导出" + (lines.Count - 1) + "个设备";
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Logger.Exception(ex);
-                result = ex.Message;
                 return false;
             }
+            result = "共导出" + list.Count + "个设备";
+            return true;
         }
     }
 }
