@@ -42,6 +42,11 @@ namespace ZALVIRIO.SCADA.Alarm
         public DateTime? RecoveryTime { get; set; }
 
         public AlarmStatus AlarmStatus { get; set; }
+
+        /// <summary>
+        /// Taken from another node by the AlarmCommand; not recorded nor passed on here.
+        /// </summary>
+        internal bool IsRemote { get; set; }
     }
 
     /// <summary>

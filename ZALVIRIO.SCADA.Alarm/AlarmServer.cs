@@ -7,16 +7,38 @@ using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Repository;
+using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.Database.Sugar;
+using ZALVIRIO.SCADA.HDA;
+using ZALVIRIO.SCADA.HDA.Common;
+using ZALVIRIO.SCADA.HDA.Server;
+using ZALVIRIO.SCADA.InfluxDB;
+using ZALVIRIO.SCADA.InfluxDB.Entities;
+using ZALVIRIO.SCADA.SqlSugar;
+using DbType = ZALVIRIO.SCADA.SqlSugar.DbType;
 
 namespace ZALVIRIO.SCADA.Alarm
 {
     /// <summary>
     /// 报警模块: loads the groups and templates from the module file and, while running, keeps the
-    /// alarms raised by the alarm items.
+    /// alarms raised by the alarm items (and those taken from other nodes by its AlarmCommand) and
+    /// records its own in the database of its HDA data source.
     /// </summary>
     public class AlarmServer : Runner
     {
+        /// <summary>
+        /// 报警历史的 HDA 数据源名，也是历史表名
+        /// </summary>
+        public const string SourceName = "AlarmServer";
+
         private readonly List<AlarmRecord> _alarmRecords = new List<AlarmRecord>();
+
+        private HistoryStore _store;
+
+        public AlarmServer()
+        {
+            Command = new AlarmCommand(this);
+        }
 
         /// <summary>
         /// The type name with the module file name identifies this runner; assigned values are
@@ -98,7 +120,9 @@ namespace ZALVIRIO.SCADA.Alarm
             }
             Logger.Info("AlarmServer 模组停止");
             AlarmManager.Stop();
+            AlarmRecords.Where(r => r.IsRemote).ToList().ForEach(r => Recover(r, AlarmStatus.AlarmRevoceryUnknow));
             IsRunning = false;
+            _store = null;
             return true;
         }
 
@@ -114,7 +138,7 @@ namespace ZALVIRIO.SCADA.Alarm
                 _alarmRecords.Add(record);
             }
             Logger.Info($"报警产生 {record.AlarmSource} {record.Name}: {record.Value}");
-            AlarmChanged?.Invoke(this, record);
+            Changed(record, record.TriggerTime);
         }
 
         internal void Recover(AlarmRecord record, AlarmStatus status)
@@ -126,7 +150,106 @@ namespace ZALVIRIO.SCADA.Alarm
             record.AlarmStatus = status;
             record.RecoveryTime = DateTime.Now;
             Logger.Info($"报警恢复 {record.AlarmSource} {record.Name}");
+            Changed(record, record.RecoveryTime.Value);
+        }
+
+        /// <summary>
+        /// Acknowledges the raised alarms that match and are not acknowledged yet; an alarm of
+        /// AddAlarm recovers instead. False when none matches.
+        /// </summary>
+        internal bool Ack(Func<AlarmRecord, bool> match)
+        {
+            var records = AlarmRecords.Where(r => r.AlarmStatus == AlarmStatus.Triggered && match(r)).ToList();
+            foreach (var record in records)
+            {
+                if (record.AlarmSource == AlarmCommand.EapSource && !record.IsRemote)
+                {
+                    Recover(record, AlarmStatus.AlarmRevocery);
+                    continue;
+                }
+                record.AlarmStatus = AlarmStatus.Acked;
+                Logger.Info($"报警确认 {record.AlarmSource} {record.Name}");
+                Changed(record, DateTime.Now);
+            }
+            return records.Count > 0;
+        }
+
+        /// <summary>
+        /// A change of this node's own alarm renews the alarm collection and is recorded (at the
+        /// given time); every change raises AlarmChanged.
+        /// </summary>
+        internal void Changed(AlarmRecord record, DateTime time)
+        {
+            if (!record.IsRemote)
+            {
+                ((AlarmCommand)Command).AlarmCollection.Alarms = AlarmRecords.Where(r => !r.IsRemote).ToList();
+                Record(record, time);
+            }
             AlarmChanged?.Invoke(this, record);
+        }
+
+        /// <summary>
+        /// Writes the record (as JSON text) under its alarm item's full name; without the HDA
+        /// module's data source nothing is recorded.
+        /// </summary>
+        private void Record(AlarmRecord record, DateTime time)
+        {
+            try
+            {
+                lock (_alarmRecords)
+                {
+                    _store = _store ?? HistoryStore.Create(DatabaseConfig);
+                }
+                _store?.Write(SourceName, record.AlarmSource, JsonConvert.SerializeObject(record), time);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("报警记录失败：" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The records written from start to end, oldest first; none without the data source.
+        /// </summary>
+        internal List<string> ReadHistory(DateTime start, DateTime end)
+        {
+            var database = DatabaseConfig;
+            long from = HistoryStore.ToUnixMs(start), to = HistoryStore.ToUnixMs(end);
+            if (database?.Config is InfluxDbConnectionConfig influx)
+            {
+                string rp = database.DatabaseStrategies?.RpName;
+                string table = (string.IsNullOrEmpty(rp) ? "" : "\"" + rp + "\".") + "\"" + SourceName + "\"";
+                return new InfluxDbClient(influx).Query($"SELECT \"Text\" FROM {table} WHERE time >= $from AND time <= $to", influx.DatabaseName, new { from = from * 1000000, to = to * 1000000 })
+                    .SelectMany(series => series["values"]).Select(row => (string)row[1]).ToList();
+            }
+            var config = database?.Config;
+            if (config == null)
+            {
+                return new List<string>();
+            }
+            var client = new SqlSugarClient(SugarConnection.Create((DbType)Enum.Parse(typeof(DbType), config.DbType?.DbName ?? nameof(DbType.Sqlite), true),
+                config.ServerName, config.DatabaseName, config.UserName, config.Password));
+            return client.Queryable<HistoryRow>().Where(r => r.time >= from && r.time <= to).OrderBy(r => r.time).ToList().Select(r => r.Text).ToList();
+        }
+
+        private DatabaseConfig DatabaseConfig
+        {
+            get
+            {
+                HDAConfigHelper.TryGetDatabaseConfig(ServerHostManager.GetServerHost().Project?.PlugIns.OfType<HDAServer>().FirstOrDefault(), SourceName, out var config);
+                return config;
+            }
+        }
+
+        /// <summary>
+        /// A row of the history table as the HDA module's store writes it.
+        /// </summary>
+        [SugarTable(SourceName)]
+        private class HistoryRow
+        {
+            public long time { get; set; }
+
+            public string Text { get; set; }
         }
     }
 }

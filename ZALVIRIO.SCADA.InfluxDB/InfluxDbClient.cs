@@ -181,13 +181,16 @@ namespace ZALVIRIO.SCADA.InfluxDB
         }
 
         /// <summary>
-        /// The series of the statement's result.
+        /// The series of the statement's result; the statement's $name values are the members of
+        /// parameters, when given.
         /// </summary>
-        public List<JToken> Query(string influxQl, string dbName)
+        public List<JToken> Query(string influxQl, string dbName, object parameters = null)
         {
             var form = new Dictionary<string, string> { { "q", influxQl } };
             if (!string.IsNullOrEmpty(dbName))
                 form["db"] = dbName;
+            if (parameters != null)
+                form["params"] = JObject.FromObject(parameters).ToString(Newtonsoft.Json.Formatting.None);
             var result = Send(HttpMethod.Post, "/query", form, null);
             var series = new List<JToken>();
             foreach (var statement in result?["results"] ?? new JArray())

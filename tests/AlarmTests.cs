@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Alarm.Conditions;
@@ -12,6 +16,11 @@ using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.WebAPI;
+using ZALVIRIO.SCADA.HDA;
+using ZALVIRIO.SCADA.HDA.Common;
 using ZALVIRIO.SCADA.IO.Simulator;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -144,6 +153,82 @@ namespace Tests
                 var low = Assert.IsType<AnalogCalculatorRuleItem>(rule.ChildRules["Low"]);
                 Assert.Equal(("Tag.Min", CalculationType.Lessthan, AlarmLevel.Serious), (low.LimitValue, low.CalculationType, low.AlarmLevel));
             }, link);
+        }
+
+        [Fact]
+        public async Task The_HMI_acknowledges_alarms_and_reads_their_history_through_the_API_proxy()
+        {
+            var dir = Directory.CreateTempSubdirectory("alarmhmi").FullName;
+            var modules = Directory.CreateDirectory(Path.Combine(dir, "Modules")).FullName;
+            // The history's database as the alarm configuration view registers it; the data service's Web API.
+            var hda = new HDAServer();
+            hda.Load(Path.Combine(modules, "HDA.scfg"));
+            HDAConfigHelper.AddDataSource(HDAConfigHelper.CreateNewDataSourcebyModuleSubscribe("AlarmServer", new DatabaseConfig { Config = new CustConfig { ServerName = Path.Combine(dir, "alarm.db") } }), hda, false);
+            Assert.True(hda.SaveAs(Path.Combine(modules, "HDA.scfg")));
+            var data = new DataServer();
+            data.Load(Path.Combine(modules, "DataService.scfg"));
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            data.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
+            Assert.True(data.SaveAs(Path.Combine(modules, "DataService.scfg")));
+            File.WriteAllText(Path.Combine(modules, "Alarm.scfg"), """
+                { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A1", "TagPath": "Tag.Run", "TemplateLink": "Switch" } ] },
+                  "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
+                    { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "AlarmLevel": 2, "Enable": true } ] } ] } ] } }
+                """);
+            File.WriteAllText(Path.Combine(dir, "P.sproj"), """
+                { "Name": "P", "Modules": [ { "Name": "HDA", "RunType": "ZALVIRIO.SCADA.HDA.HDAServer,ZALVIRIO.SCADA.HDA.dll", "FileName": "Modules/HDA.scfg" },
+                  { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" },
+                  { "Name": "DataService", "RunType": "ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll", "FileName": "Modules/DataService.scfg" } ] }
+                """);
+            var host = ServerHostManager.GetServerHost();
+            using var proxy = new APIProxyFixture();
+            try
+            {
+                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+                var run = new TestTag { Name = "Run", Value = false };
+                host.Project.Objects["Tag.Run"] = run;
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+                var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
+                // The HMI server's route table for the project: the mellaria strategy to the data service.
+                var id = Guid.NewGuid();
+                var table = $$"""{"guid":"{{id}}","routes":[{"upstreamPathTemplate":"/*","downstreamPathTemplate":"/*","downstreamAddress":"http://127.0.0.1:{{port}}","proxyStrategy":"mellaria"}]}""";
+                (await proxy.Client.PutAsync("api/register", new StringContent(table, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                async Task<string> Hmi(string path, string json)
+                {
+                    using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+                    request.Headers.Add("app-id", id.ToString());
+                    return await (await proxy.Client.SendAsync(request)).Content.ReadAsStringAsync();
+                }
+                string Query(DateTime start, DateTime end, string filter) =>
+                    $$"""{"startTime":"{{start:o}}","endTime":"{{end:o}}","filter":{{filter}},"maxCount":10,"isDesc":true}""";
+
+                var from = DateTime.Now;
+                run.Value = true;
+                var raised = Assert.Single(server.AlarmRecords);
+                string Ack(string source) => $$$"""{"KeyValues":{"AlarmSource":"{{{source}}}","TriggerTime":"{{{raised.TriggerTime:o}}}"}}""";
+                Assert.Equal("false", await Hmi("realtime-alarm/ackedAlarm", Ack("Alarm.Other")));
+                Assert.Equal("true", await Hmi("realtime-alarm/ackedAlarm", Ack("Alarm.A1")));
+                Assert.Equal(AlarmStatus.Acked, Assert.Single(server.AlarmRecords).AlarmStatus);
+                run.Value = false;
+                Assert.Empty(server.AlarmRecords);
+
+                // Raised, acknowledged and recovered, newest first; the status filter; a range with none.
+                var history = JArray.Parse(await Hmi("history-alarm/queryHistoryAlarm", Query(from, DateTime.Now, "{}")));
+                Assert.Equal(new[] { AlarmStatus.AlarmRevocery, AlarmStatus.Acked, AlarmStatus.Triggered }, history.Select(r => r["AlarmStatus"].ToObject<AlarmStatus>()));
+                Assert.All(history, r => Assert.Equal(("On", "Alarm.A1", "Tag.Run"), ((string)r["Name"], (string)r["AlarmSource"], (string)r["LinkAlarmPath"])));
+                var triggered = Assert.Single(JArray.Parse(await Hmi("history-alarm/queryHistoryAlarm", Query(from, DateTime.Now, """{"status":[0],"levels":[2]}"""))));
+                Assert.Equal(raised.TriggerTime, triggered["TriggerTime"].ToObject<DateTime>());
+                Assert.Equal("[]", await Hmi("history-alarm/queryHistoryAlarm", Query(from.AddDays(-2), from.AddDays(-1), "{}")));
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
+using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Message;
 using ZALVIRIO.SCADA.Common.Object;
@@ -33,20 +34,6 @@ namespace Tests
         {
             public readonly ConcurrentQueue<RunnerState> Reports = new ConcurrentQueue<RunnerState>();
             public bool ReportRunnerState(RunnerState state) { Reports.Enqueue(state); return true; }
-        }
-
-        /// <summary>The members of the alarm module's command that the net service calls.</summary>
-        public class AlarmCommandStandIn : BaseObject
-        {
-            public readonly ConcurrentQueue<object> Calls = new ConcurrentQueue<object>();
-            public void SetIntiAlarmsFromRemote(string alarms) => Calls.Enqueue(alarms);
-            public void UpdateAlarmsFromRemote(List<Msg> msgs) => Calls.Enqueue(msgs);
-        }
-
-        public class AlarmCollection : BaseObject
-        {
-            private int _count;
-            public int Count { get => _count; set { _count = value; OnPropertyChanged(); } }
         }
 
         static int FreePort()
@@ -158,7 +145,11 @@ namespace Tests
             var dir = Directory.CreateTempSubdirectory("netservice").FullName;
             var port = FreePort();
             // The one service S1 links the project to its own server: remote Tag.X is copied to S1.Tag.X.
-            var projectFile = WriteProject(dir, ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
+            // The alarm module raises "On" while Tag.Fault is true; its alarms are served to the link too.
+            var projectFile = WriteProject(dir, ("AlarmServer", "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll",
+                "{\"RootGroup\":{\"Name\":\"Alarm\",\"AlarmItems\":[{\"Name\":\"Fault\",\"TagPath\":\"Tag.Fault\",\"TemplateLink\":\"Switch\"}]},\"AlarmTemplate\":{\"Templates\":[{\"Name\":\"Switch\"," +
+                "\"RulesTemplate\":[{\"ClassType\":\"DigitalPresetRule\",\"ChildRules\":[{\"ClassType\":\"DigitalCalculatorRuleItem\",\"Name\":\"On\",\"Enable\":true}]}]}]}}"),
+                ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
                 "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\"," +
                 "\"Config\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + ",\"Services\":{\"Alarm\":[{\"GroupFullName\":\"Alarm\",\"IsUsed\":true}]}}," +
                 "\"ServiceModules\":[{\"ClassType\":\"AlarmServiceModel\"},{\"ClassType\":\"IOServiceModule\"},{\"ClassType\":\"TagServiceModule\"}]}]}"));
@@ -176,10 +167,9 @@ namespace Tests
                 stale.Value = true;
                 var io = Tag(project, "IO", "D1", "X");
                 var localIo = Tag(project, "S1", "IO", "D1", "X");
-                var alarmCommand = new AlarmCommandStandIn { Name = "AlarmCommand" };
-                var alarms = new AlarmCollection { Name = "_AlarmCollection", Parent = new BaseObject { Name = "_AlarmRecordCollection", Parent = new BaseObject { Name = "Alarm" } } };
-                project.Objects.TryAdd("AlarmCommand", alarmCommand);
-                project.Objects.TryAdd(alarms.FullName, alarms);
+                var fault = Tag(project, "Tag", "Fault");
+                fault.Value = true;
+                var alarms = (AlarmServer)project.PlugIns["AlarmServer"];
                 var connected = new ConcurrentQueue<string>();
                 project.EventManager.EventServer.Subscribe(new EventInfo { ModuleName = "Net", EventName = "Connected" },
                     (i, a) => connected.Enqueue(((ZALVIRIO.SCADA.Common.Event.EventArg)a).FullName));
@@ -187,30 +177,25 @@ namespace Tests
                 project.Init();
                 project.Start();
                 WaitUntil(() => connected.Contains("NetService.Net.S1"));
-                WaitUntil(() => alarmCommand.Calls.Count == 1);
-                Assert.Contains("\"Count\":0", (string)alarmCommand.Calls.Single());
+                // The alarm raised at start and, read from the linked node, its copy; both recover.
+                WaitUntil(() => alarms.AlarmRecords.Count == 2);
+                Assert.Single(alarms.AlarmRecords.Select(r => (r.Name, r.AlarmSource, r.TriggerTime, r.AlarmStatus)).Distinct());
+                fault.Value = false;
+                WaitUntil(() => alarms.AlarmRecords.Count == 0);
                 // A local copy takes the remote value; its value from before the link is not sent.
                 WaitUntil(() => Equals(stale.Value, false));
 
                 run.Value = true;
                 io.Value = true;
                 localCmd.Value = true;
-                alarms.Count = 2;
                 WaitUntil(() => Equals(localRun.Value, true) && Equals(localIo.Value, true) && Equals(cmd.Value, true));
-                WaitUntil(() => alarmCommand.Calls.Count == 2);
-                var msg = Assert.IsType<PropertyMsg>(Assert.Single((List<Msg>)alarmCommand.Calls.Last()));
-                Assert.Equal((alarms.FullName, "Count", 2L), (msg.FullName, msg.PropertyName, msg.Value));
 
                 // After a restart the modules subscribe again on the new server.
                 project.Stop();
                 project.Start();
                 run.Value = false;
                 io.Value = false;
-                // The alarms are read again; a change before the new subscription is lost, so the count keeps changing.
-                WaitUntil(() => { alarms.Count++; return alarmCommand.Calls.Skip(3).OfType<List<Msg>>().Any(); });
-                Assert.IsType<string>(alarmCommand.Calls.ElementAt(2));
                 WaitUntil(() => Equals(localRun.Value, false) && Equals(localIo.Value, false));
-                Assert.DoesNotContain(alarmCommand.Calls.OfType<List<Msg>>().SelectMany(l => l), m => m is ValueMsg);
 
                 project.Stop();
                 using var client = new SocketApiClient("127.0.0.1", port);

@@ -25,6 +25,10 @@ namespace ZALVIRIO.SCADA.Alarm.Interface
         /// <summary>
         /// 模块停止时仍未恢复，恢复与否未知
         /// </summary>
-        AlarmRevoceryUnknow
+        AlarmRevoceryUnknow,
+        /// <summary>
+        /// 已确认，尚未恢复
+        /// </summary>
+        Acked
     }
 }
