@@ -4,6 +4,8 @@ using System.Linq;
 using Newtonsoft.Json;
 using ZALVIRIO.SCADA.Alarm.Conditions;
 using ZALVIRIO.SCADA.Alarm.Interface;
+using ZALVIRIO.SCADA.Alarm.Rules;
+using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Object;
@@ -22,6 +24,19 @@ namespace ZALVIRIO.SCADA.Alarm
         private AlarmServer _server;
 
         private BaseAlarmConditionConfig _conditionConfig;
+
+        /// <summary>
+        /// The items met and waiting for their rule's DelayInterval, with the time since when.
+        /// </summary>
+        private readonly Dictionary<IAlarmRuleItem, DateTime> _pending = new Dictionary<IAlarmRuleItem, DateTime>();
+
+        private bool _held;
+
+        private bool _between;
+
+        private bool? _lastStart;
+
+        private bool? _lastStop;
 
         public string TagPath { get; set; }
 
@@ -60,6 +75,12 @@ namespace ZALVIRIO.SCADA.Alarm
         [JsonIgnore]
         public bool HasLastValue { get; private set; }
 
+        /// <summary>
+        /// When the value last changed; the no-change limit counts from it.
+        /// </summary>
+        [JsonIgnore]
+        public DateTime ChangedTime { get; private set; }
+
         public bool IsActive(IAlarmRuleItem ruleItem)
         {
             lock (_activeAlarms)
@@ -93,6 +114,7 @@ namespace ZALVIRIO.SCADA.Alarm
                 return;
             }
             Tag.ValueChanged += TagValueChanged;
+            server.Scanning += Scan;
             Check(Tag.Value);
         }
 
@@ -105,6 +127,10 @@ namespace ZALVIRIO.SCADA.Alarm
             {
                 Tag.ValueChanged -= TagValueChanged;
             }
+            if (_server != null)
+            {
+                _server.Scanning -= Scan;
+            }
             lock (_activeAlarms)
             {
                 foreach (var record in _activeAlarms.Values)
@@ -112,7 +138,10 @@ namespace ZALVIRIO.SCADA.Alarm
                     _server?.Recover(record, AlarmStatus.AlarmRevoceryUnknow);
                 }
                 _activeAlarms.Clear();
+                _pending.Clear();
                 HasLastValue = false;
+                _between = false;
+                _lastStart = _lastStop = null;
             }
         }
 
@@ -126,9 +155,26 @@ namespace ZALVIRIO.SCADA.Alarm
         }
 
         /// <summary>
-        /// Checks every enabled item of the template's rules against the value.
+        /// Checks every enabled item of the template's rules against a new value.
         /// </summary>
         public void Check(object value)
+        {
+            Check(value, true);
+        }
+
+        private void Scan()
+        {
+            Check(LastValue, false);
+        }
+
+        /// <summary>
+        /// While the condition holds, a new value, or the last one when the condition starts to
+        /// hold, is checked against the rule items; at a scan between values a raised or waiting
+        /// item stays met and a still value may pass its no-change limit. While the condition does
+        /// not hold, raised alarms stay, or recover with IsRecoveryAlarm. An item of a rule with a
+        /// DelayInterval raises once it has been met that many seconds.
+        /// </summary>
+        private void Check(object value, bool isNew)
         {
             if (Template == null)
             {
@@ -136,12 +182,25 @@ namespace ZALVIRIO.SCADA.Alarm
             }
             lock (_activeAlarms)
             {
+                if (!isNew && !HasLastValue)
+                {
+                    return;
+                }
+                var now = DateTime.Now;
+                if (isNew && !(HasLastValue && Equals(value, LastValue)))
+                {
+                    ChangedTime = now;
+                }
+                bool held = _held;
+                _held = ConditionHolds();
+                bool keep = !(ConditionConfig is AlarmExpressionConditionConfig expression && expression.IsRecoveryAlarm);
                 var met = new List<(IAlarmRule rule, IAlarmRuleItem item)>();
                 foreach (IAlarmRule rule in Template.RulesTemplate)
                 {
                     foreach (IAlarmRuleItem item in rule.ChildRules)
                     {
-                        if (item.Enable && item.Check(value, this))
+                        if (item.Enable && (!_held ? keep && IsActive(item) : isNew || !held ? item.Check(value, this)
+                            : IsActive(item) || _pending.ContainsKey(item) || (item as RateOfChangeLowRuleItem)?.IsStill(this) == true))
                         {
                             met.Add((rule, item));
                         }
@@ -152,8 +211,18 @@ namespace ZALVIRIO.SCADA.Alarm
                     _server?.Recover(_activeAlarms[item], AlarmStatus.AlarmRevocery);
                     _activeAlarms.Remove(item);
                 }
+                foreach (var item in _pending.Keys.Where(k => !met.Any(m => m.item == k)).ToList())
+                {
+                    _pending.Remove(item);
+                }
                 foreach (var (rule, item) in met.Where(m => !_activeAlarms.ContainsKey(m.item)))
                 {
+                    int delay = rule is AnalogLimitRule limit ? limit.DelayInterval : (rule as AnalogDeviationRule)?.DelayInterval ?? 0;
+                    if (delay > 0 && (now - (_pending.TryGetValue(item, out var since) ? since : _pending[item] = now)).TotalSeconds < delay)
+                    {
+                        continue;
+                    }
+                    _pending.Remove(item);
                     var record = new AlarmRecord
                     {
                         Name = item.Name,
@@ -171,10 +240,47 @@ namespace ZALVIRIO.SCADA.Alarm
                     _activeAlarms.Add(item, record);
                     _server?.Raise(record);
                 }
-                LastValue = value;
-                LastTime = DateTime.Now;
-                HasLastValue = true;
+                if (isNew)
+                {
+                    LastValue = value;
+                    LastTime = now;
+                    HasLastValue = true;
+                }
             }
+        }
+
+        /// <summary>
+        /// No condition always holds; an expression holds as its AlarmCondition says; a start and
+        /// stop pair holds from its start to its stop.
+        /// </summary>
+        private bool ConditionHolds()
+        {
+            switch (ConditionConfig)
+            {
+                case AlarmExpressionConditionConfig expression:
+                    return Fires(expression.Expression, expression.AlarmCondition, ref _lastStart);
+                case AlarmStartStopConditionConfig startStop:
+                    if (_between ? Fires(startStop.StopExpression, startStop.StopAlarmCondition, ref _lastStop) : Fires(startStop.StartExpression, startStop.StartAlarmCondition, ref _lastStart))
+                    {
+                        _between = !_between;
+                    }
+                    return _between;
+                default:
+                    return true;
+            }
+        }
+
+        /// <summary>
+        /// True/KeepToTrue while the expression is true, False/KeepToFalse while it is false,
+        /// Change when it differs from its last evaluation.
+        /// </summary>
+        private bool Fires(string expression, ExpressionCondition condition, ref bool? last)
+        {
+            bool value = _server.IsTrue(expression);
+            bool? previous = last;
+            last = value;
+            return condition == ExpressionCondition.Change ? previous.HasValue && previous != value
+                : value == (condition == ExpressionCondition.True || condition == ExpressionCondition.KeepToTrue);
         }
     }
 }

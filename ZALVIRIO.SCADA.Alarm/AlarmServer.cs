@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using IronPython.Hosting;
+using Microsoft.Scripting;
+using Microsoft.Scripting.Hosting;
 using Newtonsoft.Json;
 using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Common;
@@ -33,7 +37,22 @@ namespace ZALVIRIO.SCADA.Alarm
 
         private readonly List<AlarmRecord> _alarmRecords = new List<AlarmRecord>();
 
+        /// <summary>
+        /// How often (ms) the alarm items are scanned between values.
+        /// </summary>
+        private const int ScanInterval = 500;
+
         private HistoryStore _store;
+
+        private Timer _scan;
+
+        private ScriptEngine _engine;
+
+        private ScriptScope _scope;
+
+        private readonly Dictionary<string, CompiledCode> _expressions = new Dictionary<string, CompiledCode>();
+
+        private readonly HashSet<string> _failedExpressions = new HashSet<string>();
 
         public AlarmServer()
         {
@@ -72,6 +91,12 @@ namespace ZALVIRIO.SCADA.Alarm
         /// </summary>
         public event EventHandler<AlarmRecord> AlarmChanged;
 
+        /// <summary>
+        /// Every ScanInterval while running: the started items check their conditions, delays and
+        /// no-change limits again.
+        /// </summary>
+        internal event Action Scanning;
+
         public override bool Init()
         {
             Status = ControllerStatus.Normal;
@@ -109,6 +134,17 @@ namespace ZALVIRIO.SCADA.Alarm
             Logger.Info("AlarmServer 模组启动");
             IsRunning = true;
             AlarmManager.Start(this);
+            _scan = new Timer(_ =>
+            {
+                try
+                {
+                    Scanning?.Invoke();
+                }
+                catch (Exception ex)
+                {
+                    Logger.WarnException(ex);
+                }
+            }, null, ScanInterval, ScanInterval);
             return true;
         }
 
@@ -119,10 +155,13 @@ namespace ZALVIRIO.SCADA.Alarm
                 return true;
             }
             Logger.Info("AlarmServer 模组停止");
+            _scan?.Dispose();
             AlarmManager.Stop();
             AlarmRecords.Where(r => r.IsRemote).ToList().ForEach(r => Recover(r, AlarmStatus.AlarmRevoceryUnknow));
             IsRunning = false;
             _store = null;
+            _engine = null;
+            _expressions.Clear();
             return true;
         }
 
@@ -232,12 +271,59 @@ namespace ZALVIRIO.SCADA.Alarm
             return client.Queryable<HistoryRow>().Where(r => r.time >= from && r.time <= to).OrderBy(r => r.time).ToList().Select(r => r.Text).ToList();
         }
 
+        /// <summary>
+        /// An alarm condition's expression, evaluated as the program module evaluates its
+        /// conditions: Python over mellaria (the project's script object, else one that reads the
+        /// project's objects) and the project's commands. One that fails counts as false.
+        /// </summary>
+        internal bool IsTrue(string expression)
+        {
+            expression = expression ?? "";
+            lock (_expressions)
+            {
+                try
+                {
+                    if (_engine == null)
+                    {
+                        var project = ServerHostManager.GetServerHost().Project;
+                        _engine = Python.CreateEngine();
+                        _scope = _engine.CreateScope(project.Commands.ToDictionary(c => c.Key, c => (object)c.Value));
+                        _scope.SetVariable("mellaria", project.ScriptObject ?? new ObjectReader());
+                    }
+                    if (!_expressions.TryGetValue(expression, out var code))
+                    {
+                        _expressions[expression] = code = _engine.CreateScriptSourceFromString(expression, SourceCodeKind.Expression).Compile();
+                    }
+                    return _engine.Operations.ConvertTo<bool>(code.Execute(_scope));
+                }
+                catch (Exception ex)
+                {
+                    if (_failedExpressions.Add(expression))
+                    {
+                        Logger.Warn($"报警条件 {expression} 求值失败：{ex.Message}");
+                    }
+                    return false;
+                }
+            }
+        }
+
         private DatabaseConfig DatabaseConfig
         {
             get
             {
                 HDAConfigHelper.TryGetDatabaseConfig(ServerHostManager.GetServerHost().Project?.PlugIns.OfType<HDAServer>().FirstOrDefault(), SourceName, out var config);
                 return config;
+            }
+        }
+
+        /// <summary>
+        /// mellaria of the conditions when no program module gives the project its script object.
+        /// </summary>
+        public class ObjectReader
+        {
+            public object GetPropertyValue(string fullName, string propertyName)
+            {
+                return ServerHostManager.GetServerHost().Project.Objects[fullName].GetPropertyValue(propertyName);
             }
         }
 

@@ -270,6 +270,63 @@ namespace Tests
         }
 
         [Fact]
+        public void A_condition_a_delay_and_a_no_change_limit_decide_when_items_raise()
+        {
+            var dir = Directory.CreateTempSubdirectory("alarmtime").FullName;
+            var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+            foreach (var name in new[] { "A", "B", "C" }) tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
+            tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Run" });
+            Assert.True(tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg")));
+            // A is checked while Tag.Run is true; B raises past 80 held one second; C raises held still two seconds.
+            File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"), """
+                { "RootGroup": { "Name": "Alarm", "AlarmItems": [
+                    { "Name": "A", "TagPath": "Tag.A", "TemplateLink": "Limit", "ConditionConfig": { "ClassType": "AlarmExpressionConditionConfig",
+                      "Expression": "mellaria.GetPropertyValue('Tag.Run', 'Value')", "AlarmCondition": "KeepToTrue" } },
+                    { "Name": "B", "TagPath": "Tag.B", "TemplateLink": "Delayed" }, { "Name": "C", "TagPath": "Tag.C", "TemplateLink": "Still" } ] },
+                  "AlarmTemplate": { "Templates": [
+                    { "Name": "Limit", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "ChildRules": [
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
+                    { "Name": "Delayed", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "DelayInterval": 1, "ChildRules": [
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
+                    { "Name": "Still", "RulesTemplate": [ { "ClassType": "AnalogRateRule", "ChildRules": [
+                      { "ClassType": "RateOfChangeLowRuleItem", "Name": "NoChange", "NoChangeLowLimit": 2, "ROCUnitType": 1, "Enable": true } ] } ] } ] } }
+                """);
+            File.WriteAllText(Path.Combine(dir, "P.sproj"), """
+                { "Name": "P", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
+                  { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" } ] }
+                """);
+            var host = ServerHostManager.GetServerHost();
+            try
+            {
+                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+                var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
+                ITag Tag(string name) => (ITag)host.Project.Objects["Tag." + name];
+                string[] Raised() => server.AlarmRecords.Select(r => r.AlarmSource).ToArray();
+
+                Tag("A").Value = 95.0;
+                Tag("B").Value = 95.0;
+                Thread.Sleep(600);
+                Tag("B").Value = 50.0; // back before its delay
+                Thread.Sleep(800);
+                Assert.Empty(Raised());
+                Tag("Run").Value = true;
+                Tag("B").Value = 95.0;
+                Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.A"), 3000));
+                Assert.DoesNotContain("Alarm.B", Raised());
+                Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.B") && Raised().Contains("Alarm.C"), 5000));
+                Tag("C").Value = 1.0;
+                Assert.DoesNotContain("Alarm.C", Raised());
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void Digital_preset_and_change_and_string_rules()
         {
             const string templates = """

@@ -1,7 +1,10 @@
+using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using ZALVIRIO.SCADA.Alarm.Helper;
 using ZALVIRIO.SCADA.Common.Reference;
 using ZALVIRIO.SCADA.Common.Script;
+using ZALVIRIO.SCADA.DataCheck.Helper;
 using DataCheckRules = ZALVIRIO.SCADA.DataCheck.Rules;
 using DataCheckItems = ZALVIRIO.SCADA.DataCheck.Rules.RuleItems;
 
@@ -85,6 +88,12 @@ namespace ZALVIRIO.SCADA.Alarm.Rules.RuleItems
         [JsonIgnore]
         protected virtual DataCheckRules.CalculationType Comparison => DataCheckRules.CalculationType.Morethan;
 
+        /// <summary>
+        /// Seconds in one ROCUnitType.
+        /// </summary>
+        [JsonIgnore]
+        protected double Unit => ROCUnitType == DataCheckItems.ROCUnitType.Hour ? 3600 : ROCUnitType == DataCheckItems.ROCUnitType.Minute ? 60 : 1;
+
         protected override DataCheckItems.BaseRuleItem<double> CreateChecker()
         {
             return new DataCheckItems.AnalogCalculatorRuleItem { LimitValue = LimitValue, CalculationType = Comparison };
@@ -102,8 +111,7 @@ namespace ZALVIRIO.SCADA.Alarm.Rules.RuleItems
                 return alarm.IsActive(this);
             }
             double change = RateOfChangeType == DataCheckItems.RateOfChangeType.Percent ? (number - last) / System.Math.Abs(last) * 100 : number - last;
-            double unit = ROCUnitType == DataCheckItems.ROCUnitType.Hour ? 3600 : ROCUnitType == DataCheckItems.ROCUnitType.Minute ? 60 : 1;
-            double rate = change / seconds * unit;
+            double rate = change / seconds * Unit;
             if (IsOneWay)
             {
                 rate = RateOneWayType == DataCheckItems.RateOneWayType.Decrease ? -rate : rate;
@@ -117,17 +125,29 @@ namespace ZALVIRIO.SCADA.Alarm.Rules.RuleItems
     }
 
     /// <summary>
-    /// 下降变化率: raised while the rate stays at or below LimitValue.
+    /// 下降变化率: raised while the rate stays at or below LimitValue, or while the value has not
+    /// changed for NoChangeLowLimit.
     /// </summary>
     public class RateOfChangeLowRuleItem : RateOfChangeRuleItem
     {
         /// <summary>
-        /// 无超时变化限值
+        /// 无超时变化限值: in ROCUnitType, a number or an "IO."/"Tag." path whose value counts
         /// </summary>
         [Reference("无超时变化", false, ConvertType = typeof(AlarmRefConverter))]
         public object NoChangeLowLimit { get; set; }
 
         [JsonIgnore]
         protected override DataCheckRules.CalculationType Comparison => DataCheckRules.CalculationType.Lessthan;
+
+        public override bool Check(object value, AlarmItem alarm)
+        {
+            return base.Check(value, alarm) || IsStill(alarm);
+        }
+
+        internal bool IsStill(AlarmItem alarm)
+        {
+            object limit = DataCheckHelper.GetTag(Convert.ToString(NoChangeLowLimit, CultureInfo.InvariantCulture))?.Value ?? NoChangeLowLimit;
+            return alarm != null && alarm.HasLastValue && TryGetNumber(limit, out double time) && (DateTime.Now - alarm.ChangedTime).TotalSeconds >= time * Unit;
+        }
     }
 }
