@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Alarm.Conditions;
@@ -12,6 +16,11 @@ using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
+using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.WebAPI;
+using ZALVIRIO.SCADA.HDA;
+using ZALVIRIO.SCADA.HDA.Common;
 using ZALVIRIO.SCADA.IO.Simulator;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -147,6 +156,82 @@ namespace Tests
         }
 
         [Fact]
+        public async Task The_HMI_acknowledges_alarms_and_reads_their_history_through_the_API_proxy()
+        {
+            var dir = Directory.CreateTempSubdirectory("alarmhmi").FullName;
+            var modules = Directory.CreateDirectory(Path.Combine(dir, "Modules")).FullName;
+            // The history's database as the alarm configuration view registers it; the data service's Web API.
+            var hda = new HDAServer();
+            hda.Load(Path.Combine(modules, "HDA.scfg"));
+            HDAConfigHelper.AddDataSource(HDAConfigHelper.CreateNewDataSourcebyModuleSubscribe("AlarmServer", new DatabaseConfig { Config = new CustConfig { ServerName = Path.Combine(dir, "alarm.db") } }), hda, false);
+            Assert.True(hda.SaveAs(Path.Combine(modules, "HDA.scfg")));
+            var data = new DataServer();
+            data.Load(Path.Combine(modules, "DataService.scfg"));
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            data.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
+            Assert.True(data.SaveAs(Path.Combine(modules, "DataService.scfg")));
+            File.WriteAllText(Path.Combine(modules, "Alarm.scfg"), """
+                { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A1", "TagPath": "Tag.Run", "TemplateLink": "Switch" } ] },
+                  "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
+                    { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "AlarmLevel": 2, "Enable": true } ] } ] } ] } }
+                """);
+            File.WriteAllText(Path.Combine(dir, "P.sproj"), """
+                { "Name": "P", "Modules": [ { "Name": "HDA", "RunType": "ZALVIRIO.SCADA.HDA.HDAServer,ZALVIRIO.SCADA.HDA.dll", "FileName": "Modules/HDA.scfg" },
+                  { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" },
+                  { "Name": "DataService", "RunType": "ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll", "FileName": "Modules/DataService.scfg" } ] }
+                """);
+            var host = ServerHostManager.GetServerHost();
+            using var proxy = new APIProxyFixture();
+            try
+            {
+                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+                var run = new TestTag { Name = "Run", Value = false };
+                host.Project.Objects["Tag.Run"] = run;
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+                var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
+                // The HMI server's route table for the project: the mellaria strategy to the data service.
+                var id = Guid.NewGuid();
+                var table = $$"""{"guid":"{{id}}","routes":[{"upstreamPathTemplate":"/*","downstreamPathTemplate":"/*","downstreamAddress":"http://127.0.0.1:{{port}}","proxyStrategy":"mellaria"}]}""";
+                (await proxy.Client.PutAsync("api/register", new StringContent(table, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                async Task<string> Hmi(string path, string json)
+                {
+                    using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+                    request.Headers.Add("app-id", id.ToString());
+                    return await (await proxy.Client.SendAsync(request)).Content.ReadAsStringAsync();
+                }
+                string Query(DateTime start, DateTime end, string filter) =>
+                    $$"""{"startTime":"{{start:o}}","endTime":"{{end:o}}","filter":{{filter}},"maxCount":10,"isDesc":true}""";
+
+                var from = DateTime.Now;
+                run.Value = true;
+                var raised = Assert.Single(server.AlarmRecords);
+                string Ack(string source) => $$$"""{"KeyValues":{"AlarmSource":"{{{source}}}","TriggerTime":"{{{raised.TriggerTime:o}}}"}}""";
+                Assert.Equal("false", await Hmi("realtime-alarm/ackedAlarm", Ack("Alarm.Other")));
+                Assert.Equal("true", await Hmi("realtime-alarm/ackedAlarm", Ack("Alarm.A1")));
+                Assert.Equal(AlarmStatus.Acked, Assert.Single(server.AlarmRecords).AlarmStatus);
+                run.Value = false;
+                Assert.Empty(server.AlarmRecords);
+
+                // Raised, acknowledged and recovered, newest first; the status filter; a range with none.
+                var history = JArray.Parse(await Hmi("history-alarm/queryHistoryAlarm", Query(from, DateTime.Now, "{}")));
+                Assert.Equal(new[] { AlarmStatus.AlarmRevocery, AlarmStatus.Acked, AlarmStatus.Triggered }, history.Select(r => r["AlarmStatus"].ToObject<AlarmStatus>()));
+                Assert.All(history, r => Assert.Equal(("On", "Alarm.A1", "Tag.Run"), ((string)r["Name"], (string)r["AlarmSource"], (string)r["LinkAlarmPath"])));
+                var triggered = Assert.Single(JArray.Parse(await Hmi("history-alarm/queryHistoryAlarm", Query(from, DateTime.Now, """{"status":[0],"levels":[2]}"""))));
+                Assert.Equal(raised.TriggerTime, triggered["TriggerTime"].ToObject<DateTime>());
+                Assert.Equal("[]", await Hmi("history-alarm/queryHistoryAlarm", Query(from.AddDays(-2), from.AddDays(-1), "{}")));
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void Deviation_condition_and_rate_rules()
         {
             const string templates = """
@@ -182,6 +267,63 @@ namespace Tests
                 Expect(c, 10.0); // one way: a fall is no rise
                 Expect(c, 10.0, "Still");
             });
+        }
+
+        [Fact]
+        public void A_condition_a_delay_and_a_no_change_limit_decide_when_items_raise()
+        {
+            var dir = Directory.CreateTempSubdirectory("alarmtime").FullName;
+            var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+            foreach (var name in new[] { "A", "B", "C" }) tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
+            tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Run" });
+            Assert.True(tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg")));
+            // A is checked while Tag.Run is true; B raises past 80 held one second; C raises held still two seconds.
+            File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"), """
+                { "RootGroup": { "Name": "Alarm", "AlarmItems": [
+                    { "Name": "A", "TagPath": "Tag.A", "TemplateLink": "Limit", "ConditionConfig": { "ClassType": "AlarmExpressionConditionConfig",
+                      "Expression": "mellaria.GetPropertyValue('Tag.Run', 'Value')", "AlarmCondition": "KeepToTrue" } },
+                    { "Name": "B", "TagPath": "Tag.B", "TemplateLink": "Delayed" }, { "Name": "C", "TagPath": "Tag.C", "TemplateLink": "Still" } ] },
+                  "AlarmTemplate": { "Templates": [
+                    { "Name": "Limit", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "ChildRules": [
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
+                    { "Name": "Delayed", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "DelayInterval": 1, "ChildRules": [
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
+                    { "Name": "Still", "RulesTemplate": [ { "ClassType": "AnalogRateRule", "ChildRules": [
+                      { "ClassType": "RateOfChangeLowRuleItem", "Name": "NoChange", "NoChangeLowLimit": 2, "ROCUnitType": 1, "Enable": true } ] } ] } ] } }
+                """);
+            File.WriteAllText(Path.Combine(dir, "P.sproj"), """
+                { "Name": "P", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
+                  { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" } ] }
+                """);
+            var host = ServerHostManager.GetServerHost();
+            try
+            {
+                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+                Assert.True(((IController)host.Project).Init());
+                Assert.True(((IController)host.Project).Start());
+                var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
+                ITag Tag(string name) => (ITag)host.Project.Objects["Tag." + name];
+                string[] Raised() => server.AlarmRecords.Select(r => r.AlarmSource).ToArray();
+
+                Tag("A").Value = 95.0;
+                Tag("B").Value = 95.0;
+                Thread.Sleep(600);
+                Tag("B").Value = 50.0; // back before its delay
+                Thread.Sleep(800);
+                Assert.Empty(Raised());
+                Tag("Run").Value = true;
+                Tag("B").Value = 95.0;
+                Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.A"), 3000));
+                Assert.DoesNotContain("Alarm.B", Raised());
+                Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.B") && Raised().Contains("Alarm.C"), 5000));
+                Tag("C").Value = 1.0;
+                Assert.DoesNotContain("Alarm.C", Raised());
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
