@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
+using NPOI.HSSF.UserModel;
 using Xunit;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Repository;
@@ -82,20 +82,22 @@ namespace Tests
                 var tag = Assert.IsType<Int32IOTag>(back.IoTags["T1"]);
                 Assert.Equal("Ramp", tag.Address.Register);
 
-                // The group's device grid exports its devices as a workbook (its rows, DeviceViewModel,
-                // are WPF rows that cannot load here, so the group's devices are handed on directly).
+                // The group's device grid exports its devices as an Excel 97-2003 workbook, its dialog's
+                // default (its rows, DeviceViewModel, are WPF rows that cannot load here, so the group's
+                // devices are handed on directly).
                 var group = loaded.DAQManager.Devices.Values.Where(d => d.DeviceGroupName == "IO.Line1");
-                string xlsx = Path.Combine(dir, "devices.xlsx");
-                Assert.True(DeviceDataGridViewModel.ExportDevices(xlsx, group, out string result), result);
+                string xls = Path.Combine(dir, "devices.xls");
+                Assert.True(DeviceDataGridViewModel.ExportDevices(xls, group, out string result), result);
                 Assert.Equal("共导出2个设备", result);
-                using (var book = new XLWorkbook(xlsx))
+                using (var stream = File.OpenRead(xls))
+                using (var book = new HSSFWorkbook(stream))
                 {
-                    var rows = book.Worksheet(1).RowsUsed().Skip(1).Select(r => string.Join("|", r.Cells(1, 4).Select(c => c.GetString())));
+                    var rows = book.GetSheetAt(0).Cast<NPOI.SS.UserModel.IRow>().Skip(1).Select(r => string.Join("|", Enumerable.Range(0, 4).Select(c => r.GetCell(c).StringCellValue)));
                     Assert.Equal(new[] { "Sim1|Simulator|IO.Line1|", "Plc1|ModbusTCP|IO.Line1|press" }, rows);
                 }
                 // A folder that cannot be made (a file stands in its place) gives false and the reason.
-                Assert.False(DeviceDataGridViewModel.ExportDevices(Path.Combine(xlsx, "devices.xlsx"), group, out result));
-                Assert.Contains("devices.xlsx", result);
+                Assert.False(DeviceDataGridViewModel.ExportDevices(Path.Combine(xls, "devices.xls"), group, out result));
+                Assert.Contains("devices.xls", result);
             }
             finally
             {

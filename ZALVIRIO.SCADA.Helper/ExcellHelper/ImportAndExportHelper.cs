@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
-using ClosedXML.Excel;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 
 namespace ZALVIRIO.SCADA.Helper.ExcellHelper
 {
     /// <summary>
-    /// Reads and writes rows as the first sheet of an .xlsx file, one column per ColumnInfo with its
-    /// DisplayName as header.
+    /// Reads and writes rows as the first sheet of an .xls (Excel 97-2003) or .xlsx file, as its
+    /// extension says, one column per ColumnInfo with its DisplayName as header.
     /// </summary>
     public static class ImportAndExportHelper
     {
@@ -22,15 +25,17 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
             error = string.Empty;
             try
             {
-                using (var book = new XLWorkbook(fileName))
+                using (var stream = File.OpenRead(fileName))
+                using (IWorkbook book = IsXls(fileName) ? new HSSFWorkbook(stream) : new XSSFWorkbook(stream))
                 {
-                    var sheet = book.Worksheets.First();
-                    var headers = sheet.Row(1).CellsUsed().ToDictionary(c => c.GetString().Trim(), c => c.Address.ColumnNumber);
+                    var sheet = book.GetSheetAt(0);
+                    var formatter = new DataFormatter { UseCachedValuesForFormulaCells = true };
+                    Func<ICell, string> text = c => formatter.FormatCellValue(c);
+                    var headers = (sheet.GetRow(0)?.Cells ?? new List<ICell>()).Where(c => text(c).Trim() != string.Empty).ToDictionary(c => text(c).Trim(), c => c.ColumnIndex);
                     var result = new List<T>();
-                    int lastRow = sheet.LastRowUsed()?.RowNumber() ?? 1;
-                    for (int row = 2; row <= lastRow; row++)
+                    for (int row = 2; row <= sheet.LastRowNum + 1; row++)
                     {
-                        if (sheet.Row(row).IsEmpty())
+                        if (sheet.GetRow(row - 1)?.Cells.All(c => text(c) == string.Empty) ?? true)
                         {
                             continue;
                         }
@@ -40,8 +45,8 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
                             object value = null;
                             if (headers.TryGetValue(column.DisplayName, out int col))
                             {
-                                string text = sheet.Cell(row, col).GetString();
-                                value = string.IsNullOrEmpty(text) ? null : text;
+                                string cell = text(sheet.GetRow(row - 1).GetCell(col));
+                                value = string.IsNullOrEmpty(cell) ? null : cell;
                             }
                             if (column.Rule != null && !column.Rule.IsValidValue(value, out string message))
                             {
@@ -71,16 +76,18 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
             error = string.Empty;
             try
             {
-                using (var book = new XLWorkbook())
+                using (IWorkbook book = IsXls(fileName) ? new HSSFWorkbook() : new XSSFWorkbook())
                 {
-                    var sheet = book.Worksheets.Add("Sheet1");
+                    var sheet = book.CreateSheet("Sheet1");
+                    var header = sheet.CreateRow(0);
                     for (int col = 0; col < columnInfos.Count; col++)
                     {
-                        sheet.Cell(1, col + 1).Value = columnInfos[col].DisplayName;
+                        header.CreateCell(col).SetCellValue(columnInfos[col].DisplayName);
                     }
-                    int row = 2;
+                    int row = 1;
                     foreach (var item in items)
                     {
+                        var cells = sheet.CreateRow(row);
                         for (int col = 0; col < columnInfos.Count; col++)
                         {
                             var property = item?.GetType().GetProperty(columnInfos[col].PropertyName, BindingFlags.Public | BindingFlags.Instance);
@@ -89,11 +96,15 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
                             {
                                 value = columnInfos[col].Converter.Convert(value);
                             }
-                            sheet.Cell(row, col + 1).Value = value == null || value == DBNull.Value ? string.Empty : value.ToString();
+                            cells.CreateCell(col).SetCellValue(value == null || value == DBNull.Value ? string.Empty : value.ToString());
                         }
                         row++;
                     }
-                    book.SaveAs(fileName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
+                    using (var stream = File.Create(fileName))
+                    {
+                        book.Write(stream);
+                    }
                 }
                 return true;
             }
@@ -102,6 +113,11 @@ namespace ZALVIRIO.SCADA.Helper.ExcellHelper
                 error = e.Message;
                 return false;
             }
+        }
+
+        private static bool IsXls(string fileName)
+        {
+            return string.Equals(Path.GetExtension(fileName), ".xls", StringComparison.OrdinalIgnoreCase);
         }
 
         private static void SetValue(object item, string propertyName, object value)
