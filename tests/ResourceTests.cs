@@ -121,7 +121,7 @@ namespace Tests
             {
                 var file = Path.Combine(dir, "mes.db");
                 new SqlSugarClient(new ConnectionConfig { DbType = ZALVIRIO.SCADA.SqlSugar.DbType.Sqlite, ConnectionString = "DataSource=" + file })
-                    .Ado.ExecuteCommand("CREATE TABLE Lots (Id INTEGER)");
+                    .Ado.ExecuteCommand("CREATE TABLE Lots (Id INTEGER); CREATE TABLE Steps (Id INTEGER)");
                 var device = new DataBaseDevice { Name = "Db1", DeviceGroupName = "IO", ProtocolConfig = new DataBaseConfig() };
                 // As 032's SQLite form does: the connection is tested, the table picked from the
                 // tables it lists, and the form saved into the device's protocol config.
@@ -129,7 +129,7 @@ namespace Tests
                 var form = new EapSqliteConfigViewModel(resource) { ServerName = file };
                 Assert.True(form.TestConnectAsync().Result);
                 form.GetTables();
-                form.TableName = Assert.Single(form.Tables);
+                form.TableName = form.Tables[0];
                 form.SaveModel();
                 resource.DbType = "Sqlite";
                 ((DataBaseConfig)device.ProtocolConfig).ConnectionStrResource = resource;
@@ -144,6 +144,8 @@ namespace Tests
                 var back = Assert.IsType<DataBaseConfig>(loaded.DAQManager.Devices.Values.Single().ProtocolConfig).ConnectionStrResource;
                 Assert.Equal(("Sqlite", "Lots", file), (back.DbType, back.TableName, back.ConnectionConfig.ServerName));
                 Assert.True(new EapSqliteConfigViewModel(back).TestConnectAsync().Result);
+                // The tag's table picker lists what the loaded device answers.
+                Assert.Equal(new[] { "Lots", "Steps" }, ((DataBaseDevice)loaded.DAQManager.Devices.Values.Single()).GetTabeAndViewNames());
             }
             finally
             {

@@ -2,11 +2,22 @@
 // whose device or vendor library cannot be had here (meters, SMT machines and PLCs on their own
 // protocols, CNC controllers' native libraries, OPC UA, SECS/GEM, EUROMAP 63 file exchange, EAP links).
 // They keep their configuration and tags but connect to nothing: their channel never opens, so their
-// tags stay NotConnected.
+// tags stay NotConnected. The SMT machines (NPM, OmronAOI, FuJiNXT) are SMT devices whose start and
+// stop over remote IO answer a failure, as neither the machine nor its remote IO module is here.
+// The database device reads no tags but lists the tables of its database.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using ZALVIRIO.SCADA.Common.Log;
+using ZALVIRIO.SCADA.Database.Sugar;
+using ZALVIRIO.SCADA.InfluxDB.Entities;
+using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.IOCore.Device;
+using ZALVIRIO.SCADA.IOCore.Error;
+using ZALVIRIO.SCADA.Resource;
+using ZALVIRIO.SCADA.Resource.Helper;
+using ZALVIRIO.SCADA.SqlSugar;
 
 namespace ZALVIRIO.SCADA.IO
 {
@@ -18,6 +29,30 @@ namespace ZALVIRIO.SCADA.IO
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
             return false;
+        }
+    }
+}
+
+namespace ZALVIRIO.SCADA.IO.SMT
+{
+    /// <summary>
+    /// Stand-in for the SMT machines: an SMT device that never connects; MES start and stop fail.
+    /// </summary>
+    public abstract class StandInSMTDevice : SMTDevice
+    {
+        protected override bool Connect(IOCore.Channel.Channel channel)
+        {
+            return false;
+        }
+
+        public override InvokeResult StartSMTDevice()
+        {
+            return new InvokeResult { IsSuccess = false, ErrorCode = ErrorCode.Falt, Message = "设备及其远程IO模块不可用，无法开机" };
+        }
+
+        public override InvokeResult StopSMTDevice()
+        {
+            return new InvokeResult { IsSuccess = false, ErrorCode = ErrorCode.Falt, Message = "设备及其远程IO模块不可用，无法停机" };
         }
     }
 }
@@ -72,13 +107,31 @@ namespace ZALVIRIO.SCADA.IO.CNC.Fanuc.Focas
 namespace ZALVIRIO.SCADA.IO.EAP.DataBase
 {
     /// <summary>
-    /// Stand-in for the database device: no tables are read.
+    /// The database device: reads no tags, lists the tables of its database.
     /// </summary>
     public class DataBaseDevice : StandInDevice
     {
+        /// <summary>
+        /// The tables (and views where the client lists them) of the database in
+        /// DataBaseConfig.ConnectionStrResource; empty when it cannot be listed.
+        /// </summary>
         public List<string> GetTabeAndViewNames()
         {
-            return new List<string>();
+            var resource = (ProtocolConfig as DataBaseConfig)?.ConnectionStrResource;
+            var c = resource?.ConnectionConfig;
+            try
+            {
+                var password = ResourceHelper.DesDecrypt(c.Password);
+                object config = resource.DbType == "Influxdb"
+                    ? new InfluxDbConnectionConfig { ServerName = c.ServerName, DatabaseName = c.DatabaseName, UserName = c.UserName, Password = password, Timeout = c.Timeout }
+                    : SugarConnection.Create((DbType)Enum.Parse(typeof(DbType), resource.DbType, true), c.ServerName, c.DatabaseName, c.UserName, password);
+                return new DatabaseHelper().CreateDBClient(resource, config).ShowTables(c.DatabaseName, true);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("获取表失败,错误信息" + ex.Message);
+                return new List<string>();
+            }
         }
     }
 }
@@ -140,7 +193,7 @@ namespace ZALVIRIO.SCADA.IO.PW3337
 namespace ZALVIRIO.SCADA.IO.NPM
 {
     /// <summary>Panasonic NPM placement machine (its log files).</summary>
-    public class NPMDevice : StandInDevice { }
+    public class NPMDevice : SMT.StandInSMTDevice { }
 }
 
 namespace ZALVIRIO.SCADA.IO.FINSSerial
@@ -152,13 +205,13 @@ namespace ZALVIRIO.SCADA.IO.FINSSerial
 namespace ZALVIRIO.SCADA.IO.OmronAOI
 {
     /// <summary>Omron AOI inspection machine (its log files).</summary>
-    public class OmronAOIDevice : StandInDevice { }
+    public class OmronAOIDevice : SMT.StandInSMTDevice { }
 }
 
 namespace ZALVIRIO.SCADA.IO.FuJiNXT
 {
     /// <summary>FUJI NXT placement machine (its log files).</summary>
-    public class FuJiNXTDevice : StandInDevice { }
+    public class FuJiNXTDevice : SMT.StandInSMTDevice { }
 }
 
 namespace ZALVIRIO.SCADA.IO.AiKe
