@@ -120,12 +120,15 @@ namespace ZALVIRIO.SCADA.IOTService
         }
 
         /// <summary>
-        /// "Timer" reports every Interval ms, any other type on a change beyond Deadband.
+        /// "Timer" reports every Interval ms, "All" every Interval ms when changed beyond Deadband,
+        /// any other type on a change beyond Deadband.
         /// </summary>
         private static DispatcherSetting ReportMode(JToken mode)
         {
             return (string)mode?["Type"] == "Timer"
                 ? new DispatcherSetting { DispatcherPattern = DispatcherPattern.Timer, Interval = (int?)mode["Interval"] ?? 0 }
+                : (string)mode?["Type"] == "All"
+                ? new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandAtTimerRate, Interval = (int?)mode["Interval"] ?? 0, DeadZone = (double?)mode["Deadband"] ?? 0 }
                 : new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = (double?)mode?["Deadband"] ?? 0 };
         }
     }

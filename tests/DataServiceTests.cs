@@ -245,7 +245,7 @@ namespace Tests
             {
                 var tags = new ZALVIRIO.SCADA.Tag.TagServer();
                 var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
-                foreach (var name in new[] { "A", "B", "C" })
+                foreach (var name in new[] { "A", "B", "C", "D" })
                 {
                     line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
                 }
@@ -259,7 +259,8 @@ namespace Tests
                         DispatcherConfig = new DispatcherSetting { DispatcherPattern = DispatcherPattern.OnDemandWithConsistentOnChange, DeadZone = 1 } } } } },
                     PropertyUpdataModel = Newtonsoft.Json.Linq.JArray.Parse("""
                         [ { "Id": "E2", "Properties": [ { "Id": "P2", "LinkTag": "Tag.Line1.B", "ReportMode": { "Deadband": 0.5, "Interval": 0, "Type": "ValueChanged" } },
-                                                        { "Id": "P3", "LinkTag": "Tag.Line1.C", "ReportMode": { "Deadband": 0, "Interval": 200, "Type": "Timer" } } ] } ]
+                                                        { "Id": "P3", "LinkTag": "Tag.Line1.C", "ReportMode": { "Deadband": 0, "Interval": 200, "Type": "Timer" } },
+                                                        { "Id": "P4", "LinkTag": "Tag.Line1.D", "ReportMode": { "Deadband": 0.5, "Interval": 200, "Type": "All" } } ] } ]
                         """)
                 };
                 iot.SaveAs(Path.Combine(dir, "Modules", "IOTService.scfg"));
@@ -272,14 +273,17 @@ namespace Tests
                 var project = host.Project;
                 Assert.True(((IController)project).Init());
                 Assert.True(((IController)project).Start());
-                WaitFor(() => received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":0.0}"));
-                foreach (var (tag, value) in new[] { ("A", 1.0), ("A", 1.5), ("A", 3.0), ("B", 1.0), ("B", 1.2), ("B", 2.0), ("C", 7.0) })
+                WaitFor(() => received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":0.0}") && received.Any(m => m.Contains("\"P4\"")));
+                foreach (var (tag, value) in new[] { ("A", 1.0), ("A", 1.5), ("A", 3.0), ("B", 1.0), ("B", 1.2), ("B", 2.0), ("C", 7.0), ("D", 0.3) })
                 {
                     ((ITag)project.Objects["Tag.Line1." + tag]).Value = value;
                 }
-                WaitFor(() => received.Count(m => m.Contains("\"P2\"")) >= 2 && received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":7.0}"));
+                Thread.Sleep(500); // P4's interval passes twice with D within its dead band
+                ((ITag)project.Objects["Tag.Line1.D"]).Value = 2.0;
+                WaitFor(() => received.Count(m => m.Contains("\"P2\"")) >= 2 && received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":7.0}") && received.Count(m => m.Contains("\"P4\"")) >= 2);
                 Assert.Equal(new[] { "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":1.0}", "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":3.0}" }, received.Where(m => m.StartsWith("GW1/E1 ")));
                 Assert.Equal(new[] { "1.0", "2.0" }, received.Where(m => m.Contains("\"P2\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
+                Assert.Equal(new[] { "0.0", "2.0" }, received.Where(m => m.Contains("\"P4\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
                 Assert.True(((IController)project).Stop());
 
                 // Switched off, the module reports nothing.

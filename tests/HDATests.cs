@@ -163,7 +163,7 @@ namespace Tests
             {
                 var tags = new ZALVIRIO.SCADA.Tag.TagServer();
                 var line = new ZALVIRIO.SCADA.Tag.TagGroup { Name = "Line1" };
-                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1" });
+                line.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1", InitValue = 1.5 });
                 tags.RootTagGroup.TagGroups.Add(line);
                 tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
                 var hda = new HDAServer();
@@ -207,7 +207,7 @@ namespace Tests
                 var end = DateTime.Now.AddMinutes(1);
                 Assert.Equal(new[] { 30.0, 20.0 }, await Trend(before, end, "Tag.Line1.T1", (int)AggregationMethod.max, 1, (int)AggregateTimeUnit.ms, 2, true));
                 Assert.Equal(new[] { 3.0 }, await Trend(before, end, "Tag.Line1.T1", (int)AggregationMethod.count, 1, (int)AggregateTimeUnit.h, 9, false));
-                Assert.Empty(await Trend(before.AddHours(-1), before, "Tag.Line1.T1", (int)AggregationMethod.mean, 1, (int)AggregateTimeUnit.m, 9, false));
+                Assert.Equal(new[] { 1.5 }, await Trend(before.AddHours(-1), before, "Tag.Line1.T1", (int)AggregationMethod.mean, 1, (int)AggregateTimeUnit.m, 9, false)); // the start value
                 Assert.Empty(await Trend(before, end, "Tag.None", (int)AggregationMethod.mean, 1, (int)AggregateTimeUnit.m, 9, false));
             }
             finally

@@ -223,9 +223,8 @@ namespace ZALVIRIO.SCADA.HDA.Server
         public override List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to)
         {
             string source = $"{InfluxDbClient.Id(_dbName)}.{InfluxDbClient.Id(_rpName)}.{InfluxDbClient.Id(measurement)}";
-            string range = $"time >= {ToUnixMs(from)}ms AND time < {ToUnixMs(to)}ms";
-            var series = _client.Query($"SELECT {method}(\"Value\") FROM {source} WHERE \"TagName\" = $tag AND {range} GROUP BY time({(long)interval.ToTimeSpan().TotalMilliseconds}ms) fill(none)",
-                _dbName, new { tag = tagName });
+            var series = _client.Query($"SELECT {method}(\"Value\") FROM {source} WHERE \"TagName\" = $tag AND time >= $from AND time < $to GROUP BY time({(long)interval.ToTimeSpan().TotalMilliseconds}ms) fill(none)",
+                _dbName, new { tag = tagName, from = ToUnixMs(from) * 1000000, to = ToUnixMs(to) * 1000000 });
             return series.SelectMany(s => s["values"]).Select(row => new HistoryPoint { Time = ((DateTime)row[0]).ToLocalTime(), Value = (double?)row[1] }).ToList();
         }
 

@@ -9,7 +9,7 @@ namespace ZALVIRIO.SCADA.HDA.Server
     /// <summary>
     /// 按归档设置记录一个变量：Timer 每个周期记录当前值；OnDemandAtTimerRate 每个周期记录变化了的值；
     /// OnDemand 在值变化超出死区（量程 MaxValue-MinValue 的百分比，无量程时为上次记录值的百分比）时记录；
-    /// OnDemandWithConsistentOnChange 每次值更新都记录；其余方式不记录。
+    /// OnDemandWithConsistentOnChange 每次值更新都记录；这两种方式开始时先记录变量的当前值；其余方式不记录。
     /// IsUseAbsTime 时周期从 AbsTime 的时刻起算。
     /// </summary>
     public class TagRecorder : IDisposable
@@ -51,6 +51,8 @@ namespace ZALVIRIO.SCADA.HDA.Server
                     break;
                 case DispatcherPattern.OnDemand:
                 case DispatcherPattern.OnDemandWithConsistentOnChange:
+                    if (_tag.Value != null)
+                        Record(_tag.Value);
                     _tag.ValueChanged += OnValueChanged;
                     break;
             }
