@@ -12,14 +12,9 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.Common.Repository;
 using ZALVIRIO.SCADA.Database;
-using ZALVIRIO.SCADA.Database.Sugar;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.Common;
 using ZALVIRIO.SCADA.HDA.Server;
-using ZALVIRIO.SCADA.InfluxDB;
-using ZALVIRIO.SCADA.InfluxDB.Entities;
-using ZALVIRIO.SCADA.SqlSugar;
-using DbType = ZALVIRIO.SCADA.SqlSugar.DbType;
 
 namespace ZALVIRIO.SCADA.Alarm
 {
@@ -157,7 +152,7 @@ namespace ZALVIRIO.SCADA.Alarm
             Logger.Info("AlarmServer 模组停止");
             _scan?.Dispose();
             AlarmManager.Stop();
-            AlarmRecords.Where(r => r.IsRemote).ToList().ForEach(r => Recover(r, AlarmStatus.AlarmRevoceryUnknow));
+            AlarmRecords.ForEach(r => Recover(r, AlarmStatus.AlarmRevoceryUnknow));
             IsRunning = false;
             _store = null;
             _engine = null;
@@ -228,18 +223,15 @@ namespace ZALVIRIO.SCADA.Alarm
         }
 
         /// <summary>
-        /// Writes the record (as JSON text) under its alarm item's full name; without the HDA
-        /// module's data source nothing is recorded.
+        /// Writes the record (as JSON text) under its alarm item's full name, kept apart from the
+        /// item's other records of that time by its rule item and status; without the HDA module's
+        /// data source nothing is recorded.
         /// </summary>
         private void Record(AlarmRecord record, DateTime time)
         {
             try
             {
-                lock (_alarmRecords)
-                {
-                    _store = _store ?? HistoryStore.Create(DatabaseConfig);
-                }
-                _store?.Write(SourceName, record.AlarmSource, JsonConvert.SerializeObject(record), time);
+                Store?.Write(SourceName, record.AlarmSource, JsonConvert.SerializeObject(record), time, record.Name + "." + record.AlarmStatus);
             }
             catch (Exception ex)
             {
@@ -252,23 +244,7 @@ namespace ZALVIRIO.SCADA.Alarm
         /// </summary>
         internal List<string> ReadHistory(DateTime start, DateTime end)
         {
-            var database = DatabaseConfig;
-            long from = HistoryStore.ToUnixMs(start), to = HistoryStore.ToUnixMs(end);
-            if (database?.Config is InfluxDbConnectionConfig influx)
-            {
-                string rp = database.DatabaseStrategies?.RpName;
-                string table = (string.IsNullOrEmpty(rp) ? "" : "\"" + rp + "\".") + "\"" + SourceName + "\"";
-                return new InfluxDbClient(influx).Query($"SELECT \"Text\" FROM {table} WHERE time >= $from AND time <= $to", influx.DatabaseName, new { from = from * 1000000, to = to * 1000000 })
-                    .SelectMany(series => series["values"]).Select(row => (string)row[1]).ToList();
-            }
-            var config = database?.Config;
-            if (config == null)
-            {
-                return new List<string>();
-            }
-            var client = new SqlSugarClient(SugarConnection.Create((DbType)Enum.Parse(typeof(DbType), config.DbType?.DbName ?? nameof(DbType.Sqlite), true),
-                config.ServerName, config.DatabaseName, config.UserName, config.Password));
-            return client.Queryable<HistoryRow>().Where(r => r.time >= from && r.time <= to).OrderBy(r => r.time).ToList().Select(r => r.Text).ToList();
+            return Store?.Read(SourceName, start, end) ?? new List<string>();
         }
 
         /// <summary>
@@ -317,6 +293,20 @@ namespace ZALVIRIO.SCADA.Alarm
         }
 
         /// <summary>
+        /// The store of the HDA module's data source, made at its first use.
+        /// </summary>
+        private HistoryStore Store
+        {
+            get
+            {
+                lock (_alarmRecords)
+                {
+                    return _store = _store ?? HistoryStore.Create(DatabaseConfig);
+                }
+            }
+        }
+
+        /// <summary>
         /// mellaria of the conditions when no program module gives the project its script object.
         /// </summary>
         public class ObjectReader
@@ -325,17 +315,6 @@ namespace ZALVIRIO.SCADA.Alarm
             {
                 return ServerHostManager.GetServerHost().Project.Objects[fullName].GetPropertyValue(propertyName);
             }
-        }
-
-        /// <summary>
-        /// A row of the history table as the HDA module's store writes it.
-        /// </summary>
-        [SugarTable(SourceName)]
-        private class HistoryRow
-        {
-            public long time { get; set; }
-
-            public string Text { get; set; }
         }
     }
 }

@@ -17,10 +17,13 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
+using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.WebAPI;
 using ZALVIRIO.SCADA.HDA;
 using ZALVIRIO.SCADA.HDA.Common;
+using ZALVIRIO.SCADA.InfluxDB;
+using ZALVIRIO.SCADA.InfluxDB.Entities;
 using ZALVIRIO.SCADA.IO.Simulator;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -96,6 +99,34 @@ namespace Tests
             return server.AlarmRecords.Select(r => r.Name).OrderBy(n => n).ToArray();
         }
 
+        /// <summary>
+        /// Writes and starts a project of the HDA module (the alarm history on the given database, as
+        /// the alarm configuration view registers it), the tag module holding the tag, the alarm module
+        /// of the given file and the further modules given; hands back the running alarm module.
+        /// </summary>
+        private static AlarmServer StartWithHistory(string dir, IConnectionConfig history, ITag tag, string alarm, string more = "")
+        {
+            var modules = Directory.CreateDirectory(Path.Combine(dir, "Modules")).FullName;
+            var hda = new HDAServer();
+            hda.Load(Path.Combine(modules, "HDA.scfg"));
+            HDAConfigHelper.AddDataSource(HDAConfigHelper.CreateNewDataSourcebyModuleSubscribe("AlarmServer", new DatabaseConfig { Config = history }), hda, false);
+            Assert.True(hda.SaveAs(Path.Combine(modules, "HDA.scfg")));
+            var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+            tags.RootTagGroup.Tags.Add(tag);
+            Assert.True(tags.SaveAs(Path.Combine(modules, "TagInfo.scfg")));
+            File.WriteAllText(Path.Combine(modules, "Alarm.scfg"), alarm);
+            File.WriteAllText(Path.Combine(dir, "P.sproj"), $$"""
+                { "Name": "P", "Modules": [ { "Name": "HDA", "RunType": "ZALVIRIO.SCADA.HDA.HDAServer,ZALVIRIO.SCADA.HDA.dll", "FileName": "Modules/HDA.scfg" },
+                  { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
+                  { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules/Alarm.scfg" }{{more}} ] }
+                """);
+            var host = ServerHostManager.GetServerHost();
+            Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
+            Assert.True(((IController)host.Project).Init());
+            Assert.True(((IController)host.Project).Start());
+            return (AlarmServer)host.Project.PlugIns["AlarmServer"];
+        }
+
         [Fact]
         public void Project_runs_the_alarm_module_raising_and_clearing_limit_alarms_and_saves_it()
         {
@@ -133,11 +164,13 @@ namespace Tests
                 Write(77.0);
                 min.Value = 30.0; // the lower limit follows its tag
                 Write(25.0, "Low");
+                ((AlarmCommand)server.Command).AddAlarm(); // the EAP's alarm ends at stop too
 
                 Assert.True(((IController)ServerHostManager.GetServerHost().Project).Stop());
                 Assert.Empty(server.AlarmRecords);
                 Assert.Equal(AlarmStatus.AlarmRevocery, hi.AlarmStatus);
-                Assert.Equal(new[] { ("Hi", AlarmStatus.Triggered), ("Hi", AlarmStatus.AlarmRevocery), ("Low", AlarmStatus.Triggered), ("Low", AlarmStatus.AlarmRevoceryUnknow) }, changes);
+                Assert.Equal(new[] { ("Hi", AlarmStatus.Triggered), ("Hi", AlarmStatus.AlarmRevocery), ("Low", AlarmStatus.Triggered), ("EAP", AlarmStatus.Triggered),
+                    ("Low", AlarmStatus.AlarmRevoceryUnknow), ("EAP", AlarmStatus.AlarmRevoceryUnknow) }, changes);
 
                 var item = server.AlarmManager.RootGroup.AlarmGroups["Line1"].AlarmItems[0];
                 item.ConditionConfig = new AlarmExpressionConditionConfig { Expression = "Tag.Run", AlarmCondition = ExpressionCondition.KeepToFalse };
@@ -160,11 +193,7 @@ namespace Tests
         {
             var dir = Directory.CreateTempSubdirectory("alarmhmi").FullName;
             var modules = Directory.CreateDirectory(Path.Combine(dir, "Modules")).FullName;
-            // The history's database as the alarm configuration view registers it; the data service's Web API.
-            var hda = new HDAServer();
-            hda.Load(Path.Combine(modules, "HDA.scfg"));
-            HDAConfigHelper.AddDataSource(HDAConfigHelper.CreateNewDataSourcebyModuleSubscribe("AlarmServer", new DatabaseConfig { Config = new CustConfig { ServerName = Path.Combine(dir, "alarm.db") } }), hda, false);
-            Assert.True(hda.SaveAs(Path.Combine(modules, "HDA.scfg")));
+            // The data service's Web API.
             var data = new DataServer();
             data.Load(Path.Combine(modules, "DataService.scfg"));
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -173,26 +202,16 @@ namespace Tests
             listener.Stop();
             data.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
             Assert.True(data.SaveAs(Path.Combine(modules, "DataService.scfg")));
-            File.WriteAllText(Path.Combine(modules, "Alarm.scfg"), """
-                { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A1", "TagPath": "Tag.Run", "TemplateLink": "Switch" } ] },
-                  "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
-                    { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "AlarmLevel": 2, "Enable": true } ] } ] } ] } }
-                """);
-            File.WriteAllText(Path.Combine(dir, "P.sproj"), """
-                { "Name": "P", "Modules": [ { "Name": "HDA", "RunType": "ZALVIRIO.SCADA.HDA.HDAServer,ZALVIRIO.SCADA.HDA.dll", "FileName": "Modules/HDA.scfg" },
-                  { "Name": "AlarmServer", "RunType": "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll", "FileName": "Modules/Alarm.scfg" },
-                  { "Name": "DataService", "RunType": "ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll", "FileName": "Modules/DataService.scfg" } ] }
-                """);
             var host = ServerHostManager.GetServerHost();
             using var proxy = new APIProxyFixture();
             try
             {
-                Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
-                var run = new TestTag { Name = "Run", Value = false };
-                host.Project.Objects["Tag.Run"] = run;
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
-                var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
+                var server = StartWithHistory(dir, new CustConfig { ServerName = Path.Combine(dir, "alarm.db") }, new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Run" }, """
+                    { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A1", "TagPath": "Tag.Run", "TemplateLink": "Switch" } ] },
+                      "AlarmTemplate": { "Templates": [ { "Name": "Switch", "AlarmType": 1, "RulesTemplate": [ { "ClassType": "DigitalPresetRule", "ChildRules": [
+                        { "ClassType": "DigitalCalculatorRuleItem", "Name": "On", "AlarmLevel": 2, "Enable": true } ] } ] } ] } }
+                    """, """, { "Name": "DataService", "RunType": "ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll", "FileName": "Modules/DataService.scfg" }""");
+                var run = (ITag)host.Project.Objects["Tag.Run"];
                 // The HMI server's route table for the project: the mellaria strategy to the data service.
                 var id = Guid.NewGuid();
                 var table = $$"""{"guid":"{{id}}","routes":[{"upstreamPathTemplate":"/*","downstreamPathTemplate":"/*","downstreamAddress":"http://127.0.0.1:{{port}}","proxyStrategy":"mellaria"}]}""";
@@ -223,6 +242,40 @@ namespace Tests
                 var triggered = Assert.Single(JArray.Parse(await Hmi("history-alarm/queryHistoryAlarm", Query(from, DateTime.Now, """{"status":[0],"levels":[2]}"""))));
                 Assert.Equal(raised.TriggerTime, triggered["TriggerTime"].ToObject<DateTime>());
                 Assert.Equal("[]", await Hmi("history-alarm/queryHistoryAlarm", Query(from.AddDays(-2), from.AddDays(-1), "{}")));
+            }
+            finally
+            {
+                host.CloseProject();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Records_of_one_item_at_one_time_all_stay_in_its_history_on_InfluxDB()
+        {
+            var dir = Directory.CreateTempSubdirectory("alarminflux").FullName;
+            var config = new InfluxDbConnectionConfig { ServerName = "http://127.0.0.1:8086", DatabaseName = "alarmhistory" };
+            var influx = new InfluxDbClient(config);
+            influx.Query("DROP DATABASE alarmhistory", null);
+            var host = ServerHostManager.GetServerHost();
+            try
+            {
+                // One value crosses both limits of the item's template.
+                var server = StartWithHistory(dir, config, new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T" }, """
+                    { "RootGroup": { "Name": "Alarm", "AlarmItems": [ { "Name": "A", "TagPath": "Tag.T", "TemplateLink": "Limits" } ] },
+                      "AlarmTemplate": { "Templates": [ { "Name": "Limits", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "ChildRules": [
+                        { "ClassType": "AnalogCalculatorRuleItem", "Name": "H1", "CalculationType": 2, "LimitValue": "1", "Enable": true },
+                        { "ClassType": "AnalogCalculatorRuleItem", "Name": "H2", "CalculationType": 2, "LimitValue": "2", "Enable": true } ] } ] } ] } }
+                    """);
+                var t = (ITag)host.Project.Objects["Tag.T"];
+                var from = DateTime.Now;
+                t.Value = 10.0;
+                t.Value = 0.0;
+                var history = ((AlarmCommand)server.Command).QueryAlarmRecord(from, DateTime.Now, null, 0, false);
+                Assert.Equal(new[] { ("H1", AlarmStatus.Triggered), ("H2", AlarmStatus.Triggered), ("H1", AlarmStatus.AlarmRevocery), ("H2", AlarmStatus.AlarmRevocery) },
+                    history.Select(r => (r.Name, r.AlarmStatus)));
+                // Each rule item and status of the item is a series of its own, so records of one millisecond never overwrite each other.
+                Assert.Equal(4, influx.Query("SHOW SERIES FROM \"AlarmServer\"", "alarmhistory").SelectMany(s => s["values"]).Count());
             }
             finally
             {

@@ -147,9 +147,12 @@ namespace Tests
         {
             var dir = Directory.CreateTempSubdirectory("netservice").FullName;
             var port = FreePort();
+            var tagServer = new TagServer();
+            tagServer.RootTagGroup.Tags.Add(new BoolTag { Name = "Fault" });
+            tagServer.SaveAs(Path.Combine(dir, "Modules", "TagServer.scfg"));
             // The one service S1 links the project to its own server.
             // The alarm module raises "On" while Tag.Fault is true; its alarms are served to the link too.
-            var projectFile = WriteProject(dir, ("AlarmServer", "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll",
+            var projectFile = WriteProject(dir, ("TagServer", "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", null), ("AlarmServer", "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll",
                 "{\"RootGroup\":{\"Name\":\"Alarm\",\"AlarmItems\":[{\"Name\":\"Fault\",\"TagPath\":\"Tag.Fault\",\"TemplateLink\":\"Switch\"}]},\"AlarmTemplate\":{\"Templates\":[{\"Name\":\"Switch\"," +
                 "\"RulesTemplate\":[{\"ClassType\":\"DigitalPresetRule\",\"ChildRules\":[{\"ClassType\":\"DigitalCalculatorRuleItem\",\"Name\":\"On\",\"Enable\":true}]}]}]}}"),
                 ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
@@ -161,14 +164,14 @@ namespace Tests
             var project = host.Project;
             try
             {
-                var fault = Tag(project, "Tag", "Fault");
-                fault.Value = true;
                 var alarms = (AlarmServer)project.PlugIns["AlarmServer"];
                 var connected = new ConcurrentQueue<string>();
                 project.EventManager.EventServer.Subscribe(new EventInfo { ModuleName = "Net", EventName = "Connected" },
                     (i, a) => connected.Enqueue(((ZALVIRIO.SCADA.Common.Event.EventArg)a).FullName));
 
                 project.Init();
+                var fault = (ITag)project.Objects["Tag.Fault"];
+                fault.Value = true;
                 project.Start();
                 WaitUntil(() => connected.Contains("NetService.Net.S1"));
                 // The alarm raised at start and, read from the linked node, its copy; both recover.
@@ -182,6 +185,14 @@ namespace Tests
                 fault.Value = true;
                 project.Start();
                 WaitUntil(() => alarms.AlarmRecords.Count == 2);
+
+                // The linked node's server restarts with the alarm gone: its copy here is read again and recovers.
+                var server = project.PlugIns.OfType<NetServer>().Single().SocketApiServer;
+                server.Stop();
+                fault.Value = false;
+                WaitUntil(() => alarms.AlarmRecords.Count == 1);
+                Assert.True(server.Start());
+                WaitUntil(() => alarms.AlarmRecords.Count == 0, 30000);
 
                 project.Stop();
                 using var client = new SocketApiClient("127.0.0.1", port);

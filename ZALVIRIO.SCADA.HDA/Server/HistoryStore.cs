@@ -28,7 +28,15 @@ namespace ZALVIRIO.SCADA.HDA.Server
             return config?.Config == null ? null : new SqlHistoryStore(config.Config);
         }
 
-        public abstract void Write(string measurement, string tagName, object value, DateTime time);
+        /// <summary>
+        /// A key keeps records of one tag at one time apart (on InfluxDB one more tag of the point).
+        /// </summary>
+        public abstract void Write(string measurement, string tagName, object value, DateTime time, string key = null);
+
+        /// <summary>
+        /// The Text of the measurement's records in [from, to], oldest first.
+        /// </summary>
+        public abstract List<string> Read(string measurement, DateTime from, DateTime to);
 
         /// <summary>
         /// The tag's numbers in [from, to) aggregated by method per interval (aligned to whole
@@ -70,7 +78,7 @@ namespace ZALVIRIO.SCADA.HDA.Server
             _client = new SqlSugarClient(SugarConnection.Create(_dbType, config.ServerName, config.DatabaseName, config.UserName, config.Password));
         }
 
-        public override void Write(string measurement, string tagName, object value, DateTime time)
+        public override void Write(string measurement, string tagName, object value, DateTime time, string key = null)
         {
             lock (_tables)
             {
@@ -79,6 +87,16 @@ namespace ZALVIRIO.SCADA.HDA.Server
                 _client.Ado.ExecuteCommand($"INSERT INTO {Quote(measurement)} ({Quote("time")}, {Quote("TagName")}, {Quote("Value")}, {Quote("Text")}) VALUES (@time, @tag, @value, @text)",
                     new { time = ToUnixMs(time), tag = tagName, value = number, text = number == null ? value?.ToString() : null });
             }
+        }
+
+        public override List<string> Read(string measurement, DateTime from, DateTime to)
+        {
+            lock (_tables)
+            {
+                EnsureHistoryTable(measurement);
+            }
+            return _client.Ado.SqlQuery<string>($"SELECT {Quote("Text")} FROM {Quote(measurement)} WHERE {Quote("time")} >= @from AND {Quote("time")} <= @to ORDER BY {Quote("time")}",
+                new { from = ToUnixMs(from), to = ToUnixMs(to) });
         }
 
         public override List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to)
@@ -211,13 +229,19 @@ namespace ZALVIRIO.SCADA.HDA.Server
             }
         }
 
-        public override void Write(string measurement, string tagName, object value, DateTime time)
+        public override void Write(string measurement, string tagName, object value, DateTime time, string key = null)
         {
             double? number = ToNumber(value);
             string field = number != null
                 ? "Value=" + number.Value.ToString("R", CultureInfo.InvariantCulture)
                 : "Text=\"" + (value?.ToString() ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
-            _client.Write(_dbName, _rpName, $"{Escape(measurement, false)},TagName={Escape(tagName, true)} {field} {ToUnixMs(time)}");
+            _client.Write(_dbName, _rpName, $"{Escape(measurement, false)},TagName={Escape(tagName, true)}{(key == null ? "" : ",Key=" + Escape(key, true))} {field} {ToUnixMs(time)}");
+        }
+
+        public override List<string> Read(string measurement, DateTime from, DateTime to)
+        {
+            return _client.Query($"SELECT \"Text\" FROM {InfluxDbClient.Id(_dbName)}.{InfluxDbClient.Id(_rpName)}.{InfluxDbClient.Id(measurement)} WHERE time >= $from AND time <= $to", _dbName,
+                new { from = ToUnixMs(from) * 1000000, to = ToUnixMs(to) * 1000000 }).SelectMany(s => s["values"]).Select(row => (string)row[1]).ToList();
         }
 
         public override List<HistoryPoint> Query(string measurement, string tagName, AggregationMethod method, Interval interval, DateTime from, DateTime to)

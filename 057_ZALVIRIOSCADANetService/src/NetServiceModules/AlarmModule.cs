@@ -67,8 +67,8 @@ namespace ZALVIRIO.SCADA.NetService.NetServiceModules
         {
             if (!this.IsInit)
             {
-                // Initial alarms are read once per start; an empty reply still marks the data as
-                // loaded.
+                // Initial alarms are read once per start and subscription; an empty reply still
+                // marks the data as loaded.
                 string tag = RemoteClient.ReadInitAlarms();
                 if (!string.IsNullOrEmpty(tag))
                 {
@@ -106,11 +106,13 @@ namespace ZALVIRIO.SCADA.NetService.NetServiceModules
                             SubscribedMessage msg = RemoteClient.GetSubscribedMessage(this.RemoteSubID);
                             if (msg != null)
                             {
-                                // A failed message means the subscription was lost, so a new one
-                                // is made and its id replaces the old.
+                                // A failed message means the subscription was lost (the other
+                                // node restarted), so a new one is made and its id replaces the
+                                // old, and the initial alarms are read again.
                                 if (!msg.Succeed)
                                 {
                                     this.RemoteSubID = RemoteClient.Subscribe(this.Module.GetRemoteSubSetting());
+                                    this.IsInit = false;
                                 }
                                 else if (msg.Data != null && msg.Data.Count > 0)
                                 {
