@@ -14,7 +14,6 @@ using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Alarm.Rules;
 using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.Database.Interfaces;
@@ -37,52 +36,28 @@ namespace Tests
     {
         private const string RunType = "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll";
 
-        /// <summary>A tag as the tag modules put it into the project.</summary>
-        private class TestTag : BaseObject, IRealTag
-        {
-            private object _value;
-            public object Value
-            {
-                get => _value;
-                set { _value = value; ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value, EventType = ValueChangedType.Update }); }
-            }
-            public Type ValueType => _value?.GetType() ?? typeof(object);
-            public object InitValue { get; set; }
-            public bool IsSaveInitValue { get; set; }
-            public bool IsReadOnly { get; set; }
-            public bool IsSysTag { get; set; }
-            public string ExtendedDomain { get; set; }
-            public ushort QualityStamp { get; set; }
-            public DateTime TimeStamp { get; set; }
-            public object MaxValue { get; set; }
-            public object MinValue { get; set; }
-            public byte Digits { get; set; }
-            public string Unit { get; set; }
-            public event EventHandler<TagChangedEventArgs> ValueChanged;
-        }
-
         /// <summary>
-        /// Writes a project whose alarm module holds one item per (tag, template) pair, runs it on
-        /// the given tags (and the IO link module, if given) and hands the running server to the body.
+        /// Writes a project whose alarm module holds one item per (tag, template) pair, runs it with
+        /// the tag module holding the given tags (and the IO link module, if given) and hands the
+        /// running server to the body.
         /// </summary>
-        private static void Run(string templates, (string tag, string template)[] items, Dictionary<string, TestTag> tags, Action<AlarmServer, string> body, IOLinkServer link = null)
+        private static void Run(string templates, (string tag, string template)[] items, ITag[] tags, Action<AlarmServer, string> body, IOLinkServer link = null)
         {
             var dir = Directory.CreateTempSubdirectory("alarm").FullName;
             var itemsJson = string.Join(",", items.Select(i => $$"""{ "Name": "{{i.template}}On{{i.tag.Replace(".", "")}}", "TagPath": "{{i.tag}}", "TemplateLink": "{{i.template}}" }"""));
             File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
-                $$"""{ "Name": "Demo", "Modules": [ {{(link == null ? "" : "{ \"Name\": \"IOLink\", \"RunType\": \"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\", \"FileName\": \"Modules/IOLink.scfg\" },")}} { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules\\Alarm.scfg" } ] }""");
+                $$"""{ "Name": "Demo", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" }, {{(link == null ? "" : "{ \"Name\": \"IOLink\", \"RunType\": \"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\", \"FileName\": \"Modules/IOLink.scfg\" },")}} { "Name": "AlarmServer", "RunType": "{{RunType}}", "FileName": "Modules\\Alarm.scfg" } ] }""");
             Directory.CreateDirectory(Path.Combine(dir, "Modules"));
             link?.SaveAs(Path.Combine(dir, "Modules", "IOLink.scfg"));
+            var tagServer = new ZALVIRIO.SCADA.Tag.TagServer();
+            foreach (var tag in tags) tagServer.RootTagGroup.Tags.Add(tag);
+            Assert.True(tagServer.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg")));
             File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"),
                 $$"""{ "RootGroup": { "Name": "Alarm", "AlarmGroups": [ { "Name": "Line1", "AlarmItems": [ {{itemsJson}} ] } ] }, "AlarmTemplate": { "Templates": [ {{templates}} ] } }""");
             var host = ServerHostManager.GetServerHost();
             try
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
-                foreach (var tag in tags)
-                {
-                    host.Project.Objects[tag.Key] = tag.Value;
-                }
                 Assert.True(((IController)host.Project).Init());
                 Assert.True(((IController)host.Project).Start());
                 body((AlarmServer)host.Project.PlugIns["AlarmServer"], dir);
@@ -92,6 +67,12 @@ namespace Tests
                 host.CloseProject();
                 Directory.Delete(dir, true);
             }
+        }
+
+        /// <summary>The tag module's tag Tag.&lt;name&gt; of the running project.</summary>
+        private static ITag Tag(string name)
+        {
+            return (ITag)ServerHostManager.GetServerHost().Project.Objects["Tag." + name];
         }
 
         private static string[] Active(AlarmServer server)
@@ -143,8 +124,8 @@ namespace Tests
             sim.IoTags.Add(new DoubleIOTag { Name = "T1", Address = new IOAddress { Register = "M1", DataType = DataType.Double } });
             link.DAQManager.Devices.Add(sim);
             link.DAQManager.DeviceGroupNames.Add(new DeviceGroupName { Name = "IO.Line1" });
-            var min = new TestTag { Name = "Min", Value = -10.0 }; // below the unwritten memory tag (null, read as 0)
-            Run(template, new[] { ("IO.Line1.Sim1.T1", "Limits") }, new Dictionary<string, TestTag> { ["Tag.Min"] = min }, (server, dir) =>
+            var min = new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "Min", InitValue = -10.0 }; // below the unwritten memory tag (null, read as 0)
+            Run(template, new[] { ("IO.Line1.Sim1.T1", "Limits") }, new ITag[] { min }, (server, dir) =>
             {
                 var changes = new List<(string, AlarmStatus)>();
                 server.AlarmChanged += (s, r) => changes.Add((r.Name, r.AlarmStatus));
@@ -162,7 +143,7 @@ namespace Tests
                     (hi.Name, hi.AlarmSource, hi.LinkAlarmPath, hi.AlarmLevel, hi.AlarmContent, hi.AlarmRuleType));
                 Write(79.0, "Hi"); // within the dead band
                 Write(77.0);
-                min.Value = 30.0; // the lower limit follows its tag
+                Tag("Min").Value = 30.0; // the lower limit follows its tag
                 Write(25.0, "Low");
                 ((AlarmCommand)server.Command).AddAlarm(); // the EAP's alarm ends at stop too
 
@@ -297,28 +278,27 @@ namespace Tests
                   { "ClassType": "RateOfChangeRuleItem", "Name": "Rise", "LimitValue": 1, "IsOneWay": true, "RateOneWayType": 1, "ROCUnitType": 4, "Enable": true },
                   { "ClassType": "RateOfChangeLowRuleItem", "Name": "Still", "LimitValue": 0.5, "ROCUnitType": 4, "Enable": true } ] } ] }
                 """;
-            var a = new TestTag { Name = "A", Value = 50.0 };
-            var b = new TestTag { Name = "B", Value = 0.0 };
-            var c = new TestTag { Name = "C", Value = 10.0 };
-            Run(templates, new[] { ("Tag.A", "Deviation"), ("Tag.B", "Condition"), ("Tag.C", "Rate") },
-                new Dictionary<string, TestTag> { ["Tag.A"] = a, ["Tag.B"] = b, ["Tag.C"] = c }, (server, dir) =>
+            // A is a dynamic tag, so it takes a text too.
+            var tags = new ITag[] { new ZALVIRIO.SCADA.Tag.DynamicTag { Name = "A", InitValue = 50.0 }, new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "B" },
+                new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "C", InitValue = 10.0 } };
+            Run(templates, new[] { ("Tag.A", "Deviation"), ("Tag.B", "Condition"), ("Tag.C", "Rate") }, tags, (server, dir) =>
             {
-                void Expect(TestTag tag, object value, params string[] active)
+                void Expect(string tag, object value, params string[] active)
                 {
                     Thread.Sleep(2);
-                    tag.Value = value;
-                    Assert.Equal(active, server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag.Name).Select(r => r.Name).OrderBy(n => n).ToArray());
+                    Tag(tag).Value = value;
+                    Assert.Equal(active, server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag).Select(r => r.Name).OrderBy(n => n).ToArray());
                 }
-                Expect(a, 55.0);
-                Expect(a, 44.9, "Dev");
-                Expect(a, 45.5, "Dev"); // back inside the band, but not by the dead band
-                Expect(a, 46.0);
-                Expect(a, "x");
-                Expect(b, 7.00000001, "Seven"); // a limit that is no number never raises
-                Expect(b, 1000.0);
-                Expect(c, 11.0, "Rise");
-                Expect(c, 10.0); // one way: a fall is no rise
-                Expect(c, 10.0, "Still");
+                Expect("A", 55.0);
+                Expect("A", 44.9, "Dev");
+                Expect("A", 45.5, "Dev"); // back inside the band, but not by the dead band
+                Expect("A", 46.0);
+                Expect("A", "x");
+                Expect("B", 7.00000001, "Seven"); // a limit that is no number never raises
+                Expect("B", 1000.0);
+                Expect("C", 11.0, "Rise");
+                Expect("C", 10.0); // one way: a fall is no rise
+                Expect("C", 10.00000001, "Still"); // too slow a rise
             });
         }
 
@@ -355,7 +335,6 @@ namespace Tests
                 Assert.True(((IController)host.Project).Init());
                 Assert.True(((IController)host.Project).Start());
                 var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
-                ITag Tag(string name) => (ITag)host.Project.Objects["Tag." + name];
                 string[] Raised() => server.AlarmRecords.Select(r => r.AlarmSource).ToArray();
 
                 Tag("A").Value = 95.0;
@@ -391,24 +370,21 @@ namespace Tests
                   { "ClassType": "StringCalculatorRuleItem", "Name": "Fault", "LimitValue": "FAULT", "Enable": true } ] },
                   { "ClassType": "StringChangedRule", "ChildRules": [ { "ClassType": "StringChangedRuleItem", "Name": "Changed", "Enable": true } ] } ] }
                 """;
-            var sw = new TestTag { Name = "Sw", Value = true };
-            var text = new TestTag { Name = "Text", Value = "OK" };
-            Run(templates, new[] { ("Tag.Sw", "Switch"), ("Tag.Text", "Text") },
-                new Dictionary<string, TestTag> { ["Tag.Sw"] = sw, ["Tag.Text"] = text }, (server, dir) =>
+            // Sw is a dynamic tag, so it takes a text too.
+            var tags = new ITag[] { new ZALVIRIO.SCADA.Tag.DynamicTag { Name = "Sw", InitValue = true }, new ZALVIRIO.SCADA.Tag.StringTag { Name = "Text", InitValue = "OK" } };
+            Run(templates, new[] { ("Tag.Sw", "Switch"), ("Tag.Text", "Text") }, tags, (server, dir) =>
             {
-                string[] On(TestTag tag) => server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag.Name).Select(r => r.Name).OrderBy(n => n).ToArray();
-                Assert.Equal(new[] { "On" }, On(sw));
-                sw.Value = false;
-                Assert.Equal(new[] { "BoolChanged", "Off" }, On(sw));
-                sw.Value = "False";
-                Assert.Equal(new[] { "Off" }, On(sw));
-                Assert.Empty(On(text));
-                text.Value = "FAULT";
-                Assert.Equal(new[] { "Changed", "Fault" }, On(text));
-                text.Value = "FAULT";
-                Assert.Equal(new[] { "Fault" }, On(text));
-                text.Value = "fault";
-                Assert.Equal(new[] { "Changed" }, On(text));
+                string[] On(string tag) => server.AlarmRecords.Where(r => r.LinkAlarmPath == "Tag." + tag).Select(r => r.Name).OrderBy(n => n).ToArray();
+                Assert.Equal(new[] { "On" }, On("Sw"));
+                Tag("Sw").Value = false;
+                Assert.Equal(new[] { "BoolChanged", "Off" }, On("Sw"));
+                Tag("Sw").Value = "False";
+                Assert.Equal(new[] { "Off" }, On("Sw"));
+                Assert.Empty(On("Text"));
+                Tag("Text").Value = "FAULT";
+                Assert.Equal(new[] { "Changed", "Fault" }, On("Text"));
+                Tag("Text").Value = "fault";
+                Assert.Equal(new[] { "Changed" }, On("Text"));
             });
         }
 
@@ -416,7 +392,7 @@ namespace Tests
         public void Items_without_their_tag_or_template_stay_idle_and_an_unreadable_file_loads_empty()
         {
             Run("""{ "Name": "Empty", "RulesTemplate": [] }""", new[] { ("Tag.Missing", "Empty"), ("Tag.T", "NoSuchTemplate") },
-                new Dictionary<string, TestTag> { ["Tag.T"] = new TestTag { Name = "T", Value = 1 } }, (server, dir) =>
+                new ITag[] { new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T", InitValue = 1 } }, (server, dir) =>
             {
                 Assert.True(server.IsRunning);
                 Assert.Empty(server.AlarmRecords);

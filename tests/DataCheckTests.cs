@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.DataCheck;
 using ZALVIRIO.SCADA.DataCheck.Helper;
@@ -36,47 +35,25 @@ namespace Tests
                 { "ClassType": "StringCalculatorRuleItem", "Name": "Ok", "LimitValue": "OK", "Enable": true } ] } ] } } ] } ] } }
             """;
 
-        /// <summary>A numeric tag as the tag module puts it into the project.</summary>
-        private class RealTag : BaseObject, IRealTag
-        {
-            private object _value;
-            public object Value
-            {
-                get => _value;
-                set { _value = value; ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value, EventType = ValueChangedType.Update }); }
-            }
-            public Type ValueType => typeof(double);
-            public object InitValue { get; set; }
-            public bool IsSaveInitValue { get; set; }
-            public bool IsReadOnly { get; set; }
-            public bool IsSysTag { get; set; }
-            public string ExtendedDomain { get; set; }
-            public ushort QualityStamp { get; set; }
-            public DateTime TimeStamp { get; set; }
-            public object MaxValue { get; set; }
-            public object MinValue { get; set; }
-            public byte Digits { get; set; }
-            public string Unit { get; set; }
-            public event EventHandler<TagChangedEventArgs> ValueChanged;
-        }
-
         [Fact]
         public void Project_runs_the_data_check_module_on_tag_values_and_saves_it()
         {
             var dir = Directory.CreateTempSubdirectory("datacheck").FullName;
             var file = Path.Combine(dir, "DataCheck.json");
             File.WriteAllText(file, ModuleFile);
+            var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+            tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "Max", InitValue = 100.0 });
+            tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1", InitValue = 60.0 });
+            Assert.True(tags.SaveAs(Path.Combine(dir, "TagInfo.scfg")));
             File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
-                $$"""{ "Name": "Demo", "Modules": [ { "Name": "DataCheck", "RunType": "{{RunType}}", "FileName": "DataCheck.json" } ] }""");
+                $$"""{ "Name": "Demo", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "TagInfo.scfg" }, { "Name": "DataCheck", "RunType": "{{RunType}}", "FileName": "DataCheck.json" } ] }""");
             var host = ServerHostManager.GetServerHost();
             try
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                var max = new RealTag { Name = "Max", Value = 100.0 };
-                project.Objects["Tag.Max"] = max;
-                project.Objects["Tag.T1"] = new RealTag { Name = "T1", Value = 60.0 };
                 Assert.True(((IController)project).Init());
+                var max = (ITag)project.Objects["Tag.Max"];
                 Assert.True(((IController)project).Start());
                 var cmd = (DataCheckCommand)project.Commands["DataCheckCommand"];
                 const string line = "DataCheck.Line1.";

@@ -123,18 +123,20 @@ namespace Tests
                 server.DataLinkGroup.DataLinks.Add(mqtt);
                 server.DataLinkGroup.DataLinks.Add(new GroupLink { Name = "RabbitMQ1", LinkConfig = new RabbitMQLinkConfig { Enable = true } });
                 Assert.True(server.Save());
+                var tags = new ZALVIRIO.SCADA.Tag.TagServer();
+                tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1", Description = "°C" });
+                tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Online" });
+                Assert.True(tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg")));
                 File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
-                    $$"""{ "Name": "Demo", "Modules": [ { "Name": "DataService", "RunType": "{{RunType}}", "FileName": "Modules\\DataService.scfg" } ] }""");
+                    $$"""{ "Name": "Demo", "Modules": [ { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" }, { "Name": "DataService", "RunType": "{{RunType}}", "FileName": "Modules\\DataService.scfg" } ] }""");
 
                 var received = await SubscribeAll(subscriber, port);
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                var t1 = new Tag { Name = "T1", Description = "°C" };
-                var online = new Tag { Name = "Online", Value = false };
-                project.Objects["Tag.T1"] = t1;
-                project.Objects["Tag.Online"] = online;
                 Assert.True(((IController)project).Init());
+                var t1 = (ITag)project.Objects["Tag.T1"];
+                var online = (ITag)project.Objects["Tag.Online"];
                 Assert.True(((IController)project).Start());
                 WaitFor(() => Equals(online.Value, true));
                 t1.Value = 20.0;

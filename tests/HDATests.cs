@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Diapatcher;
-using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.DataHelper;
@@ -31,7 +30,7 @@ using DbType = ZALVIRIO.SCADA.SqlSugar.DbType;
 
 namespace Tests
 {
-    /// <summary>The history module run by a project on tags the test provides, then the aggregation and query rules.</summary>
+    /// <summary>The history module run by a project on the tags of its tag module, then the aggregation and query rules.</summary>
     [Collection("ServerHost")]
     public class HDATests : IClassFixture<APIProxyFixture>
     {
@@ -42,29 +41,6 @@ namespace Tests
         public HDATests(APIProxyFixture proxy)
         {
             _proxy = proxy;
-        }
-
-        private class RealTag : BaseObject, IRealTag
-        {
-            private object _value;
-            public object Value
-            {
-                get => _value;
-                set { _value = value; ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value, EventType = ValueChangedType.Update }); }
-            }
-            public Type ValueType => typeof(double);
-            public object InitValue { get; set; }
-            public bool IsSaveInitValue { get; set; }
-            public bool IsReadOnly { get; set; }
-            public bool IsSysTag { get; set; }
-            public string ExtendedDomain { get; set; }
-            public ushort QualityStamp { get; set; }
-            public DateTime TimeStamp { get; set; }
-            public object MaxValue { get; set; }
-            public object MinValue { get; set; }
-            public byte Digits { get; set; }
-            public string Unit { get; set; }
-            public event EventHandler<TagChangedEventArgs> ValueChanged;
         }
 
         private static DatabaseConfig Sqlite(string file) => new DatabaseConfig { Config = new CustConfig { ServerName = file }, DatabaseStrategies = new DatabaseStrategies() };
@@ -91,8 +67,13 @@ namespace Tests
             var host = ServerHostManager.GetServerHost();
             try
             {
-                Assert.True(host.CreateProject("P", "", projectFile, new List<ModuleInfo> { new ModuleInfo { Name = "HDA", FileName = "Modules/HDA.scfg", RunType = RunType } }));
-                // What the tag view registers and the aggregation view saves.
+                Assert.True(host.CreateProject("P", "", projectFile, new List<ModuleInfo> { new ModuleInfo { Name = "TagServer", FileName = "Modules/TagInfo.scfg", RunType = "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll" },
+                    new ModuleInfo { Name = "HDA", FileName = "Modules/HDA.scfg", RunType = RunType } }));
+                // The tags, what the tag view registers and the aggregation view saves.
+                var tags = (ZALVIRIO.SCADA.Tag.TagServer)host.Project.PlugIns["TagServer"];
+                tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T1" });
+                tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = "T2", MaxValue = 100.0, MinValue = 0.0 });
+                Assert.True(tags.Save());
                 var hda = (HDAServer)host.Project.PlugIns["HDA"];
                 var settings = new[]
                 {
@@ -115,22 +96,20 @@ namespace Tests
                 Assert.Equal(10, saved.DataSources.Single().TagSettings["Tag.T2"].DeadZone);
                 Assert.Equal(db, saved.DataSources[0].DatabaseConfig.Config.ServerName);
                 Assert.Equal(200, saved.DataAggregationSource.DataAggregations["PerSecond"].QueryRuleConfig.EveryInterval.Duration);
-                var t1 = new RealTag { Name = "T1" };
-                var t2 = new RealTag { Name = "T2", MaxValue = 100.0, MinValue = 0.0 };
-                project.Objects["Tag.T1"] = t1;
-                project.Objects["Tag.T2"] = t2;
                 Assert.True(((IController)project).Init());
+                var t1 = (ITag)project.Objects["Tag.T1"];
+                var t2 = (ITag)project.Objects["Tag.T2"];
                 Assert.True(((IController)project).Start());
 
                 foreach (var value in new[] { 10.0, 20.0, 30.0, 30.0 })
                     t1.Value = value; // the repeated value is not recorded
                 foreach (var value in new[] { 50.0, 55.0, 70.0 })
                     t2.Value = value; // 55 is within 10 % of the range 0..100
-                Assert.Equal(new[] { "Tag.T1|10", "Tag.T1|20", "Tag.T1|30", "Tag.T2|50", "Tag.T2|70" },
+                Assert.Equal(new[] { "Tag.T1|0", "Tag.T2|0", "Tag.T1|10", "Tag.T1|20", "Tag.T1|30", "Tag.T2|50", "Tag.T2|70" }, // the values at the start first
                     Rows(db, "SELECT \"TagName\", \"Value\" FROM \"TagServer\" ORDER BY rowid"));
 
                 const string totals = "SELECT \"TagName\", SUM(\"Value_count\"), SUM(\"Value_sum\"), MAX(\"Value_max\") FROM \"TagServerPerSecond\" GROUP BY \"TagName\" ORDER BY \"TagName\"";
-                var expected = new[] { "Tag.T1|3|60|30", "Tag.T2|2|120|70" };
+                var expected = new[] { "Tag.T1|4|60|30", "Tag.T2|3|120|70" };
                 List<string> aggregated = null;
                 for (int i = 0; i < 50 && !expected.SequenceEqual(aggregated ?? new List<string>()); i++)
                 {
@@ -141,7 +120,7 @@ namespace Tests
 
                 Assert.True(((IController)project).Stop());
                 t1.Value = 99.0;
-                Assert.Equal(5, Rows(db, "SELECT 1 FROM \"TagServer\"").Count);
+                Assert.Equal(7, Rows(db, "SELECT 1 FROM \"TagServer\"").Count);
             }
             finally
             {

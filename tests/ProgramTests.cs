@@ -20,15 +20,17 @@ namespace Tests
     {
         /// <summary>
         /// Writes a project of the tag module (string tags Tag.T.&lt;name&gt;, and the bool tags
-        /// Tag.T.Go and Tag.T.Stop) and the program module holding the programs in a sub-group,
-        /// saved as the configuration view saves it; runs it and hands the project to the body.
+        /// Tag.T.Go and Tag.T.Stop), the event module holding the event items and the program module
+        /// holding the programs in a sub-group, saved as the configuration views save them; runs it
+        /// and hands the project to the body.
         /// </summary>
-        private static void Run(string[] stringTags, ProgramItem[] programs, Action<IProject> body)
+        private static void Run(string[] stringTags, ProgramItem[] programs, Action<IProject> body, params EventItem[] events)
         {
             var dir = Directory.CreateTempSubdirectory("program").FullName;
             File.WriteAllText(Path.Combine(dir, "P.sproj"), """
                 { "Name": "P", "Modules": [
                   { "Name": "TagServer", "RunType": "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", "FileName": "Modules/TagInfo.scfg" },
+                  { "Name": "EventServer", "RunType": "ZALVIRIO.SCADA.Event.EventServer,ZALVIRIO.SCADA.Event.dll", "FileName": "Modules/Event.scfg" },
                   { "Name": "ProgramServer", "RunType": "ZALVIRIO.SCADA.Program.ProgramServer,ZALVIRIO.SCADA.Program.dll", "FileName": "Modules\\Program.scfg" } ] }
                 """);
             var tags = new TagServer();
@@ -41,6 +43,12 @@ namespace Tests
             group.Tags.Add(new BoolTag { Name = "Go" });
             group.Tags.Add(new BoolTag { Name = "Stop" });
             tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg"));
+            var eventServer = new EventServer();
+            foreach (var item in events)
+            {
+                eventServer.RootGroup.Items.Add(item);
+            }
+            eventServer.SaveAs(Path.Combine(dir, "Modules", "Event.scfg"));
             var server = new ProgramServer();
             var line = new ProgramGroup { Name = "Line" };
             server.ProgramGroup.ProgramGroups.Add(line);
@@ -180,16 +188,15 @@ namespace Tests
             var program = Program("onEvent", Count("Runs") + "\nmellaria.SetPropertyValue(\"Tag.T.Data\", \"Value\", EventSender.EventArg.ObjData)", strategy);
             Run(new[] { "Runs", "Data" }, new[] { program }, project =>
             {
-                var door = new EventItem { Name = "Door", ModuleName = "CustomEvent", EventName = "EventTrigger" };
-                project.Objects["Event.Door"] = door;
                 Assert.True(project.Init() && project.Start());
+                var door = (EventItem)project.Objects["Event.Door"];
                 Thread.Sleep(200);
                 Assert.Equal(0, Runs(project, "Runs"));
                 door.Trigger(new CustomEnventArg { FullName = "CustomEvent.Open", ObjData = "opened" });
                 WaitFor(project, "Data", "opened");
                 Assert.Equal("1", Value(project, "Runs"));
                 project.Stop();
-            });
+            }, new EventItem { Name = "Door", ModuleName = "CustomEvent", EventName = "EventTrigger" });
         }
     }
 }

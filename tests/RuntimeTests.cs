@@ -10,7 +10,6 @@ using Xunit;
 using ZALVIRIO.SCADA.Alarm;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Message;
-using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PublishSubscribe;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.DataCheck;
@@ -64,15 +63,6 @@ namespace Tests
             var file = Path.Combine(dir, "P.sproj");
             File.WriteAllText(file, "{\"Name\":\"P\",\"Modules\":[" + string.Join(",", list) + "]}");
             return file;
-        }
-
-        static BoolTag Tag(IProject project, params string[] path)
-        {
-            IBaseObject parent = null;
-            foreach (var name in path.Take(path.Length - 1)) parent = new TagGroup { Name = name, Parent = parent };
-            var tag = new BoolTag { Name = path.Last(), Parent = parent };
-            project.Objects.TryAdd(tag.FullName, tag);
-            return tag;
         }
 
         [Fact]
@@ -283,13 +273,15 @@ namespace Tests
         public void SubscriptionsKeepTheNewestChangeUnlessAllValuesAreAskedAndWritesSkipWhatIsNoWritableTag()
         {
             var dir = Directory.CreateTempSubdirectory("netapi").FullName;
+            var tagServer = new TagServer();
+            foreach (var name in new[] { "A", "B", "RO" }) tagServer.RootTagGroup.Tags.Add(new BoolTag { Name = name, IsReadOnly = name == "RO" });
+            tagServer.SaveAs(Path.Combine(dir, "Modules", "TagServer.scfg"));
             var host = ServerHost.GetInstance(false);
-            Assert.True(host.CreateProject("P", "", Path.Combine(dir, "P.sproj"), null));
+            Assert.True(host.LoadProject(WriteProject(dir, ("TagServer", "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", null))));
             try
             {
-                var a = Tag(host.Project, "Tag", "A");
-                var b = Tag(host.Project, "Tag", "B");
-                Tag(host.Project, "Tag", "RO").IsReadOnly = true;
+                host.Project.Init();
+                var a = (ITag)host.Project.Objects["Tag.A"];
                 var api = new ApiService();
                 var newest = api.Subscribe(new PullSubSetting { WildCardPatterns = new List<string> { "Tag.?" }, DataCacheMode = DataCacheMode.LastValue });
                 var all = api.Subscribe(new PullSubSetting { ObjectPaths = new List<string> { "Tag.A", "Tag.None" }, DataCacheMode = DataCacheMode.AllValue });
