@@ -307,18 +307,25 @@ namespace Tests
         {
             var dir = Directory.CreateTempSubdirectory("alarmtime").FullName;
             var tags = new ZALVIRIO.SCADA.Tag.TagServer();
-            foreach (var name in new[] { "A", "B", "C" }) tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
-            tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = "Run" });
+            foreach (var name in new[] { "A", "B", "C", "D", "E" }) tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.DoubleTag { Name = name });
+            foreach (var name in new[] { "Run", "Halt" }) tags.RootTagGroup.Tags.Add(new ZALVIRIO.SCADA.Tag.BoolTag { Name = name });
             Assert.True(tags.SaveAs(Path.Combine(dir, "Modules", "TagInfo.scfg")));
-            // A is checked while Tag.Run is true; B raises past 80 held one second; C raises held still two seconds.
+            // A is checked while Tag.Run is true, E too but recovers when it is not; D from Tag.Run true to Tag.Halt true;
+            // B raises past 80 held one second; C raises held still two seconds.
             File.WriteAllText(Path.Combine(dir, "Modules", "Alarm.scfg"), """
                 { "RootGroup": { "Name": "Alarm", "AlarmItems": [
                     { "Name": "A", "TagPath": "Tag.A", "TemplateLink": "Limit", "ConditionConfig": { "ClassType": "AlarmExpressionConditionConfig",
                       "Expression": "mellaria.GetPropertyValue('Tag.Run', 'Value')", "AlarmCondition": "KeepToTrue" } },
+                    { "Name": "E", "TagPath": "Tag.E", "TemplateLink": "Limit", "ConditionConfig": { "ClassType": "AlarmExpressionConditionConfig",
+                      "Expression": "mellaria.GetPropertyValue('Tag.Run', 'Value')", "IsRecoveryAlarm": true } },
+                    { "Name": "D", "TagPath": "Tag.D", "TemplateLink": "Limit", "ConditionConfig": { "ClassType": "AlarmStartStopConditionConfig",
+                      "StartExpression": "mellaria.GetPropertyValue('Tag.Run', 'Value')", "StartAlarmCondition": "True",
+                      "StopExpression": "mellaria.GetPropertyValue('Tag.Halt', 'Value')", "StopAlarmCondition": "True" } },
                     { "Name": "B", "TagPath": "Tag.B", "TemplateLink": "Delayed" }, { "Name": "C", "TagPath": "Tag.C", "TemplateLink": "Still" } ] },
                   "AlarmTemplate": { "Templates": [
                     { "Name": "Limit", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "ChildRules": [
-                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true },
+                      { "ClassType": "AnalogCalculatorRuleItem", "Name": "HiHi", "CalculationType": 2, "LimitValue": "90", "Enable": true } ] } ] },
                     { "Name": "Delayed", "RulesTemplate": [ { "ClassType": "AnalogLimitRule", "DelayInterval": 1, "ChildRules": [
                       { "ClassType": "AnalogCalculatorRuleItem", "Name": "Hi", "CalculationType": 2, "LimitValue": "80", "Enable": true } ] } ] },
                     { "Name": "Still", "RulesTemplate": [ { "ClassType": "AnalogRateRule", "ChildRules": [
@@ -339,17 +346,28 @@ namespace Tests
 
                 Tag("A").Value = 95.0;
                 Tag("B").Value = 95.0;
+                Tag("D").Value = 85.0;
+                Tag("E").Value = 95.0;
                 Thread.Sleep(600);
                 Tag("B").Value = 50.0; // back before its delay
                 Thread.Sleep(800);
                 Assert.Empty(Raised());
                 Tag("Run").Value = true;
                 Tag("B").Value = 95.0;
-                Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.A"), 3000));
+                Assert.True(SpinWait.SpinUntil(() => new[] { "Alarm.A", "Alarm.D", "Alarm.E" }.All(Raised().Contains), 3000));
                 Assert.DoesNotContain("Alarm.B", Raised());
                 Assert.True(SpinWait.SpinUntil(() => Raised().Contains("Alarm.B") && Raised().Contains("Alarm.C"), 5000));
                 Tag("C").Value = 1.0;
                 Assert.DoesNotContain("Alarm.C", Raised());
+                Tag("Run").Value = false;
+                Tag("A").Value = 96.0; // stays raised
+                Tag("E").Value = 96.0; // recovers
+                Tag("D").Value = 50.0; // still between its start and stop: recovers
+                Assert.Equal(new[] { "Alarm.A", "Alarm.A" }, Raised().Where(s => s != "Alarm.B" && s != "Alarm.C"));
+                Tag("D").Value = 85.0;
+                Tag("Halt").Value = true;
+                Tag("D").Value = 95.0; // stopped: Hi stays, HiHi is not raised
+                Assert.Equal("Hi", server.AlarmRecords.Single(r => r.AlarmSource == "Alarm.D").Name);
             }
             finally
             {
