@@ -15,6 +15,7 @@ using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PublishSubscribe;
 using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.DataService;
+using ZALVIRIO.SCADA.DataService.WebAPI;
 using ZALVIRIO.SCADA.Gateway.Monitor;
 using ZALVIRIO.SCADA.IOCore.Command;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -436,36 +437,12 @@ namespace ZALVIRIO.SCADA.Gateway
         }
 
         /// <summary>
-        /// "True;..." when written, else "False;&lt;reason&gt;". An IO tag's value goes to its device.
+        /// "True;..." when written, else "False;&lt;reason&gt;", as the data service's Web API writes it.
         /// </summary>
         public string WriteTagValue(ValueItem item)
         {
             Demand(null);
-            if (!(FindObject(item?.Key) is ITag tag))
-            {
-                return "False;变量不存在：" + item?.Key;
-            }
-            if (tag.IsReadOnly)
-            {
-                return "False;变量只读：" + item.Key;
-            }
-            try
-            {
-                var value = item.Value is IConvertible && tag.ValueType != null ? Convert.ChangeType(item.Value, tag.ValueType) : item.Value;
-                if (tag is IIOTag ioTag && ioTag.Parent is BaseDevice device)
-                {
-                    device.RequestWrite(ioTag, value);
-                }
-                else
-                {
-                    tag.Value = value;
-                }
-                return "True;" + item.Key;
-            }
-            catch (Exception ex)
-            {
-                return "False;" + ex.Message;
-            }
+            return WebApiLink.WriteTagValue(Project?.Objects ?? new ConcurrentDictionary<string, IBaseObject>(), item?.Key, item?.Value);
         }
 
         public int Subscribe(SubSetting setting)

@@ -205,7 +205,7 @@ namespace ZALVIRIO.SCADA.DataService.WebAPI
         /// <summary>
         /// "True;变量名" 写入成功，否则 "False;原因"；IO 变量的值交给其设备写出
         /// </summary>
-        private static string WriteTagValue(IDictionary<string, IBaseObject> objects, string key, object value)
+        public static string WriteTagValue(IDictionary<string, IBaseObject> objects, string key, object value)
         {
             if (key == null || !objects.TryGetValue(key, out var obj) || !(obj is ITag tag))
             {
