@@ -176,6 +176,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheProjectEndsTheStopStatusPollOfALinkedDevice()
+        {
+            var io = new IOLinkServer();
+            io.DAQManager.Devices.Add(new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = "Dev1", IsRemoteIOEnable = true });
+            io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
+            var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
+                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{\"STOP-1\":{\"MesDeviceId\":\"STOP-1\",\"MELLARIADeviceId\":\"IO.Dev1\"}}}",
+                "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
+            ((IController)project).Init();
+            ((IController)project).Start();
+            Func<int> polls = () => _mes.Requests.Count(r => (string)r["Method"] == "GetDeviceStopStatus");
+            for (int i = 0; i < 100 && polls() == 0; i++) Thread.Sleep(100);
+            Assert.True(polls() > 0);
+            ServerHostManager.GetServerHost().CloseProject();
+            int count = polls();
+            Thread.Sleep(4000);
+            Assert.Equal(count, polls());
+        }
+
+        [Fact]
         public void BeforeTheModuleLogsInOnlyTheOrganisationIsAnswered()
         {
             var command = (ElectronToolKitCommand)LoadElectronToolKit().Commands["ElectronToolKitCommand"];

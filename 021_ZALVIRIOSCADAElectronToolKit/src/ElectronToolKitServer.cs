@@ -307,6 +307,7 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                     }
                 }
                 Status = ControllerStatus.Running;
+                IsRunning = true;
                 // Set again here because Stop clears it; a restart would otherwise let the new
                 // threads exit at once.
                 isWorking = true;
@@ -416,6 +417,7 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
             // Cleared only after tags are unhooked, so no new boards arrive; the worker threads
             // end on their next loop check.
             isWorking = false;
+            IsRunning = false;
             CacheManager?.Stop();
             return true;
 
