@@ -34,16 +34,18 @@ namespace Tests
             var host = ServerHostManager.GetServerHost();
             Assert.True(host.CreateProject("P", "", Path.Combine(dir, "P.sproj"), new List<ModuleInfo>
             {
+                new ModuleInfo { Name = "Unsaved", FileName = "Unsaved.json", RunType = runType }, // no module file yet, as the module editor adds it
                 new ModuleInfo { Name = "TaskScheduler", FileName = "TaskScheduler.json", RunType = runType }
             }));
             var project = host.Project;
             try
             {
-                var server = project.PlugIns.OfType<TaskSchedulerServer>().Single();
+                var server = (TaskSchedulerServer)project.PlugIns["TaskScheduler"];
                 Assert.Equal(runType, server.ClassType);
                 Assert.Equal(dbFile, server.Config.ServerName);
                 ((IController)project).Init();
-                ((IController)project).Start();
+                Assert.True(((IController)project).Start());
+                Assert.True(((TaskSchedulerServer)project.PlugIns["Unsaved"]).IsRunning);
                 Assert.Same(server.Command, project.Commands["TaskCommand"]);
 
                 var start = DateTime.Now;

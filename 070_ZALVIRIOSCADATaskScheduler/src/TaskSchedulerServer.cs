@@ -102,8 +102,12 @@ namespace ZALVIRIO.SCADA.TaskScheduler
             // Starting twice returns false and creates no second TaskCommand.
             if (IsRunning)
                 return false;
-            TaskManager = new TaskManager(Config);
-            TaskManager.Start();
+            // Without a module file (Config null) there is no database, so no task manager.
+            if (Config != null)
+            {
+                TaskManager = new TaskManager(Config);
+                TaskManager.Start();
+            }
             IsRunning = true;
             Command = new TaskCommand(this);
             return true;
