@@ -140,13 +140,13 @@ namespace Tests
             var tagServer = new TagServer();
             tagServer.RootTagGroup.Tags.Add(new BoolTag { Name = "Fault" });
             tagServer.SaveAs(Path.Combine(dir, "Modules", "TagServer.scfg"));
-            // The one service S1 links the project to its own server.
+            // The one service S1 links the project to its own server; its ConnectionPath names no tag.
             // The alarm module raises "On" while Tag.Fault is true; its alarms are served to the link too.
             var projectFile = WriteProject(dir, ("TagServer", "ZALVIRIO.SCADA.Tag.TagServer,ZALVIRIO.SCADA.Tag.dll", null), ("AlarmServer", "ZALVIRIO.SCADA.Alarm.AlarmServer,ZALVIRIO.SCADA.Alarm.dll",
                 "{\"RootGroup\":{\"Name\":\"Alarm\",\"AlarmItems\":[{\"Name\":\"Fault\",\"TagPath\":\"Tag.Fault\",\"TemplateLink\":\"Switch\"}]},\"AlarmTemplate\":{\"Templates\":[{\"Name\":\"Switch\"," +
                 "\"RulesTemplate\":[{\"ClassType\":\"DigitalPresetRule\",\"ChildRules\":[{\"ClassType\":\"DigitalCalculatorRuleItem\",\"Name\":\"On\",\"Enable\":true}]}]}]}}"),
                 ("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
-                "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\"," +
+                "{\"Name\":\"Net\",\"NetServerConfig\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + "},\"NetServices\":[{\"Name\":\"S1\",\"ConnectionPath\":\"Tag.Gone\"," +
                 "\"Config\":{\"IP\":\"127.0.0.1\",\"Port\":" + port + ",\"Services\":{\"Alarm\":[{\"GroupFullName\":\"Alarm\",\"IsUsed\":true}]}}," +
                 "\"ServiceModules\":[{\"ClassType\":\"AlarmServiceModel\"},{\"ClassType\":\"IOServiceModule\"},{\"ClassType\":\"TagServiceModule\"}]}]}"));
             var host = ServerHost.GetInstance(false);

@@ -63,7 +63,7 @@ namespace ZALVIRIO.SCADA.NetService
             if (!string.IsNullOrEmpty(_tagPath))
             {
                 // A path that names no object, or one that is not a BoolTag, leaves the tag null.
-                if(ServerHostManager.GetServerHost().Project.Objects[_tagPath] is BoolTag tag)
+                if(ServerHostManager.GetServerHost().Project.Objects.TryGetValue(_tagPath, out var obj) && obj is BoolTag tag)
                     _tag = tag;
             }
             Thread cTread = new Thread(Scsn);
