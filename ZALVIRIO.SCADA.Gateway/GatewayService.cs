@@ -93,6 +93,7 @@ namespace ZALVIRIO.SCADA.Gateway
             var objects = project?.Objects.Values.ToList() ?? new List<IBaseObject>();
             var assembly = typeof(GatewayService).Assembly;
             var running = project?.IsRunning == true;
+            var rddc = project?.PlugIns.OfType<RedundancyServer>().FirstOrDefault();
             return new GatewayStateInfo
             {
                 MachineName = Environment.MachineName,
@@ -104,13 +105,14 @@ namespace ZALVIRIO.SCADA.Gateway
                 DeviceCount = objects.OfType<BaseDevice>().Count(),
                 IOCount = objects.OfType<IIOTag>().Count(),
                 TagCount = objects.OfType<ITag>().Count(t => !(t is IIOTag)),
-                ProjectState = (byte)(running ? 0 : 3),
+                ProjectState = (byte)(!running ? 3 : rddc?.IsPrimary == false ? 1 : 0),
                 Version = assembly.GetName().Version + "." + File.GetLastWriteTime(assembly.Location).ToString("yyyyMMddHHmmss"),
                 FileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version,
                 SN = Environment.MachineName,
                 OSVersion = RuntimeInformation.OSDescription,
                 AuthorizationStatus = IsAuthorized() ? 1 : 0,
-                WorkStatus = running ? 0 : 1
+                WorkStatus = running ? 0 : 1,
+                IsRddcConnected = rddc?.ServiceManager.Connected == true
             };
         }
 
@@ -575,14 +577,16 @@ namespace ZALVIRIO.SCADA.Gateway
         }
 
         /// <summary>
-        /// Forces a redundancy switch through the project's RDDC module; false when the project has
-        /// none, redundancy is off in its settings, or it is not running.
+        /// Forces a redundancy switch on both nodes through the project's RDDC module; false when the
+        /// project has none, redundancy is off in its settings, it is not running or the other node
+        /// does not answer.
         /// </summary>
         public bool RddcSwitch()
         {
             Demand(null);
-            var rddc = Project?.PlugIns.OfType<RedundancyServer>().FirstOrDefault();
-            return rddc != null && rddc.Switch();
+            var switched = false;
+            Project?.PlugIns.OfType<RedundancyServer>().FirstOrDefault()?.ServiceManager.Switch(r => switched = (bool)r, RDDC.Model.SwitchState.Force);
+            return switched;
         }
 
         #endregion

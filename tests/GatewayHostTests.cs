@@ -16,6 +16,7 @@ using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.Clients;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
 using ZALVIRIO.SCADA.IOCore.Command;
+using ZALVIRIO.SCADA.RDDC;
 using ZALVIRIO.SCADA.Server;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
 using ZALVIRIO.SCADA.SuperSocket.Server;
@@ -120,6 +121,34 @@ namespace Tests
             var alarm = Assert.Single(_channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecordsNoRevoceryAlarm"));
             Assert.Equal(("On", "Alarm.Line1.Run", "Tag.Line1.Run"), (alarm.Name, alarm.AlarmSource, alarm.LinkAlarmPath));
             Assert.Equal("On", Assert.Single(_channel.ExecRemoteMethod<List<AlarmRecord>>("GetAllAlarmRecords", new object[] { id })).Name);
+        }
+
+        [Fact]
+        public void TheToolSeesTheRedundancyLinkAndSwitchesPrimaryAndBackupOnBothNodes()
+        {
+            // This node's RDDC module, primary, and the other node's module on its own file.
+            int Free() { var t = new TcpListener(IPAddress.Loopback, 0); t.Start(); var p = ((IPEndPoint)t.LocalEndpoint).Port; t.Stop(); return p; }
+            int local = Free(), remote = Free();
+            string Settings(int own, int peer, string primary) => $$"""{ "Enabled": true, "Communication": { "Local": { "Port": {{own}} }, "Remote": { "IPs": [ "127.0.0.1" ], "Port": {{peer}} } }, "ProvidedServices": { "DefaultPrimary": {{primary}} } }""";
+            Directory.CreateDirectory(Path.Combine(_dir, "Modules"));
+            File.WriteAllText(Path.Combine(_dir, "Modules", "RDDC.scfg"), Settings(local, remote, "true"));
+            File.WriteAllText(Path.Combine(_dir, "Other.scfg"), Settings(remote, local, "false"));
+            var other = new RedundancyServer();
+            other.Load(Path.Combine(_dir, "Other.scfg"));
+            other.Start();
+            try
+            {
+                Run(""", { "Name": "RDDC", "RunType": "ZALVIRIO.SCADA.RDDC.RedundancyServer,ZALVIRIO.SCADA.RDDC.dll", "FileName": "Modules/RDDC.scfg" }""");
+                Func<GatewayStateInfo> info = () => _channel.ExecRemoteMethod<GatewayStateInfo>("GetGateWayInfo");
+                for (var end = DateTime.Now.AddSeconds(10); !info().IsRddcConnected && DateTime.Now < end;) Thread.Sleep(100);
+                Assert.Equal((true, (byte)0), (info().IsRddcConnected, info().ProjectState));
+                Assert.True(_channel.ExecRemoteMethod<bool>("RddcSwitch"));
+                Assert.Equal(((byte)1, true), (info().ProjectState, other.IsPrimary));
+            }
+            finally
+            {
+                other.Stop();
+            }
         }
     }
 }
