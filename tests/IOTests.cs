@@ -141,31 +141,35 @@ namespace Tests
         public void AModbusTcpDeviceReadsWordsInItsByteOrderAndWritesThemBack()
         {
             using var peer = new ModbusPeer();
-            peer.Regs[0] = -5;
+            peer.Regs[0] = unchecked((short)0xFBFF); // -5 with its bytes swapped (BA)
             peer.Regs[2] = 0x4148;                 // 12.5f, high word first
             peer.Regs[4] = 0x0001;                 // 0x00020001 with the words swapped (CDAB)
             peer.Regs[5] = 0x0002;
             peer.Regs[7] = 1;
-            var device = new ModbusDevice { Name = "Plc1", ProtocolConfig = new ModbusConfig { Int32Swap = DWordSwap.CDAB } };
+            peer.Regs[8] = 0x0002;                 // bit 9 of the word read BA
+            var device = new ModbusDevice { Name = "Plc1", ProtocolConfig = new ModbusConfig { Int32Swap = DWordSwap.CDAB, Int16Swap = WordSwap.BA } };
             device.Channels.Add(Loopback(peer.Port));
             var word = Tag<Int16IOTag>("W", "40001");
             var real = Tag<FloatIOTag>("F", "40003", DataType.Float);
             var dword = Tag<Int32IOTag>("D", "40005", DataType.Int32);
             var coil = Tag<BoolIOTag>("C", "00008", DataType.Bool);
             var bad = Tag<Int16IOTag>("X", "90001");    // no such Modbus area
-            foreach (var tag in new IIOTag[] { word, real, dword, coil, bad })
+            var flag = Tag<BoolIOTag>("B", "40009", DataType.Bool);
+            flag.Address.BitNo = 9;
+            foreach (var tag in new IIOTag[] { word, real, dword, coil, bad, flag })
                 device.IoTags.Add(tag);
             device.Start();
             try
             {
-                Assert.True(WaitFor(() => Equals(word.Value, (short)-5) && Equals(real.Value, 12.5f) && Equals(dword.Value, 0x20001) && Equals(coil.Value, true)));
+                Assert.True(WaitFor(() => Equals(word.Value, (short)-5) && Equals(real.Value, 12.5f) && Equals(dword.Value, 0x20001) && Equals(coil.Value, true) && Equals(flag.Value, true)));
                 Assert.Equal((ushort)DataQuality.Bad, bad.QualityStamp);
                 Assert.Equal(ChannelStatus.Normal, device.ChannelStatus);
 
                 dword.Value = 0x30004;
                 word.Value = 300;
-                Assert.True(WaitFor(() => Equals(word.Value, (short)300) && Equals(dword.Value, 0x30004)));
-                Assert.Equal(new[] { 300, 4, 3 }, new[] { peer.Regs[0], peer.Regs[4], peer.Regs[5] });
+                flag.Value = false;
+                Assert.True(WaitFor(() => Equals(word.Value, (short)300) && Equals(dword.Value, 0x30004) && Equals(flag.Value, false)));
+                Assert.Equal(new[] { 0x2C01, 4, 3, 0 }, new[] { peer.Regs[0], peer.Regs[4], peer.Regs[5], peer.Regs[8] });
                 Assert.Contains(peer.Log, l => l.Fc == 16 && l.Address == 4 && l.Count == 2);
             }
             finally

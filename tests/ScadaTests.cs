@@ -152,7 +152,7 @@ namespace Tests
         {
             var listener = Listen(out int port);
             using var device = new SYTERIA_104(new TcpComm("127.0.0.1", port));
-            device.BeginListen("遥测16385,遥脉24577", 100);
+            device.BeginListen("遥测16385,遥脉24577,遥脉24578", 100);
             using var client = listener.AcceptTcpClient();
             var stream = client.GetStream();
             stream.ReadTimeout = 5000;
@@ -168,8 +168,10 @@ namespace Tests
                 frames.AddRange(value);
                 frames.Add(0);
             }
+            // Normalised values (type 21) in sequence (SQ = 1) from 24578: two bytes each, low byte first.
+            frames.AddRange(new byte[] { 0x68, 0x11, 0, 0, 0, 0, 21, 0x82, 20, 0, 0x01, 0, 0x02, 0x60, 0, 0x2C, 0x01, 0xFE, 0xFF });
             stream.Write(frames.ToArray());
-            Assert.True(WaitFor(() => device["遥测16385"].Float == 12.5f && device["遥脉24577"].Double == 1234));
+            Assert.True(WaitFor(() => device["遥测16385"].Float == 12.5f && device["遥脉24577"].Double == 1234 && device["遥脉24578"].Double == 300));
             Assert.True(WaitFor(() => device.ConnectState == ConnectStates.Connected));
             Assert.True(device.WriteReg("遥测16385", 1).IsSucceed);
             listener.Stop();

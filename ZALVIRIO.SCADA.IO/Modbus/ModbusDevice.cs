@@ -109,7 +109,8 @@ namespace ZALVIRIO.SCADA.IO.Modbus
                     return false;
                 }
                 var word = old[1] << 8 | old[2];
-                word = Convert.ToBoolean(value) ? word | 1 << tag.Address.BitNo : word & ~(1 << tag.Address.BitNo);
+                var bit = Config.Int16Swap == WordSwap.BA ? (tag.Address.BitNo + 8) % 16 : tag.Address.BitNo;
+                word = Convert.ToBoolean(value) ? word | 1 << bit : word & ~(1 << bit);
                 data = new[] { (byte)(word >> 8), (byte)word };
             }
             else

@@ -280,8 +280,7 @@ namespace SCADA.Drive.DL
                 addrBody[3] = 0;
                 int BaseAddr = BitConverter.ToInt32(addrBody.ToArray(), 0);//设备所有测量值 基础地址
 
-                // In the SQ = 1 form, elements are taken 2 bytes apart, and only the first byte of
-                // each becomes the value.
+                // In the SQ = 1 form, each element is a 2-byte signed value, low byte first.
                 var objectBodys = body.Skip(15).ToArray();//信息体数据
 
                 int i = 0;
@@ -290,7 +289,7 @@ namespace SCADA.Drive.DL
                 {
 
                     int ResultAddr = BaseAddr + i;
-                    float result = objectBodys[iobe];
+                    float result = BitConverter.ToInt16(objectBodys, iobe);
                     CreateReg(items, ResultAddr, result);
 
                     i++;
