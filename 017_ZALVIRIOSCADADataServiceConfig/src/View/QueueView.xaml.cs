@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataServiceConfig.ViewModel;
 using ZALVIRIO.SCADA.UICommon.View;
 
@@ -29,6 +30,14 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.View
             DataContext = _viewModel;
             InitializeComponent();
             Init();
+        }
+
+        /// <summary>
+        /// The data link tree opens a link's view by its config's DevType with the link and the
+        /// data link view model.
+        /// </summary>
+        public QueueView(DataLink dataLink, DataLinkViewModel dataLinkViewModel) : this(new QueueViewModel(dataLink as GroupLink, dataLinkViewModel))
+        {
         }
 
         /// <summary>
