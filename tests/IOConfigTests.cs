@@ -240,6 +240,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TagRowNamesItsDataTypeAsTheTagImportTakesItBack()
+        {
+            // The row's list (IOTagListViewModel) is a WPF type that cannot load here, so the row is
+            // loaded from its tag without it; export writes DataTypeText, import checks it by the
+            // rule and sets it back.
+            var rule = new IOTagDataTypeRule();
+            foreach (DataType type in new[] { DataType.Bool, DataType.Int64, DataType.UInt16, DataType.Int32, DataType.DateTime })
+            {
+                var row = (IOTagViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(IOTagViewModel));
+                row.Model = IOTagViewModel.CreateTag(type);
+                ((IIOTag)row.Model).Address.DataType = type;
+                row.LoadModel();
+                string text = row.DataTypeText;
+                Assert.True(rule.IsValidValue(text, out string error), text + " " + error);
+                row.DataType = DataType.Null;
+                row.DataTypeText = text;
+                Assert.Equal(type, row.DataType);
+            }
+        }
+
+        [Fact]
         public void EveryShippedDriverCreatesItsDeviceWithADefaultChannel()
         {
             var drives = IODriveInfo.GetAllDrives();

@@ -34,7 +34,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         [CustomDatagridCol(ColumnType.Text, "数据类型", "DataTypeText")]
         public string DataTypeText
         {
-            get => DataType.ToString();
+            get => SCADA.Helper.EnumHelper.ToDescription(DataType);
             set { if (Enum.TryParse(value, out DataType dataType)) DataType = dataType; }
         }
 
