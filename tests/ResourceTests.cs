@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.PlugIn;
@@ -14,6 +17,7 @@ using ZALVIRIO.SCADA.Resource.MesResource;
 using ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel;
 using ZALVIRIO.SCADA.SqlSugar;
 using EapSqliteConfigViewModel = ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel.SqliteConfigViewModel;
+using EapForms = ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel;
 
 namespace Tests
 {
@@ -150,6 +154,38 @@ namespace Tests
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void EAP_database_device_reaches_a_MySQL_or_SQL_Server_database_at_the_port_given_with_its_server()
+        {
+            foreach (var dbType in new[] { "MySql", "SqlServer" })
+            {
+                // A loopback listener stands in for the database server; it counts the connections.
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int accepted = 0;
+                new Thread(() => { try { while (true) { listener.AcceptTcpClient().Close(); Interlocked.Increment(ref accepted); } } catch (SocketException) { } }) { IsBackground = true }.Start();
+                try
+                {
+                    var resource = new ConnectionStrResource();
+                    EapForms.DatabaseConfigBase form = dbType == "MySql" ? new EapForms.MySqlConfigViewModel(resource) : new EapForms.SqlServerConfigViewModel(resource);
+                    form.ServerName = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                    (form.DbName, form.UserName, form.DisplayPassword, form.LoginMode, form.Timeout) = ("mes", "eap", "secret", LoginMode.Admin, 2);
+                    Assert.False(form.TestConnectAsync().Result);
+                    form.SaveModel();
+                    resource.DbType = dbType;
+                    int byForm = accepted;
+                    Assert.True(byForm > 0);
+                    var device = new DataBaseDevice { ProtocolConfig = new DataBaseConfig { ConnectionStrResource = resource } };
+                    Assert.Empty(device.GetTabeAndViewNames());
+                    Assert.True(accepted > byForm);
+                }
+                finally
+                {
+                    listener.Stop();
+                }
             }
         }
     }
