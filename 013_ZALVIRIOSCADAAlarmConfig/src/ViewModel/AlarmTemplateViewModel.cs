@@ -37,7 +37,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             set => base.Name = value;
         }
 
-        [CustomDatagridCol(ColumnType.Text, "类型", "AlarmType", Order = 1, MinWidth = 80d)]
+        [CustomDatagridCol(ColumnType.TextBlock, "类型", "AlarmType", Order = 1, MinWidth = 80d)]
         public AlarmType AlarmType
         {
             get => _alarmType;
@@ -51,7 +51,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             }
         }
 
-        [CustomDatagridCol(ColumnType.Text, "报警规则", "AlarmRulesStr", Order = 2, MinWidth = 200d, ToolTipSource = "AlarmRulesStr")]
+        [CustomDatagridCol(ColumnType.TextBlock, "报警规则", "AlarmRulesStr", Order = 2, MinWidth = 200d, ToolTipSource = "AlarmRulesStr")]
         public string AlarmRulesStr => AlarmRuleStrHelper.TurnAlarmRulesToString(CreateRuleViewModels(), AlarmType);
 
         /// <summary>

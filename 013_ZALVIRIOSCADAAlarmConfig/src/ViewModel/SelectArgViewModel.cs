@@ -35,7 +35,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             }
         }
 
-        [CustomDatagridCol(ColumnType.Text, "名称", "Name")]
+        [CustomDatagridCol(ColumnType.TextBlock, "名称", "Name")]
         public override string Name
         {
             get => base.Name;
@@ -45,13 +45,13 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
         /// <summary>
         /// The variable's full name.
         /// </summary>
-        [CustomDatagridCol(ColumnType.Text, "全路径", "FullName", MinWidth = 200)]
+        [CustomDatagridCol(ColumnType.TextBlock, "全路径", "FullName", MinWidth = 200)]
         public override string FullName => (Model as ColumnDataFormatter)?.FullName;
 
-        [CustomDatagridCol(ColumnType.Text, "类型", "DataType")]
+        [CustomDatagridCol(ColumnType.TextBlock, "类型", "DataType")]
         public string DataType { get; set; }
 
-        [CustomDatagridCol(ColumnType.Text, "描述", "Description")]
+        [CustomDatagridCol(ColumnType.TextBlock, "描述", "Description")]
         public string Description { get; set; }
 
         public override void LoadModel()

@@ -50,20 +50,20 @@ namespace ZALVIRIO.SCADA.UICommon.View
         /// <summary>
         /// 只读文本（同DataGridColTextBlock）
         /// </summary>
-        Text = DataGridColTextBlock,
         TextBlock = DataGridColTextBlock,
         TxtOrLabel = DataGridColTextBlock,
         NoEdit = DataGridColTextBlock,
         NoEditText = DataGridColTextBlock,
         Normal = DataGridColTextBlock,
-        String = DataGridColTextBlock,
-        StringCol = DataGridColTextBlock,
-        TextCol = DataGridColTextBlock,
-        TextColumn = DataGridColTextBlock,
         Led = DataGridColTextBlock,
         /// <summary>
         /// 可编辑文本（同DataGridColTextBox）
         /// </summary>
+        Text = DataGridColTextBox,
+        String = DataGridColTextBox,
+        StringCol = DataGridColTextBox,
+        TextCol = DataGridColTextBox,
+        TextColumn = DataGridColTextBox,
         TextBox = DataGridColTextBox,
         文本框 = DataGridColTextBox,
         EditText = DataGridColTextBox,
