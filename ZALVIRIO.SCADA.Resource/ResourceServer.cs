@@ -9,6 +9,11 @@ namespace ZALVIRIO.SCADA.Resource
     /// </summary>
     public class ResourceServer : Runner
     {
+        public ResourceServer()
+        {
+            Command = new ResourceCommand(this);
+        }
+
         /// <summary>
         /// The type name with the module file name identifies this runner; assigned values are
         /// ignored.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -6,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
+using ZALVIRIO.SCADA.Common.Object;
 using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.IO.EAP.DataBase;
@@ -79,6 +81,9 @@ namespace Tests
                 Assert.IsType<FileResource>(((MesConfigGroup)groups["MESConfig"]).MesConfigs["File1"]);
                 // Other modules (EAP) find the MES address by its full name in the project.
                 Assert.Equal("eap", Assert.IsType<MesUrlResource>(host.Project.Objects["Resource.MESConfig.MesResource1"]).UserName);
+                // The IO config's MES device picker takes the module's command by name and lists its MES resources.
+                var command = host.Project.Commands["ResourceCommand"];
+                Assert.Equal(new[] { "MesResource1", "File1" }, ((List<IBaseObject>)command.GetType().GetMethod("GetMesResource").Invoke(command, null)).Select(o => o.Name));
                 // The loaded database resource opens its configuration view and connects.
                 var db = ((ConnectionStrResourceGroup)groups["Database"]).ConnectionStrs["Db1"];
                 Assert.Equal("Sqlite", db.DbType);
