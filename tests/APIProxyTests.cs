@@ -40,10 +40,7 @@ namespace Tests
             Peer.StartAsync().Wait();
             PeerAddress = Peer.Urls.Single();
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = DataServiceTests.FreePort();
             Proxy = APIProxy.Program.CreateHostBuilder(new[] { port.ToString(), "--Logging:LogLevel:Default=Warning" }).Build();
             Proxy.Start();
             Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };

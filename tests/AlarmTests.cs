@@ -177,10 +177,7 @@ namespace Tests
             // The data service's Web API.
             var data = new DataServer();
             data.Load(Path.Combine(modules, "DataService.scfg"));
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = DataServiceTests.FreePort();
             data.DataLinkGroup.DataLinks.OfType<WebApiLink>().Single().LinkConfig = new WebApiConfig { Enable = true, Port = port };
             Assert.True(data.SaveAs(Path.Combine(modules, "DataService.scfg")));
             var host = ServerHostManager.GetServerHost();

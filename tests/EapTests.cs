@@ -33,10 +33,7 @@ namespace Tests
 
         public EapTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = DataServiceTests.FreePort();
             _mes = new MesHttpServer("http://127.0.0.1:" + port + "/");
             _mes.Start();
         }

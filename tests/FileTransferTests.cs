@@ -25,8 +25,8 @@ namespace Tests
     public class FileTransferTests : IDisposable
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("transfer").FullName;
-        private readonly int _port = FreePort();
-        private readonly int _transferPort = FreePort();
+        private readonly int _port = DataServiceTests.FreePort();
+        private readonly int _transferPort = DataServiceTests.FreePort();
         private readonly Process _listener;
         private readonly RpcClient _client;
         private string _token = "";
@@ -54,15 +54,6 @@ namespace Tests
             _listener.Kill(true);
             _listener.WaitForExit(10000);
             Directory.Delete(_dir, true);
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         private T Call<T>(string method, params object[] paras) =>

@@ -34,10 +34,7 @@ namespace Tests
 
         public GatewayConfigTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            _port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            _port = DataServiceTests.FreePort();
             var bin = AppContext.BaseDirectory;
             var deps = JObject.Parse(File.ReadAllText(Path.Combine(bin, "MELLARIAListener.deps.json")));
             var files = deps["targets"].First.First.Children<JProperty>().SelectMany(t => (t.Value["runtime"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())

@@ -38,10 +38,7 @@ namespace Tests
 
         public GatewayHostTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var port = DataServiceTests.FreePort();
             _server = new RpcServer(new SocketServerConfig { ListenPort = port }, new GatewayService(new GatewayConfig { Port = port }));
             Assert.True(_server.Start());
             _channel = new GatewaySocketChannel("127.0.0.1", port);
@@ -127,8 +124,7 @@ namespace Tests
         public void TheToolSeesTheRedundancyLinkAndSwitchesPrimaryAndBackupOnBothNodes()
         {
             // This node's RDDC module, primary, and the other node's module on its own file.
-            int Free() { var t = new TcpListener(IPAddress.Loopback, 0); t.Start(); var p = ((IPEndPoint)t.LocalEndpoint).Port; t.Stop(); return p; }
-            int local = Free(), remote = Free();
+            int local = DataServiceTests.FreePort(), remote = DataServiceTests.FreePort();
             string Settings(int own, int peer, string primary) => $$"""{ "Enabled": true, "Communication": { "Local": { "Port": {{own}} }, "Remote": { "IPs": [ "127.0.0.1" ], "Port": {{peer}} } }, "ProvidedServices": { "DefaultPrimary": {{primary}} } }""";
             Directory.CreateDirectory(Path.Combine(_dir, "Modules"));
             File.WriteAllText(Path.Combine(_dir, "Modules", "RDDC.scfg"), Settings(local, remote, "true"));

@@ -24,7 +24,7 @@ namespace Tests
     public class GatewayTests : IDisposable
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("gateway").FullName;
-        private readonly int _port = FreePort();
+        private readonly int _port = DataServiceTests.FreePort();
         private Process _listener;
         private RpcClient _client;
         private string _token = "";
@@ -60,15 +60,6 @@ namespace Tests
         }
 
         private Process Start() => Process.Start(new ProcessStartInfo(Path.Combine(_dir, "MELLARIAListener")) { WorkingDirectory = _dir, UseShellExecute = false });
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         private T Call<T>(string method, params object[] paras) =>
             _client.Call<T>(new RpcPara { MethodName = method, Paras = paras, Headers = new Dictionary<string, string> { { "TokenId", _token } } }, 15000);

@@ -29,10 +29,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(Web, "gallery", "image", "pumps", "std-pump"));
             File.WriteAllText(Path.Combine(Web, "index.html"), "<h1>HMI</h1>");
             File.WriteAllText(Path.Combine(Web, "gallery", "image", "pumps", "std-pump", "profile.svg"), "<svg/>");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = DataServiceTests.FreePort();
             Host = Program.CreateHostBuilder(new[] { port.ToString(), "--hmi-root", Web, "--hmi-content", Content,
                 "--Logging:LogLevel:Default=Warning" }).Build();
             Host.Start();

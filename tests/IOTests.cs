@@ -28,15 +28,6 @@ namespace Tests
     {
         private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static NetChannel Loopback(int port) => new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = port } };
 
         private static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
@@ -59,7 +50,7 @@ namespace Tests
                 fixedTag.ReadWriteMode = ReadWriteMode.ReadOnly;
                 sim.IoTags.Add(fixedTag);
                 var plc = new ModbusDevice { Name = "Plc1", DeviceGroupName = "IO", FaultConfig = new FaultConfig { RetryInterval = 100 } };
-                plc.Channels.Add(Loopback(FreePort()));
+                plc.Channels.Add(Loopback(DataServiceTests.FreePort()));
                 plc.IoTags.Add(Tag<Int16IOTag>("R1", "40001"));
                 link.DAQManager.Devices.Add(sim);
                 link.DAQManager.Devices.Add(plc);
@@ -223,7 +214,7 @@ namespace Tests
         [Fact]
         public async Task AnMqttDeviceTakesThePublishedValuesOfItsTopicsAndPublishesWrites()
         {
-            var port = FreePort();
+            var port = DataServiceTests.FreePort();
             using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
             var device = new MqttDevice { Name = "Mq1", FaultConfig = new FaultConfig { RetryInterval = 100 } };
             ((MqttConfig)device.ProtocolConfig).Port = port;

@@ -175,10 +175,7 @@ namespace Tests
         [Fact]
         public void Mail_and_SMS_fail_plainly_without_a_server_or_modem()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var closedPort = DataServiceTests.FreePort();
             Assert.False(EmailHelper.SendEmail("a@plant.test", "pw", "127.0.0.1", closedPort, false, "s", "b", "b@plant.test", "", "", 2000));
             var sms = new SMSResource { SerialConfig = { ComPort = "/dev/ttyNOMODEM" } };
             Assert.False(SMSNotificationItem.SendSMS(sms, new List<string> { "13800000000" }, "text"));

@@ -38,15 +38,6 @@ namespace Tests
             public bool ReportRunnerState(RunnerState state) { Reports.Enqueue(state); return true; }
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static void WaitUntil(Func<bool> condition, int ms = 10000)
         {
             for (var end = DateTime.Now.AddMilliseconds(ms); !condition() && DateTime.Now < end;) Thread.Sleep(50);
@@ -77,7 +68,7 @@ namespace Tests
                 ("TaskScheduler", "ZALVIRIO.SCADA.TaskScheduler.TaskSchedulerServer,ZALVIRIO.SCADA.TaskScheduler.dll",
                     "{\"ServerName\":\"" + dbFile.Replace("\\", "\\\\") + "\"}"));
             var gateway = new GatewayStandIn();
-            var gatewayPort = FreePort();
+            var gatewayPort = DataServiceTests.FreePort();
             var gatewayServer = new RpcServer(new SocketServerConfig { ListenPort = gatewayPort }, gateway);
             var config = SystemConfigService.GetInstance().SystemConfig;
             var errors = new List<Exception>();
@@ -136,7 +127,7 @@ namespace Tests
         public void TheNetServiceServesAlarmIOAndTagModulesToAServiceOnLoopback()
         {
             var dir = Directory.CreateTempSubdirectory("netservice").FullName;
-            var port = FreePort();
+            var port = DataServiceTests.FreePort();
             var tagServer = new TagServer();
             tagServer.RootTagGroup.Tags.Add(new BoolTag { Name = "Fault" });
             tagServer.SaveAs(Path.Combine(dir, "Modules", "TagServer.scfg"));
@@ -198,7 +189,7 @@ namespace Tests
         public void TheNetServiceKeepsTheOtherNodesTagsAndIOTagsAsLocalCopiesEqualBothWays()
         {
             var dir = Directory.CreateTempSubdirectory("netcopies").FullName;
-            var port = FreePort();
+            var port = DataServiceTests.FreePort();
             // Node A's tags and Simulator memory tag, saved as their configuration saves them; the
             // service S1 links the project to its own server, so it is node B as well.
             var tagServer = new TagServer();

@@ -29,15 +29,6 @@ namespace Tests
 
     public class SuperSocketTests
     {
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static void WaitUntil(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
@@ -54,7 +45,7 @@ namespace Tests
         [Fact]
         public async Task WebSocketClientReceivesNewEntriesAndIsDroppedOnClose()
         {
-            int port = FreePort();
+            int port = DataServiceTests.FreePort();
             var manager = new WsWrapperManager();
             var run = new NetRun(manager, new WsConfig { Port = port });
             run.Start();
@@ -78,7 +69,7 @@ namespace Tests
         [Fact]
         public async Task WebSocketStopClosesClientsAndFreesThePort()
         {
-            int port = FreePort();
+            int port = DataServiceTests.FreePort();
             var manager = new WsWrapperManager();
             var run = new NetRun(manager, new WsConfig { Port = port });
             run.Start();
@@ -103,7 +94,7 @@ namespace Tests
         [Fact]
         public void RpcCallsAMethodByNameAndReportsAnUnknownOne()
         {
-            int port = FreePort();
+            int port = DataServiceTests.FreePort();
             var server = new RpcServer(new SocketServerConfig { ListenPort = port }, new RpcTestService());
             Assert.True(server.Start());
             using var client = new RpcClient("127.0.0.1", port, false);
@@ -129,7 +120,7 @@ namespace Tests
         [Fact]
         public void RpcFailuresGiveDefaultAndTheReason()
         {
-            int port = FreePort();
+            int port = DataServiceTests.FreePort();
             using var offline = new RpcClient("127.0.0.1", port, false);
             Assert.False(offline.Call<bool>(new RpcPara { MethodName = "IsConnection" }, 2000));
             Assert.False(offline.GetLastRequestResult("IsConnection").IsSuccess);
@@ -149,7 +140,7 @@ namespace Tests
         [Fact]
         public void SocketClientWaitsForTheServerAndReceivesItsMessages()
         {
-            int port = FreePort();
+            int port = DataServiceTests.FreePort();
             var received = new List<string>();
             var client = new SocketClient(new SocketClientConfig { Ip = "127.0.0.1", Port = port });
             client.MessageRecevied += (s, e) => { lock (received) received.Add(Encoding.UTF8.GetString(e.AppMessage.Datas)); };
