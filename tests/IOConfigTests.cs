@@ -272,5 +272,31 @@ namespace Tests
             }
             Assert.IsType<NetChannel>(CreateDevice("ModbusTCP").Device.Channels.Single());
         }
+
+        [Fact]
+        public void TagListFindsTheRegisterBrowserOfTheRowsDriver()
+        {
+            // As the register cell's choose button does: the row's device -> its driver's config info
+            // -> IOTagConfigType. The browsers are WPF controls that cannot load here, so each named
+            // type is looked up in its assembly's metadata, where it must implement IRegisterBrowser.
+            var found = new Dictionary<string, string>();
+            foreach (IODriveInfo entry in IODriveInfo.GetAllDrives())
+            {
+                string browser = DeviceInfoHelper.GetDeviceConfigInfo(CreateDevice(entry.Name).Device.DeviceType)?.IOTagConfigType;
+                if (string.IsNullOrEmpty(browser))
+                {
+                    continue;
+                }
+                string[] parts = browser.Split(',');
+                using var pe = new System.Reflection.PortableExecutable.PEReader(File.OpenRead(Path.Combine(AppContext.BaseDirectory, parts[1])));
+                var md = System.Reflection.Metadata.PEReaderExtensions.GetMetadataReader(pe);
+                var type = md.TypeDefinitions.Select(md.GetTypeDefinition).Single(t => md.GetString(t.Namespace) + "." + md.GetString(t.Name) == parts[0]);
+                Assert.Contains("IRegisterBrowser", type.GetInterfaceImplementations().Select(i => md.GetString(md.GetTypeReference((System.Reflection.Metadata.TypeReferenceHandle)md.GetInterfaceImplementation(i).Interface).Name)));
+                found[entry.Name] = parts[0];
+            }
+            Assert.Equal("ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.TableNameBrowser", found["EAPDatabase"]);
+            Assert.False(found.ContainsKey("ModbusTCP"));
+            Assert.Equal(13, found.Count);
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace ZALVIRIO.SCADA.IO.PW3335Config
         {
             get;
             set;
-        }
+        } = "ZALVIRIO.SCADA.IO.PW3335Config.PW3335BrowserView,ZALVIRIO.SCADA.IO.PW3335Config.dll";
 
         public override string LocalChannelType
         {

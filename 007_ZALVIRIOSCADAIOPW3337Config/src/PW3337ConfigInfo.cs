@@ -11,7 +11,7 @@ namespace ZALVIRIO.SCADA.IO.PW3337Config
         {
             get;
             set;
-        }
+        } = "ZALVIRIO.SCADA.IO.PW3337Config.PW3337BrowserView,ZALVIRIO.SCADA.IO.PW3337Config.dll";
 
         public override string LocalChannelType
         {

@@ -14,7 +14,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig
     /// <summary>
     /// CNCBrowserView.xaml 的交互逻辑
     /// </summary>
-    public partial class CNCBrowserView : UserControl, IRegisterBrowser
+    public partial class CNCBrowserView : UserControl, IRegisterBrowser, INotifyClose
     {
         /// <summary>
         /// Builds only the empty grid; Init adds the variable tree.

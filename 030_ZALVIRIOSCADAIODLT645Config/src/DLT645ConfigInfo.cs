@@ -15,7 +15,7 @@ namespace ZALVIRIO.SCADA.IO.DLT645Config
         {
             get;
             set;
-        }
+        } = "ZALVIRIO.SCADA.IO.DLT645Config.DLT645BrowserView,ZALVIRIO.SCADA.IO.DLT645Config.dll";
         public override string LocalChannelType
         {
             get;

@@ -5,7 +5,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig
 {
     public class DatabaseConfigInfo : DeviceConfigInfo
     {
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.TableNameBrowser,ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.dll";
         public override string LocalChannelType { get; set; }
         public override string RemoteChannelType { get; set; }
         /// <summary>

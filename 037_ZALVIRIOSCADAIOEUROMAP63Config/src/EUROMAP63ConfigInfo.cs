@@ -8,7 +8,7 @@ namespace ZALVIRIO.SCADA.IO.EUROMAP63Config
         public override string IOTagConfigType
         {
             get; set;
-        }
+        } = "ZALVIRIO.SCADA.IO.EUROMAP63Config.Eu63BrowserView,ZALVIRIO.SCADA.IO.EUROMAP63Config.dll";
 
         public override string LocalChannelType
         {

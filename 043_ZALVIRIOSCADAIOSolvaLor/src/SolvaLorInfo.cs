@@ -14,7 +14,7 @@ namespace ZALVIRIO.SCADA.IO.SolvaLor
         /// namespace, class and DLL name.
         /// </summary>
         public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.SolvaLor.SolvaLorView,ZALVIRIO.SCADA.IO.SolvaLor.dll";
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.SolvaLor.CaldaZaDownloaderBrowserView,ZALVIRIO.SCADA.IO.SolvaLor.dll";
 
 
     }

@@ -9,7 +9,7 @@ namespace ZALVIRIO.SCADA.IO.OPCUAConfig
         /// assembly breaks the lookup by this string.
         /// </summary>
         public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.OPCUAConfig.View.OpcUaConfigView,ZALVIRIO.SCADA.IO.OPCUAConfig.dll";
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.OPCUAConfig.OpcUaServerBrowser,ZALVIRIO.SCADA.IO.OPCUAConfig.dll";
         public override string LocalChannelType { get; set; }
         public override string RemoteChannelType { get; set; }
     }

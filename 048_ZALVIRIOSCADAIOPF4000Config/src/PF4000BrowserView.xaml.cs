@@ -13,7 +13,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000Config
     /// <summary>
     /// PF4000BrowserView.xaml 的交互逻辑
     /// </summary>
-    public partial class PF4000BrowserView : UserControl, IRegisterBrowser
+    public partial class PF4000BrowserView : UserControl, IRegisterBrowser, INotifyClose
     {
         public PF4000BrowserView()
         {

@@ -18,7 +18,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000Config
         {
             get;
             set;
-        }
+        } = "ZALVIRIO.SCADA.IO.PF4000Config.PF4000BrowserView,ZALVIRIO.SCADA.IO.PF4000Config.dll";
         public override string LocalChannelType
         {
             get;

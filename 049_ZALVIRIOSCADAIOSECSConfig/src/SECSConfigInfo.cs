@@ -4,7 +4,7 @@ using ZALVIRIO.SCADA.IOConfig;
 
 namespace ZALVIRIO.SCADA.IO.SECSConfig {
     public class SECSConfigInfo : DeviceConfigInfo {
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.SECSConfig.SECSBrowserView,ZALVIRIO.SCADA.IO.SECSConfig.dll";
 
         public override string LocalChannelType { get; set; }
 

@@ -47,6 +47,15 @@ namespace ZALVIRIO.SCADA.IOConfig
         }
 
         /// <summary>
+        /// 创建IOTagConfigType所指的寄存器浏览界面；驱动没有时为null
+        /// </summary>
+        public IRegisterBrowser GetRegisterBrowser()
+        {
+            Type type = GetViewType(IOTagConfigType);
+            return type == null ? null : Activator.CreateInstance(type) as IRegisterBrowser;
+        }
+
+        /// <summary>
         /// 已加载的同名程序集优先，其次按程序集名加载，最后加载程序目录下的文件
         /// </summary>
         private static Type GetViewType(string typeAndAssembly)

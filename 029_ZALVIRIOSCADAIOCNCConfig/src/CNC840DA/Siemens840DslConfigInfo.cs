@@ -9,7 +9,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.CNC840DA
     /// </summary>
     public class Siemens840DslConfigInfo : DeviceConfigInfo
     {
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.CNCBrowserView,ZALVIRIO.SCADA.IO.CNCConfig.dll";
         public override string LocalChannelType { get; set; }
         public override string RemoteChannelType { get; set; }
         public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.CNC840DA.Siemens840DslConfigConfigView,ZALVIRIO.SCADA.IO.CNCConfig.dll";

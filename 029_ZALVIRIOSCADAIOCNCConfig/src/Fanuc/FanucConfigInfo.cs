@@ -8,7 +8,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.Fanuc
     /// </summary>
     public class FanucConfigInfo : DeviceConfigInfo
     {
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.CNCBrowserView,ZALVIRIO.SCADA.IO.CNCConfig.dll";
         public override string LocalChannelType { get; set; }
         public override string RemoteChannelType { get; set; }
         public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.Fanuc.FanucConfigConfigView,ZALVIRIO.SCADA.IO.CNCConfig.dll";

@@ -9,7 +9,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.Syntec
     /// </summary>
     public class SyntecConfigInfo : DeviceConfigInfo
     {
-        public override string IOTagConfigType { get; set; }
+        public override string IOTagConfigType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.CNCBrowserView,ZALVIRIO.SCADA.IO.CNCConfig.dll";
         public override string LocalChannelType { get; set; }
         public override string RemoteChannelType { get; set; }
         public override string ProtocolType { get; set; } = "ZALVIRIO.SCADA.IO.CNCConfig.Syntec.SyntecConfigConfigView,ZALVIRIO.SCADA.IO.CNCConfig.dll";

@@ -29,6 +29,13 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         /// </summary>
         public BaseDevice Device { get; set; }
 
+        private DeviceConfigInfo _deviceConfigInfo;
+
+        /// <summary>
+        /// 设备驱动的配置信息，行的寄存器浏览界面由其 IOTagConfigType 指定
+        /// </summary>
+        public DeviceConfigInfo DeviceConfigInfo => _deviceConfigInfo ?? (_deviceConfigInfo = DeviceInfoHelper.GetDeviceConfigInfo(Device?.DeviceType));
+
         /// <summary>
         /// 保存时收集的变量历史存储设置（变量全名, 设置）
         /// </summary>

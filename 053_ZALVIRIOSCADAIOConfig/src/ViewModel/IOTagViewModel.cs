@@ -4,8 +4,11 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.Common.Diapatcher;
+using ZALVIRIO.SCADA.IOConfig.View;
+using ZALVIRIO.SCADA.UICommon.Interfaces;
 using ZALVIRIO.SCADA.UICommon.View;
 using ZALVIRIO.SCADA.UICommon.ViewModel;
+using ZALVIRIO.SCADA.UICore.Workbench;
 using DataType = ZALVIRIO.SCADA.IOCore.Tag.DataType;
 
 namespace ZALVIRIO.SCADA.IOConfig.ViewModel
@@ -21,7 +24,20 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
             Model = tag;
             LoadModel();
             IsModify = false;
+            ChooseRegisterCommand = new UICommand(new Common.Command.CustomDelegate.DelegateCommand(ChooseRegister),
+                () => !string.IsNullOrEmpty(IOTagListViewModel?.DeviceConfigInfo?.IOTagConfigType));
+            ChooseConverterCommand = new UICommand(new Common.Command.CustomDelegate.DelegateCommand(ChooseConverter));
         }
+
+        /// <summary>
+        /// 寄存器的选择按钮：驱动有寄存器浏览界面（IOTagConfigType）时可用
+        /// </summary>
+        public UICommand ChooseRegisterCommand { get; }
+
+        /// <summary>
+        /// 数据转换的选择按钮
+        /// </summary>
+        public UICommand ChooseConverterCommand { get; }
 
         [CustomDatagridCol(ColumnType.Text, "名称", "Name")]
         public override string Name { get => base.Name; set => base.Name = value; }
@@ -41,7 +57,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         /// <summary>
         /// 寄存器地址
         /// </summary>
-        [CustomDatagridCol(ColumnType.Text, "寄存器", "Register")]
+        [CustomDatagridCol(ColumnType.TxtButton, "寄存器", "Register", ChooseButtonCommand = "ChooseRegisterCommand", HideDeleteButton = true)]
         public string Register { get; set; }
 
         /// <summary>
@@ -76,6 +92,16 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
 
         public IoDataConverterMode ConverterMode { get; set; }
 
+        /// <summary>
+        /// 数据转换方式的名称
+        /// </summary>
+        [CustomDatagridCol(ColumnType.TxtButton, "数据转换", "ConverterModeText", ChooseButtonCommand = "ChooseConverterCommand", DataGridColTextDialogEditable = false, HideDeleteButton = true)]
+        public string ConverterModeText
+        {
+            get => ConverterMode.ToString();
+            set { if (Enum.TryParse(value, out IoDataConverterMode mode)) ConverterMode = mode; }
+        }
+
         public int ConvertType { get; set; }
 
         public Dictionary<object, object> ValueTable { get; set; } = new Dictionary<object, object>();
@@ -100,6 +126,41 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         /// 历史存储设置，保存时交给列表的 DataBaseList
         /// </summary>
         public DispatcherSetting Setting { get; set; }
+
+        /// <summary>
+        /// 打开设备驱动的寄存器浏览界面，浏览界面把选定的寄存器写入本行
+        /// </summary>
+        private object ChooseRegister(params object[] parameters)
+        {
+            IRegisterBrowser browser = IOTagListViewModel?.DeviceConfigInfo?.GetRegisterBrowser();
+            if (browser == null)
+            {
+                return null;
+            }
+            if (!browser.Init(this, Register))
+            {
+                ScadaWorkbenchManager.ShowMessage(browser.ErrorMessage);
+            }
+            else if (ScadaWorkbenchManager.ShowWindow(browser.CreateWindowSetting()) == true)
+            {
+                OnPropertyChanged(nameof(Register));
+                IsModify = true;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 打开数据转换界面，确定后转换方式存入本行
+        /// </summary>
+        private object ChooseConverter(params object[] parameters)
+        {
+            if (ScadaWorkbenchManager.ShowWindow(new ValuesChange(this).CreateWindowSetting()) == true)
+            {
+                OnPropertyChanged(nameof(ConverterModeText));
+                IsModify = true;
+            }
+            return null;
+        }
 
         /// <summary>
         /// 数值类型有最大最小值
