@@ -77,6 +77,11 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         public int ReadWriteMode { get; set; } = (int)Common.Helper.ReadWriteMode.ReadWrite;
 
         /// <summary>
+        /// 读写方式的名称（变量搜索的"读写类型"列）
+        /// </summary>
+        public string ReadWriteModeText => ((Common.Helper.ReadWriteMode)ReadWriteMode).ToString();
+
+        /// <summary>
         /// 按寄存器的访问权限设定读写方式："R" 只读，"W" 只写，其他为读写
         /// </summary>
         public void ChangeSelectableRWMode(string mode)
