@@ -343,7 +343,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.View
                 {
                         {"名称", "Name"},
                         {"事件源", "EventSource"},
-                        {"事件模组", "MoudleName"},
+                        {"事件模组", "ModuleName"},
                         {"事件名", "EventName"},
                         {"描述", "Description"},
                 };
