@@ -244,8 +244,10 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void EntriesPublishedToRabbitMQAreConsumedAndRecorded()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EntriesPublishedToRabbitMQAreConsumedAndRecorded(bool declaredBeforeStart)
         {
             var config = Config();
             string id = Guid.NewGuid().ToString("N");
@@ -255,13 +257,23 @@ namespace Tests
             config.RabbitMQConfig.QueueName = "logq" + id;
             using var connection = new ConnectionFactory { HostName = "127.0.0.1" }.CreateConnection();
             using var channel = connection.CreateModel();
-            // The service binds and consumes; exchange and queue must exist first.
-            channel.ExchangeDeclare(config.RabbitMQConfig.ExchangeName, "topic", false, true, null);
-            channel.QueueDeclare(config.RabbitMQConfig.QueueName, false, false, true, null);
-            channel.QueueBind(config.RabbitMQConfig.QueueName, config.RabbitMQConfig.ExchangeName, config.RabbitMQConfig.RoutingKey, null);
+            // The service binds and consumes; it does not declare the exchange or the queue.
+            Action declare = () =>
+            {
+                channel.ExchangeDeclare(config.RabbitMQConfig.ExchangeName, "topic", false, true, null);
+                channel.QueueDeclare(config.RabbitMQConfig.QueueName, false, false, true, null);
+                channel.QueueBind(config.RabbitMQConfig.QueueName, config.RabbitMQConfig.ExchangeName, config.RabbitMQConfig.RoutingKey, null);
+            };
+            if (declaredBeforeStart) declare();
             var host = Start(config);
             try
             {
+                if (!declaredBeforeStart)
+                {
+                    // While they are missing the service keeps running and tries again every few seconds.
+                    Thread.Sleep(8000);
+                    declare();
+                }
                 channel.BasicPublish(config.RabbitMQConfig.ExchangeName, config.RabbitMQConfig.RoutingKey, null, Encoding.UTF8.GetBytes(Entry("Warn", "mq", "from " + id, DateTime.Now)));
                 Assert.Contains("from " + id, WaitFor(() => DayFile(config).Contains(id) ? DayFile(config) : null));
             }

@@ -219,12 +219,12 @@ namespace ZALVIRIO.SCADA.Log.RabbitMQ
                 //定义队列的消费者 
                 ReceiveChannel.BasicConsume(RabbitMQConfig.QueueName, true, RecClient);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                Logger.Exception(e);
-                ReceiveChannel = _rabbitMQConnection.CreateModel();
+                // The broker has closed the channel (a missing exchange or queue, say); Connect
+                // logs the error and the loop tries again on its next pass.
                 RecClient.Received -= Consumer_Received;
-                ConsumerStart();
+                throw;
             }
 
         }
