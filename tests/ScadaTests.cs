@@ -251,6 +251,15 @@ namespace Tests
         }
 
         [Fact]
+        public void WritingTextByNameUsesTheGivenEncoding()
+        {
+            using var peer = new ModbusPeer();
+            using var plc = new AH500(new TcpComm("127.0.0.1", peer.Port), 1);
+            Assert.True(plc.WriteMulReg(new Dictionary<string, string> { { "SR0", "AB" } }, System.Text.Encoding.Unicode));
+            Assert.Equal(new[] { 0x41, 0x42 }, new[] { peer.Regs[0xC000], peer.Regs[0xC001] });
+        }
+
+        [Fact]
         public void TcpServerHandsAConnectingDeviceToItsLinkAndFramesTheRest()
         {
             ResponseInfo Apdu() => new ResponseInfo(ResponseType.LengthAndUnknownLength) { Length = 2, ComputeLengthFromData = d => d[1] };

@@ -1266,7 +1266,7 @@ namespace SCADA
             {
                 return true;
             }
-            return WriteMulReg(val.ToDictionary(t => t.Key.RegName, t => t.Value.ToArray()));
+            return WriteMulReg(val.ToDictionary(t => t.Key.RegName, t => t.Value.ToArray()), encoding);
         }
         /// <summary>
         /// Resolves each key to a register through RegAnnotations (by Variable or RegName), else
