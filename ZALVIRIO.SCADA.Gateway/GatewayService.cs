@@ -552,7 +552,8 @@ namespace ZALVIRIO.SCADA.Gateway
         }
 
         /// <summary>
-        /// The IO tags' values by full name (null for an unknown one), from the project's IOCommand.
+        /// The IO tags by full name, each with its Key, value, quality, time and write status (null for
+        /// an unknown one), from the project's IOCommand.
         /// </summary>
         public List<object> ReadIOTags(string[] names)
         {

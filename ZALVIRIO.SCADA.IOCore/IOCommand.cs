@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Common.Command;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Object;
@@ -73,12 +74,13 @@ namespace ZALVIRIO.SCADA.IOCore
         }
 
         /// <summary>
-        /// 按全名读变量值，没有的变量为null
+        /// 按全名读变量：每个变量一个 JSON 对象，Key 为全名，另有其值、工程值、质量戳、时间戳与写入状态；没有的变量为null
         /// </summary>
         public List<object> ReadIOTags(List<string> tagFullNames)
         {
             var tags = _daqManager?.Devices.Values.SelectMany(d => d.IoTags).ToDictionary(t => t.FullName) ?? new Dictionary<string, IIOTag>();
-            return (tagFullNames ?? new List<string>()).Select(n => tags.TryGetValue(n, out var tag) ? tag.Value : null).ToList();
+            return (tagFullNames ?? new List<string>()).Select(n => tags.TryGetValue(n, out var tag)
+                ? JObject.FromObject(new { Key = n, tag.Value, tag.EngineerValue, tag.QualityStamp, tag.TimeStamp, tag.WriteValueStatus }) : null).ToList<object>();
         }
 
         /// <summary>

@@ -15,7 +15,10 @@ using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.Gateway;
 using ZALVIRIO.SCADA.GatewayConfig.Clients;
 using ZALVIRIO.SCADA.GatewayConfig.Helper;
+using ZALVIRIO.SCADA.IO.Simulator;
+using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Command;
+using ZALVIRIO.SCADA.IOCore.Tag;
 using ZALVIRIO.SCADA.RDDC;
 using ZALVIRIO.SCADA.Server;
 using ZALVIRIO.SCADA.SuperSocket.Rpc;
@@ -96,6 +99,25 @@ namespace Tests
 
             Assert.True(_channel.ExecRemoteMethod<InvokeMessage>("StopRunner").IsSuccess);
             Assert.False(_channel.ExecRemoteMethod<GatewayStateInfo>("GetGateWayInfo").IsRunning);
+        }
+
+        [Fact]
+        public void TheIOTabReadsEachIOTagAsAnObjectKeyedByItsFullName()
+        {
+            // The IO module's file: a simulator IO.Sim1 with the memory tag Mem.
+            var sim = new SimulatorDevice { Name = "Sim1", DeviceGroupName = "IO", ProtocolConfig = new SimulatorConfig { Cycle = 50 } };
+            sim.Channels.Add(sim.CreateDefalutChannel());
+            sim.IoTags.Add(new Int32IOTag { Name = "Mem", Address = new IOAddress { Register = "M1", DataType = DataType.Int32 } });
+            var link = new IOLinkServer();
+            link.DAQManager.Devices.Add(sim);
+            Assert.True(link.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg")));
+            Run(""", { "Name": "IOLink", "RunType": "ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll", "FileName": "Modules/IOLink.scfg" }""");
+
+            // GatewayIOViewModel: each item read is a JSON object whose Key names the IO tag.
+            Assert.True(_channel.Write(new ValueItem("IO.Sim1.Mem", 7)).IsSuccess);
+            Func<Dictionary<string, object>> read = () => JsonHelper.JsonDeserialize<Dictionary<string, object>>(_channel.ReadIO(new List<string> { "IO.Sim1.Mem" }).Single().ToString());
+            for (var end = DateTime.Now.AddSeconds(5); !Equals(read()["Value"], 7L) && DateTime.Now < end;) Thread.Sleep(100);
+            Assert.Equal(("IO.Sim1.Mem", 7L), ((string)read()["Key"], read()["Value"]));
         }
 
         [Fact]
