@@ -93,7 +93,7 @@ namespace ZALVIRIO.SCADA.NetServiceConfig.ViewModel
                 ServiceModuleType type = (ServiceModuleType)node.Model;
                 var groups = GetGroupNodes(node).Skip(1).ToList();
                 var infos = groups.Count == 0
-                    ? new List<ModuleGroupInfo> { new ModuleGroupInfo { GroupFullName = type.ToString(), IsUsed = node.IsChecked == true } }
+                    ? new List<ModuleGroupInfo> { new ModuleGroupInfo { GroupFullName = type.ToString().Replace("Module", ""), IsUsed = node.IsChecked == true } }
                     : groups.Select(g => new ModuleGroupInfo { GroupFullName = GetGroupFullName(node, g), IsUsed = g.IsChecked == true }).ToList();
                 if (infos.Any(i => i.IsUsed))
                 {
