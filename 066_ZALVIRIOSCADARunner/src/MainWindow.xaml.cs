@@ -343,9 +343,11 @@ namespace ZALVIRIO.SCADA.Runner
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Timer threads do not inherit the UI culture. Copying it lets the Resource day, hour,
-            // minute and second texts match the UI language.
-            Thread.CurrentThread.CurrentUICulture = System.Windows.Application.Current.Dispatcher.Thread.CurrentUICulture;
-            Thread.CurrentThread.CurrentCulture = System.Windows.Application.Current.Dispatcher.Thread.CurrentUICulture;
+            // minute and second texts match the UI language; a thread's culture is read on that
+            // thread only, so the UI thread reads it.
+            CultureInfo uiCulture = System.Windows.Application.Current.Dispatcher.Invoke(() => Thread.CurrentThread.CurrentUICulture);
+            Thread.CurrentThread.CurrentUICulture = uiCulture;
+            Thread.CurrentThread.CurrentCulture = uiCulture;
             // The elapsed text is built from the parts of the span, so 1 day 2 h 3 min 4 s reads
             // as "1" + Day + "2" + Hour + "3" + Minute + "4" + Second.
             TimeSpan span = DateTime.Now - _projectViewModel.StartTime;
@@ -360,7 +362,7 @@ namespace ZALVIRIO.SCADA.Runner
                     _rddcView.Sync();
                 }
 
-                List<BaseDevice> deviceList = DeviceState.ItemsSource as List<BaseDevice>;
+                List<BaseDevice> deviceList = Dispatcher.Invoke(() => DeviceState.ItemsSource as List<BaseDevice>);
                 if (deviceList != null)
                 {
                     // The three counts split the list into disjoint groups: disabled, enabled and
