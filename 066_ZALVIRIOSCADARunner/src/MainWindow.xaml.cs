@@ -890,9 +890,9 @@ namespace ZALVIRIO.SCADA.Runner
                         break;
                     default:
                         string channelName = Convert.ToString(menuItem.Header);
-                        // The channel name is cut at the first "-", so "A-B" becomes "A". A dash
-                        // at position 0 leaves the text unchanged.
-                        int pos = channelName.IndexOf("-");
+                        // The channel name is cut before its shared key in brackets, so "A(B)"
+                        // becomes "A"; a virtual channel's entry is its name alone.
+                        int pos = channelName.IndexOf("(");
                         if (pos > 0)
                         {
                             channelName = channelName.Substring(0, pos);
