@@ -136,8 +136,7 @@ namespace ZALVIRIO.SCADA.EAP
         }
 
         /// <summary>
-        /// IsRunning is set before the Enabled check, so a disabled module returns false yet
-        /// reports itself running until Stop.
+        /// A disabled module returns false and is not running.
         /// </summary>
         public override bool Start()
         {
@@ -146,7 +145,6 @@ namespace ZALVIRIO.SCADA.EAP
             {
                 return false;
             }
-            IsRunning = true;
             string sourceName = Config.SourceName;
             var dbconfig = new TaskScheduler.DbConfig
             {
@@ -161,6 +159,7 @@ namespace ZALVIRIO.SCADA.EAP
             {
                 return false;
             }
+            IsRunning = true;
 
             // Creates the Runtime folder that DBUrl points into.
             if (!Directory.Exists(dir))
