@@ -11,6 +11,7 @@ using ZALVIRIO.SCADA.UICommon.WindowManage.Interface;
 using ZALVIRIO.SCADA.UICore.Command;
 using ZALVIRIO.SCADA.UICore.Project.Model;
 using ZALVIRIO.SCADA.UICore.Style;
+using ZALVIRIO.SCADA.UICore.View.ViewModel;
 using ZALVIRIO.SCADA.UICore.Workbench;
 using ZALVIRIO.SCADA.VariableBrowser.View;
 using ZALVIRIO.SCADA.VariableBrowser.ViewModel;
@@ -120,6 +121,22 @@ namespace Tests
             Assert.Empty(Installation.GetProjectModulesInfo(file));
             Assert.Equal("me", (string)JObject.Parse(File.ReadAllText(file))["Creator"]);
             Assert.Empty(Installation.GetProjectModulesInfo(Path.Combine(_dir, "missing.sproj")));
+        }
+
+        [Fact]
+        public void DatabaseDialog_OnANewInfluxConfig_SavesItsStorageStrategy()
+        {
+            var host = ServerHostManager.GetServerHost();
+            var file = Path.Combine(_dir, "P", "P.sproj");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            Assert.True(host.CreateProject("P", null, file, null));
+            // A project whose HDA module has no database for the tags yet: the tag and IO views
+            // take a new InfluxDB configuration and open the database dialog on it.
+            var config = DatabaseConfigViewModel.CreateNewDatabaseConfigWithInfluxDb();
+            var dialog = new DatabaseConfigViewModel(config, "Tag");
+            dialog.DatabaseStrategyViewModel.ExpirationTime = 30;
+            dialog.SaveModel();
+            Assert.Equal(("Tag", 30), (config.DatabaseStrategies.RpName, config.DatabaseStrategies.ExpirationTime));
         }
 
         [Fact]

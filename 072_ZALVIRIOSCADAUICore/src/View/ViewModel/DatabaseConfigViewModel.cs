@@ -89,6 +89,7 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
             var ticker = new DatabaseConfig
             {
                 Config = new InfluxDbConnectionConfig(),
+                DatabaseStrategies = new DatabaseStrategies(),
                 ClientProviderString = "ZALVIRIO.SCADA.InfluxDB.InfluxDbClient,ZALVIRIO.SCADA.InfluxDB.dll",
                 ConfigProviderString = "ZALVIRIO.SCADA.InfluxDB.Entities.InfluxDbConnectionConfig,ZALVIRIO.SCADA.InfluxDB.dll"
             };
