@@ -266,7 +266,7 @@ namespace Tests
             client.Query("DROP DATABASE hdatest", null);
             try
             {
-                var store = HistoryStore.Create(new DatabaseConfig { Config = config, DatabaseStrategies = new DatabaseStrategies { RpName = "Tag", ExpirationTime = 48 } });
+                var store = HistoryStore.Create(new DatabaseConfig { Config = config, DatabaseStrategies = new DatabaseStrategies { RpName = "Tag", ExpirationTime = 2 } }); // days, as the strategy view edits it
                 store.Write("TagServer", "Tag.T1", 1.5, DateTime.Now);
                 store.Write("TagServer", "Tag.S", "on \"1\"", DateTime.Now);
                 Assert.Equal(48, RetentionPolicy.ConvertDurationToHours(client.GetRetentionPolicies("hdatest").Single(p => p.Name == "Tag").Duration));

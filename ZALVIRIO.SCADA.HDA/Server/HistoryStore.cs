@@ -208,7 +208,7 @@ namespace ZALVIRIO.SCADA.HDA.Server
 
     /// <summary>
     /// InfluxDB：TagName 为标签，Value 或 Text 为字段；写入数据库配置的库，以及存储策略的保留策略
-    /// （没有时按过期时间（小时，0 为永久）新建）
+    /// （没有时按过期时间（天，0 为永久）新建）
     /// </summary>
     public class InfluxHistoryStore : HistoryStore
     {
@@ -224,8 +224,8 @@ namespace ZALVIRIO.SCADA.HDA.Server
             _client.CreateDatabase(_dbName);
             if (!string.IsNullOrEmpty(_rpName) && !_client.GetRetentionPoliciesName(_dbName).Contains(_rpName))
             {
-                int hours = strategies.ExpirationTime;
-                _client.CreateRetentionPolicy(_dbName, new RetentionPolicy { Name = _rpName, Duration = hours > 0 ? hours + "h" : "INF" });
+                int days = strategies.ExpirationTime;
+                _client.CreateRetentionPolicy(_dbName, new RetentionPolicy { Name = _rpName, Duration = days > 0 ? days + "d" : "INF" });
             }
         }
 
