@@ -336,5 +336,22 @@ namespace Tests
             Assert.Equal(9, length);
             Assert.Null(info.Clone().ReceiveBuffer);
         }
+
+        [Fact]
+        public void Syteria104KeepsEveryDigitOfALargeIntegratedTotal()
+        {
+            var listener = Listen(out int port);
+            using var device = new SYTERIA_104(new TcpComm("127.0.0.1", port));
+            device.BeginListen("遥脉24577", 100);
+            using var client = listener.AcceptTcpClient();
+            var stream = client.GetStream();
+            stream.ReadTimeout = 5000;
+            Read(stream, 6 + 16);
+            // An integrated total (type 15) of 16777217, more than a float holds exactly.
+            stream.Write(new byte[] { 0x68, 0x12, 0, 0, 0, 0, 15, 0x01, 3, 0, 0x01, 0, 0x01, 0x60, 0 }.Concat(BitConverter.GetBytes(16777217)).Append((byte)0).ToArray());
+            Assert.True(WaitFor(() => device["遥脉24577"].LastUpdateTime != default));
+            Assert.Equal(16777217, device["遥脉24577"].Double);
+            listener.Stop();
+        }
     }
 }

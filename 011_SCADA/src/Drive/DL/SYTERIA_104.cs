@@ -181,7 +181,7 @@ namespace SCADA.Drive.DL
                         for (int index = 0; index < objectBodys.Length; index += 5)
                         {
                             int resultAddr = BaseAddr + i;
-                            float result = 0;
+                            double result = 0;
 
                             if (DUI == 13)
                             {
@@ -224,7 +224,7 @@ namespace SCADA.Drive.DL
                         addrBody[3] = 0;
                         int RegAddr = BitConverter.ToInt32(addrBody.ToArray(), 0);
                         int quality = 0;
-                        float result = 0;
+                        double result = 0;
                         if (DUI == 13)
                         {
                             // The value starts at y + 3 because the 3-byte address precedes it.
@@ -329,7 +329,7 @@ namespace SCADA.Drive.DL
         /// </summary>
         /// <param name="addr"></param>
         /// <param name="val"></param>
-        private void CreateReg(List<RegInfo> items, int addr, float? val)
+        private void CreateReg(List<RegInfo> items, int addr, double? val)
         {
 
             // Addresses of 16384 or below produce nothing. Above 24576 the name is 遥脉, otherwise
@@ -338,14 +338,14 @@ namespace SCADA.Drive.DL
             {
                 if (addr > 24576 && addr > 16384)
                 {
-                    items.Add(new RegInfo() { Protocol = this, RegName = "遥脉" + addr, Float = val.Value });
+                    items.Add(new RegInfo() { Protocol = this, RegName = "遥脉" + addr, Double = val.Value });
                 }
                 else if (addr > 16384)
                 {
-                    items.Add(new RegInfo() { Protocol = this, RegName = "遥测" + addr, Float = val.Value });
+                    items.Add(new RegInfo() { Protocol = this, RegName = "遥测" + addr, Double = val.Value });
                 }
                 // The listened register of that name takes the value.
-                if (addr > 16384 && ListenReg.TryGetValue(items[items.Count - 1].RegName, out var listened)) listened.Float = val.Value;
+                if (addr > 16384 && ListenReg.TryGetValue(items[items.Count - 1].RegName, out var listened)) listened.Double = val.Value;
 
             }
 
