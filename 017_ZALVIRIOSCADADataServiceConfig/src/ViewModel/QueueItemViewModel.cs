@@ -562,9 +562,7 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
             Name = model.Name;
             // This goes through the setter, so the duplicate-link check also runs while loading.
             FullTagPath = model.FullTagPath;
-            // Every item loads as ReadOnly whatever model.RWModel holds, so only the producer
-            // branch below runs.
-            RWModeSelectVaue = "ReadOnly";
+            RWModeSelectVaue = model.RWModel;
             Setting = new DispatcherSetting();
             // Settings are copied so that dialog edits do not reach the model until SaveModel
             // runs.
