@@ -12,6 +12,7 @@ using ZALVIRIO.SCADA.IOConfig.ViewModel;
 using ZALVIRIO.SCADA.IOCore;
 using ZALVIRIO.SCADA.IOCore.Channel;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
+using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Config;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
@@ -297,6 +298,85 @@ namespace Tests
             Assert.Equal("ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.TableNameBrowser", found["EAPDatabase"]);
             Assert.False(found.ContainsKey("ModbusTCP"));
             Assert.Equal(13, found.Count);
+        }
+
+        [Fact]
+        public void TheSerialChannelEditedInTheDeviceDialogIsTheOneTheDriverOpens()
+        {
+            // The meter's driver makes its default serial channel and opens the port that channel
+            // names; the device dialog's channel list builds this view model over each serial channel.
+            var (device, _) = CreateDevice("DLT645");
+            device.Name = "Meter1";
+            device.DeviceGroupName = "IO";
+            var view = new ChannelSerialViewModel((SerialChannel)device.Channels.Single());
+            Assert.Equal(("COM1", 2400, System.IO.Ports.Parity.Even), (view.ComPort, view.BaudRate, view.Parity));
+            view.ComPort = "COM7";
+            view.BaudRate = 9600;
+            view.SaveModel();
+
+            var server = new IOLinkServer();
+            server.DAQManager.Devices.Add(device);
+            string dir = Path.Combine(Path.GetTempPath(), "ioserial-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string file = Path.Combine(dir, "Modules", "IOLink.scfg");
+                Assert.True(server.SaveAs(file));
+                var loaded = new IOLinkServer();
+                Assert.True(loaded.Load(file));
+                // The runtime shows and switches channels by this key.
+                Assert.Equal("COM7,9600,Even,8,One", loaded.DAQManager.Devices["Meter1"].Channels.Single().SharedKey());
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void ADeviceWaitsTheRetryIntervalOfItsAdvancedSettingsInSecondsBeforeReconnecting()
+        {
+            var (device, _) = CreateDevice("ModbusTCP");
+            device.Name = "Plc1";
+            device.DeviceGroupName = "IO";
+            int port = DataServiceTests.FreePort();
+            var channel = new ChannelNetViewModel((NetChannel)device.Channels.Single()) { RemoteIP = "127.0.0.1", RemotePort = port };
+            channel.SaveModel();
+            // The advanced settings dialog edits the retry interval in seconds.
+            var advanced = new DeviceAdvanceConfigViewModel(device) { RetryInterval = 1 };
+            advanced.SaveModel();
+            var server = new IOLinkServer();
+            server.DAQManager.Devices.Add(device);
+
+            string dir = Path.Combine(Path.GetTempPath(), "ioretry-" + Guid.NewGuid().ToString("N"));
+            var loaded = new IOLinkServer();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+            try
+            {
+                string file = Path.Combine(dir, "Modules", "IOLink.scfg");
+                Assert.True(server.SaveAs(file));
+                Assert.True(loaded.Load(file));
+                Assert.True(loaded.Init());
+                Assert.True(loaded.Start());
+                BaseDevice plc = loaded.DAQManager.Devices["Plc1"];
+                // Nothing listens yet, so the first connect fails; the next one comes a second later.
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => plc.DeviceStatus == DeviceStatus.Fault, 5000));
+                listener.Start();
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(ChannelStatus.Disconnect, plc.ChannelStatus);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => plc.ChannelStatus == ChannelStatus.Normal, 5000));
+            }
+            finally
+            {
+                loaded.Stop();
+                listener.Stop();
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
         }
     }
 }

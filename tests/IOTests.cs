@@ -49,7 +49,7 @@ namespace Tests
                 var fixedTag = Tag<Int32IOTag>("Fixed", "M2", DataType.Int32);
                 fixedTag.ReadWriteMode = ReadWriteMode.ReadOnly;
                 sim.IoTags.Add(fixedTag);
-                var plc = new ModbusDevice { Name = "Plc1", DeviceGroupName = "IO", FaultConfig = new FaultConfig { RetryInterval = 100 } };
+                var plc = new ModbusDevice { Name = "Plc1", DeviceGroupName = "IO", FaultConfig = new FaultConfig { RetryInterval = 1 } };
                 plc.Channels.Add(Loopback(DataServiceTests.FreePort()));
                 plc.IoTags.Add(Tag<Int16IOTag>("R1", "40001"));
                 link.DAQManager.Devices.Add(sim);
@@ -216,7 +216,7 @@ namespace Tests
         {
             var port = DataServiceTests.FreePort();
             using var broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + port) { RedirectStandardError = true, RedirectStandardOutput = true });
-            var device = new MqttDevice { Name = "Mq1", FaultConfig = new FaultConfig { RetryInterval = 100 } };
+            var device = new MqttDevice { Name = "Mq1", FaultConfig = new FaultConfig { RetryInterval = 1 } };
             ((MqttConfig)device.ProtocolConfig).Port = port;
             device.Channels.Add(device.CreateDefalutChannel());
             var temp = Tag<FloatIOTag>("Temp", "plant/temp", DataType.Float);

@@ -33,7 +33,7 @@ namespace ZALVIRIO.SCADA.IO.DLT645
             return new SerialChannel
             {
                 Name = "Channel1",
-                RemoteConfig = new SerialConfig { ComPort = "COM1", BaudRate = 2400, Parity = System.IO.Ports.Parity.Even }
+                LocalConfig = new SerialConfig { ComPort = "COM1", BaudRate = 2400, Parity = System.IO.Ports.Parity.Even }
             };
         }
 
@@ -44,7 +44,7 @@ namespace ZALVIRIO.SCADA.IO.DLT645
             {
                 comm = new TcpComm(net.Ip, net.Port);
             }
-            else if (channel?.RemoteConfig is SerialConfig serial)
+            else if (channel?.LocalConfig is SerialConfig serial)
             {
                 comm = new SerialComm(serial.ComPort, serial.BaudRate, serial.DataBits, serial.Parity, serial.StopBits);
             }

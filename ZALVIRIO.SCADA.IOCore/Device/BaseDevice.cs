@@ -280,7 +280,7 @@ namespace ZALVIRIO.SCADA.IOCore.Device
                     if (!Try(() => Connect(IOController.Session as Channel.Channel)))
                     {
                         Close(ChannelStatus.Disconnect, DataQuality.NotConnected);
-                        Wait(FaultConfig?.RetryInterval > 0 ? FaultConfig.RetryInterval : 3000, token, false);
+                        Wait(FaultConfig?.RetryInterval > 0 ? FaultConfig.RetryInterval * 1000 : 3000, token, false);
                         continue;
                     }
                     ChannelStatus = ChannelStatus.Normal;
@@ -295,7 +295,7 @@ namespace ZALVIRIO.SCADA.IOCore.Device
                 if (!Try(ReadTags))
                 {
                     Close(ChannelStatus.Disconnect, DataQuality.CommFailure);
-                    Wait(FaultConfig?.RetryInterval > 0 ? FaultConfig.RetryInterval : 3000, token, false);
+                    Wait(FaultConfig?.RetryInterval > 0 ? FaultConfig.RetryInterval * 1000 : 3000, token, false);
                     continue;
                 }
                 Wait(PollRate, token, true);

@@ -20,7 +20,7 @@ namespace ZALVIRIO.SCADA.IOCore.Device
     }
 
     /// <summary>
-    /// 故障处理配置；RetryInterval 为断线后重连的间隔（毫秒）
+    /// 故障处理配置；RetryInterval 为断线后重连的间隔（秒）
     /// </summary>
     public class FaultConfig
     {

@@ -3,10 +3,14 @@ using System.IO.Ports;
 namespace ZALVIRIO.SCADA.IOCore.Channel.Serial
 {
     /// <summary>
-    /// 串口通道：RemoteConfig 为串口参数
+    /// 串口通道：LocalConfig 为串口参数（通道界面编辑的那一份）
     /// </summary>
     public class SerialChannel : Channel
     {
+        public override string SharedKey()
+        {
+            return LocalConfig?.ToString() ?? Name;
+        }
     }
 
     /// <summary>
