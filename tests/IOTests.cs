@@ -247,5 +247,33 @@ namespace Tests
                 broker.Kill();
             }
         }
+
+        [Fact]
+        public void ANewDeviceWhoseDialogAsksNothingRequiredPassesItsCheckWithItsDefaults()
+        {
+            // As the device picker and dialog do: the driver's description makes the device, its view
+            // model loads it, and the dialog saves only when the view model's Error is empty.
+            ZALVIRIO.SCADA.IOConfig.IOConfigBaseViewModel Open(string driver, Func<BaseDevice, ZALVIRIO.SCADA.IOConfig.IOConfigBaseViewModel> create)
+            {
+                var repository = new ZALVIRIO.SCADA.Common.Repository.JsonRepository(ZALVIRIO.SCADA.IOCore.Config.IODriveInfo.GetAllDrives().First(d => d.Name == driver).FilePath);
+                repository.Load(typeof(ZALVIRIO.SCADA.IOCore.Config.DriveInfo));
+                var device = CreateInstanceHelper.CreateInstance<BaseDevice>(((ZALVIRIO.SCADA.IOCore.Config.DriveInfo)repository.Model).RunType);
+                var viewModel = create(device);
+                Assert.True(viewModel.Error == string.Empty, driver + ": " + viewModel.Error);
+                viewModel.SaveModel();
+                return viewModel;
+            }
+            Open("PW3335", d => new ZALVIRIO.SCADA.IO.PW3335Config.PW3335ConfigViewModel(d));
+            Open("JuShui", d => new ZALVIRIO.SCADA.IO.JuShuiConfig.JuShuiConfigViewModel(d));
+            Open("DVP", d => new ZALVIRIO.SCADA.IO.DVPConfig.DVPViewModel(d));
+            Open("Memobus", d => new ZALVIRIO.SCADA.IO.MemobusConfig.MemobusViewModel(d));
+            Open("MEWTOCOL", d => new ZALVIRIO.SCADA.IO.MEWTOCOLConfig.MEWTOCOLViewModel(d));
+            var solvaLor = Open("SolvaLor", d => new ZALVIRIO.SCADA.IO.SolvaLor.SolvaLorViewModel(d));
+            Assert.Equal(8888, ((ZALVIRIO.SCADA.IO.CaldaZaDownloader.SolvaLor)solvaLor.Device.ProtocolConfig).ProgramPort);
+            var euromap = Open("EUROMAP63", d => (ZALVIRIO.SCADA.IOConfig.IOConfigBaseViewModel)Activator.CreateInstance(
+                typeof(ZALVIRIO.SCADA.IO.EUROMAP63Config.EUROMAP63ConfigInfo).Assembly.GetType("ZALVIRIO.SCADA.IO.EUROMAP63Config.EUMAP63ViewModel"), d));
+            var config = (ZALVIRIO.SCADA.IO.EUROMAP63.EUROMAP63Config)euromap.Device.ProtocolConfig;
+            Assert.Equal(("*.dat", 10), (config.DataFileType, config.CycleTime));
+        }
     }
 }

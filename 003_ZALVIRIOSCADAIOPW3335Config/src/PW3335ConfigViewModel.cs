@@ -22,7 +22,7 @@ namespace ZALVIRIO.SCADA.IO.PW3335Config
         private ZALVIRIO.SCADA.IO.PW3335.PW3335Config _caldazaDownLoadConfigModel = null;
         private CodeType _codeType;
         private StringFormat _stringFormat;
-        private int _maxPackageLength;
+        private int _maxPackageLength = 60;
 
         public PW3335ConfigViewModel(BaseDevice device) : base(device)
         {

@@ -12,7 +12,7 @@ namespace ZALVIRIO.SCADA.IO.JuShuiConfig
         private ZALVIRIO.SCADA.IO.JuShui.JuShuiConfig _CaldazaDownLoadConfigModel;
         private CodeType _codeType;
         private StringFormat _stringFormat;
-        private int _maxPackageLength;
+        private int _maxPackageLength = 60;
 
         public JuShuiConfigViewModel(BaseDevice device)
             : base(device)

@@ -21,7 +21,7 @@ namespace ZALVIRIO.SCADA.IO.SolvaLor
 
         private StringFormat _stringFormat;
 
-        private int _maxPackageLength;
+        private int _maxPackageLength = 60;
 
         /// <summary>
         /// Used when the view is shown before LoadModel; LoadModel then replaces it with the stored

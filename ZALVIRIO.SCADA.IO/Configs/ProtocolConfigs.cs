@@ -154,7 +154,7 @@ namespace ZALVIRIO.SCADA.IO.DVP
     {
         public StringFormat StringFormat { get; set; }
 
-        public byte MaxPackageLength { get; set; } = 100;
+        public byte MaxPackageLength { get; set; } = 60;
 
         public CommunicationModel CommunicationModel { get; set; }
 
@@ -232,11 +232,11 @@ namespace ZALVIRIO.SCADA.IO.EUROMAP63
 {
     public class EUROMAP63Config : ProtocolConfig
     {
-        public string DataFileType { get; set; }
+        public string DataFileType { get; set; } = "*.dat";
 
         public string ShareFolder { get; set; }
 
-        public int CycleTime { get; set; }
+        public int CycleTime { get; set; } = 10;
 
         public bool IsAlarm { get; set; }
     }
@@ -289,7 +289,7 @@ namespace ZALVIRIO.SCADA.IO.Memobus
 
         public StringFormat StringFormat { get; set; }
 
-        public byte MaxPackageLength { get; set; } = 100;
+        public byte MaxPackageLength { get; set; } = 60;
     }
 }
 
@@ -300,7 +300,7 @@ namespace ZALVIRIO.SCADA.IO.CaldaZaDownloader
     /// </summary>
     public class SolvaLor : ProtocolConfig
     {
-        public int ProgramPort { get; set; }
+        public int ProgramPort { get; set; } = 8888;
     }
 }
 
@@ -312,7 +312,7 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
 
         public StringFormat StringFormat { get; set; }
 
-        public byte MaxPackageLength { get; set; } = 100;
+        public byte MaxPackageLength { get; set; } = 60;
     }
 }
 
