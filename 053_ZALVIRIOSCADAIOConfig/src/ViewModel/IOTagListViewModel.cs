@@ -21,7 +21,16 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
             Parent = treeNode;
             Device = device;
             Model = device;
+            BatchAddUIType = typeof(View.IOTagBatchAddView);
             LoadModel();
+        }
+
+        /// <summary>
+        /// 批量添加界面以选中行为参考
+        /// </summary>
+        public override void GetBatchAddUIParaMeters()
+        {
+            BatchAddUIConstructorParameters = new object[] { SelectedRow as IOTagViewModel };
         }
 
         /// <summary>
