@@ -160,9 +160,9 @@ namespace Tests
             Assert.Equal(new byte[] { 0x68, 0x04, 0x07, 0, 0, 0 }, Read(stream, 6));
             stream.Write(new byte[] { 0x68, 0x04, 0x0B, 0, 0, 0 });
             Assert.Equal(new byte[] { 0x68, 0x0E, 0, 0, 0, 0, 0x64, 0x01, 0x06, 0, 0x01, 0, 0, 0, 0, 0x14 }, Read(stream, 16));
-            // A float (type 13) at 16385 and an integrated total (type 15) at 24577, both answers to the interrogation, in one write.
+            // A float (type 13) at 16385 and an integrated total (type 15, more than a float holds exactly) at 24577, both answers to the interrogation, in one write.
             var frames = new List<byte>();
-            foreach (var (type, ioa, value) in new[] { (13, 16385, BitConverter.GetBytes(12.5f)), (15, 24577, BitConverter.GetBytes(1234)) })
+            foreach (var (type, ioa, value) in new[] { (13, 16385, BitConverter.GetBytes(12.5f)), (15, 24577, BitConverter.GetBytes(16777217)) })
             {
                 frames.AddRange(new byte[] { 0x68, 0x12, 0, 0, 0, 0, (byte)type, 0x01, 20, 0, 0x01, 0, (byte)ioa, (byte)(ioa >> 8), 0 });
                 frames.AddRange(value);
@@ -171,7 +171,7 @@ namespace Tests
             // Normalised values (type 21) in sequence (SQ = 1) from 24578: two bytes each, low byte first.
             frames.AddRange(new byte[] { 0x68, 0x11, 0, 0, 0, 0, 21, 0x82, 20, 0, 0x01, 0, 0x02, 0x60, 0, 0x2C, 0x01, 0xFE, 0xFF });
             stream.Write(frames.ToArray());
-            Assert.True(WaitFor(() => device["遥测16385"].Float == 12.5f && device["遥脉24577"].Double == 1234 && device["遥脉24578"].Double == 300));
+            Assert.True(WaitFor(() => device["遥测16385"].Float == 12.5f && device["遥脉24577"].Double == 16777217 && device["遥脉24578"].Double == 300));
             Assert.True(WaitFor(() => device.ConnectState == ConnectStates.Connected));
             Assert.True(device.WriteReg("遥测16385", 1).IsSucceed);
             listener.Stop();
@@ -248,13 +248,7 @@ namespace Tests
             Assert.True(plc.WriteMulReg(new Dictionary<string, object[]> { { "SR11", new object[] { 2 } }, { "SR10", new object[] { 1 } }, { "SR13", new object[] { 4 } } }));
             Assert.Equal(new[] { (16, 0xC00A, 2), (6, 0xC00D, 1) }, peer.Log.OrderBy(t => t.Address));
             Assert.Equal(new[] { 1, 2, 4 }, new[] { peer.Regs[0xC00A], peer.Regs[0xC00B], peer.Regs[0xC00D] });
-        }
-
-        [Fact]
-        public void WritingTextByNameUsesTheGivenEncoding()
-        {
-            using var peer = new ModbusPeer();
-            using var plc = new AH500(new TcpComm("127.0.0.1", peer.Port), 1);
+            // Text written by name is encoded in the encoding given.
             Assert.True(plc.WriteMulReg(new Dictionary<string, string> { { "SR0", "AB" } }, System.Text.Encoding.Unicode));
             Assert.Equal(new[] { 0x41, 0x42 }, new[] { peer.Regs[0xC000], peer.Regs[0xC001] });
         }
@@ -335,23 +329,6 @@ namespace Tests
             Assert.True(info.CheckResponseInfo(1, out int length));
             Assert.Equal(9, length);
             Assert.Null(info.Clone().ReceiveBuffer);
-        }
-
-        [Fact]
-        public void Syteria104KeepsEveryDigitOfALargeIntegratedTotal()
-        {
-            var listener = Listen(out int port);
-            using var device = new SYTERIA_104(new TcpComm("127.0.0.1", port));
-            device.BeginListen("遥脉24577", 100);
-            using var client = listener.AcceptTcpClient();
-            var stream = client.GetStream();
-            stream.ReadTimeout = 5000;
-            Read(stream, 6 + 16);
-            // An integrated total (type 15) of 16777217, more than a float holds exactly.
-            stream.Write(new byte[] { 0x68, 0x12, 0, 0, 0, 0, 15, 0x01, 3, 0, 0x01, 0, 0x01, 0x60, 0 }.Concat(BitConverter.GetBytes(16777217)).Append((byte)0).ToArray());
-            Assert.True(WaitFor(() => device["遥脉24577"].LastUpdateTime != default));
-            Assert.Equal(16777217, device["遥脉24577"].Double);
-            listener.Stop();
         }
     }
 }
