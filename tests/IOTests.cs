@@ -99,6 +99,53 @@ namespace Tests
         }
 
         [Fact]
+        public void AnIOModuleLoadedFromItsFileGivesTheConvertedEngineeringValuesOfItsTags()
+        {
+            var link = new IOLinkServer();
+            var sim = new SimulatorDevice { Name = "Sim1", DeviceGroupName = "IO", ProtocolConfig = new SimulatorConfig { Cycle = 50 } };
+            sim.Channels.Add(sim.CreateDefalutChannel());
+            var linear = Tag<Int16IOTag>("Linear", "M1");
+            linear.Address.ConverterMode = IoDataConverterMode.Linear;
+            (linear.MinValue, linear.MaxValue, linear.MinEngineerValue, linear.MaxEngineerValue) = (0, 27648, 0, 100);
+            var table = Tag<Int16IOTag>("Table", "M2");
+            table.Address.ConverterMode = IoDataConverterMode.DatatablePass;
+            table.Address.ValueTable.Add((short)1, (short)10);
+            table.Address.ValueTable.Add((short)2, (short)20);
+            var bcd = Tag<Int16IOTag>("Bcd", "M3");
+            bcd.Address.ConverterMode = IoDataConverterMode.BCD8421;
+            foreach (var tag in new IIOTag[] { linear, table, bcd })
+                sim.IoTags.Add(tag);
+            link.DAQManager.Devices.Add(sim);
+            var file = Path.Combine(Directory.CreateTempSubdirectory("iolink").FullName, "Modules", "IOLink.scfg");
+            Assert.True(link.SaveAs(file));
+
+            var loaded = new IOLinkServer();
+            Assert.True(loaded.Load(file) && loaded.Init() && loaded.Start());
+            try
+            {
+                var tags = loaded.IOTagManager.TagFullNameMap;
+                var engineer = tags.Values.ToDictionary(t => t.Name, t => (object)null);
+                foreach (var tag in tags.Values)
+                    tag.EngineerValueChanged += (s, e) => engineer[((IIOTag)s).Name] = e.Value;
+                tags["IO.Sim1.Linear"].Value = 13824;
+                tags["IO.Sim1.Table"].Value = 2;
+                tags["IO.Sim1.Bcd"].Value = 0x1234;
+                Assert.True(WaitFor(() => Equals(tags["IO.Sim1.Bcd"].EngineerValue, (short)1234)));
+                Assert.Equal(new object[] { (short)13824, (short)2, (short)0x1234 }, new[] { "Linear", "Table", "Bcd" }.Select(n => tags["IO.Sim1." + n].Value));
+                Assert.Equal(new object[] { (short)50, (short)20, (short)1234 }, new[] { "Linear", "Table", "Bcd" }.Select(n => tags["IO.Sim1." + n].EngineerValue));
+                Assert.Equal(new object[] { (short)50, (short)20, (short)1234 }, new[] { "Linear", "Table", "Bcd" }.Select(n => engineer[n]));
+
+                // A value the table doesn't hold is its own engineering value.
+                tags["IO.Sim1.Table"].Value = 3;
+                Assert.True(WaitFor(() => Equals(tags["IO.Sim1.Table"].EngineerValue, (short)3)));
+            }
+            finally
+            {
+                loaded.Stop();
+            }
+        }
+
+        [Fact]
         public void TopicSearchesListTheDevicesAndPageTheTagsBeneathAnEntityOrGroup()
         {
             var link = new IOLinkServer();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
@@ -90,7 +91,7 @@ namespace ZALVIRIO.SCADA.IOCore.Tag
         public IOAddress Address { get; set; } = new IOAddress();
 
         /// <summary>
-        /// 工程值：未配置转换时与值相同
+        /// 工程值：按地址上的数据转换由值求得，未配置转换时与值相同
         /// </summary>
         [JsonIgnore]
         public object EngineerValue { get; set; }
@@ -138,11 +139,44 @@ namespace ZALVIRIO.SCADA.IOCore.Tag
                 return;
             }
             _value = value;
-            EngineerValue = value;
+            EngineerValue = ToEngineerValue(value);
             OnPropertyChanged(nameof(Value));
-            var args = new TagChangedEventArgs { Tag = this, Value = value, EventType = eventType };
-            ValueChanged?.Invoke(this, args);
-            EngineerValueChanged?.Invoke(this, args);
+            ValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = value, EventType = eventType });
+            EngineerValueChanged?.Invoke(this, new TagChangedEventArgs { Tag = this, Value = EngineerValue, EventType = eventType });
+        }
+
+        /// <summary>
+        /// 工程值->变量值的转换（ConvertType 0）：BCD8421 每4位为一位十进制数；值表取IO值等于该值的工程值，表中没有时为值本身。
+        /// 表达式与关联变量方式不在运行时转换
+        /// </summary>
+        protected virtual object ToEngineerValue(object value)
+        {
+            if (value == null || Address == null || Address.ConvertType != 0)
+            {
+                return value;
+            }
+            switch (Address.ConverterMode)
+            {
+                case IoDataConverterMode.BCD8421:
+                    ulong bits = value is ulong u ? u : unchecked((ulong)Convert.ToInt64(value));
+                    long number = 0;
+                    for (long i = 0, scale = 1; i < 2 * Marshal.SizeOf(typeof(T)); i++, bits >>= 4, scale *= 10)
+                    {
+                        number += (long)(bits & 0xF) * scale;
+                    }
+                    return IOAddress.ChangeType(number, typeof(T));
+                case IoDataConverterMode.DatatablePass:
+                    foreach (var pair in Address.ValueTable ?? new Dictionary<object, object>())
+                    {
+                        if (Equals(IOAddress.ChangeType(pair.Key, typeof(T)), value))
+                        {
+                            return IOAddress.ChangeType(pair.Value, typeof(T));
+                        }
+                    }
+                    return value;
+                default:
+                    return value;
+            }
         }
     }
 
@@ -162,6 +196,25 @@ namespace ZALVIRIO.SCADA.IOCore.Tag
         public byte Digits { get; set; }
 
         public string Unit { get; set; }
+
+        /// <summary>
+        /// 线性：工程下限 + (值 - 下限) / (上限 - 下限) × 工程值跨度；开方时比例先开平方
+        /// </summary>
+        protected override object ToEngineerValue(object value)
+        {
+            if (value == null || Address == null || Address.ConvertType != 0
+                || (Address.ConverterMode != IoDataConverterMode.Linear && Address.ConverterMode != IoDataConverterMode.Rooting))
+            {
+                return base.ToEngineerValue(value);
+            }
+            double min = Convert.ToDouble(MinValue), minEngineer = Convert.ToDouble(MinEngineerValue);
+            var ratio = (Convert.ToDouble(value) - min) / (Convert.ToDouble(MaxValue) - min);
+            if (Address.ConverterMode == IoDataConverterMode.Rooting)
+            {
+                ratio = Math.Sqrt(ratio);
+            }
+            return IOAddress.ChangeType(minEngineer + ratio * (Convert.ToDouble(MaxEngineerValue) - minEngineer), typeof(T));
+        }
 
         object IRealTag.MaxValue
         {
