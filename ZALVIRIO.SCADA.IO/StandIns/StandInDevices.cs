@@ -286,12 +286,6 @@ namespace ZALVIRIO.SCADA.IO.CaldaZaDownloader
     public class SolvaLorDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.MEWTOCOL
-{
-    /// <summary>Panasonic MEWTOCOL PLC.</summary>
-    public class MEWTOCOLDevice : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.PF4000
 {
     /// <summary>Atlas Copco PF4000 tightening controller.</summary>
