@@ -274,12 +274,6 @@ namespace ZALVIRIO.SCADA.IO.JuShui
     public class JuShuiDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.Memobus
-{
-    /// <summary>Yaskawa MEMOBUS PLC.</summary>
-    public class MemobusDevice : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.CaldaZaDownloader
 {
     /// <summary>SolvaLor downloader.</summary>
