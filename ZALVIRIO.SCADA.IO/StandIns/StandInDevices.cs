@@ -178,18 +178,6 @@ namespace ZALVIRIO.SCADA.IO.SECS
     }
 }
 
-namespace ZALVIRIO.SCADA.IO.PW3335
-{
-    /// <summary>HIOKI PW3335 power meter.</summary>
-    public class PW3335Device : StandInDevice { }
-}
-
-namespace ZALVIRIO.SCADA.IO.PW3337
-{
-    /// <summary>HIOKI PW3337 power meter.</summary>
-    public class PW3337Device : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.NPM
 {
     /// <summary>Panasonic NPM placement machine (its log files).</summary>
