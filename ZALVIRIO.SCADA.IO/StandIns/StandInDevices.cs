@@ -184,12 +184,6 @@ namespace ZALVIRIO.SCADA.IO.NPM
     public class NPMDevice : SMT.StandInSMTDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.FINSSerial
-{
-    /// <summary>Omron PLC over FINS serial.</summary>
-    public class FINSSerialDevice : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.OmronAOI
 {
     /// <summary>Omron AOI inspection machine (its log files).</summary>
