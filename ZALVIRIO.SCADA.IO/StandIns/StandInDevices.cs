@@ -244,12 +244,6 @@ namespace ZALVIRIO.SCADA.IO.HJ212_2017
     public class HJ212_2017Device : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.SYTERIA102
-{
-    /// <summary>IEC 60870-5-102 energy meter link.</summary>
-    public class SYTERIA102Device : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.JuShui
 {
     /// <summary>JuShui device.</summary>
