@@ -238,12 +238,6 @@ namespace ZALVIRIO.SCADA.IO.EAP.WebService
     public class WebServiceDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.HJ212_2017
-{
-    /// <summary>HJ 212-2017 environmental data link.</summary>
-    public class HJ212_2017Device : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.JuShui
 {
     /// <summary>JuShui device.</summary>
