@@ -66,7 +66,7 @@ namespace Tests
             three.Start();
             try
             {
-                Assert.True(WaitFor(() => volt.QualityStamp == (ushort)DataQuality.Good && u2.QualityStamp == (ushort)DataQuality.Good));
+                Assert.True(WaitFor(() => new IIOTag[] { volt, power, time, u2, sum }.All(t => t.Value != null)));
                 Assert.Equal(100.02f, volt.Value);
                 Assert.Equal(1234.5, power.Value);
                 Assert.Equal("00001,02,03", time.Value);
