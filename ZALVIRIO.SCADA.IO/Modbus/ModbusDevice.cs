@@ -2,24 +2,27 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
+using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 
 namespace ZALVIRIO.SCADA.IO.Modbus
 {
     /// <summary>
-    /// Modbus TCP 设备。变量寄存器为 Modicon 地址：首位为区（0 线圈、1 离散输入、3 输入寄存器、4 保持寄存器），
+    /// Modbus 设备。变量寄存器为 Modicon 地址：首位为区（0 线圈、1 离散输入、3 输入寄存器、4 保持寄存器），
     /// 其后为从1起的序号，如 "40001"；字数由数据类型定（字符串为 Length 字节），字节序按 ModbusConfig。
-    /// 保持寄存器中的布尔变量取 Address.BitNo 位。串口 RTU 未实现：串口通道连接失败
+    /// 保持寄存器中的布尔变量取 Address.BitNo 位。通道为网络（RemoteConfig）或串口（LocalConfig），
+    /// 帧格式按 ProtocolFormat：TCP 为 MBAP 头，RTU 与 RTUOverTCP 为地址加 CRC（字节序按 CRCFormat），ASCII 为 ':'、十六进制、LRC 与回车换行
     /// </summary>
     public class ModbusDevice : BaseDevice
     {
-        private TcpClient _client;
-        private NetworkStream _stream;
+        private IDisposable _connection;
+        private Stream _stream;
         private int _transactionId;
 
         public ModbusDevice()
@@ -44,18 +47,33 @@ namespace ZALVIRIO.SCADA.IO.Modbus
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
+            var timeout = Timeout > 0 ? Timeout : 3000;
+            if (channel?.LocalConfig is SerialConfig serial)
+            {
+                var port = new SerialPort(serial.ComPort, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits)
+                {
+                    Handshake = serial.Handshake,
+                    DtrEnable = serial.DtrEnable,
+                    RtsEnable = serial.RtsEnable,
+                    ReadTimeout = timeout,
+                    WriteTimeout = timeout
+                };
+                port.Open();
+                _connection = port;
+                _stream = port.BaseStream;
+                return true;
+            }
             if (!(channel?.RemoteConfig is NetConfig remote))
             {
                 return false;
             }
-            var timeout = Timeout > 0 ? Timeout : 3000;
             var client = new TcpClient();
             if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
             {
                 client.Dispose();
                 return false;
             }
-            _client = client;
+            _connection = client;
             _stream = client.GetStream();
             _stream.ReadTimeout = timeout;
             _stream.WriteTimeout = timeout;
@@ -64,8 +82,8 @@ namespace ZALVIRIO.SCADA.IO.Modbus
 
         protected override void Disconnect()
         {
-            _client?.Dispose();
-            _client = null;
+            _connection?.Dispose();
+            _connection = null;
             _stream = null;
         }
 
@@ -250,19 +268,83 @@ namespace ZALVIRIO.SCADA.IO.Modbus
             {
                 pdu.AddRange(data);
             }
-            var tid = ++_transactionId & 0xFFFF;
-            var frame = new List<byte> { (byte)(tid >> 8), (byte)tid, 0, 0, (byte)((pdu.Count + 1) >> 8), (byte)(pdu.Count + 1), Config.DeviceNo };
-            frame.AddRange(pdu);
-            _stream.Write(frame.ToArray());
-            var head = new byte[7];
-            _stream.ReadExactly(head);
-            var body = new byte[(head[4] << 8 | head[5]) - 1];
-            _stream.ReadExactly(body);
-            if ((head[0] << 8 | head[1]) != tid || head[6] != Config.DeviceNo || (body[0] & 0x7F) != function)
+            pdu.Insert(0, Config.DeviceNo);
+            var body = Config.ProtocolFormat == ProtocolFormat.TCP ? ExchangeTcp(pdu) : Config.ProtocolFormat == ProtocolFormat.ASCII ? ExchangeAscii(pdu) : ExchangeRtu(pdu);
+            if (body[0] != Config.DeviceNo || (body[1] & 0x7F) != function)
             {
                 throw new InvalidDataException("Modbus 应答与请求不对应");
             }
-            return (body[0] & 0x80) != 0 ? null : body.Skip(1).ToArray();
+            return (body[1] & 0x80) != 0 ? null : body.Skip(2).ToArray();
+        }
+
+        /// <summary>
+        /// 以下三种成帧：发出地址加 PDU，返回应答的地址加 PDU；帧头或校验不对时抛出
+        /// </summary>
+        private byte[] ExchangeTcp(List<byte> frame)
+        {
+            var tid = ++_transactionId & 0xFFFF;
+            frame.InsertRange(0, new[] { (byte)(tid >> 8), (byte)tid, (byte)0, (byte)0, (byte)(frame.Count >> 8), (byte)frame.Count });
+            _stream.Write(frame.ToArray());
+            var head = new byte[6];
+            _stream.ReadExactly(head);
+            var body = new byte[head[4] << 8 | head[5]];
+            _stream.ReadExactly(body);
+            if ((head[0] << 8 | head[1]) != tid)
+            {
+                throw new InvalidDataException("Modbus 应答与请求不对应");
+            }
+            return body;
+        }
+
+        private byte[] ExchangeRtu(List<byte> frame)
+        {
+            frame.AddRange(Crc(frame));
+            _stream.Write(frame.ToArray());
+            var reply = new byte[3];
+            _stream.ReadExactly(reply);
+            // 已读地址、功能码与一字节：异常码之后只余 CRC，读应答余字节数加 CRC，写应答余地址与数量的三字节加 CRC
+            var rest = new byte[(reply[1] & 0x80) != 0 ? 2 : reply[1] <= 4 ? reply[2] + 2 : 5];
+            _stream.ReadExactly(rest);
+            var body = reply.Concat(rest.SkipLast(2)).ToList();
+            if (!rest.TakeLast(2).SequenceEqual(Crc(body)))
+            {
+                throw new InvalidDataException("Modbus CRC 错");
+            }
+            return body.ToArray();
+        }
+
+        private byte[] ExchangeAscii(List<byte> frame)
+        {
+            frame.Add((byte)-frame.Sum(b => b));
+            _stream.Write(Encoding.ASCII.GetBytes(":" + Convert.ToHexString(frame.ToArray()) + "\r\n"));
+            var line = new StringBuilder();
+            for (int c = _stream.ReadByte(); c != '\n'; c = _stream.ReadByte())
+            {
+                line.Append(c < 0 ? throw new EndOfStreamException() : (char)c);
+            }
+            var body = Convert.FromHexString(line.ToString().Trim(':', '\r'));
+            if ((body.Sum(b => b) & 0xFF) != 0)
+            {
+                throw new InvalidDataException("Modbus LRC 错");
+            }
+            return body.SkipLast(1).ToArray();
+        }
+
+        /// <summary>
+        /// CRC-16/Modbus 的两字节，先低字节或先高字节按 CRCFormat
+        /// </summary>
+        private byte[] Crc(IEnumerable<byte> bytes)
+        {
+            int crc = 0xFFFF;
+            foreach (var b in bytes)
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++)
+                {
+                    crc = (crc & 1) != 0 ? crc >> 1 ^ 0xA001 : crc >> 1;
+                }
+            }
+            return Config.CRCFormat == CRCFormat.HighFirst ? new[] { (byte)(crc >> 8), (byte)crc } : new[] { (byte)crc, (byte)(crc >> 8) };
         }
     }
 }
