@@ -57,7 +57,7 @@ namespace Tests
                     var reply = new List<byte> { (byte)fc };
                     if (addr >= 0xFE00 && fc != 3)
                         reply = new List<byte> { (byte)(fc | 0x80), 2 };
-                    else if (fc == 1)
+                    else if (fc == 1 || fc == 2)
                     {
                         var bits = new byte[(n + 7) / 8];
                         for (int i = 0; i < n; i++) bits[i / 8] |= (byte)(Regs.GetValueOrDefault(addr + i) << (i % 8));

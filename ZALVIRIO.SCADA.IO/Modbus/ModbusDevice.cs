@@ -157,7 +157,10 @@ namespace ZALVIRIO.SCADA.IO.Modbus
                 && int.TryParse(register.Substring(1), out offset) && offset-- > 0 && offset <= 0xFFFF;
         }
 
-        private static int WordCount(IIOTag tag)
+        /// <summary>
+        /// 变量所占的字数（字符串为 Length 字节）
+        /// </summary>
+        internal static int WordCount(IIOTag tag)
         {
             switch (tag.Address.DataType)
             {

@@ -208,12 +208,6 @@ namespace ZALVIRIO.SCADA.IO.ASM.OIB
     public class OIBDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.DVP
-{
-    /// <summary>Delta DVP PLC.</summary>
-    public class DVPDevice : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.EAP.LogFile
 {
     /// <summary>EAP log file reader.</summary>

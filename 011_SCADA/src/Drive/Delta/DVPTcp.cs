@@ -18,6 +18,16 @@ namespace SCADA.Drive.Delta
     }
 
     /// <summary>
+    /// 报文格式: Modbus TCP, or RTU / ASCII over a serial line
+    /// </summary>
+    public enum DVPFrames
+    {
+        TCP,
+        RTU,
+        ASCII,
+    }
+
+    /// <summary>
     /// 台达软元件
     /// </summary>
     public enum DVPAddressType
@@ -35,9 +45,9 @@ namespace SCADA.Drive.Delta
     }
 
     /// <summary>
-    /// Delta PLCs over Modbus TCP. Each area maps to a Modbus address block of the CPU series; bit
-    /// areas are read with function 01 and written with 05/15, word areas with 03 and 06/16. The
-    /// unit id is the device address.
+    /// Delta PLCs over Modbus TCP, RTU or ASCII (Frame). Each area maps to a Modbus address block
+    /// of the CPU series; bit areas are read with function 01 (the DVP inputs X with 02) and written
+    /// with 05/15, word areas with 03 and 06/16. The unit id is the device address.
     /// </summary>
     public class DVPTcp : BaseProtocol
     {
@@ -46,6 +56,18 @@ namespace SCADA.Drive.Delta
         /// </summary>
         private static readonly Dictionary<DVPTypes, Dictionary<string, int>> ModbusStart = new Dictionary<DVPTypes, Dictionary<string, int>>
         {
+            {
+                DVPTypes.DVP, new Dictionary<string, int>
+                {
+                    { DVPAddressType.S.ToString(), 0x0000 },
+                    { DVPAddressType.X.ToString(), 0x0400 },
+                    { DVPAddressType.Y.ToString(), 0x0500 },
+                    { DVPAddressType.T.ToString(), 0x0600 },
+                    { DVPAddressType.M.ToString(), 0x0800 },
+                    { DVPAddressType.C.ToString(), 0x0E00 },
+                    { DVPAddressType.D.ToString(), 0x1000 },
+                }
+            },
             {
                 DVPTypes.AH500, new Dictionary<string, int>
                 {
@@ -58,11 +80,45 @@ namespace SCADA.Drive.Delta
 
         private int transactionId;
 
+        /// <summary>
+        /// The DVP areas: X and Y numbered in octal, T and C read as their present values (C0~C199,
+        /// the 16-bit counters), M and D up to the first block of their Modbus map. A CPU series of
+        /// its own (AH500) adds its own areas instead.
+        /// </summary>
         public DVPTcp(IComm comm, int address) : base(comm, address)
         {
+            if (GetType() != typeof(DVPTcp))
+            {
+                return;
+            }
+            RegAreas.Add(Area(DVPAddressType.X, "X0~17", "输入继电器(X)", RegDataType.Bit, AddressType.OCT, 255));
+            RegAreas.Add(Area(DVPAddressType.Y, "Y0~17", "输出继电器(Y)", RegDataType.Bit, AddressType.OCT, 255));
+            RegAreas.Add(Area(DVPAddressType.M, "M0~10", "辅助继电器(M)", RegDataType.Bit, AddressType.DEC, 1535));
+            RegAreas.Add(Area(DVPAddressType.S, "S0~10", "步进继电器(S)", RegDataType.Bit, AddressType.DEC, 1023));
+            RegAreas.Add(Area(DVPAddressType.T, "T0~10", "定时器当前值(T)", RegDataType.Word, AddressType.DEC, 255));
+            RegAreas.Add(Area(DVPAddressType.C, "C0~10", "计数器当前值(C)", RegDataType.Word, AddressType.DEC, 199));
+            RegAreas.Add(Area(DVPAddressType.D, "D0~10", "数据寄存器(D)", RegDataType.Word, AddressType.DEC, 4095));
+        }
+
+        private static RegArea Area(DVPAddressType type, string sample, string description, RegDataType dataType, AddressType addressType, int max)
+        {
+            return new RegArea
+            {
+                AreaName = type.ToString(),
+                RegSample = sample,
+                AreaDescription = description,
+                AddressWidth = dataType == RegDataType.Bit ? AddressWidth.AddressLayoutBit : AddressWidth.AddressLayoutInt16,
+                AddressType = addressType,
+                RegDataType = dataType,
+                FourByteSeq = FourByteSeq.CDAB,
+                OCTByteSeq = OCTByteSeq.EFGHABCD,
+                RegRanges = new List<RegRange> { new RegRange(0, max) },
+            };
         }
 
         public DVPTypes DVPType { get; protected set; }
+
+        public DVPFrames Frame { get; set; }
 
         /// <summary>
         /// Every requested name or range of a known area is listened.
@@ -99,7 +155,7 @@ namespace SCADA.Drive.Delta
             int length = cmd.Bytes.Count + 1;
             var frame = new List<byte> { (byte)(tid >> 8), (byte)tid, 0, 0, (byte)(length >> 8), (byte)length, (byte)DeviceAddress };
             frame.AddRange(cmd.Bytes);
-            var reply = Comm.ReadBytes(frame, new ResponseInfo(ResponseType.LengthAndUnknownLength)
+            var reply = Frame != DVPFrames.TCP ? ReadSerial(frame) : Comm.ReadBytes(frame, new ResponseInfo(ResponseType.LengthAndUnknownLength)
             {
                 Length = 6,
                 ComputeLengthFromData = data => data[4] << 8 | data[5]
@@ -121,6 +177,62 @@ namespace SCADA.Drive.Delta
             }
         }
 
+        /// <summary>
+        /// RTU sends the unit id and PDU with a CRC-16 (low byte first); ASCII sends them as hex
+        /// text after ':' with an LRC, ended by CR LF. A reply whose check fails is no reply; a good
+        /// one gets the request's MBAP header in front, as a TCP reply has.
+        /// </summary>
+        private List<byte> ReadSerial(List<byte> frame)
+        {
+            var adu = frame.Skip(6).ToList();
+            List<byte> reply;
+            if (Frame == DVPFrames.RTU)
+            {
+                adu.AddRange(BitConverter.GetBytes(Crc16(adu)));
+                reply = Comm.ReadBytes(adu, new ResponseInfo(ResponseType.LengthAndUnknownLength)
+                {
+                    Length = 3,
+                    ComputeLengthFromData = data => (data[1] & 0x80) != 0 ? 2 : data[1] <= 4 ? data[2] + 2 : 5
+                });
+                if (reply == null || Crc16(reply) != 0)
+                {
+                    return null;
+                }
+                reply.RemoveRange(reply.Count - 2, 2);
+            }
+            else
+            {
+                adu.Add((byte)-adu.Sum(t => t));
+                int Hex(List<byte> chars, int index) => Convert.ToInt32(Encoding.ASCII.GetString(chars.GetRange(index, 2).ToArray()), 16);
+                var text = Comm.ReadBytes(Encoding.ASCII.GetBytes(":" + Convert.ToHexString(adu.ToArray()) + "\r\n"), new ResponseInfo(ResponseType.LengthAndUnknownLength)
+                {
+                    Length = 7,
+                    ComputeLengthFromData = data => (Hex(data, 3) & 0x80) != 0 ? 4 : Hex(data, 3) <= 4 ? Hex(data, 5) * 2 + 4 : 10
+                });
+                reply = text == null ? null : Convert.FromHexString(Encoding.ASCII.GetString(text.ToArray(), 1, text.Count - 3)).ToList();
+                if (reply == null || (byte)reply.Sum(t => t) != 0)
+                {
+                    return null;
+                }
+                reply.RemoveAt(reply.Count - 1);
+            }
+            return frame.Take(6).Concat(reply).ToList();
+        }
+
+        private static ushort Crc16(List<byte> bytes)
+        {
+            int crc = 0xFFFF;
+            foreach (var b in bytes)
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++)
+                {
+                    crc = (crc & 1) != 0 ? crc >> 1 ^ 0xA001 : crc >> 1;
+                }
+            }
+            return (ushort)crc;
+        }
+
         private static List<byte> BuildPdu(BaseCmd cmd, int address)
         {
             bool bit = cmd.RegArea.RegDataType == RegDataType.Bit;
@@ -128,7 +240,7 @@ namespace SCADA.Drive.Delta
             var pdu = new List<byte>();
             if (values == null)
             {
-                pdu.Add((byte)(bit ? 0x01 : 0x03));
+                pdu.Add((byte)(!bit ? 0x03 : cmd.RegArea.AreaName == DVPAddressType.X.ToString() ? 0x02 : 0x01));
                 pdu.AddRange(new[] { (byte)(address >> 8), (byte)address, (byte)(cmd.Count >> 8), (byte)cmd.Count });
             }
             else if (values.Length == 1)
@@ -246,7 +358,7 @@ namespace SCADA.Drive.Delta
             }
             for (int i = 0; i < cmd.Count; i++)
             {
-                Values[cmd.StartAddress + i] = request[7] == 0x01
+                Values[cmd.StartAddress + i] = request[7] <= 0x02
                     ? (responseMsg[9 + i / 8] >> (i % 8)) & 1
                     : (short)(responseMsg[9 + 2 * i] << 8 | responseMsg[10 + 2 * i]);
             }
