@@ -208,30 +208,6 @@ namespace ZALVIRIO.SCADA.IO.ASM.OIB
     public class OIBDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.EAP.LogFile
-{
-    /// <summary>EAP log file reader.</summary>
-    public class LogFileDevice : StandInDevice { }
-}
-
-namespace ZALVIRIO.SCADA.IO.EAP.SOCKET
-{
-    /// <summary>EAP socket link.</summary>
-    public class SocketDevice : StandInDevice { }
-}
-
-namespace ZALVIRIO.SCADA.IO.EAP.Webapi
-{
-    /// <summary>EAP Web API link.</summary>
-    public class WebApiDevice : StandInDevice { }
-}
-
-namespace ZALVIRIO.SCADA.IO.EAP.WebService
-{
-    /// <summary>EAP web service link.</summary>
-    public class WebServiceDevice : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.JuShui
 {
     /// <summary>JuShui device.</summary>
