@@ -136,20 +136,6 @@ namespace ZALVIRIO.SCADA.IO.EAP.DataBase
     }
 }
 
-namespace ZALVIRIO.SCADA.IO.EUROMAP63
-{
-    /// <summary>
-    /// Stand-in for the EUROMAP 63 device: no parameters are known until a machine answers.
-    /// </summary>
-    public class EUROMAP63Device : StandInDevice
-    {
-        public List<string> GetSystemPara()
-        {
-            return new List<string>();
-        }
-    }
-}
-
 namespace ZALVIRIO.SCADA.IO.OPCUA
 {
     /// <summary>
