@@ -206,12 +206,6 @@ namespace ZALVIRIO.SCADA.IO.CaldaZaDownloader
     public class SolvaLorDevice : StandInDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.PF4000
-{
-    /// <summary>Atlas Copco PF4000 tightening controller.</summary>
-    public class PF4000Device : StandInDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.VBL10
 {
     /// <summary>VBL10 device (serial).</summary>
