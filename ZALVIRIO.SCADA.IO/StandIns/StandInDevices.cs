@@ -150,20 +150,6 @@ namespace ZALVIRIO.SCADA.IO.OPCUA
     }
 }
 
-namespace ZALVIRIO.SCADA.IO.SECS
-{
-    /// <summary>
-    /// Stand-in for the SECS/GEM device: no status variables are known until equipment answers.
-    /// </summary>
-    public class SECSDevice : StandInDevice
-    {
-        public List<string> GetStatusVariableName()
-        {
-            return new List<string>();
-        }
-    }
-}
-
 namespace ZALVIRIO.SCADA.IO.NPM
 {
     /// <summary>Panasonic NPM placement machine (its log files).</summary>
