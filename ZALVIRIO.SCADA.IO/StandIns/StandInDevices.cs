@@ -1,6 +1,6 @@
 // Stand-in for the devices: the device classes the driver descriptions (Drives/*.dcfg) name for drivers
-// whose device or vendor library cannot be had here (meters, SMT machines and PLCs on their own
-// protocols, CNC controllers' native libraries, OPC UA, SECS/GEM, EUROMAP 63 file exchange, EAP links).
+// whose device or vendor library cannot be had here (CNC controllers' native libraries, OPC UA, the
+// SMT machines and the devices on vendor protocols: AiKe, ASM OIB, JuShui, SolvaLor, VBL10).
 // They keep their configuration and tags but connect to nothing: their channel never opens, so their
 // tags stay NotConnected. The SMT machines (NPM, OmronAOI, FuJiNXT) are SMT devices whose start and
 // stop over remote IO answer a failure, as neither the machine nor its remote IO module is here.
