@@ -3,10 +3,14 @@ using System.Net.Sockets;
 namespace ZALVIRIO.SCADA.IOCore.Channel.Net
 {
     /// <summary>
-    /// 网络通道：RemoteConfig 为对端地址
+    /// 网络通道：RemoteConfig 为对端地址，LocalConfig 为本地地址（设备表与通道视图都读它）
     /// </summary>
     public class NetChannel : Channel
     {
+        public NetChannel()
+        {
+            LocalConfig = new NetConfig();
+        }
     }
 
     /// <summary>
