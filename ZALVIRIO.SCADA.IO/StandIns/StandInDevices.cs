@@ -78,12 +78,6 @@ namespace ZALVIRIO.SCADA.IO.CNC.CNC840DA
     public class CNC840DaDevice : BaseCNCDevice { }
 }
 
-namespace ZALVIRIO.SCADA.IO.CNC.Haas
-{
-    /// <summary>Haas CNC.</summary>
-    public class HaasDevice : BaseCNCDevice { }
-}
-
 namespace ZALVIRIO.SCADA.IO.CNC.Syntec
 {
     /// <summary>Syntec CNC.</summary>
