@@ -1,6 +1,7 @@
 // Stand-in for the devices: the device classes the driver descriptions (Drives/*.dcfg) name for drivers
-// whose device or vendor library cannot be had here (CNC controllers' native libraries, OPC UA, the
-// SMT machines and the devices on vendor protocols: AiKe, ASM OIB, JuShui, SolvaLor, VBL10).
+// whose device or vendor library cannot be had here (the Focas, 840D and Syntec CNCs' native
+// libraries, OPC UA, the SMT machines and the devices on vendor protocols: AiKe, ASM OIB, JuShui,
+// SolvaLor, VBL10).
 // They keep their configuration and tags but connect to nothing: their channel never opens, so their
 // tags stay NotConnected. The SMT machines (NPM, OmronAOI, FuJiNXT) are SMT devices whose start and
 // stop over remote IO answer a failure, as neither the machine nor its remote IO module is here.
