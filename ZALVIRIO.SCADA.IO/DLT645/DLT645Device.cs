@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SCADA.Comm;
-using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 
@@ -39,16 +38,8 @@ namespace ZALVIRIO.SCADA.IO.DLT645
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            IComm comm;
-            if (channel?.RemoteConfig is NetConfig net)
-            {
-                comm = new TcpComm(net.Ip, net.Port);
-            }
-            else if (channel?.LocalConfig is SerialConfig serial)
-            {
-                comm = new SerialComm(serial.ComPort, serial.BaudRate, serial.DataBits, serial.Parity, serial.StopBits);
-            }
-            else
+            var comm = ChannelLink.Comm(channel);
+            if (comm == null)
             {
                 return false;
             }

@@ -5,9 +5,7 @@ using System.Text;
 using SCADA.Comm;
 using SCADA.Drive;
 using SCADA.Drive.Delta;
-using ZALVIRIO.SCADA.IO.Modbus;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
-using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 
@@ -40,16 +38,8 @@ namespace ZALVIRIO.SCADA.IO.DVP
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            IComm comm;
-            if (channel?.RemoteConfig is NetConfig net)
-            {
-                comm = new TcpComm(net.Ip, net.Port);
-            }
-            else if (channel?.LocalConfig is SerialConfig serial)
-            {
-                comm = new SerialComm(serial.ComPort, serial.BaudRate, serial.DataBits, serial.Parity, serial.StopBits);
-            }
-            else
+            var comm = ChannelLink.Comm(channel);
+            if (comm == null)
             {
                 return false;
             }
@@ -129,7 +119,7 @@ namespace ZALVIRIO.SCADA.IO.DVP
             {
                 return null;
             }
-            return TagExtersion.IntToAddr(start, area) + "~" + TagExtersion.IntToAddr(start + ModbusDevice.WordCount(tag) - 1, area);
+            return TagExtersion.IntToAddr(start, area) + "~" + TagExtersion.IntToAddr(start + WordCodec.WordCount(tag) - 1, area);
         }
 
         private List<RegInfo> Regs(IIOTag tag)
@@ -141,22 +131,11 @@ namespace ZALVIRIO.SCADA.IO.DVP
         private object Decode(IIOTag tag, List<RegInfo> regs)
         {
             var value = regs[0].Value.Value;
-            var bytes = regs.SelectMany(r => BitConverter.GetBytes((short)r.Value.Value)).ToArray();
-            switch (tag.Address.DataType)
+            if (tag.Address.DataType == DataType.Bool)
             {
-                case DataType.Bool: return regs[0].RegArea.RegDataType == RegDataType.Bit ? value != 0 : (value >> tag.Address.BitNo & 1) == 1;
-                case DataType.UInt16: return (ushort)value;
-                case DataType.Int32: return BitConverter.ToInt32(bytes);
-                case DataType.UInt32: return BitConverter.ToUInt32(bytes);
-                case DataType.Float: return BitConverter.ToSingle(bytes);
-                case DataType.Int64: return BitConverter.ToInt64(bytes);
-                case DataType.ULong: return BitConverter.ToUInt64(bytes);
-                case DataType.Double: return BitConverter.ToDouble(bytes);
-                case DataType.String:
-                    bytes = bytes.Take(tag.Address.Length > 0 ? tag.Address.Length : bytes.Length).ToArray();
-                    return Config.StringFormat == StringFormat.Hex ? Convert.ToHexString(bytes) : TextEncoding().GetString(bytes).TrimEnd('\0');
-                default: return (short)value;
+                return regs[0].RegArea.RegDataType == RegDataType.Bit ? value != 0 : (value >> tag.Address.BitNo & 1) == 1;
             }
+            return WordCodec.Decode(tag, regs.SelectMany(r => BitConverter.GetBytes((short)r.Value.Value)).ToArray(), false, Config.StringFormat);
         }
 
         private byte[] Encode(IIOTag tag, object value)
@@ -176,7 +155,7 @@ namespace ZALVIRIO.SCADA.IO.DVP
                 case ushort us: bytes = BitConverter.GetBytes(us); break;
                 default: bytes = BitConverter.GetBytes(Convert.ToInt16(v)); break;
             }
-            var data = new byte[ModbusDevice.WordCount(tag) * 2];
+            var data = new byte[WordCodec.WordCount(tag) * 2];
             Array.Copy(bytes, data, Math.Min(bytes.Length, data.Length));
             return data;
         }

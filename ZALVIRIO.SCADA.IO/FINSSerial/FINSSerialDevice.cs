@@ -1,10 +1,8 @@
 using System;
-using System.Buffers.Binary;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using SCADA.Comm;
-using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
@@ -38,15 +36,7 @@ namespace ZALVIRIO.SCADA.IO.FINSSerial
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 2000;
-            if (channel?.RemoteConfig is NetConfig net)
-            {
-                _comm = new TcpComm(net.Ip, net.Port) { RespondTimeOut = timeout };
-            }
-            else if (channel?.LocalConfig is SerialConfig serial)
-            {
-                _comm = new SerialComm(serial.ComPort, serial.BaudRate, serial.DataBits, serial.Parity, serial.StopBits) { RespondTimeOut = timeout };
-            }
+            _comm = ChannelLink.Comm(channel, Timeout > 0 ? Timeout : 2000);
             return _comm != null;
         }
 
@@ -124,23 +114,7 @@ namespace ZALVIRIO.SCADA.IO.FINSSerial
         /// </summary>
         private static int WordCount(IIOTag tag)
         {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Bool:
-                    return 0;
-                case DataType.Int32:
-                case DataType.UInt32:
-                case DataType.Float:
-                    return 2;
-                case DataType.Int64:
-                case DataType.ULong:
-                case DataType.Double:
-                    return 4;
-                case DataType.String:
-                    return Math.Max(1, (tag.Address.Length + 1) / 2);
-                default:
-                    return 1;
-            }
+            return tag.Address.DataType == DataType.Bool ? 0 : WordCodec.WordCount(tag);
         }
 
         private StringFormat Format
@@ -156,54 +130,18 @@ namespace ZALVIRIO.SCADA.IO.FINSSerial
             return Enumerable.Range(0, data.Length / 2).Reverse().SelectMany(i => new[] { data[2 * i], data[2 * i + 1] }).ToArray();
         }
 
+        /// <summary>
+        /// 字符串不倒换字序（Unicode 为每字一个字符，高字节在前）
+        /// </summary>
         private object Decode(IIOTag tag, byte[] data)
         {
-            var value = SwapWords(data);
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32: return BinaryPrimitives.ReadInt32BigEndian(value);
-                case DataType.UInt32: return BinaryPrimitives.ReadUInt32BigEndian(value);
-                case DataType.Float: return BinaryPrimitives.ReadSingleBigEndian(value);
-                case DataType.Int64: return BinaryPrimitives.ReadInt64BigEndian(value);
-                case DataType.ULong: return BinaryPrimitives.ReadUInt64BigEndian(value);
-                case DataType.Double: return BinaryPrimitives.ReadDoubleBigEndian(value);
-                case DataType.UInt16: return BinaryPrimitives.ReadUInt16BigEndian(value);
-                case DataType.String:
-                    var bytes = data.Take(tag.Address.Length > 0 ? tag.Address.Length : data.Length).ToArray();
-                    return Format == StringFormat.Hex ? Convert.ToHexString(bytes) : StringEncoding.GetString(bytes).TrimEnd('\0');
-                default: return BinaryPrimitives.ReadInt16BigEndian(value);
-            }
+            return WordCodec.Decode(tag, tag.Address.DataType == DataType.String ? data : SwapWords(data), true, Format);
         }
 
         private byte[] Encode(IIOTag tag, object value)
         {
-            var type = IOAddress.ConvertToType(tag.Address.DataType);
-            var v = IOAddress.ChangeType(value, type == typeof(object) || type == typeof(sbyte) || type == typeof(byte) ? typeof(short) : type);
-            var data = new byte[WordCount(tag) * 2];
-            switch (v)
-            {
-                case int i: BinaryPrimitives.WriteInt32BigEndian(data, i); break;
-                case uint u: BinaryPrimitives.WriteUInt32BigEndian(data, u); break;
-                case float f: BinaryPrimitives.WriteSingleBigEndian(data, f); break;
-                case long l: BinaryPrimitives.WriteInt64BigEndian(data, l); break;
-                case ulong ul: BinaryPrimitives.WriteUInt64BigEndian(data, ul); break;
-                case double d: BinaryPrimitives.WriteDoubleBigEndian(data, d); break;
-                case ushort us: BinaryPrimitives.WriteUInt16BigEndian(data, us); break;
-                case string s:
-                    var bytes = Format == StringFormat.Hex ? Convert.FromHexString(s) : StringEncoding.GetBytes(s);
-                    Array.Copy(bytes, data, Math.Min(bytes.Length, data.Length));
-                    return data;
-                default: BinaryPrimitives.WriteInt16BigEndian(data, Convert.ToInt16(v)); break;
-            }
-            return SwapWords(data);
-        }
-
-        /// <summary>
-        /// Unicode 为每字一个字符（高字节在前）
-        /// </summary>
-        private Encoding StringEncoding
-        {
-            get { return Format == StringFormat.Unicode ? Encoding.BigEndianUnicode : Encoding.ASCII; }
+            var data = WordCodec.Encode(tag, value, true, Format);
+            return tag.Address.DataType == DataType.String ? data : SwapWords(data);
         }
 
         /// <summary>

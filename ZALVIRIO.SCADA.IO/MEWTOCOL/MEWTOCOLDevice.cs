@@ -1,14 +1,10 @@
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
-using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 
@@ -42,34 +38,8 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            if (channel?.RemoteConfig is NetConfig remote)
-            {
-                var client = new TcpClient();
-                _link = client;
-                if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
-                {
-                    return false;
-                }
-                _stream = client.GetStream();
-            }
-            else if (channel?.LocalConfig is SerialConfig serial)
-            {
-                var port = new SerialPort(serial.ComPort, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits)
-                {
-                    Handshake = serial.Handshake, DtrEnable = serial.DtrEnable, RtsEnable = serial.RtsEnable
-                };
-                _link = port;
-                port.Open();
-                _stream = port.BaseStream;
-            }
-            else
-            {
-                return false;
-            }
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
-            return true;
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
+            return _stream != null;
         }
 
         protected override void Disconnect()
@@ -101,16 +71,16 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
             words = words.OrderBy(w => w.Value).ToList();
             for (int i = 0; i < words.Count;)
             {
-                int start = words[i].Value, end = start + WordCount(words[i].Key) - 1, next = i + 1;
-                for (; next < words.Count && Math.Max(end, words[next].Value + WordCount(words[next].Key) - 1) - start < Config.MaxPackageLength; next++)
+                int start = words[i].Value, end = start + WordCodec.WordCount(words[i].Key) - 1, next = i + 1;
+                for (; next < words.Count && Math.Max(end, words[next].Value + WordCodec.WordCount(words[next].Key) - 1) - start < Config.MaxPackageLength; next++)
                 {
-                    end = Math.Max(end, words[next].Value + WordCount(words[next].Key) - 1);
+                    end = Math.Max(end, words[next].Value + WordCodec.WordCount(words[next].Key) - 1);
                 }
                 var data = Transact($"RDD{start:D5}{end:D5}");
                 for (; i < next; i++)
                 {
                     var tag = words[i].Key;
-                    Update(tag, data == null ? null : Decode(tag, Convert.FromHexString(data.Substring((words[i].Value - start) * 4, WordCount(tag) * 4))));
+                    Update(tag, data == null ? null : WordCodec.Decode(tag, Convert.FromHexString(data.Substring((words[i].Value - start) * 4, WordCodec.WordCount(tag) * 4)), false, Config.StringFormat));
                 }
             }
             return true;
@@ -126,7 +96,7 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
             {
                 return Transact("WCS" + Contact(area, number) + (Convert.ToBoolean(value) ? "1" : "0")) != null;
             }
-            var data = Encode(tag, value);
+            var data = WordCodec.Encode(tag, value, false, Config.StringFormat);
             return Transact($"WDD{number:D5}{number + data.Length / 2 - 1:D5}{Convert.ToHexString(data)}") != null;
         }
 
@@ -168,71 +138,6 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
         private static string Contact(char area, int number)
         {
             return area + (number / 16).ToString("D3") + (number % 16).ToString("X");
-        }
-
-        private static int WordCount(IIOTag tag)
-        {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32:
-                case DataType.UInt32:
-                case DataType.Float:
-                    return 2;
-                case DataType.Int64:
-                case DataType.ULong:
-                case DataType.Double:
-                    return 4;
-                case DataType.String:
-                    return Math.Max(1, (tag.Address.Length + 1) / 2);
-                default:
-                    return 1;
-            }
-        }
-
-        private Encoding TextEncoding
-        {
-            get { return Config.StringFormat == StringFormat.Unicode ? Encoding.Unicode : Encoding.ASCII; }
-        }
-
-        private object Decode(IIOTag tag, byte[] value)
-        {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32: return BinaryPrimitives.ReadInt32LittleEndian(value);
-                case DataType.UInt32: return BinaryPrimitives.ReadUInt32LittleEndian(value);
-                case DataType.Float: return BinaryPrimitives.ReadSingleLittleEndian(value);
-                case DataType.Int64: return BinaryPrimitives.ReadInt64LittleEndian(value);
-                case DataType.ULong: return BinaryPrimitives.ReadUInt64LittleEndian(value);
-                case DataType.Double: return BinaryPrimitives.ReadDoubleLittleEndian(value);
-                case DataType.UInt16: return BinaryPrimitives.ReadUInt16LittleEndian(value);
-                case DataType.String:
-                    var length = Math.Min(value.Length, tag.Address.Length > 0 ? tag.Address.Length : value.Length);
-                    return Config.StringFormat == StringFormat.Hex ? Convert.ToHexString(value, 0, length) : TextEncoding.GetString(value, 0, length).TrimEnd('\0');
-                default: return BinaryPrimitives.ReadInt16LittleEndian(value);
-            }
-        }
-
-        private byte[] Encode(IIOTag tag, object value)
-        {
-            var type = IOAddress.ConvertToType(tag.Address.DataType);
-            var v = IOAddress.ChangeType(value, type == typeof(object) || type == typeof(sbyte) || type == typeof(byte) ? typeof(short) : type);
-            var data = new byte[WordCount(tag) * 2];
-            switch (v)
-            {
-                case int i: BinaryPrimitives.WriteInt32LittleEndian(data, i); break;
-                case uint u: BinaryPrimitives.WriteUInt32LittleEndian(data, u); break;
-                case float f: BinaryPrimitives.WriteSingleLittleEndian(data, f); break;
-                case long l: BinaryPrimitives.WriteInt64LittleEndian(data, l); break;
-                case ulong ul: BinaryPrimitives.WriteUInt64LittleEndian(data, ul); break;
-                case double d: BinaryPrimitives.WriteDoubleLittleEndian(data, d); break;
-                case ushort us: BinaryPrimitives.WriteUInt16LittleEndian(data, us); break;
-                case string s:
-                    var text = Config.StringFormat == StringFormat.Hex ? Convert.FromHexString(s) : TextEncoding.GetBytes(s);
-                    Array.Copy(text, data, Math.Min(text.Length, data.Length));
-                    break;
-                default: BinaryPrimitives.WriteInt16LittleEndian(data, Convert.ToInt16(v)); break;
-            }
-            return data;
         }
 
         /// <summary>

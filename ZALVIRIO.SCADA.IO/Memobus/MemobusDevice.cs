@@ -1,11 +1,8 @@
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
@@ -23,8 +20,8 @@ namespace ZALVIRIO.SCADA.IO.Memobus
     {
         private const int ReadCoils = 0x01, ReadInputRelays = 0x02, ReadHoldingRegisters = 0x09, ReadInputRegisters = 0x0A, WriteHoldingRegisters = 0x0B, WriteCoils = 0x0F;
 
-        private TcpClient _client;
-        private NetworkStream _stream;
+        private IDisposable _link;
+        private Stream _stream;
         private int _serial;
 
         public MemobusDevice()
@@ -49,28 +46,18 @@ namespace ZALVIRIO.SCADA.IO.Memobus
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            if (!(channel?.RemoteConfig is NetConfig remote))
+            if (!(channel?.RemoteConfig is NetConfig))
             {
                 return false;
             }
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            var client = new TcpClient();
-            if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
-            {
-                client.Dispose();
-                return false;
-            }
-            _client = client;
-            _stream = client.GetStream();
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
-            return true;
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
+            return _stream != null;
         }
 
         protected override void Disconnect()
         {
-            _client?.Dispose();
-            _client = null;
+            _link?.Dispose();
+            _link = null;
             _stream = null;
         }
 
@@ -84,7 +71,7 @@ namespace ZALVIRIO.SCADA.IO.Memobus
                     tag.UpdateQuality((ushort)DataQuality.Bad);
                     continue;
                 }
-                items.Add((tag, sfc, start, sfc <= ReadInputRelays ? 1 : WordCount(tag)));
+                items.Add((tag, sfc, start, sfc <= ReadInputRelays ? 1 : WordCodec.WordCount(tag)));
             }
             foreach (var area in items.GroupBy(x => x.Sfc))
             {
@@ -121,7 +108,7 @@ namespace ZALVIRIO.SCADA.IO.Memobus
                 }
                 else
                 {
-                    tag.UpdateValue(sfc <= ReadInputRelays ? (data[offset / 8] >> offset % 8 & 1) == 1 : Decode(tag, data.Skip(offset * 2).Take(count * 2).ToArray()), (ushort)DataQuality.Good);
+                    tag.UpdateValue(sfc <= ReadInputRelays ? (data[offset / 8] >> offset % 8 & 1) == 1 : WordCodec.Decode(tag, data.Skip(offset * 2).Take(count * 2).ToArray(), false, Config.StringFormat), (ushort)DataQuality.Good);
                 }
             }
         }
@@ -136,7 +123,7 @@ namespace ZALVIRIO.SCADA.IO.Memobus
             {
                 return Transact(WriteCoils, start, 1, new[] { (byte)(Convert.ToBoolean(value) ? 1 : 0) }) != null;
             }
-            var data = Encode(tag, value);
+            var data = WordCodec.Encode(tag, value, false, Config.StringFormat);
             return Transact(WriteHoldingRegisters, start, data.Length / 2, data) != null;
         }
 
@@ -171,72 +158,6 @@ namespace ZALVIRIO.SCADA.IO.Memobus
                     break;
             }
             return start >= 0 && start <= 0xFFFF;
-        }
-
-        private static int WordCount(IIOTag tag)
-        {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32:
-                case DataType.UInt32:
-                case DataType.Float:
-                    return 2;
-                case DataType.Int64:
-                case DataType.ULong:
-                case DataType.Double:
-                    return 4;
-                case DataType.String:
-                    return Math.Max(1, (tag.Address.Length + 1) / 2);
-                default:
-                    return 1;
-            }
-        }
-
-        private object Decode(IIOTag tag, byte[] data)
-        {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32: return BinaryPrimitives.ReadInt32LittleEndian(data);
-                case DataType.UInt32: return BinaryPrimitives.ReadUInt32LittleEndian(data);
-                case DataType.Float: return BinaryPrimitives.ReadSingleLittleEndian(data);
-                case DataType.Int64: return BinaryPrimitives.ReadInt64LittleEndian(data);
-                case DataType.ULong: return BinaryPrimitives.ReadUInt64LittleEndian(data);
-                case DataType.Double: return BinaryPrimitives.ReadDoubleLittleEndian(data);
-                case DataType.UInt16: return BinaryPrimitives.ReadUInt16LittleEndian(data);
-                case DataType.String:
-                    var bytes = data.Take(tag.Address.Length > 0 ? tag.Address.Length : data.Length).ToArray();
-                    switch (Config.StringFormat)
-                    {
-                        case StringFormat.Hex: return Convert.ToHexString(bytes);
-                        case StringFormat.Unicode: return Encoding.Unicode.GetString(bytes).TrimEnd('\0');
-                        default: return Encoding.ASCII.GetString(bytes).TrimEnd('\0');
-                    }
-                default: return BinaryPrimitives.ReadInt16LittleEndian(data);
-            }
-        }
-
-        private byte[] Encode(IIOTag tag, object value)
-        {
-            var type = IOAddress.ConvertToType(tag.Address.DataType);
-            var v = IOAddress.ChangeType(value, type == typeof(object) || type == typeof(sbyte) || type == typeof(byte) ? typeof(short) : type);
-            var data = new byte[WordCount(tag) * 2];
-            switch (v)
-            {
-                case int i: BinaryPrimitives.WriteInt32LittleEndian(data, i); break;
-                case uint u: BinaryPrimitives.WriteUInt32LittleEndian(data, u); break;
-                case float f: BinaryPrimitives.WriteSingleLittleEndian(data, f); break;
-                case long l: BinaryPrimitives.WriteInt64LittleEndian(data, l); break;
-                case ulong ul: BinaryPrimitives.WriteUInt64LittleEndian(data, ul); break;
-                case double d: BinaryPrimitives.WriteDoubleLittleEndian(data, d); break;
-                case ushort us: BinaryPrimitives.WriteUInt16LittleEndian(data, us); break;
-                case string s:
-                    var bytes = Config.StringFormat == StringFormat.Hex ? Convert.FromHexString(s)
-                        : (Config.StringFormat == StringFormat.Unicode ? Encoding.Unicode : Encoding.ASCII).GetBytes(s);
-                    Array.Copy(bytes, data, Math.Min(bytes.Length, data.Length));
-                    break;
-                default: BinaryPrimitives.WriteInt16LittleEndian(data, Convert.ToInt16(v)); break;
-            }
-            return data;
         }
 
         /// <summary>

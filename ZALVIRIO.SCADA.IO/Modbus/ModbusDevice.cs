@@ -2,12 +2,9 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
-using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 
@@ -47,37 +44,8 @@ namespace ZALVIRIO.SCADA.IO.Modbus
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            if (channel?.LocalConfig is SerialConfig serial)
-            {
-                var port = new SerialPort(serial.ComPort, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits)
-                {
-                    Handshake = serial.Handshake,
-                    DtrEnable = serial.DtrEnable,
-                    RtsEnable = serial.RtsEnable,
-                    ReadTimeout = timeout,
-                    WriteTimeout = timeout
-                };
-                port.Open();
-                _connection = port;
-                _stream = port.BaseStream;
-                return true;
-            }
-            if (!(channel?.RemoteConfig is NetConfig remote))
-            {
-                return false;
-            }
-            var client = new TcpClient();
-            if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
-            {
-                client.Dispose();
-                return false;
-            }
-            _connection = client;
-            _stream = client.GetStream();
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
-            return true;
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _connection);
+            return _stream != null;
         }
 
         protected override void Disconnect()
@@ -102,7 +70,7 @@ namespace ZALVIRIO.SCADA.IO.Modbus
                     Update(tag, bits == null ? null : (object)((bits[1] & 1) == 1));
                     continue;
                 }
-                var words = Transact(area == 3 ? 4 : 3, offset, WordCount(tag), null);
+                var words = Transact(area == 3 ? 4 : 3, offset, WordCodec.WordCount(tag), null);
                 Update(tag, words == null ? null : Decode(tag, words.Skip(1).ToArray()));
             }
             return true;
@@ -158,28 +126,6 @@ namespace ZALVIRIO.SCADA.IO.Modbus
         }
 
         /// <summary>
-        /// 变量所占的字数（字符串为 Length 字节）
-        /// </summary>
-        internal static int WordCount(IIOTag tag)
-        {
-            switch (tag.Address.DataType)
-            {
-                case DataType.Int32:
-                case DataType.UInt32:
-                case DataType.Float:
-                    return 2;
-                case DataType.Int64:
-                case DataType.ULong:
-                case DataType.Double:
-                    return 4;
-                case DataType.String:
-                    return Math.Max(1, (tag.Address.Length + 1) / 2);
-                default:
-                    return 1;
-            }
-        }
-
-        /// <summary>
         /// 字节序名：线上第 i 个字节是值（大端）的第 (名[i]-'A') 个字节
         /// </summary>
         private string Order(IIOTag tag)
@@ -212,38 +158,12 @@ namespace ZALVIRIO.SCADA.IO.Modbus
             {
                 value[i / order.Length * order.Length + order[i % order.Length] - 'A'] = wire[i];
             }
-            switch (tag.Address.DataType)
-            {
-                case DataType.Bool: return (BinaryPrimitives.ReadUInt16BigEndian(value) >> tag.Address.BitNo & 1) == 1;
-                case DataType.Int32: return BinaryPrimitives.ReadInt32BigEndian(value);
-                case DataType.UInt32: return BinaryPrimitives.ReadUInt32BigEndian(value);
-                case DataType.Float: return BinaryPrimitives.ReadSingleBigEndian(value);
-                case DataType.Int64: return BinaryPrimitives.ReadInt64BigEndian(value);
-                case DataType.ULong: return BinaryPrimitives.ReadUInt64BigEndian(value);
-                case DataType.Double: return BinaryPrimitives.ReadDoubleBigEndian(value);
-                case DataType.String: return Encoding.ASCII.GetString(value, 0, Math.Min(value.Length, tag.Address.Length > 0 ? tag.Address.Length : value.Length)).TrimEnd('\0');
-                case DataType.UInt16: return BinaryPrimitives.ReadUInt16BigEndian(value);
-                default: return BinaryPrimitives.ReadInt16BigEndian(value);
-            }
+            return tag.Address.DataType == DataType.Bool ? (BinaryPrimitives.ReadUInt16BigEndian(value) >> tag.Address.BitNo & 1) == 1 : WordCodec.Decode(tag, value, true, StringFormat.ASCII);
         }
 
         private byte[] Encode(IIOTag tag, object value)
         {
-            var type = IOAddress.ConvertToType(tag.Address.DataType);
-            var v = IOAddress.ChangeType(value, type == typeof(object) || type == typeof(sbyte) || type == typeof(byte) ? typeof(short) : type);
-            var data = new byte[WordCount(tag) * 2];
-            switch (v)
-            {
-                case int i: BinaryPrimitives.WriteInt32BigEndian(data, i); break;
-                case uint u: BinaryPrimitives.WriteUInt32BigEndian(data, u); break;
-                case float f: BinaryPrimitives.WriteSingleBigEndian(data, f); break;
-                case long l: BinaryPrimitives.WriteInt64BigEndian(data, l); break;
-                case ulong ul: BinaryPrimitives.WriteUInt64BigEndian(data, ul); break;
-                case double d: BinaryPrimitives.WriteDoubleBigEndian(data, d); break;
-                case string s: Encoding.ASCII.GetBytes(s, 0, Math.Min(s.Length, data.Length), data, 0); break;
-                case ushort us: BinaryPrimitives.WriteUInt16BigEndian(data, us); break;
-                default: BinaryPrimitives.WriteInt16BigEndian(data, Convert.ToInt16(v)); break;
-            }
+            var data = WordCodec.Encode(tag, value, true, StringFormat.ASCII);
             var order = Order(tag);
             var wire = new byte[data.Length];
             for (int i = 0; i < data.Length; i++)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net.Sockets;
+using System.IO;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
@@ -32,8 +32,8 @@ namespace ZALVIRIO.SCADA.IO.PF4000
             ["LastChangeParmeterSetTime"] = 21, ["BatchStatus"] = 22, ["TighteningID"] = 23
         };
 
-        private TcpClient _client;
-        private NetworkStream _stream;
+        private IDisposable _link;
+        private Stream _stream;
 
         /// <summary>
         /// 周期即保活间隔，不超过5秒（控制器15秒无报文即断开）
@@ -50,19 +50,15 @@ namespace ZALVIRIO.SCADA.IO.PF4000
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            if (!(channel?.RemoteConfig is NetConfig remote))
+            if (!(channel?.RemoteConfig is NetConfig))
             {
                 return false;
             }
-            _client = new TcpClient();
-            if (!_client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
+            if (_stream == null)
             {
                 return false;
             }
-            _stream = _client.GetStream();
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
             Send("0001");
             if (Mid(Receive()) != "0002")
             {
@@ -74,8 +70,8 @@ namespace ZALVIRIO.SCADA.IO.PF4000
 
         protected override void Disconnect()
         {
-            _client?.Dispose();
-            _client = null;
+            _link?.Dispose();
+            _link = null;
             _stream = null;
         }
 

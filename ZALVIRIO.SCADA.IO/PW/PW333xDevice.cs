@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
-using ZALVIRIO.SCADA.IOCore.Channel.Serial;
 using ZALVIRIO.SCADA.IOCore.Device;
 
 namespace ZALVIRIO.SCADA.IO.PW
@@ -34,35 +31,11 @@ namespace ZALVIRIO.SCADA.IO.PW
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            if (channel?.RemoteConfig is NetConfig net)
-            {
-                var client = new TcpClient();
-                _link = client;
-                if (!client.ConnectAsync(net.Ip, net.Port).Wait(timeout))
-                {
-                    return false;
-                }
-                _stream = client.GetStream();
-            }
-            else if (channel?.LocalConfig is SerialConfig serial)
-            {
-                var port = new SerialPort(serial.ComPort, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits)
-                {
-                    Handshake = serial.Handshake,
-                    DtrEnable = serial.DtrEnable,
-                    RtsEnable = serial.RtsEnable
-                };
-                _link = port;
-                port.Open();
-                _stream = port.BaseStream;
-            }
-            else
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
+            if (_stream == null)
             {
                 return false;
             }
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
             _reader = new StreamReader(_stream, Encoding.ASCII);
             return true;
         }
