@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Channel.Serial;
@@ -52,34 +50,12 @@ namespace ZALVIRIO.SCADA.IO.CNC.Haas
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            var timeout = Timeout > 0 ? Timeout : 3000;
-            if (Config.CommunicationModel == HaasCommunicationModel.Net && channel?.RemoteConfig is NetConfig remote)
-            {
-                var client = new TcpClient();
-                _link = client;
-                if (!client.ConnectAsync(remote.Ip, remote.Port).Wait(timeout))
-                {
-                    return false;
-                }
-                _stream = client.GetStream();
-            }
-            else if (Config.CommunicationModel == HaasCommunicationModel.Serial && channel?.LocalConfig is SerialConfig serial)
-            {
-                var port = new SerialPort(serial.ComPort, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits)
-                {
-                    Handshake = serial.Handshake, DtrEnable = serial.DtrEnable, RtsEnable = serial.RtsEnable
-                };
-                _link = port;
-                port.Open();
-                _stream = port.BaseStream;
-            }
-            else
+            if (Config.CommunicationModel == HaasCommunicationModel.Net ? !(channel?.RemoteConfig is NetConfig) : !(channel?.LocalConfig is SerialConfig))
             {
                 return false;
             }
-            _stream.ReadTimeout = timeout;
-            _stream.WriteTimeout = timeout;
-            return true;
+            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
+            return _stream != null;
         }
 
         protected override void Disconnect()
