@@ -67,7 +67,7 @@ namespace Tests
             byte[] Bytes(string frame) => model == CommunicationModel.RTU ? Convert.FromHexString(frame) : Encoding.ASCII.GetBytes(frame);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            _ = Task.Run(() =>
+            _ = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -82,7 +82,7 @@ namespace Tests
                     }
                 }
                 catch (Exception) { }
-            });
+            }, TaskCreationOptions.LongRunning);
             var device = new DVPDevice { Name = "Plc1", ProtocolConfig = new DVPConfig { CommunicationModel = model } };
             device.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port } });
             var word = Tag<Int16IOTag>("W", "D0", DataType.Int16);

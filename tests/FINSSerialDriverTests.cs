@@ -36,7 +36,7 @@ namespace Tests
             public HostLinkPeer()
             {
                 _listener.Start();
-                Task.Run(Serve);
+                Task.Factory.StartNew(Serve, TaskCreationOptions.LongRunning);
             }
 
             public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;

@@ -32,7 +32,7 @@ namespace Tests
             public HaasPeer(Dictionary<string, string> answers)
             {
                 _listener.Start();
-                Task.Run(() =>
+                Task.Factory.StartNew(() =>
                 {
                     try
                     {
@@ -54,7 +54,7 @@ namespace Tests
                         }
                     }
                     catch (Exception) { }
-                });
+                }, TaskCreationOptions.LongRunning);
             }
 
             public void Dispose() => _listener.Stop();

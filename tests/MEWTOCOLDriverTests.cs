@@ -39,7 +39,7 @@ namespace Tests
             public MewtocolPeer()
             {
                 _listener.Start();
-                Task.Run(() =>
+                Task.Factory.StartNew(() =>
                 {
                     try
                     {
@@ -59,7 +59,7 @@ namespace Tests
                         }
                     }
                     catch (Exception) { }
-                });
+                }, TaskCreationOptions.LongRunning);
             }
 
             private string Answer(string frame)

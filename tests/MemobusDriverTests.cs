@@ -32,7 +32,7 @@ namespace Tests
             var requests = new ConcurrentQueue<(int Sfc, int Cpu, int Address, int Count)>();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            _ = Task.Run(() =>
+            _ = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -73,7 +73,7 @@ namespace Tests
                     }
                 }
                 catch (Exception) { }
-            });
+            }, TaskCreationOptions.LongRunning);
             var device = new MemobusDevice { Name = "Mp1" };
             device.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port } });
             var word = Tag<Int16IOTag>("W", "MW00010");

@@ -29,7 +29,7 @@ namespace Tests
             listener.Start();
             var requests = new ConcurrentQueue<string>();
             var reg = 0x1234;
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -60,7 +60,7 @@ namespace Tests
                     }
                 }
                 catch (Exception) { }
-            });
+            }, TaskCreationOptions.LongRunning);
             var device = new ModbusDevice { Name = "Plc1", ProtocolConfig = new ModbusConfig { ProtocolFormat = format, CRCFormat = CRCFormat.HighFirst } };
             device.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port } });
             var word = new Int16IOTag { Name = "W", Address = new IOAddress { Register = "40001", DataType = DataType.Int16 } };

@@ -38,32 +38,42 @@ namespace Tests
             public ControllerPeer(string result)
             {
                 _listener.Start();
-                Task.Run(() =>
+                Task.Factory.StartNew(() =>
                 {
-                    try
+                    // Every connection is served, so a device that reconnects finds the controller again.
+                    while (true)
                     {
-                        using var client = _listener.AcceptTcpClient();
-                        var stream = client.GetStream();
-                        var message = new StringBuilder();
-                        for (int b; (b = stream.ReadByte()) >= 0;)
-                        {
-                            if (b != 0)
-                            {
-                                message.Append((char)b);
-                                continue;
-                            }
-                            var mid = message.ToString().Substring(4, 4);
-                            message.Clear();
-                            Log.Enqueue(mid);
-                            var reply = mid == "0001" ? Message("0002", "010001020103" + "PF4000".PadRight(25))
-                                : mid == "0060" ? Message("0005", "0060") + "\0" + result
-                                : mid == "9999" ? Message("9999") : null;
-                            if (reply != null)
-                                stream.Write(Encoding.ASCII.GetBytes(reply + "\0"));
-                        }
+                        var client = _listener.AcceptTcpClient();
+                        Task.Factory.StartNew(() => Serve(client, result), TaskCreationOptions.LongRunning);
                     }
-                    catch (Exception) { }
-                });
+                }, TaskCreationOptions.LongRunning);
+            }
+
+            private void Serve(TcpClient connection, string result)
+            {
+                try
+                {
+                    using var client = connection;
+                    var stream = client.GetStream();
+                    var message = new StringBuilder();
+                    for (int b; (b = stream.ReadByte()) >= 0;)
+                    {
+                        if (b != 0)
+                        {
+                            message.Append((char)b);
+                            continue;
+                        }
+                        var mid = message.ToString().Substring(4, 4);
+                        message.Clear();
+                        Log.Enqueue(mid);
+                        var reply = mid == "0001" ? Message("0002", "010001020103" + "PF4000".PadRight(25))
+                            : mid == "0060" ? Message("0005", "0060") + "\0" + result
+                            : mid == "9999" ? Message("9999") : null;
+                        if (reply != null)
+                            stream.Write(Encoding.ASCII.GetBytes(reply + "\0"));
+                    }
+                }
+                catch (Exception) { }
             }
 
             public void Dispose() => _listener.Stop();
@@ -81,7 +91,7 @@ namespace Tests
             var result = Message("0061", string.Concat(fields.Select((f, i) => (i + 1).ToString("D2") + f))) + "\0";
             Assert.Equal(231 + 1, result.Length);
             using var peer = new ControllerPeer(result);
-            var device = new PF4000Device { Name = "Tool1" };
+            var device = new PF4000Device { Name = "Tool1", FaultConfig = new FaultConfig { RetryInterval = 1 } };
             device.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = peer.Port } });
             var torque = Tag<DoubleIOTag>("T", "Torque", DataType.Double);
             var angle = Tag<Int32IOTag>("A", "Angle", DataType.Int32);

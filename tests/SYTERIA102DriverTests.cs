@@ -29,7 +29,7 @@ namespace Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var controls = new ConcurrentQueue<byte>();
-            _ = Task.Run(() =>
+            _ = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -47,7 +47,7 @@ namespace Tests
                     }
                 }
                 catch (Exception) { }
-            });
+            }, TaskCreationOptions.LongRunning);
             var meter = new SYTERIA102Device { Name = "E1" };
             meter.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port } });
             var total = new DoubleIOTag { Name = "T1", Address = new IOAddress { Register = "遥脉1", DataType = DataType.Double, Cycle = 100 } };
