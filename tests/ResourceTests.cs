@@ -171,7 +171,7 @@ namespace Tests
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 int accepted = 0;
-                new Thread(() => { try { while (true) { listener.AcceptTcpClient().Close(); Interlocked.Increment(ref accepted); } } catch (SocketException) { } }) { IsBackground = true }.Start();
+                new Thread(() => { try { while (true) { listener.AcceptTcpClient().Close(); Interlocked.Increment(ref accepted); } } catch (Exception) { } }) { IsBackground = true }.Start();
                 try
                 {
                     var resource = new ConnectionStrResource();
