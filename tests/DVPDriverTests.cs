@@ -28,18 +28,24 @@ namespace Tests
             peer.Regs[0x1000 + 201] = 0x4148;  // D200~D201: 12.5f, low word first
             peer.Regs[0x0800 + 10] = 1;        // M10
             peer.Regs[0x0400 + 15] = 1;        // X17, octal
+            peer.Regs[0x1000 + 4095] = 1;      // D4095~D4096: 0x20001, D4096 the first of the second block
+            peer.Regs[0x9000] = 2;
+            peer.Regs[0xB000 + 64] = 1;        // M1600, in the second block of M
             var device = new DVPDevice { Name = "Plc1", ProtocolConfig = new DVPConfig { DeviceNo = 3 } };
             device.Channels.Add(new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = peer.Port } });
             var word = Tag<Int16IOTag>("W", "D100", DataType.Int16);
             var real = Tag<FloatIOTag>("F", "D200", DataType.Float);
             var relay = Tag<BoolIOTag>("M", "M10", DataType.Bool);
             var input = Tag<BoolIOTag>("X", "X17", DataType.Bool);
-            foreach (var tag in new IIOTag[] { word, real, relay, input })
+            var across = Tag<Int32IOTag>("L", "D4095", DataType.Int32);
+            var high = Tag<BoolIOTag>("H", "M1600", DataType.Bool);
+            foreach (var tag in new IIOTag[] { word, real, relay, input, across, high })
                 device.IoTags.Add(tag);
             device.Start();
             try
             {
-                Assert.True(WaitFor(() => Equals(word.Value, (short)-7) && Equals(real.Value, 12.5f) && Equals(relay.Value, true) && Equals(input.Value, true)));
+                Assert.True(WaitFor(() => Equals(word.Value, (short)-7) && Equals(real.Value, 12.5f) && Equals(relay.Value, true) && Equals(input.Value, true)
+                    && Equals(across.Value, 0x20001) && Equals(high.Value, true)));
                 Assert.Equal((ushort)DataQuality.Good, word.QualityStamp);
                 // Inputs are read with function 02; D100 and D200 lie further apart than one packet (60) reaches.
                 Assert.Contains((2, 0x040F, 1), peer.Log);

@@ -78,11 +78,20 @@ namespace SCADA.Drive.Delta
             },
         };
 
+        /// <summary>
+        /// DVP 的 M1536 起与 D4096 起在 Modbus 地址的另一段：区域、该段的首个地址与其 Modbus 起始地址
+        /// </summary>
+        private static readonly Dictionary<string, (int From, int Start)> DVPHighBlocks = new Dictionary<string, (int From, int Start)>
+        {
+            { DVPAddressType.M.ToString(), (1536, 0xB000) },
+            { DVPAddressType.D.ToString(), (4096, 0x9000) },
+        };
+
         private int transactionId;
 
         /// <summary>
         /// The DVP areas: X and Y numbered in octal, T and C read as their present values (C0~C199,
-        /// the 16-bit counters), M and D up to the first block of their Modbus map. A CPU series of
+        /// the 16-bit counters), M0~4095 and D0~9999 over the two blocks of their Modbus map. A CPU series of
         /// its own (AH500) adds its own areas instead.
         /// </summary>
         public DVPTcp(IComm comm, int address) : base(comm, address)
@@ -93,11 +102,11 @@ namespace SCADA.Drive.Delta
             }
             RegAreas.Add(Area(DVPAddressType.X, "X0~17", "输入继电器(X)", RegDataType.Bit, AddressType.OCT, 255));
             RegAreas.Add(Area(DVPAddressType.Y, "Y0~17", "输出继电器(Y)", RegDataType.Bit, AddressType.OCT, 255));
-            RegAreas.Add(Area(DVPAddressType.M, "M0~10", "辅助继电器(M)", RegDataType.Bit, AddressType.DEC, 1535));
+            RegAreas.Add(Area(DVPAddressType.M, "M0~10", "辅助继电器(M)", RegDataType.Bit, AddressType.DEC, 4095));
             RegAreas.Add(Area(DVPAddressType.S, "S0~10", "步进继电器(S)", RegDataType.Bit, AddressType.DEC, 1023));
             RegAreas.Add(Area(DVPAddressType.T, "T0~10", "定时器当前值(T)", RegDataType.Word, AddressType.DEC, 255));
             RegAreas.Add(Area(DVPAddressType.C, "C0~10", "计数器当前值(C)", RegDataType.Word, AddressType.DEC, 199));
-            RegAreas.Add(Area(DVPAddressType.D, "D0~10", "数据寄存器(D)", RegDataType.Word, AddressType.DEC, 4095));
+            RegAreas.Add(Area(DVPAddressType.D, "D0~10", "数据寄存器(D)", RegDataType.Word, AddressType.DEC, 9999));
         }
 
         private static RegArea Area(DVPAddressType type, string sample, string description, RegDataType dataType, AddressType addressType, int max)
@@ -140,6 +149,28 @@ namespace SCADA.Drive.Delta
             return true;
         }
 
+        /// <summary>
+        /// A DVP block that reaches over M1535/M1536 or D4095/D4096 is read as two, one in each part of
+        /// the Modbus map.
+        /// </summary>
+        protected override List<ListenPackage> GetRegsRange(Dictionary<string, RegInfo> regs)
+        {
+            var packages = base.GetRegsRange(regs);
+            foreach (var package in packages.ToList())
+            {
+                if (DVPType == DVPTypes.DVP && DVPHighBlocks.TryGetValue(package.RegArea.AreaName, out var high)
+                    && package.StartAddress < high.From && package.StartAddress + package.Count > high.From)
+                {
+                    var upper = new ListenPackage { RegArea = package.RegArea, StartAddress = high.From, Count = package.StartAddress + package.Count - high.From };
+                    upper.Regs.AddRange(package.Regs.Where(t => t.Address >= high.From));
+                    package.Regs.RemoveAll(t => t.Address >= high.From);
+                    package.Count = high.From - package.StartAddress;
+                    packages.Add(upper);
+                }
+            }
+            return packages;
+        }
+
         protected override BaseMessage SendCmd(BaseCmd cmd)
         {
             if (Comm == null || !ModbusStart.TryGetValue(DVPType, out var starts)
@@ -149,7 +180,8 @@ namespace SCADA.Drive.Delta
             }
             if (cmd.Bytes == null)
             {
-                cmd.Bytes = BuildPdu(cmd, start + cmd.StartAddress);
+                cmd.Bytes = BuildPdu(cmd, DVPType == DVPTypes.DVP && DVPHighBlocks.TryGetValue(cmd.RegArea.AreaName, out var high) && cmd.StartAddress >= high.From
+                    ? high.Start + cmd.StartAddress - high.From : start + cmd.StartAddress);
             }
             int tid = Interlocked.Increment(ref transactionId) & 0xFFFF;
             int length = cmd.Bytes.Count + 1;
