@@ -16,11 +16,8 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
     /// 每字低字节在前、多字低字在前，相邻变量按 MaxPackageLength 字合并读，字符串按 StringFormat），
     /// 触点 "X1A"、"Y0"、"R10F"（字号十进制、末位为十六进制位号，RCS/WCS 读写，为布尔值）
     /// </summary>
-    public class MEWTOCOLDevice : BaseDevice
+    public class MEWTOCOLDevice : StreamDevice
     {
-        private IDisposable _link;
-        private Stream _stream;
-
         public MEWTOCOLDevice()
         {
             ProtocolConfig = new MEWTOCOLConfig();
@@ -34,19 +31,6 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
         public override IOCore.Channel.Channel CreateDefalutChannel()
         {
             return new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = 9094 } };
-        }
-
-        protected override bool Connect(IOCore.Channel.Channel channel)
-        {
-            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
-            return _stream != null;
-        }
-
-        protected override void Disconnect()
-        {
-            _link?.Dispose();
-            _link = null;
-            _stream = null;
         }
 
         protected override bool ReadTags()
@@ -154,9 +138,9 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
         private string Transact(string command)
         {
             var frame = "%" + Config.DeviceNo.ToString("D2") + "#" + command;
-            _stream.Write(Encoding.ASCII.GetBytes(frame + Bcc(frame) + "\r"));
+            Stream.Write(Encoding.ASCII.GetBytes(frame + Bcc(frame) + "\r"));
             var reply = new StringBuilder();
-            for (int b = _stream.ReadByte(); b != '\r'; b = _stream.ReadByte())
+            for (int b = Stream.ReadByte(); b != '\r'; b = Stream.ReadByte())
             {
                 if (b < 0)
                 {

@@ -16,12 +16,10 @@ namespace ZALVIRIO.SCADA.IO.Memobus
     /// 字数由数据类型定（字符串为 Length 字节，按 StringFormat 编码），多字低字在前。
     /// 同区相邻变量合并读取，每次不超过 MaxPackageLength 字；DeviceNo 为目的 CPU 号。MW、MB 可写
     /// </summary>
-    public class MemobusDevice : BaseDevice
+    public class MemobusDevice : StreamDevice
     {
         private const int ReadCoils = 0x01, ReadInputRelays = 0x02, ReadHoldingRegisters = 0x09, ReadInputRegisters = 0x0A, WriteHoldingRegisters = 0x0B, WriteCoils = 0x0F;
 
-        private IDisposable _link;
-        private Stream _stream;
         private int _serial;
 
         public MemobusDevice()
@@ -50,15 +48,7 @@ namespace ZALVIRIO.SCADA.IO.Memobus
             {
                 return false;
             }
-            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
-            return _stream != null;
-        }
-
-        protected override void Disconnect()
-        {
-            _link?.Dispose();
-            _link = null;
-            _stream = null;
+            return base.Connect(channel);
         }
 
         protected override bool ReadTags()
@@ -175,11 +165,11 @@ namespace ZALVIRIO.SCADA.IO.Memobus
             var total = 14 + app.Count;
             var frame = new List<byte> { 0x11, (byte)serial, 0, 0, 0, 0, (byte)total, (byte)(total >> 8), 0, 0, 0, 0, (byte)app.Count, (byte)(app.Count >> 8) };
             frame.AddRange(app);
-            _stream.Write(frame.ToArray());
+            Stream.Write(frame.ToArray());
             var head = new byte[12];
-            _stream.ReadExactly(head);
+            Stream.ReadExactly(head);
             var body = new byte[(head[6] | head[7] << 8) - 12];
-            _stream.ReadExactly(body);
+            Stream.ReadExactly(body);
             if (head[0] != 0x19 || head[1] != serial || body[2] != 0x20 || (body[3] & 0x7F) != sfc)
             {
                 throw new InvalidDataException("MEMOBUS 应答与请求不对应");

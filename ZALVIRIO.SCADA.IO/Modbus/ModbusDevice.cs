@@ -16,10 +16,8 @@ namespace ZALVIRIO.SCADA.IO.Modbus
     /// 保持寄存器中的布尔变量取 Address.BitNo 位。通道为网络（RemoteConfig）或串口（LocalConfig），
     /// 帧格式按 ProtocolFormat：TCP 为 MBAP 头，RTU 与 RTUOverTCP 为地址加 CRC（字节序按 CRCFormat），ASCII 为 ':'、十六进制、LRC 与回车换行
     /// </summary>
-    public class ModbusDevice : BaseDevice
+    public class ModbusDevice : StreamDevice
     {
-        private IDisposable _connection;
-        private Stream _stream;
         private int _transactionId;
 
         public ModbusDevice()
@@ -40,19 +38,6 @@ namespace ZALVIRIO.SCADA.IO.Modbus
                 LocalConfig = new NetConfig { Role = NetRole.Server },
                 RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = 502, Role = NetRole.Client }
             };
-        }
-
-        protected override bool Connect(IOCore.Channel.Channel channel)
-        {
-            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _connection);
-            return _stream != null;
-        }
-
-        protected override void Disconnect()
-        {
-            _connection?.Dispose();
-            _connection = null;
-            _stream = null;
         }
 
         protected override bool ReadTags()
@@ -207,11 +192,11 @@ namespace ZALVIRIO.SCADA.IO.Modbus
         {
             var tid = ++_transactionId & 0xFFFF;
             frame.InsertRange(0, new[] { (byte)(tid >> 8), (byte)tid, (byte)0, (byte)0, (byte)(frame.Count >> 8), (byte)frame.Count });
-            _stream.Write(frame.ToArray());
+            Stream.Write(frame.ToArray());
             var head = new byte[6];
-            _stream.ReadExactly(head);
+            Stream.ReadExactly(head);
             var body = new byte[head[4] << 8 | head[5]];
-            _stream.ReadExactly(body);
+            Stream.ReadExactly(body);
             if ((head[0] << 8 | head[1]) != tid)
             {
                 throw new InvalidDataException("Modbus 应答与请求不对应");
@@ -222,12 +207,12 @@ namespace ZALVIRIO.SCADA.IO.Modbus
         private byte[] ExchangeRtu(List<byte> frame)
         {
             frame.AddRange(Crc(frame));
-            _stream.Write(frame.ToArray());
+            Stream.Write(frame.ToArray());
             var reply = new byte[3];
-            _stream.ReadExactly(reply);
+            Stream.ReadExactly(reply);
             // 已读地址、功能码与一字节：异常码之后只余 CRC，读应答余字节数加 CRC，写应答余地址与数量的三字节加 CRC
             var rest = new byte[(reply[1] & 0x80) != 0 ? 2 : reply[1] <= 4 ? reply[2] + 2 : 5];
-            _stream.ReadExactly(rest);
+            Stream.ReadExactly(rest);
             var body = reply.Concat(rest.SkipLast(2)).ToList();
             if (!rest.TakeLast(2).SequenceEqual(Crc(body)))
             {
@@ -239,9 +224,9 @@ namespace ZALVIRIO.SCADA.IO.Modbus
         private byte[] ExchangeAscii(List<byte> frame)
         {
             frame.Add((byte)-frame.Sum(b => b));
-            _stream.Write(Encoding.ASCII.GetBytes(":" + Convert.ToHexString(frame.ToArray()) + "\r\n"));
+            Stream.Write(Encoding.ASCII.GetBytes(":" + Convert.ToHexString(frame.ToArray()) + "\r\n"));
             var line = new StringBuilder();
-            for (int c = _stream.ReadByte(); c != '\n'; c = _stream.ReadByte())
+            for (int c = Stream.ReadByte(); c != '\n'; c = Stream.ReadByte())
             {
                 line.Append(c < 0 ? throw new EndOfStreamException() : (char)c);
             }

@@ -16,7 +16,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000
     /// 结果以 MID 0062 确认，并按变量寄存器（浏览器中的字段名，如 "Torque"）更新变量。扭矩类字段为 Nm
     /// （报文值除以100），时间为 "yyyy-MM-dd HH:mm:ss"，其余为报文中的文本。变量只读
     /// </summary>
-    public class PF4000Device : BaseDevice
+    public class PF4000Device : StreamDevice
     {
         /// <summary>
         /// MID 0061 版本1 各参数（编号1-23）的长度
@@ -32,8 +32,6 @@ namespace ZALVIRIO.SCADA.IO.PF4000
             ["LastChangeParmeterSetTime"] = 21, ["BatchStatus"] = 22, ["TighteningID"] = 23
         };
 
-        private IDisposable _link;
-        private Stream _stream;
 
         /// <summary>
         /// 周期即保活间隔，不超过5秒（控制器15秒无报文即断开）
@@ -54,8 +52,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000
             {
                 return false;
             }
-            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
-            if (_stream == null)
+            if (!base.Connect(channel))
             {
                 return false;
             }
@@ -66,13 +63,6 @@ namespace ZALVIRIO.SCADA.IO.PF4000
             }
             Send("0060");
             return Mid(Receive()) == "0005";
-        }
-
-        protected override void Disconnect()
-        {
-            _link?.Dispose();
-            _link = null;
-            _stream = null;
         }
 
         protected override bool ReadTags()
@@ -126,7 +116,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000
         /// </summary>
         private void Send(string mid)
         {
-            _stream.Write(Encoding.ASCII.GetBytes("0020" + mid + "001" + new string(' ', 9) + "\0"));
+            Stream.Write(Encoding.ASCII.GetBytes("0020" + mid + "001" + new string(' ', 9) + "\0"));
         }
 
         /// <summary>
@@ -143,7 +133,7 @@ namespace ZALVIRIO.SCADA.IO.PF4000
         private byte[] ReadExactly(int count)
         {
             var buffer = new byte[count];
-            _stream.ReadExactly(buffer, 0, count);
+            Stream.ReadExactly(buffer, 0, count);
             return buffer;
         }
     }

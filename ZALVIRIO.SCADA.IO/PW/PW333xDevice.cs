@@ -13,10 +13,8 @@ namespace ZALVIRIO.SCADA.IO.PW
     /// 应答 "项目 值;项目 值"（关闭头时只有值）按询问顺序分给变量。变量寄存器为变量浏览器中的名称，由 Items 对应到测量项目，
     /// 其他寄存器的变量为 Bad；积分时间 TIME 的应答为 "时,分,秒"。测量值只读
     /// </summary>
-    public abstract class PW333xDevice : BaseDevice
+    public abstract class PW333xDevice : StreamDevice
     {
-        private IDisposable _link;
-        private Stream _stream;
         private StreamReader _reader;
 
         /// <summary>
@@ -31,20 +29,17 @@ namespace ZALVIRIO.SCADA.IO.PW
 
         protected override bool Connect(IOCore.Channel.Channel channel)
         {
-            _stream = ChannelLink.Open(channel, Timeout > 0 ? Timeout : 3000, out _link);
-            if (_stream == null)
+            if (!base.Connect(channel))
             {
                 return false;
             }
-            _reader = new StreamReader(_stream, Encoding.ASCII);
+            _reader = new StreamReader(Stream, Encoding.ASCII);
             return true;
         }
 
         protected override void Disconnect()
         {
-            _link?.Dispose();
-            _link = null;
-            _stream = null;
+            base.Disconnect();
             _reader = null;
         }
 
@@ -61,7 +56,7 @@ namespace ZALVIRIO.SCADA.IO.PW
                 return true;
             }
             var query = Encoding.ASCII.GetBytes(":MEASure? " + string.Join(",", items) + "\r\n");
-            _stream.Write(query, 0, query.Length);
+            Stream.Write(query, 0, query.Length);
             var values = _reader.ReadLine().Split(';').Select(v => v.Trim().Split(' ').Last()).ToList();
             if (values.Count != items.Count)
             {
