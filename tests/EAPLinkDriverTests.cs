@@ -14,13 +14,12 @@ using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class EAPLinkDriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
         private static T Tag<T>(string name, string register) where T : IIOTag, new()
             => new T { Name = name, Address = new IOAddress { Register = register, Cycle = 50 } };
 

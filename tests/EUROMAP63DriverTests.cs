@@ -6,16 +6,12 @@ using ZALVIRIO.SCADA.IO.EUROMAP63;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class EUROMAP63DriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
-        private static T Tag<T>(string name, string register, DataType type) where T : IIOTag, new()
-            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
-
         /// <summary>
         /// The machine on the share folder: each session request is answered with the report and then
         /// the session response the test gives; the last job file is kept.

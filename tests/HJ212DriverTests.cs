@@ -6,16 +6,12 @@ using ZALVIRIO.SCADA.IO.HJ212_2017;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class HJ212DriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
-        private static T Tag<T>(string name, string register, DataType type) where T : IIOTag, new()
-            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
-
         // Frames as the standard lays them out: "##", the data segment's length, the data segment, its CRC16.
         private const string RealTime = "##0140QN=20260101120000001;ST=32;CN=2011;PW=123456;MN=010000A8900016F000169DC0;Flag=5;CP=&&DataTime=20260101120000;w01018-Rtd=12.3,w01018-Flag=N&&EB01\r\n";
         // The right CRC would be 0880.

@@ -26,11 +26,11 @@ namespace Tests
 {
     public class IOTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
+        internal static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
 
         private static NetChannel Loopback(int port) => new NetChannel { Name = "Channel1", RemoteConfig = new NetConfig { Ip = "127.0.0.1", Port = port } };
 
-        private static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
+        internal static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
             => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
 
         [Collection("ServerHost")]

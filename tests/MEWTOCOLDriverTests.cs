@@ -12,16 +12,12 @@ using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class MEWTOCOLDriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
-        private static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
-            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
-
         private static string Bcc(string frame) => frame.Aggregate(0, (bcc, c) => bcc ^ c).ToString("X2");
 
         /// <summary>

@@ -10,16 +10,12 @@ using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class MemobusDriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
-        private static T Tag<T>(string name, string register, DataType type = DataType.Int16) where T : IIOTag, new()
-            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
-
         [Fact]
         public void AYaskawaPlcIsReadAndWrittenOverExtendedMemobus()
         {

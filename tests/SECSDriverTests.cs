@@ -12,16 +12,12 @@ using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class SECSDriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
-        private static T Tag<T>(string name, string register, DataType type) where T : IIOTag, new()
-            => new T { Name = name, Address = new IOAddress { Register = register, DataType = type } };
-
         private static byte[] U4(uint value) => new byte[] { 0xB1, 4 }.Concat(BitConverter.GetBytes(value).Reverse()).ToArray();
 
         private static byte[] A(string text) => new byte[] { 0x41, (byte)text.Length }.Concat(Encoding.ASCII.GetBytes(text)).ToArray();

@@ -10,13 +10,12 @@ using ZALVIRIO.SCADA.IOCore.Channel.Net;
 using ZALVIRIO.SCADA.IOCore.Device;
 using ZALVIRIO.SCADA.IOCore.Tag;
 using Xunit;
+using static Tests.IOTests;
 
 namespace Tests
 {
     public class SYTERIA102DriverTests
     {
-        private static bool WaitFor(Func<bool> condition, int ms = 8000) => SpinWait.SpinUntil(condition, ms);
-
         private static byte[] Frame(params byte[] body)
         {
             var head = body.Length == 3 ? new byte[] { 0x10 } : new byte[] { 0x68, (byte)body.Length, (byte)body.Length, 0x68 };
