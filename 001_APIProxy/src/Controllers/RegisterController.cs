@@ -50,7 +50,11 @@ namespace APIProxy.Controllers
         [HttpPost("refresh/{id}")]
         public ActionResult Refresh(Guid id)
         {
-            _routeTableManager.QueryRouteTable(id);
+            var routeTable = _routeTableManager.QueryRouteTable(id);
+            if (!routeTable.Succeed)
+            {
+                return NotFound();
+            }
             return NoContent();
         }
 
