@@ -132,10 +132,10 @@ namespace HMIServer.Controllers
             var retDto = new ProjectInfoDto
             {
                 Name = project,
-                CreateTime = info.CreateTime,
-                ModifyTime = info.ModifyTime,
-                UserName = info.UserName,
-                Description = info.Description
+                CreateTime = info == null ? DateTime.MinValue : info.CreateTime,
+                ModifyTime = info == null ? DateTime.MinValue : info.ModifyTime,
+                UserName = info?.UserName,
+                Description = info?.Description
             };
             return Ok(retDto);
         }
