@@ -102,7 +102,7 @@ namespace HMIServer
                 .AllowAnyMethod()
                 .AllowAnyHeader()
                 .SetIsOriginAllowed(origin => true) // allow any origin
-                .AllowCredentials()
+                .DisallowCredentials()
                 .WithExposedHeaders("content-disposition")
                 );
 
