@@ -865,6 +865,7 @@ namespace SCADA
         public virtual void Dispose()
         {
             this.IsBeginScan = false;
+            PauseLock.Set();
             tickTimer50?.Dispose();
             tickTimer500?.Dispose();
             tickTimer30s?.Dispose();
@@ -1489,6 +1490,7 @@ namespace SCADA
         public void HotLoadConfig(List<string> regNames)
         {
             this.OnBeforeScan(regNames);
+            this.RegReadingRegister();
         }
         /// <summary>
         /// 热加载配置扫描配置
