@@ -113,6 +113,7 @@ namespace SCADA.Comm
 
         private void ClientConnected(IAsyncResult ar)
         {
+            bool nextAcceptStarted = false;
             try
             {
                 if (isDispose) { return; }
@@ -125,6 +126,7 @@ namespace SCADA.Comm
                 client.NoDelay = true;
                 // The next accept is started on another task so this callback can finish its
                 // session setup without holding up new connections.
+                nextAcceptStarted = true;
                 Task.Factory.StartNew(() =>
                 {
                     try
@@ -176,6 +178,17 @@ namespace SCADA.Comm
             catch (Exception ex)
             {
                 ex.Print();
+                if (!nextAcceptStarted && !isDispose)
+                {
+                    try
+                    {
+                        Listener.BeginAcceptSocket(new AsyncCallback(ClientConnected), Listener);
+                    }
+                    catch (Exception e)
+                    {
+                        e.Print();
+                    }
+                }
             }
         }
 
@@ -205,9 +218,8 @@ namespace SCADA.Comm
                                 if (received == 0) { break; }
                             }
                             OnDataReceived(session);
-                            //清空缓存
-                            session.ReceiveBuffer.Clear();
-                            // Re-arms only after the buffer is parsed and cleared, so at most one
+                            // Bytes of an incomplete frame stay in the buffer until more data arrives.
+                            // Re-arms only after the buffer is parsed, so at most one
                             // read is pending per session.
                             session.Socket.BeginReceive(session.SocketBuff, 0, 0, SocketFlags.None, new AsyncCallback(SocketReceived), session);
                         }
