@@ -39,6 +39,10 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
 
         public AlarmGroupViewModel(AlarmServer alarmServer)
         {
+            if (alarmServer == null)
+            {
+                return;
+            }
             // One template grid is shared by every tree node, so it is created before LoadModel
             // builds any nodes.
             _templatesDataGridViewModel = TemplatesDataGridViewModel.GetInstance(alarmServer.AlarmManager, true);
