@@ -634,6 +634,10 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
                     Parent = this
                 };
             }
+            else
+            {
+                BaseAlarmConditionConfigViewModel = null;
+            }
         }
 
         private string GetAlarmConditionStr(BaseAlarmConditionConfig config)
