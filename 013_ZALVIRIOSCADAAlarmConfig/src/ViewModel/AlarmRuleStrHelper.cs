@@ -59,19 +59,24 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
                             sbRules.Append(",");
                             if (analogHiLoRule?.ChildViewModels?.Count > 0)
                             {
+                                bool firstLimit = true;
                                 foreach (var ruleItem in analogHiLoRule.ChildViewModels)
                                 {
                                     AnalogLimitViewModel analogRule = ruleItem as AnalogLimitViewModel;
 
-                                    if (analogRule != null)
+                                    if (analogRule != null && analogRule.Enable)
                                     {
+                                        if (!firstLimit)
+                                        {
+                                            sbRules.Append("|");
+                                        }
+                                        firstLimit = false;
                                         string itemString = GetAnalogLimitStr(analogRule);
                                         sbRules.Append(itemString);
                                         sbRules.Append(",");
-                                        // No "|" goes between children here, and GetAnalogLimitStr
-                                        // always starts with an empty builder, so consecutive
-                                        // limits run together. A disabled child still appends
-                                        // ",False" after an empty item string.
+                                        // GetAnalogLimitStr always starts with an empty builder,
+                                        // so the "|" between enabled children is written here.
+                                        // Disabled children are skipped.
                                         sbRules.Append(analogRule.Enable);
                                     }
                                 }
@@ -370,8 +375,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
 
         /// <summary>
         /// Field order is
-        /// Name,Enable,Rate[,单方向:type][,Limit][,Content],Level[,Content][,Description]. When
-        /// content is set, it appears twice, once before the level and once after it.
+        /// Name,Enable,Rate[,单方向:type][,Limit],Level[,Content][,Description].
         /// </summary>
         private static string GetRateOfChangeRuleItem(AnalogRateHiViewModel ruleItem)
         {
@@ -396,12 +400,6 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
                 sbRules.Append(ruleItem.LimitValue.ToString());
             }
 
-            if (ruleItem.AlarmContent != null && !string.IsNullOrEmpty(ruleItem.AlarmContent))
-            {
-                sbRules.Append(",");
-                sbRules.Append(ruleItem.AlarmContent);
-            }
-
             sbRules.Append(",");
             sbRules.Append(ruleItem.AlarmLevel.ToString());
 
@@ -421,18 +419,18 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
         }
 
         /// <summary>
-        /// The low item puts Enable before Name, the reverse of the high item. It also always
-        /// writes NoChangeLimitValue and ROCUnitType, so the two rate items differ in both field
-        /// order and field count.
+        /// The low item puts Name before Enable, as the high item does. It also always
+        /// writes NoChangeLimitValue and ROCUnitType, so the two rate items differ in
+        /// field count.
         /// </summary>
         private static string GetRateOfChangeLowRuleItem(AnalogRateLowViewModel ruleItem1)
         {
             StringBuilder sbRulesLow = new StringBuilder();
             // 格式如下： HHR=,true,0.2,1S,单方向:1
             // 开关 名称，是否开启，变化率，限值，无变化限值，单位，级别，内容，描述
-            sbRulesLow.Append(ruleItem1.Enable);
-            sbRulesLow.Append(",");
             sbRulesLow.Append(ruleItem1.Name);
+            sbRulesLow.Append(",");
+            sbRulesLow.Append(ruleItem1.Enable);
             sbRulesLow.Append(",");
             sbRulesLow.Append(ruleItem1.RateOfChange.ToString());
             if (ruleItem1.IsOneWay)
