@@ -306,11 +306,10 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
             // keeps stale or duplicate entries.
             DigitalPresetRule.ChildRules.Clear();
 
-            // All three child view models must exist here; a rule loaded without one of the names
-            // throws.
-            OPenDigitalPresetViewModel.SaveModel();
+            // A child view model that is missing is skipped, so its rule is not added.
+            OPenDigitalPresetViewModel?.SaveModel();
 
-            OpenDigitalCalculatorRuleItem = OPenDigitalPresetViewModel.Model as DigitalCalculatorRuleItem;
+            OpenDigitalCalculatorRuleItem = OPenDigitalPresetViewModel?.Model as DigitalCalculatorRuleItem;
 
             // When IsSave is false the item is still saved but disabled, which overwrites the
             // Enable value just copied from the view model.
@@ -322,9 +321,9 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
             if (OpenDigitalCalculatorRuleItem != null)
                 DigitalPresetRule?.ChildRules.Add(OpenDigitalCalculatorRuleItem);
 
-            CloseDigitalPresetViewModel.SaveModel();
+            CloseDigitalPresetViewModel?.SaveModel();
 
-            CloseDigitalCalculatorRuleItem = CloseDigitalPresetViewModel.Model as DigitalCalculatorRuleItem;
+            CloseDigitalCalculatorRuleItem = CloseDigitalPresetViewModel?.Model as DigitalCalculatorRuleItem;
             if (!IsSave && CloseDigitalCalculatorRuleItem != null)
             {
                 CloseDigitalCalculatorRuleItem.Enable = false;
@@ -332,8 +331,8 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
             if (CloseDigitalCalculatorRuleItem != null)
                 DigitalPresetRule?.ChildRules.Add(CloseDigitalCalculatorRuleItem);
 
-            ChangeDigitalPresetViewModel.SaveModel();
-            DigitagChangedRuleItem = ChangeDigitalPresetViewModel.Model as DigitagChangedRuleItem;
+            ChangeDigitalPresetViewModel?.SaveModel();
+            DigitagChangedRuleItem = ChangeDigitalPresetViewModel?.Model as DigitagChangedRuleItem;
             if (!IsSave && DigitagChangedRuleItem != null)
             {
                 DigitagChangedRuleItem.Enable = false;
