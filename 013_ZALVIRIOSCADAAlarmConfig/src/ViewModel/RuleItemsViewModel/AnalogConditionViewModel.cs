@@ -308,9 +308,9 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
                     foreach (var child in parent.ChildViewModels)
                     {
                         AnalogConditionViewModel item = child as AnalogConditionViewModel;
-                        // The comparison uses object reference equality on LimitValue, so two
-                        // equal strings held in different instances do not match.
-                        if (item.LimitValue == LimitValue && item.Name != Name)
+                        // The comparison uses value equality on LimitValue, so two equal
+                        // strings held in different instances match.
+                        if (object.Equals(item.LimitValue, LimitValue) && item.Name != Name)
                         {
                             ret = true;
                             break;
