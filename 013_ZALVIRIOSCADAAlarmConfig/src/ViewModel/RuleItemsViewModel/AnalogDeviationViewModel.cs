@@ -456,8 +456,8 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
         }
 
         /// <summary>
-        /// True when another row with a different name links the same LimitValue. The comparison is
-        /// by reference, since LimitValue is typed as object.
+        /// True when another row with a different name links the given tag path as its LimitValue.
+        /// The comparison is by string value, since LimitValue is typed as object.
         /// </summary>
         public bool JudgelLinkTagFullNameExit(string TagPath)
         {
@@ -471,7 +471,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
                     {
                         var childViewModelTemp = item as AnalogDeviationViewModel;
 
-                        if (childViewModelTemp.LimitValue == this.LimitValue)
+                        if (string.Equals(childViewModelTemp.LimitValue?.ToString(), TagPath))
                         {
                             if (childViewModelTemp.Name != this.Name)
                             {
