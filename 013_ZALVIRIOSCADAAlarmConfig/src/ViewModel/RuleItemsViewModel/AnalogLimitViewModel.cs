@@ -477,7 +477,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel.RuleItemsViewModel
                     foreach (var item in parent.ChildViewModels)
                     {
                         var temp = item as AnalogLimitViewModel;
-                        if (temp.LimitValue == LimitValue && temp.Name != Name)
+                        if (Equals(temp.LimitValue, TagPath) && temp.Name != Name)
                         {
                             result = true;
                             break;
