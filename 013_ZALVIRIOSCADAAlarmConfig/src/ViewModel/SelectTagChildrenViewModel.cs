@@ -224,8 +224,8 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             }
         }
         /// <summary>
-        /// Rebuilds both SelectedFullPaths and DataInfos from the rows in ChildViewModels only.
-        /// While a search filter is active, rows that are hidden are dropped from both.
+        /// Rebuilds both SelectedFullPaths and DataInfos from all rows in _selectArgs.
+        /// Rows hidden by an active search filter are kept in both.
         /// </summary>
         public override void SaveModel()
         {
@@ -233,7 +233,7 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             SelectedFullPaths.Clear();
             var model = Model as DataColumnInfo;
             model.DataInfos.Clear();
-            foreach (var child in ChildViewModels)
+            foreach (var child in _selectArgs)
             {
                 child.SaveModel();
                 var info = child.Model as ColumnDataFormatter;
