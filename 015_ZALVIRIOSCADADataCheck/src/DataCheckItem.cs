@@ -79,6 +79,14 @@ namespace ZALVIRIO.SCADA.DataCheck
         {
             IsStoped = true;
             _server = null;
+            if (RuleTemplate == null)
+            {
+                return;
+            }
+            foreach (var rule in RuleTemplate.RulesTemplate)
+            {
+                rule.Stop();
+            }
         }
 
         /// <summary>

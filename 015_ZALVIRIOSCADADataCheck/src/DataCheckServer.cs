@@ -110,7 +110,8 @@ namespace ZALVIRIO.SCADA.DataCheck
         public override bool Stop()
         {
             Logger.Info("DataCheckServer 模组停止");
-            // Only the flag is cleared. The group tree is not stopped here.
+            // The group tree is stopped and the flag is cleared.
+            DataCheckManager.Stop();
             IsRunning = false;
             return true;
         }
