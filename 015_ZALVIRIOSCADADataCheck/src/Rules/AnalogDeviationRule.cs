@@ -57,9 +57,9 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules
                 DeviationRuleItem deviationRuleItem = item as DeviationRuleItem;
                 if (deviationRuleItem == null || !deviationRuleItem.Enable)
                     continue;
-                // Each enabled item overwrites the result, so only the last enabled item decides
-                // the return value.
-                ret = deviationRuleItem.Check(value, alarm);
+                // Every enabled item is checked, and the rule reports an alarm if any item is met.
+                if (deviationRuleItem.Check(value, alarm))
+                    ret = true;
             }
 
             return ret;
