@@ -129,11 +129,16 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules
                 if (item.CalculationType == CalculationType.Morethan)
                 {
                     // Removes the item and registers it again so it lands at the right place for
-                    // its new Value. The min and max fields are not recomputed when an item is
-                    // removed.
+                    // its new Value. The min and max fields are recomputed from the remaining items
+                    // when an item is removed.
                     if(MorethanList.Contains(item))
                     {
                         MorethanList.Remove(item);
+                        if (MorethanList.Count > 0)
+                        {
+                            MinMore = MorethanList[0].Value;
+                            MaxMore = MorethanList[MorethanList.Count - 1].Value;
+                        }
                     }
                     RegisterRuleItem(item);
                 }
@@ -142,6 +147,11 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules
                     if (LessthanList.Contains(item))
                     {
                         LessthanList.Remove(item);
+                        if (LessthanList.Count > 0)
+                        {
+                            MaxLess = LessthanList[0].Value;
+                            MinLess = LessthanList[LessthanList.Count - 1].Value;
+                        }
                     }
                     RegisterRuleItem(item);
                 }
