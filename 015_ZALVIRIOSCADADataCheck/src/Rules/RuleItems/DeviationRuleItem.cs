@@ -106,7 +106,7 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules.RuleItems
             try
             {
                 // A null LimitValue throws here; the exception is caught below and logged, and
-                // Enable is left unchanged.
+                // the item is switched off.
                 if(LimitValue.ToString().StartsWith("IO") || LimitValue.ToString().StartsWith("Tag"))
                 {
                     LinkTag = DataCheckHelper.GetTag(LimitValue.ToString());
@@ -165,6 +165,7 @@ namespace ZALVIRIO.SCADA.DataCheck.Rules.RuleItems
             }
             catch(Exception exception)
             {
+                Enable = false;
                 Logger.WarnException(exception);
             }
         }
