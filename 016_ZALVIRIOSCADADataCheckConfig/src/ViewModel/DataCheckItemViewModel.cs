@@ -275,8 +275,9 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel
         {
             if (ScadaWorkbenchManager.AskQuestion("确实删除数据校验规则？", "提示"))
             {
-                // Confirming only marks the row modified; RuleTemplate and the summary are not
-                // changed here.
+                // Confirming clears the template and the summary and marks the row modified.
+                _RuleTemplate = null;
+                AlarmRulesStr = string.Empty;
                 IsModify = true;
                 return null;
             }
