@@ -350,9 +350,8 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
                     foreach (var child in dataGrid.ChildViewModels)
                     {
                         var childVM = child as AnalogDeviationViewModel;
-                        // The objects are compared by reference, so equal strings held as
-                        // different instances may not match.
-                        if (childVM.LimitValue == this.LimitValue && childVM.Name != this.Name)
+                        // The row's target value is compared as text with the given path.
+                        if (childVM.LimitValue?.ToString() == TagPath && childVM.Name != this.Name)
                         {
                             ret = true;
                             break;
