@@ -109,10 +109,9 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             // The child list is rebuilt in the fixed order On, Off, BoolChanged.
             DigitalPresetRule.ChildRules.Clear();
             #region 开出规则
-            // Each child view model is dereferenced without a null check, so all three must exist
-            // before saving.
-            OPenDigitalPresetViewModel.SaveModel();
-            OpenDigitalCalculatorRuleItem = OPenDigitalPresetViewModel.Model as DigitalCalculatorRuleItem;
+            // A missing child view model is skipped, so its item is not added.
+            OPenDigitalPresetViewModel?.SaveModel();
+            OpenDigitalCalculatorRuleItem = OPenDigitalPresetViewModel?.Model as DigitalCalculatorRuleItem;
             // A reused rule saves its items disabled, as in the analog grid.
             if (!IsSave && OpenDigitalCalculatorRuleItem != null)
             {
@@ -124,8 +123,8 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             }
             #endregion
             #region 闭出规则
-            CloseDigitalPresetViewModel.SaveModel();
-            CloseDigitalCalculatorRuleItem = CloseDigitalPresetViewModel.Model as DigitalCalculatorRuleItem;
+            CloseDigitalPresetViewModel?.SaveModel();
+            CloseDigitalCalculatorRuleItem = CloseDigitalPresetViewModel?.Model as DigitalCalculatorRuleItem;
             if (!IsSave && CloseDigitalCalculatorRuleItem != null)
             {
                 CloseDigitalCalculatorRuleItem.Enable = false;
@@ -136,8 +135,8 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             }
             #endregion
             #region 变位规则
-            ChangeDigitalPresetViewModel.SaveModel();
-            DigitagChangedRuleItem = ChangeDigitalPresetViewModel.Model as DigitagChangedRuleItem;
+            ChangeDigitalPresetViewModel?.SaveModel();
+            DigitagChangedRuleItem = ChangeDigitalPresetViewModel?.Model as DigitagChangedRuleItem;
             if (!IsSave && DigitagChangedRuleItem != null)
             {
                 DigitagChangedRuleItem.Enable = false;
