@@ -285,11 +285,11 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.View
                 return initStr;
             }
             var indexes = GetCharIndex(oldChar, initStr);
-            foreach (var index in indexes)
+            foreach (var index in Enumerable.Reverse(indexes))
             {
-                // Indexes are found once, before any edits. This works only because each
-                // replacement is one character long, so later positions never shift.
-                initStr = initStr.Remove(index, 1).Insert(index, newChar.ToString());
+                // Indexes are found once, before any edits. They are applied from the end, so
+                // positions still to be replaced never shift, whatever the replacement length.
+                initStr = initStr.Remove(index, 1).Insert(index, newChar ?? string.Empty);
             }
             return initStr;
         }
