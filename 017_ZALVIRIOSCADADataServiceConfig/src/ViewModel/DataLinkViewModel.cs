@@ -48,9 +48,11 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 TreeViewModel.AddChild(datalinktreeViewModel);
             }
             AddChild(TreeViewModel);
-            // The first link is selected at start, so the server needs at least one data link or
-            // this throws.
-            TreeViewModel.ChangeTreeViewSelectedItemToNewTreeNode(TreeViewModel.ChildViewModels[0] as DataLinkTreeViewModel, true);
+            // The first link, if any, is selected at start.
+            if (TreeViewModel.ChildViewModels.Count > 0)
+            {
+                TreeViewModel.ChangeTreeViewSelectedItemToNewTreeNode(TreeViewModel.ChildViewModels[0] as DataLinkTreeViewModel, true);
+            }
         }
 
         public override void SaveModel()
