@@ -96,12 +96,13 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
             DispatcherSetting setting = new DispatcherSetting();
             Setting.Clone(setting);
             // The clone carries name, description, read/write mode and dispatcher setting.
-            // DataType, TemplateName and DispatchConfig are not copied.
+            // DataType is copied as well; TemplateName and DispatchConfig are not copied.
             OPCUAServerAddrItem item = new OPCUAServerAddrItem()
             {
                 Name = Name,
                 Description = Description,
                 RWModel = RWModeSelectValue,
+                DataType = DataType,
                 DispatcherConfig = setting
             };
             return item;
