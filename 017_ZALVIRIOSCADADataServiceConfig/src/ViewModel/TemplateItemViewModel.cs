@@ -313,7 +313,10 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
             {
                 template.Name = Name;
                 template.MessageTemplate = MessageTemplate;
-                template.TopicTemplate.Format = TopicFormat;
+                if (TopicTemplate == null && !string.IsNullOrEmpty(TopicFormat))
+                    _topicTemplate = new CustomFormat();
+                if (TopicTemplate != null)
+                    TopicTemplate.Format = TopicFormat;
                 template.TopicTemplate = TopicTemplate;
                 template.Description = Description;
             }
