@@ -272,7 +272,7 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 // Runs even when the parent link above was skipped, so a null from the cast
                 // reaches this line as well; the child's Groups list is emptied before being
                 // rebuilt from the child's own subtree below.
-                mqttGroup.Groups.Clear();
+                mqttGroup?.Groups?.Clear();
 
                 if (childtreeNode.ChildViewModels?.Count > 0)
                 {
@@ -519,7 +519,7 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
         {
            // Save order is config, then templates, then the group tree.
            Config.SaveModel();
-           TemplatesViewModel.SaveModel();
+           TemplatesViewModel?.SaveModel();
            CustomTreeViewModel.SaveTree();
         }
         public override void ClearMapViewModel() {
