@@ -239,10 +239,10 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                     return;
                 }
                 _deadBand = value;
-                // Writes the invariant-culture form back to the text, e.g. 0.5 becomes "0.5"
-                // whatever the UI culture; StringDeadBand then assigns the same number back, and
+                // Writes the current-culture form back to the text, so it parses the same way;
+                // StringDeadBand then assigns the same number back, and
                 // the equality check ends there.
-                StringDeadBand = value.ToString(CultureInfo.InvariantCulture);
+                StringDeadBand = value.ToString(CultureInfo.CurrentCulture);
                 Modify();
                 OnPropertyChanged("DeadBand");
             }
@@ -453,9 +453,9 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 mqttItem = new TopicItem();
             }
 
-            // Setting is the model's own instance, so the Clone call below copies that object onto
-            // itself.
-            Setting = mqttItem.DispatcherConfig;
+            // Setting is a separate instance, filled by the Clone call below, so edits do not
+            // touch the model until it is saved.
+            Setting = mqttItem.DispatcherConfig == null ? null : new DispatcherSetting();
             // The mode is set before TagPath and the deadband so the mode rules apply when those
             // are loaded.
             RWModeSelectValue = mqttItem.RWModel;
