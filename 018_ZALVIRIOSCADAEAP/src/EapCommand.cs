@@ -414,7 +414,7 @@ namespace ZALVIRIO.SCADA.EAP
                         else
                         {
                             response.IsSuccess = false;
-                            response.Data = true;
+                            response.Data = false;
                             return response; ;
                         }
                     }
@@ -423,6 +423,8 @@ namespace ZALVIRIO.SCADA.EAP
                         response.Error = new Error() { Message = "设备不存在!" };
                     }
                 }
+                response.IsSuccess = true;
+                response.Data = true;
                 return response;
             }
             catch (Exception ex)
@@ -1598,7 +1600,7 @@ namespace ZALVIRIO.SCADA.EAP
                 return false;
             }
 
-            if (_server?.Config?.SourceName != null)
+            if (_mesUrlResource?.MesServerUrl != null)
             {
                 if (!CheckEquipmentExist(equipmentCode, "TrackOut"))
                 {
