@@ -423,9 +423,10 @@ namespace ZALVIRIO.SCADA.ElectronToolKitView.ViewModel
 
             try
             {
-                // DeviceModelDesc and the display strings are not written back; they are rebuilt
+                // The display strings are not written back; they are rebuilt
                 // from the project each load.
                 dics.Name = Name;
+                dics.DeviceModelDesc = DeviceModelDesc;
                 dics.MesDeviceId = MesDeviceId;
                 dics.MELLARIADeviceId = MELLARIADeviceId;
                 dics.DeviceModel = DeviceModel;
@@ -524,9 +525,8 @@ namespace ZALVIRIO.SCADA.ElectronToolKitView.ViewModel
             string joinResult = "";
             if (Device?.Channels?.Count > 0)
             {
-                // Always reads channel 0, whatever index found the virtual channel; the cast
-                // throws if channel 0 is not a VirtualChannel.
-                var channelItem = (VirtualChannel)Device.Channels[0];
+                // Reads the first VirtualChannel among the device's channels.
+                var channelItem = Device.Channels.OfType<VirtualChannel>().First();
                 if (channelItem.Name == null || channelItem.Name == "")
                 {
                     return joinResult;
