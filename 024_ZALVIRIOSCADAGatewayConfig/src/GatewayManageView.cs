@@ -795,19 +795,19 @@ namespace ZALVIRIO.SCADA.GatewayConfig
             if (!IPAddress.TryParse(selectedNet, out IPAddress localIP))
             {
                 ScadaWorkbenchManager.ShowMessage("请选择网卡");
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new ThreadStart(() => { btn_search.IsEnabled = true; }));
                 return;
             }
             if (!IPAddress.TryParse(StartIP, out IPAddress startIP))
             {
                 ScadaWorkbenchManager.ShowMessage("请输入正确的开始IP");
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new ThreadStart(() => { btn_search.IsEnabled = true; }));
                 return;
             }
             if (!IPAddress.TryParse(EndIP, out IPAddress endIP))
             {
                 ScadaWorkbenchManager.ShowMessage("请输入正确的结束IP");
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new ThreadStart(() => { btn_search.IsEnabled = true; }));
                 return;
             }
             try
@@ -1150,16 +1150,22 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                             if (gateway.OSVersion.Contains("Ubuntu") && !isNetCore && !isDeb)
                             {
                                 Dispatcher.Invoke(new Action(() => { System.Windows.MessageBox.Show(Application.Current.MainWindow, gateway.IP + "的操作系统是Ubuntu,dll的.net 不是 .NetStandard"); }));
+                                _gatewayUpdateInfo.AddCurrentIndex();
+                                HideAnimationAndShowMsg();
                                 continue;
                             }
                             else if (gateway.OSVersion.ToUpper().Contains("WINDOWS") && isNetCore && !isDeb)
                             {
                                 Dispatcher.Invoke(new Action(() => { System.Windows.MessageBox.Show(Application.Current.MainWindow, gateway.IP + "的操作系统是windows,dll的.net 不是 .NetFramwork"); }));
+                                _gatewayUpdateInfo.AddCurrentIndex();
+                                HideAnimationAndShowMsg();
                                 continue;
                             }
                             else if (gateway.OSVersion.ToUpper().Contains("WINDOWS") && isDeb)
                             {
                                 Dispatcher.Invoke(new Action(() => { System.Windows.MessageBox.Show(Application.Current.MainWindow, gateway.IP + "的操作系统是windows,不能使用deb软件包升级"); }));
+                                _gatewayUpdateInfo.AddCurrentIndex();
+                                HideAnimationAndShowMsg();
                                 continue;
                             }
 
@@ -1172,7 +1178,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                             {
                                 Directory.CreateDirectory(backPath);
                             }
-                            File.Copy(path, backPath + "\\" + Path.GetFileName(path));
+                            File.Copy(path, backPath + "\\" + Path.GetFileName(path), true);
 
                             StartUpdate(path, gateway);
                         }
@@ -1828,21 +1834,21 @@ namespace ZALVIRIO.SCADA.GatewayConfig
             string lastSelectedNet = _viewModel.SelectedNet;
             Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
             var ips = GatewayHelper.GetAllNetworkCardIP();
-            foreach (var ipString in ips)
-            {
-                keyValuePairs.Add(ipString, ipString);
-            }
             if (ips != null && ips.Count > 0)
             {
+                foreach (var ipString in ips)
+                {
+                    keyValuePairs.Add(ipString, ipString);
+                }
                 keyValuePairs.Add("All", "All");
-            }
-            _viewModel.NetCards = keyValuePairs;
-            if (keyValuePairs.Count > 0 && keyValuePairs.ContainsKey(lastSelectedNet))
-            {
-                _viewModel.SelectedNet = lastSelectedNet;
             }
             this.Dispatcher.Invoke(new Action(() =>
             {
+                _viewModel.NetCards = keyValuePairs;
+                if (keyValuePairs.Count > 0 && lastSelectedNet != null && keyValuePairs.ContainsKey(lastSelectedNet))
+                {
+                    _viewModel.SelectedNet = lastSelectedNet;
+                }
                 view1.SetDataContext("SelectedNet", _viewModel.GetNetCards(), "Key", "Value");
                 this.AnimationConfig.Hide();
             }));
@@ -1906,7 +1912,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                 {
                     // A node that did not answer is still listed under the entered address and
                     // port, so the user can keep it and retry.
-                    _viewModel.AddGateway(new GatewayViewModel() { IP = string.Format("{0}:{1}", romoteIp, port) });
+                    Dispatcher.Invoke(new ThreadStart(() => { _viewModel.AddGateway(new GatewayViewModel() { IP = string.Format("{0}:{1}", romoteIp, port) }); }));
                 }
                 ScadaWorkbenchManager.ShowMessage(sm == null ? "查找服务节点失败" : "查找服务节点成功", "提示");
                 return sm == null ? false : true;
