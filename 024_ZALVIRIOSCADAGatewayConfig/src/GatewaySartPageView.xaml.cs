@@ -99,7 +99,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                     AnimationConfig.Hide();
                     return;
                 }
-                channel = new GatewaySocketChannel(_viewModel.CustomIP, _viewModel.Port);
+                channel = new GatewaySocketChannel(_viewModel.CustomIP, _viewModel.CustomPort);
             }
             else
             {
@@ -217,7 +217,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                     source.Add("All", "All");
                 }
                 _viewModel.NetCards = source;
-                if (source.Count > 0 && source.ContainsKey(selectedNet))
+                if (source.Count > 0 && selectedNet != null && source.ContainsKey(selectedNet))
                 {
                     _viewModel.SelectedNet = selectedNet;
                 }
@@ -369,22 +369,22 @@ namespace ZALVIRIO.SCADA.GatewayConfig
             IPAddress localIP;
             if (!IPAddress.TryParse(selectedNet, out localIP))
             {
-                ScadaWorkbenchManager.ShowMessage("请选择网卡", null);
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new Action(() => { ScadaWorkbenchManager.ShowMessage("请选择网卡", null); }));
+                Dispatcher.Invoke(new Action(() => { btn_search.IsEnabled = true; }));
                 return;
             }
             IPAddress startIP;
             if (!IPAddress.TryParse(StartIP, out startIP))
             {
-                ScadaWorkbenchManager.ShowMessage("请输入正确的开始IP", null);
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new Action(() => { ScadaWorkbenchManager.ShowMessage("请输入正确的开始IP", null); }));
+                Dispatcher.Invoke(new Action(() => { btn_search.IsEnabled = true; }));
                 return;
             }
             IPAddress endIP;
             if (!IPAddress.TryParse(EndIP, out endIP))
             {
-                ScadaWorkbenchManager.ShowMessage("请输入正确的结束IP", null);
-                btn_search.IsEnabled = true;
+                Dispatcher.Invoke(new Action(() => { ScadaWorkbenchManager.ShowMessage("请输入正确的结束IP", null); }));
+                Dispatcher.Invoke(new Action(() => { btn_search.IsEnabled = true; }));
                 return;
             }
 
@@ -393,9 +393,10 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                 var sendMsg = System.Text.Encoding.ASCII.GetBytes("Who is SMCD gateway\r\n");
                 Parallel.For((long)IpToInt(startIP), (long)IpToInt(endIP) + 1, i =>
                  {
+                     Socket socket = null;
                      try
                      {
-                         Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram,
+                         socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram,
                       ProtocolType.Udp);
                          socket.Bind(new IPEndPoint(localIP, 0));
                          IPEndPoint point = new IPEndPoint(UintToIp((uint)i), _viewModel.Port);
@@ -418,6 +419,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                      catch (Exception ex)
                      {
                          Logger.Exception(ex);
+                     }
+                     finally
+                     {
+                         if (socket != null)
+                         {
+                             socket.Close();
+                         }
                      }
                  });
                 // Gives replies that arrive late a moment before the button is enabled again.
