@@ -62,6 +62,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.Helper
                     var msg = "复制工程到临时文件夹不成功";
                     Logger.Warn(msg);
                     ScadaWorkbenchManager.ShowMessage(msg, null);
+                    control.Dispatcher.Invoke(() => { control.AnimationConfig.Hide(); });
                     return;
                 }
 
@@ -79,6 +80,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.Helper
             {
                 Logger.Exception(ex);
                 ScadaWorkbenchManager.ShowException(ex, "拷贝工程到临时文件夹出错或者压缩工程文件时出现错误或者删除临时文件出现异常，原因可能为打开了相应目录");
+                control.Dispatcher.Invoke(() => { control.AnimationConfig.Hide(); });
                 return;
             }
             string remoteSaveFileName = (Path.Combine(invokeMessage.ReturnBody, Path.GetFileName(zipFileOutPath)) ?? "").Replace("\\", "/");
@@ -206,7 +208,16 @@ namespace ZALVIRIO.SCADA.GatewayConfig.Helper
                     {
                         isSuccess = true;
                         //解压到工程
-                        ZipHelper.UnZip(localSaveFileTmpName, desDirPath);
+                        try
+                        {
+                            ZipHelper.UnZip(localSaveFileTmpName, desDirPath);
+                        }
+                        catch (Exception ex)
+                        {
+                            isSuccess = false;
+                            Logger.Exception(ex);
+                            ScadaWorkbenchManager.ShowException(ex, "解压工程文件时出现错误");
+                        }
                     }
                     else
                     {
