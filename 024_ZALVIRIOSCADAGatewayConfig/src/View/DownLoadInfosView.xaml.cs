@@ -193,7 +193,10 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
             {
                 // SelectedItem can be null when the selection is cleared.
                 var select = combobox.SelectedItem as ProInfo;
-                ViewModel.FilePath = select.FilePath;
+                if (select != null)
+                {
+                    ViewModel.FilePath = select.FilePath;
+                }
             }
         }
     }
