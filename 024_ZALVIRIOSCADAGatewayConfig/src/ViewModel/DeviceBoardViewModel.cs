@@ -30,6 +30,10 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
         /// </summary>
         private Dictionary<string, DeviceStatusItemViewModel> _dicDevices { get; set; } = new Dictionary<string, DeviceStatusItemViewModel>();
         /// <summary>
+        /// 设备状态字典的同步锁
+        /// </summary>
+        private readonly object _devicesLock = new object();
+        /// <summary>
         /// DeivceStatus字典
         /// </summary>
         private Dictionary<byte, string> _dicDeviceStatus_IntStr = ZALVIRIO.SCADA.Helper.EnumHelper.ConvertEnumToDictionary<DeviceStatus, byte, string>(null);
@@ -182,7 +186,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                                         hasAddOrRemoveDevice = true;
                                         DeviceStatusItemViewModel deviceStatusItemViewModel = new DeviceStatusItemViewModel(gatewayViewModel) { EboxIP = ip, GatewayName = gatewayViewModel.Name };
                                         deviceStatusItemViewModel.EnableEvent += DeviceStatusItem_EnableEvent;
-                                        _dicDevices.Add(deviceKey, deviceStatusItemViewModel);
+                                        lock (_devicesLock) { _dicDevices.Add(deviceKey, deviceStatusItemViewModel); }
 
                                         // A device type is added to the filter choices only the
                                         // first time it is seen, and it is never removed, even
@@ -275,7 +279,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
             foreach (var device in devices)
             {
                 device.Value.EnableEvent -= this.DeviceStatusItem_EnableEvent;
-                _dicDevices.Remove(device.Key);
+                lock (_devicesLock) { _dicDevices.Remove(device.Key); }
             }
         }
         #region 属性相关
@@ -336,7 +340,11 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                 {
                     return;
                 }
-                var tempDevices = _dicDevices.Select(d => d.Value).ToList();
+                List<DeviceStatusItemViewModel> tempDevices;
+                lock (_devicesLock)
+                {
+                    tempDevices = _dicDevices.Select(d => d.Value).ToList();
+                }
                 tempDevices = this.Filter(tempDevices, this.DeviceName, "DeviceName");
                 tempDevices = this.Filter_DeviceStatus(tempDevices, this.DeviceStatusText);
                 // enableAll lets "All", in any case, pass every item for the type and
