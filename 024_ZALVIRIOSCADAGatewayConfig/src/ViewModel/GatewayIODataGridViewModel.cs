@@ -31,9 +31,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
             {
                 return;
             }
-            // When IoTags is null, the null-conditional yields null and the foreach throws a
-            // NullReferenceException.
-            foreach (var ioTag in deviceGroup.Devices[0]?.IoTags?.Values)
+            // When IoTags is null, the null-conditional yields null and the grid stays empty.
+            var ioTags = deviceGroup.Devices[0]?.IoTags?.Values;
+            if (ioTags == null)
+            {
+                return;
+            }
+            foreach (var ioTag in ioTags)
             {
                 var ioViewModel = new GatewayIOItemViewModel(ioTag, DeviceIOTreeViewModel);
                 AddChild(ioViewModel);
