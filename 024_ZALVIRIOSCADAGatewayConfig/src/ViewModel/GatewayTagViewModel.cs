@@ -193,9 +193,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                 }
                 foreach (var tag in tags)
                 {
-                    // This indexer throws if the read result lacks any requested name, which
-                    // aborts the rest of the loop.
-                    var value = dic[tag.FullName];
+                    // A name missing from the read result is skipped, so the other rows still
+                    // update.
+                    ValueItem value;
+                    if (!dic.TryGetValue(tag.FullName, out value))
+                    {
+                        continue;
+                    }
                     tag.Value = value.Value;
                     tag.TimeStamp = value.TimeStamp;
                     tag.DataQuality =  ((DataQuality) value.QualityStamp).ToString();
@@ -343,6 +347,8 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
 
             public void Dispose()
             {
+                IsStarted = false;
+                _receiveCollection?.Dispose();
             }
         }
 
