@@ -579,7 +579,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                 }
                 else
                 {
-                    Logger.Warn(invokeResult.Message);
+                    Logger.Warn(invokeResult?.Message);
 
                     var response = Channel.GetLastRequestResult("Login");
                     if (response?.Error?.SearchError("Method is not found", true) == true)
@@ -590,7 +590,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                     else
                     {
                         Logger.Error(invokeResult?.Message);
-                        return invokeResult;
+                        return invokeResult ?? new InvokeResult { IsSuccess = false, Message = "登录出现异常" };
                     }
                 }
                
@@ -745,6 +745,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                 {
                     ScadaWorkbenchManager.ShowMessage(result.ErrorMsg);
                 }
+                StopAnimation?.Invoke();
                 return result?.IsSuccess == true;
             }
             catch
@@ -776,17 +777,19 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                                 {
                                     bool viewIsExisted = false;
                                     //重启
-                                    _dispatcher.Invoke(() =>
+                                    _dispatcher.BeginInvoke(new Action(() =>
                                     {
                                         if (ScadaWorkbenchManager.HasView("ZALVIRIO.SCADA.GatewayConfig.GatewayInfoView,ZALVIRIO.SCADA.GatewayConfig.dll" + IP))
                                         {
                                             viewIsExisted = true;
                                         }
-                                    });
+                                    }));
                                     IsAuthorize = false;
                                     TokenHelper.RemoveToken(Channel.SessionId);
 
-                                    RefreshView?.Invoke(null, new EventArgs());
+                                    // Raised from the UI queue, after the close queued above,
+                                    // so a view that was just closed is not reloaded.
+                                    _dispatcher.BeginInvoke(new Action(() => RefreshView?.Invoke(null, new EventArgs())));
                                 }
 
                                 if (state.ServiceStartTime != DateTime.MinValue)
@@ -874,13 +877,23 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
         }
         internal void CloseIfViewOpen()
         {
-            _dispatcher?.Invoke(() =>
+            Action close = () =>
             {
                 if (ScadaWorkbenchManager.HasView("ZALVIRIO.SCADA.GatewayConfig.GatewayInfoView,ZALVIRIO.SCADA.GatewayConfig.dll" + IP))
                 {
                     ScadaWorkbenchManager.Close("ZALVIRIO.SCADA.GatewayConfig.GatewayInfoView,ZALVIRIO.SCADA.GatewayConfig.dll" + IP);
                 }
-            });
+            };
+            // On the UI thread the view is closed at once, before the caller goes on (Dispose then
+            // disposes the channel); a worker, which may hold the lock, does not wait for it.
+            if (_dispatcher?.CheckAccess() == true)
+            {
+                close();
+            }
+            else
+            {
+                _dispatcher?.BeginInvoke(close);
+            }
         }
 
         internal void SetDispatcher(Dispatcher dispatcher)
