@@ -408,7 +408,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
             this.Ip = Info.Ipv4;
             this.SubnetMask = Info.SubnetMask;
             //dns服务器地址,第一个为首选，第二个为其他
-            if (Info.Dns.Count != 0 || Info.Dns != null)
+            if (Info.Dns != null && Info.Dns.Count != 0)
             {
                 // Only the first two DNS entries are used, as primary and then spare. Any further
                 // entries are ignored, and with none both addresses stay null.
