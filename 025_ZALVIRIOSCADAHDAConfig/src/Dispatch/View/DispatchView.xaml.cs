@@ -88,9 +88,8 @@ namespace ZALVIRIO.SCADA.HDAConfig.Dispatch.View
         private void ValueRB_Checked(object sender, RoutedEventArgs e)
         {
             TimerTextBox.IsEnabled = false;
-            // Once the trigger option is chosen, the "no dispatch" option is disabled, and nothing
-            // shown turns it back on.
-            NoRB.IsEnabled = false;
+            // The "no dispatch" option stays available while the trigger option is chosen.
+            NoRB.IsEnabled = true;
             chose_btn.IsEnabled = true;
             ref_btn.IsEnabled = true;
             _noRd = false;
