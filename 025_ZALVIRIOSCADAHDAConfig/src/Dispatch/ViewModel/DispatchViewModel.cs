@@ -138,7 +138,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.Dispatch.ViewModel
                     // The text is normalised through double.TryParse and written back with the
                     // invariant culture, so "1.50" is stored as "1.5". Text that does not parse is
                     // replaced by an empty string instead of being rejected.
-                    _deadBand = double.TryParse(value, out double dead) ? dead.ToString(CultureInfo.InvariantCulture) : string.Empty;
+                    _deadBand = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double dead) || double.TryParse(value, out dead) ? dead.ToString(CultureInfo.InvariantCulture) : string.Empty;
                     OnPropertyChanged(nameof(DeadBand));
                 }
             }
@@ -318,7 +318,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.Dispatch.ViewModel
             _setting.Interval = Interval;
             // A DeadBand that does not parse, including the empty string the setter stores for bad
             // input, is saved as 0.
-            _setting.DeadZone = double.TryParse(DeadBand, out double dead) ? dead : 0;
+            _setting.DeadZone = double.TryParse(DeadBand, NumberStyles.Float, CultureInfo.InvariantCulture, out double dead) ? dead : 0;
             _setting.IsUseAbsTime = UseAbsTime;
             _setting.IsStateRecord = IsStateRecord;
             // AbsTime is reset to DateTime.MinValue first so that the two AddTicks calls below
