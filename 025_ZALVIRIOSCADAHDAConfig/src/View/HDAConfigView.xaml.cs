@@ -124,7 +124,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.View
             if (obj == null) return;
             var _viewModel = (TreeNodeViewModel)obj;
             // Detaches the old grid's save handler so a replaced grid no longer triggers saves.
-            if (ContactDataGridView != null)
+            if (ContactDataGridView != null && (_viewModel.DataCollection is AggregationsViewModel || _viewModel.DataCollection is ExtionItemsViewModel))
             {               
                this.ContactDataGridView.SaveButtonClick -= SaveClick;
             }
