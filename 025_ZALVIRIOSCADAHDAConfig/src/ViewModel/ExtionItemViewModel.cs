@@ -255,12 +255,12 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             try
             {
                 DataColumnStr = string.Empty;
+                DispatchConfig = string.Empty;
                 // After the data is cleared, the trigger falls back to a Manual setting instead of
                 // null. Its setter also rewrites DispatchConfig.
                 Setting = new ExtionDispatcherSetting() { DispatcherPattern = DispatcherPattern.Manual };
-                DispatchConfig = string.Empty;
                 ConditionScript = string.Empty;
-                DataColumnInfo?.DataInfos?.Clear();
+                DataColumnInfo = new DataColumnInfo() { DataInfos = new Dictionary<string, ColumnDataFormatter>() };
                 DeviceFullName = string.Empty;
                 DeviceFullNameDic.Clear();
                 _initComplete = false;
@@ -756,7 +756,10 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
                 {
                     dataType = (int)DataTypeHelper.GetTagDataTypeFromClassType(tag.ClassType);
                 }
-                var data = DicDataType[dataType];
+                if (!DicDataType.TryGetValue(dataType, out var data))
+                {
+                    continue;
+                }
                 // A column counts as analog unless its type is Boolean, String or Datetime.
                 var bAnag = data != "Boolean" && data != "String" && data != "Datetime";
                 ColumnDataFormatter columnData = new ColumnDataFormatter()
