@@ -114,17 +114,22 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
                 {
                     item.SaveModel();
                 }
-                this.CustomTreeViewModel.ChildViewModels[0].SaveModel();
-                this.CustomTreeViewModel.ChildViewModels[1].SaveModel();
+                if (this.CustomTreeViewModel.ChildViewModels.Count > 0)
+                    this.CustomTreeViewModel.ChildViewModels[0].SaveModel();
+                if (this.CustomTreeViewModel.ChildViewModels.Count > 1)
+                    this.CustomTreeViewModel.ChildViewModels[1].SaveModel();
 
                 //获取数据聚合页面的数据
 
-                var taskData = this.CustomTreeViewModel.ChildViewModels[0].Model;
+                var taskData = this.CustomTreeViewModel.ChildViewModels.Count > 0 ? this.CustomTreeViewModel.ChildViewModels[0].Model : null;
 
-                // Needs both an aggregation source and an AggregationsViewModel; a null in either
+                // Skipped when there is no aggregation source; a null AggregationsViewModel
                 // throws, and the exception is only logged.
-                this.HDAServer.HDAConfig.DataAggregationSource.DestinationConfig = AggregationsViewModel.DesDatabaseConfig;
-                this.HDAServer.HDAConfig.DataAggregationSource.SourceConfig = AggregationsViewModel.DatabaseConfig;
+                if (this.HDAServer.HDAConfig.DataAggregationSource != null)
+                {
+                    this.HDAServer.HDAConfig.DataAggregationSource.DestinationConfig = AggregationsViewModel.DesDatabaseConfig;
+                    this.HDAServer.HDAConfig.DataAggregationSource.SourceConfig = AggregationsViewModel.DatabaseConfig;
+                }
                 this.HDAServer.HDAConfig.ExtionItemGroup = CustomTreeViewModel.HDAServer.HDAConfig.ExtionItemGroup;
                 HDAServer?.Save();
 
