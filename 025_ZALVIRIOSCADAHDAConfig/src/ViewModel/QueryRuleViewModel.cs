@@ -50,11 +50,11 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
         [Required]
         public string SourceDatabaseStr
         {
-            get { return _desDatabaseStr; }
+            get { return _srcDatabaseStr; }
             set {
-                if (_desDatabaseStr != value)
+                if (_srcDatabaseStr != value)
                 {
-                    _desDatabaseStr = value;
+                    _srcDatabaseStr = value;
                     OnPropertyChanged(() => SourceDatabaseStr);
                 }
             }
@@ -215,7 +215,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
                 _desMearsuremnt = value;
                 if (desDbConfig.Config != null)
                 {
-                    desDbConfig.Config.DatabaseName = _srcDbName;
+                    desDbConfig.Config.DatabaseName = _desDbName;
                 }
 
                 OnPropertyChanged(() => DesMearsuremnt);
@@ -1051,6 +1051,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
         private string _srcDbName;
         private string _desDbName;
         private string _desDatabaseStr;
+        private string _srcDatabaseStr;
         public Dictionary<string, string> _srcMearsurementList = new Dictionary<string, string>();
         public Dictionary<string, string> _desMearsurementList = new Dictionary<string, string>();
 
