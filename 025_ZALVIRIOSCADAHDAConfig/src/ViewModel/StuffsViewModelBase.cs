@@ -80,10 +80,6 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             {
                 throw;
             }
-            finally
-            {
-                IsModify = false;
-            }
         }
 
         /// <summary>
@@ -116,10 +112,6 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             catch (Exception)
             {
                 throw;
-            }
-            finally
-            {
-                IsModify = false;
             }
         }
 
@@ -170,10 +162,6 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             catch (Exception)
             {
                 throw;
-            }
-            finally
-            {
-                IsModify = false;
             }
         }
         /// <summary>
