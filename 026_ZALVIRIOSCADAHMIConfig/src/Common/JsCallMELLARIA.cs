@@ -194,6 +194,8 @@ namespace ZALVIRIO.SCADA.HMIConfig.Common
 
                 datauri = datauri.Substring(datauri.IndexOf(",") + 1);
 
+                Application.Current.Dispatcher.Invoke(() =>
+                {
                 var dialog = new SaveFileDialog
                 {
                     InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
@@ -205,6 +207,7 @@ namespace ZALVIRIO.SCADA.HMIConfig.Common
                     byte[] bytes = Convert.FromBase64String(datauri);
                     File.WriteAllBytes(dialog.FileName, bytes);
                 }
+                });
             }
 
             return null;
