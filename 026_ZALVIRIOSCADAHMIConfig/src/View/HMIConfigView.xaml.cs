@@ -178,8 +178,8 @@ namespace ZALVIRIO.SCADA.HMIConfig.View
                         {
                             string content = null;
                             //修改保存
-                            if (this.HMITreeNodeViewModel.SvgContent != null)
-                                content = this.HMITreeNodeViewModel.SvgContent;
+                            if (newNode.SvgContent != null)
+                                content = newNode.SvgContent;
                             else if (File.Exists(path))
                                 content = File.ReadAllText(path);
                             Dispatcher.BeginInvoke((Action)(() =>
@@ -189,7 +189,7 @@ namespace ZALVIRIO.SCADA.HMIConfig.View
                                      FileFullName = path,
                                      Container = "MELLARIADevelop"
                                  }));
-                                 _htmlBridge?.MELLARIACallJs.SetContent(content, HMITreeNodeViewModel.Name, HMITreeNodeViewModel.FullName);
+                                 _htmlBridge?.MELLARIACallJs.SetContent(content, newNode.Name, newNode.FullName);
                              }));
                         };
                     // If the page has not finished loading, the action waits in _loadAction and
