@@ -15,7 +15,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig
         private Dictionary<string, CNCTreeViewModel> _treeNodes { get; set; }
         /// <summary>
         /// With a null or empty list the constructor returns early and leaves the node dictionary
-        /// null, so GetTreeNode then throws instead of returning null.
+        /// null, so GetTreeNode then returns null for every name.
         /// </summary>
         public CNCTreeViewModel(List<string> sourceData)
         {
@@ -29,7 +29,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig
         }
         public CNCTreeViewModel GetTreeNode(string fullName)
         {
-            if (string.IsNullOrEmpty(fullName) || !this._treeNodes.ContainsKey(fullName))
+            if (string.IsNullOrEmpty(fullName) || this._treeNodes == null || !this._treeNodes.ContainsKey(fullName))
             {
                 return null;
             }
