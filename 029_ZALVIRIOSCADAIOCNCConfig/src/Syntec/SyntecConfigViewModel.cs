@@ -33,10 +33,11 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.Syntec
             }
             set
             {
-                // Host changes do not set IsModify, unlike the other settings.
+                // Host changes set IsModify, like the other settings.
                 if (!(this._serverHost != value))
                     return;
                 this._serverHost = value;
+                this.IsModify = true;
                 this.OnPropertyChanged("ServerHost");
             }
         }
