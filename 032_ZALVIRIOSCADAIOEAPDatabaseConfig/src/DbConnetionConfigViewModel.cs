@@ -132,7 +132,7 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 
