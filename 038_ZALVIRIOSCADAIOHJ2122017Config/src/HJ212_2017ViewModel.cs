@@ -114,6 +114,7 @@ namespace ZALVIRIO.SCADA.IO.HJ212_2017Config
                 if (value != _MN)
                 {
                     _MN = value;
+                    IsModify = true;
                     OnPropertyChanged("MN");
                 }
             }
