@@ -296,6 +296,7 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
             {
                 source.Source.Add(device.DeviceGroupName + "." + device.Name, device.IoTags);
             }
+            _source = source.Source;
         }
 
         /// <summary>
@@ -337,8 +338,8 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
                 UpdataSource( source, t);
             }
             // The static _source is overwritten on every recursive call, so after the walk it
-            // refers to this ObjSource's dictionary; IoTagEditMessage.CanEdit reads it and throws
-            // if GetModuleObj never reached this method.
+            // refers to this ObjSource's dictionary; IoTagEditMessage.CanEdit reads it and reports
+            // false while it is still unset.
             _source = source.Source;
         }
 
@@ -624,8 +625,8 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
             public bool CanEdit
             {
                 // Reads the outer class's static _source, so the result reflects the most recent
-                // UpdataSource call rather than this editor's Source property.
-                get { return _source.Count != 0; }
+                // source build rather than this editor's Source property.
+                get { return _source != null && _source.Count != 0; }
             }
 
             public Dictionary<string, object> Source { get; set; }
