@@ -76,7 +76,6 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
                 // The device's channel list is rebuilt from the dictionary, so channels removed
                 // from the dictionary drop out of the device. An empty dictionary leaves the
                 // device with no channels.
-                Device.Channels.Clear ();
                 if (ChannelViewModelAndViews?.Count > 0)
                 {
                     foreach (var item in ChannelViewModelAndViews)
@@ -85,15 +84,23 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
                         // Each child writes its edited name and description back before its
                         // Channel is attached, so the device receives current values.
                         item.Key.SaveModel ();
+                    }
+                }
+                Device.Channels.Clear ();
+                if (ChannelViewModelAndViews?.Count > 0)
+                {
+                    foreach (var item in ChannelViewModelAndViews)
+                    {
                         Device.Channels.Add (item.Key.Channel);
                     }
                 }
             }
             catch (Exception cEx)
             {
-                // Failures are logged and swallowed, so the device can be left with only some of
-                // its channels.
+                // Failures are logged and passed on to the caller; a child that fails to save
+                // leaves the device's channel list untouched.
                 Logger.Exception (cEx);
+                throw;
             }
         }
 
