@@ -609,13 +609,14 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
                         // The device is removed from the old grid and new tree and grid entries
                         // are built from the same models under the new parent.
                         temp.DeleteDevice((DeviceViewModel)item, true);
-                        newParentTreeNode.AddChild(new DeviceTreeNodeViewModel(m as DeviceGroup));
+                        var newDeviceTreeNode = new DeviceTreeNodeViewModel(m as DeviceGroup);
+                        newParentTreeNode.AddChild(newDeviceTreeNode);
                         var temp1 = newParentTreeNode.DataCollection as DeviceDataGridViewModel;
                         temp1?.AddChild(new DeviceViewModel(temp1, n as BaseDevice));
 
-                        // Computed from deviceTreeNode after the re-add, so it only differs from
-                        // the old path if the node's own parent link has changed.
-                        string newpath = RddcConvertHelper.ConvertToSaveFormat(deviceTreeNode.GetFullPathNameToRoot());
+                        // Computed from the node added under the new parent, so it reflects the
+                        // new location.
+                        string newpath = RddcConvertHelper.ConvertToSaveFormat(newDeviceTreeNode.GetFullPathNameToRoot());
                         //修改rddc中设备路径
                         foreach (var curNode in RddcConvertHelper.GetTreeInfoDic(RootTreeNode))
                         {
