@@ -626,11 +626,11 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
             string channelInfo = "";
             if (Device?.Channels?.Count > 0)
             {
-                // Always reads the first channel, whatever index the caller was iterating.
-                var channel = (VirtualChannel)Device.Channels[0];
+                // Always reads the first virtual channel, whatever index the caller was iterating.
+                var channel = Device.Channels.Values.OfType<VirtualChannel>().FirstOrDefault();
                 // A virtual channel with no name contributes nothing. Its description is appended
                 // only when it is not empty.
-                if (channel.Name == null || channel.Name == "")
+                if (channel == null || channel.Name == null || channel.Name == "")
                 {
                     return channelInfo;
                 }
@@ -667,8 +667,11 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         public List<IRefObject> GetValues()
         {
             var list = (Parent.Parent as DeviceGroupTreeNodeViewModel)?.ChildViewModels?.Where(t => t.Name == Name).FirstOrDefault() as DeviceTreeNodeViewModel;
-            var itemRefList = Device?.Channels?.Values?.ToList()?.OfType<IRefObject>()?.ToList();
-            itemRefList.AddRange(list.GetValues());
+            var itemRefList = Device?.Channels?.Values?.ToList()?.OfType<IRefObject>()?.ToList() ?? new List<IRefObject>();
+            if (list != null)
+            {
+                itemRefList.AddRange(list.GetValues());
+            }
             return itemRefList;
         }
 
