@@ -52,7 +52,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
         #endregion
         public void DecompresFile(string zipFilePath)
         {
-            _tempPath = @"E:\IODrives";
+            _tempPath = Path.Combine(Path.GetTempPath(), "IODrives");
             //解压 dll 和 ini 文件
             bool isUnZIP = ZipHelper.Decompress(zipFilePath, _tempPath);
             if (!isUnZIP)
