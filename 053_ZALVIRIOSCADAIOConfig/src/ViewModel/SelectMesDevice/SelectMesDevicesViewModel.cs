@@ -189,6 +189,7 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel.SelectMesDevice
                 if (string.IsNullOrEmpty(SelectedResource.MesServerUrl))
                 {
                     // A resource without a server URL shows an empty grid.
+                    MesDevices = null;
                     ChildViewModels.Clear();
                     return;
                 }
@@ -200,6 +201,10 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel.SelectMesDevice
                     if (_devicess_Dic.ContainsKey(_selectedMesResource.Name))
                     {
                         MesDevices = _devicess_Dic[_selectedMesResource.Name];
+                    }
+                    else
+                    {
+                        MesDevices = mesResource.GetMesDevices();
                     }
                 }
                 else
@@ -214,6 +219,8 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel.SelectMesDevice
             catch (Exception ex)
             {
                 Logger.Error("获取Mes设备出错:" + ex.Message);
+                MesDevices = null;
+                ChildViewModels.Clear();
             }
 
         }
