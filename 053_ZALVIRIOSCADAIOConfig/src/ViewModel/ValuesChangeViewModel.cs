@@ -543,7 +543,8 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
                 try
                 {
                     // The mode is set first, which makes ConvertTypeChanged load limits and labels
-                    // for that mode. The engineering limits are then overwritten just below.
+                    // for that mode. The engineering limits are then overwritten just below unless
+                    // they were taken from a linked tag.
                     // MaxValue is assigned before MinValue; on a fresh model both go through the
                     // unchecked first-assignment path.
                     ConvertTypeStr = ConvertTypeStrs[IOTagViewModel.ConvertType];
@@ -551,8 +552,11 @@ namespace ZALVIRIO.SCADA.IOConfig.ViewModel
                     MinValue = IOTagViewModel.MinValue;
                     // Backing fields are written directly so that loading skips range validation
                     // and does not mark the model as modified.
-                    _minEngineerValue = IOTagViewModel.MinEngineerValue;
-                    _maxEngineerValue = IOTagViewModel.MaxEngineerValue;
+                    if (ConvertTypeStrs.IndexOf(ConvertTypeStr) != 1 || LinkTag == null)
+                    {
+                        _minEngineerValue = IOTagViewModel.MinEngineerValue;
+                        _maxEngineerValue = IOTagViewModel.MaxEngineerValue;
+                    }
                     _iOTagToEngineerExpression = IOTagViewModel.IOTagToEngineerExpression;
                     _engineerToIOTagExpression = IOTagViewModel.EngineerToIOTagExpression;
                 }
