@@ -133,6 +133,10 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.View
                 // Keeps only server models whose ids were picked; a duplicate id from the server
                 // makes ToDictionary throw.
                 var models = DtoApi.GetEntities(new ModelsRequestDto())?.data.items.Where(o => selectedModelIds.ContainsKey(o.Id)).ToDictionary(t => t.Id, t => t);
+                if (models == null)
+                {
+                    return;
+                }
 
                 // ToList takes a snapshot, since RemoveChild changes the collection being
                 // enumerated.
