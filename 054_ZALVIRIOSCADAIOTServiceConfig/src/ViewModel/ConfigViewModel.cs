@@ -423,6 +423,10 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
 
             CreateTagTree(rootNode, model);
 
+            if (IoTree == null)
+            {
+                IoTree = new TreeViewModel();
+            }
             IoTree.RootNodes.Add(rootNode);
         }
 
@@ -459,7 +463,12 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
         /// </summary>
         public TreeNode GetTreeNodeParent(TreeNode rootNode, TreeNode child)
         {
-            string parent = child.Header.Substring(0, child.Header.LastIndexOf("."));
+            int dotIndex = child.Header.LastIndexOf(".");
+            if (dotIndex < 0)
+            {
+                return null;
+            }
+            string parent = child.Header.Substring(0, dotIndex);
             if (rootNode.Header == parent)
             {
                 return rootNode;
