@@ -314,7 +314,7 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                             // group.
                             string[] pathArray = item.EntityId.Split('.');
                             JToken[] gs = null;
-                            JToken[] ts = null;
+                            JToken[] ts = taginfo["Tags"]?.ToArray();
                             string name = taginfo["Name"].ToString();
                             gs = taginfo["TagGroups"].ToArray();
                             for (int i = 1; i < pathArray.Length - 1; i++)
@@ -324,7 +324,7 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                                 ts = g["Tags"].ToArray();
                             }
 
-                            var tag = ts.FirstOrDefault(t => t["Name"].ToString() == pathArray.Last());
+                            var tag = ts?.FirstOrDefault(t => t["Name"].ToString() == pathArray.Last());
                             if (tag != null)
                             {
                                 item.EntityId = tag["InitValue"].ToString();
@@ -383,6 +383,16 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                 }
             }
             return value;
+        }
+
+        private static string EscapeJsonText(string text)
+        {
+            if (text == null)
+            {
+                return string.Empty;
+            }
+            string quoted = JsonConvert.ToString(text);
+            return quoted.Substring(1, quoted.Length - 2);
         }
 
         private void CreateIOTServiceFile(List<Model.IOTPointModel> items, Model.IOTConfig config)
@@ -448,7 +458,7 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                 foreach (var item in entityItems)
                 {
 
-                    string temp = string.Format(modelContent, item.IotPropertyId, item.LinkTag, "", item.DeadZone, item.Interval, item.UpLoadType);
+                    string temp = string.Format(modelContent, EscapeJsonText(item.IotPropertyId), EscapeJsonText(item.LinkTag), "", item.DeadZone, item.Interval, item.UpLoadType);
                     entityModels += temp + ",";
                 }
                 // The trailing comma is dropped. Each group has at least one item, so the string
@@ -456,14 +466,14 @@ namespace ZALVIRIO.SCADA.IOTServiceConfig.ViewModel
                 entityModels = entityModels.Substring(0, entityModels.Length - 1);
 
 
-                entities += string.Format(entityStr, entity.Key, "", entityModels) + ",";
+                entities += string.Format(entityStr, EscapeJsonText(entity.Key), "", entityModels) + ",";
             }
             // This relies on items being non-empty; TransferDataService only calls this method
             // when the count is above zero.
             entities = entities.Substring(0, entities.Length - 1);
 
 
-            string value = string.Format(configContent, entities, config.MqttAccount, config.MqttId, config.MqttPassword, config.MqttServerPort, config.MqttServerIp, config.GatewaySn);
+            string value = string.Format(configContent, entities, EscapeJsonText(config.MqttAccount), EscapeJsonText(config.MqttId), EscapeJsonText(config.MqttPassword), config.MqttServerPort, EscapeJsonText(config.MqttServerIp), EscapeJsonText(config.GatewaySn));
             // Any existing IOTService.scfg is overwritten completely.
             File.WriteAllText(Path.Combine(ProjectBasePath, "Modules", "IOTService.scfg"), value);
         }
