@@ -64,7 +64,7 @@ namespace ZALVIRIO.SCADA.Log.WebAPI
                 // Times are converted to UTC first; the range excludes the start second and
                 // includes the end second.
                 var sql = "select * from {0} where time>'{1:yyyy-MM-dd HH:mm:ss}' AND time<='{2:yyyy-MM-dd HH:mm:ss}'";
-                sql = string.Format(sql, logType, logQueryModel.StartTime.ToUniversalTime(), logQueryModel.EndTime.ToUniversalTime());
+                sql = string.Format(sql, logType.Length == 0 ? "/.*/" : logType, logQueryModel.StartTime.ToUniversalTime(), logQueryModel.EndTime.ToUniversalTime());
                 var levels = new Dictionary<string, string>
                 {
                     {"trace", " Level = 'TRACE' OR Level='Trace' OR Level='trace' "},
