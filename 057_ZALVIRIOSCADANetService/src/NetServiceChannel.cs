@@ -22,6 +22,7 @@ namespace ZALVIRIO.SCADA.NetService
         BoolTag _tag;
         private readonly NetService _netService;
         private bool _isConnection;
+        private volatile Thread _scanThread;
 
         internal IApiClient Client => _client;
 
@@ -67,6 +68,7 @@ namespace ZALVIRIO.SCADA.NetService
                     _tag = tag;
             }
             Thread cTread = new Thread(Scsn);
+            _scanThread = cTread;
             cTread.Start();
         }
 
@@ -76,7 +78,7 @@ namespace ZALVIRIO.SCADA.NetService
         /// </summary>
         void Scsn()
         {
-            while (this.IsStarted)
+            while (this.IsStarted && _scanThread == Thread.CurrentThread)
             {
                 try
                 {
