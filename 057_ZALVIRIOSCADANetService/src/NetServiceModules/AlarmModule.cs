@@ -18,6 +18,8 @@ namespace ZALVIRIO.SCADA.NetService.NetServiceModules
     {
         protected IProject _project = ServerHostManager.GetServerHost().Project;
 
+        private volatile System.Threading.Thread _scanThread;
+
         public AlarmModuleServer(BaseServiceModule module)
         {
             this.Module = module;
@@ -46,7 +48,8 @@ namespace ZALVIRIO.SCADA.NetService.NetServiceModules
                 this.NetServiceChannel = service.NetServiceChannel;
             if (this.Module.Parent is NetService)
             {
-                new System.Threading.Thread(this.Scan).Start();
+                _scanThread = new System.Threading.Thread(this.Scan);
+                _scanThread.Start();
             }
         }
 
@@ -86,7 +89,7 @@ namespace ZALVIRIO.SCADA.NetService.NetServiceModules
         /// </summary>
         private void Scan()
         {
-            while (this.IsStarted)
+            while (this.IsStarted && System.Threading.Thread.CurrentThread == _scanThread)
             {
                 try
                 {
