@@ -79,9 +79,9 @@ namespace ZALVIRIO.SCADA.NetServiceConfig.View
                 }
                 catch (Exception ex)
                 {
-                    // Save failures are only logged, not shown, so the user gets no sign the write
-                    // failed.
-                    Logger.Info(ex.ToString());
+                    // Save failures are shown to the user and logged.
+                    ScadaWorkbenchManager.ShowException(ex);
+                    Logger.Error(ex.ToString());
                 }
             }
             else
