@@ -56,11 +56,11 @@ namespace ZALVIRIO.SCADA.NetServiceConfig.ViewModel
             foreach (var service in _server.NetServiceGroup.NetServices)
             {
                 // ChildrenMap is keyed by service name, so a second service with the same name is
-                // skipped and never shown.
+                // shown as a child but not entered in the map.
+                var item = new NetServiceItemViewModel(service);
+                AddChild(item);
                 if (!ChildrenMap.ContainsKey(service.Name))
                 {
-                    var item = new NetServiceItemViewModel(service);
-                    AddChild(item);
                     ChildrenMap.Add(item.Name,item);
                 }   
             }
@@ -239,8 +239,13 @@ namespace ZALVIRIO.SCADA.NetServiceConfig.ViewModel
                     return;
                 }
 
-                // A new service whose name already exists in ChildrenMap makes Add throw, and the
-                // import reports failure through the catch.
+                // A new service whose name already exists in ChildrenMap is refused before any
+                // module groups are registered, and the import reports failure.
+                if (ChildrenMap.ContainsKey(_model.ServiceName))
+                {
+                    ScadaWorkbenchManager.ShowMessage("导入失败", "提示");
+                    return;
+                }
                 GenerateNewNetService(_model);
                 SaveModel();
                 ScadaWorkbenchManager.ShowMessage("导入成功", "提示");
