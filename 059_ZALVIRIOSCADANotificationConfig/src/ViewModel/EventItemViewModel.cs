@@ -178,9 +178,9 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
             {
                 foreach (var m in moudleNames_Dic)
                 {
-                    // Matching uses the display name, not the key, so two modules sharing a
-                    // display name both map to the first entry.
-                    if(m.Value == item.DisplayName)
+                    // Matching uses the display name, not the key; an entry already placed is
+                    // skipped, so modules sharing a display name do not add it twice.
+                    if(m.Value == item.DisplayName && !result.ContainsKey(m.Key))
                     {
                         result.Add(m.Key, m.Value);
                         break;
@@ -321,10 +321,11 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                         Dictionary<string, Dictionary<string, string>> _moudleName_dic = Events_Dic[EventSource].NameInfos;
                         if (MoudleName != null)
                         {
-                            // This indexer throws if the selected module has no events under the
-                            // current source, because NameInfos only holds modules seen for that
-                            // source.
-                            var _eventName_dic = _moudleName_dic[MoudleName];
+                            // NameInfos only holds modules seen for that source, so a module with
+                            // no events under the current source gets an empty event list.
+                            Dictionary<string, string> _eventName_dic;
+                            if (!_moudleName_dic.TryGetValue(MoudleName, out _eventName_dic))
+                                _eventName_dic = new Dictionary<string, string>();
                             // Events are listed alphabetically by name. EventName then defaults to
                             // the first one, which clears any filter.
                             EventNames_Dic = _eventName_dic.OrderBy(t => t.Value).ToDictionary(t => t.Key, kv => kv.Value);
