@@ -300,7 +300,7 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                     Name = selectArg.Name,
                     FullPathName = selectArg.FullPathName,
                     Description = selectArg.Description,
-                    IsCheck = selectArg.IsCheck
+                    IsCheck = SelectedFullPaths.Contains(selectArg.FullPathName)
                 };
                 ChildViewModels.Add(selectArgsViewModel);
             }
