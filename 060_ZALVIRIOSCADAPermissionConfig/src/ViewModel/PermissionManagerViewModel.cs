@@ -165,7 +165,7 @@ namespace ZALVIRIO.SCADA.PermissionConfig.ViewModel
                 var model = childNode.Model as UserGroup;
                 userGroup.UserGroups.Add(model);
 
-                if (childNode.ChildViewModels?.Count > 0)
+                if (childNode.ChildViewModels?.Count > 0 || model?.UserGroups?.Count > 0)
                 {
                     this.RecursionSaveTree(model, childNode.ChildViewModels);
                 }
