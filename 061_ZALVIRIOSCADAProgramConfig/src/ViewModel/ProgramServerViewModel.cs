@@ -32,7 +32,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
         public override void LoadModel()
         {
             // Without a root group no tree is built, and CustomTreeViewModel stays null, so
-            // SaveModel would then fail.
+            // SaveModel then saves the server without a tree.
             if (ProgramServer.ProgramGroup == null)
             {
                 Logger.Info("ProgramGroup is Null");
@@ -80,6 +80,12 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
         /// </summary>
         public override void SaveModel()
         {
+            if (CustomTreeViewModel == null)
+            {
+                ProgramServer?.Save();
+                IsModify = false;
+                return;
+            }
             // The root is saved first so its programs and name are in the model before its
             // subgroups are rebuilt under it.
             CustomTreeViewModel.ChildViewModels[0].SaveModel();
