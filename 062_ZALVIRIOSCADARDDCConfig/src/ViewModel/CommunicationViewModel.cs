@@ -245,7 +245,7 @@ namespace ZALVIRIO.SCADA.RDDCConfig.ViewModel
                     }
                 }
 
-                LocalPort = local.Port;
+                _localPort = local.Port;
 
                 // With an empty address list, the local field is filled from this machine's first
                 // IPv4 address.
@@ -271,7 +271,7 @@ namespace ZALVIRIO.SCADA.RDDCConfig.ViewModel
                     }
                 }
 
-                RemotePort = remote.Port;
+                _remotePort = remote.Port;
             }
 
             if (_setting?.Communication != null)
