@@ -43,7 +43,7 @@ namespace ZALVIRIO.SCADA.RDDCConfig.ViewModel
         #region Model property
 
         [Required(ErrorMessageResourceName = "E13003", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
-        [Range(1, 5  /* min 1, max 5 */,ErrorMessageResourceName = "E13001", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
+        [Range(typeof(bool), "False", "True", ErrorMessageResourceName = "E13001", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
         public bool DefaultPrimary
         {
             get { return _defaultPrimary; }
@@ -62,7 +62,7 @@ namespace ZALVIRIO.SCADA.RDDCConfig.ViewModel
 
 
         [Required(ErrorMessageResourceName = "E13003", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
-        [Range(1, 60 /* min 1, max 60 */, ErrorMessageResourceName = "E13010", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
+        [Range(typeof(bool), "False", "True", ErrorMessageResourceName = "E13010", ErrorMessageResourceType = typeof(ZALVIRIO.SCADA.RDDCConfig.Resources.Strings))]
         public bool ClockSync_Enabled
         {
             get { return _clockSync_Enabled; }
