@@ -103,7 +103,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 return null;
             }
 
-            int index = 0;
+            int index = -1;
             for (int i = 0; i < recordsViewModel.ChildViewModels.Count; i++)
             {
                 if (recordsViewModel.ChildViewModels[i].Name == header)
@@ -113,6 +113,10 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 }
             }
 
+            if (index < 0)
+            {
+                return null;
+            }
 
             try
             {
