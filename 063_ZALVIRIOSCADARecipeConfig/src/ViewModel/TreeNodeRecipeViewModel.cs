@@ -184,6 +184,10 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
             }
 
 
+            if (current == null)
+            {
+                return null;
+            }
             //把它插入到后面, 然后把老节点删除
             dataCollection.ChildViewModels.Insert(index + 2, current);
             dataCollection.ChildViewModels.RemoveAt(index);
