@@ -81,9 +81,13 @@ namespace ZALVIRIO.SCADA.Reference.ReferenceModel
 			var root = obj.FullName;
 			if (ReferenceDic.TryGetValue(root, out var propList))
 			{
-				// The entry is dropped only if it holds a property whose parent is this object.
+				// Only properties from this object's type are dropped; the entry goes once it is empty.
 				if (propList.Any(item => item.Parent == obj))
-					ReferenceDic.Remove(root);
+				{
+					propList.RemoveAll(refP => refP.GetHostRefObject().GetType() == obj.GetType());
+					if (propList.Count == 0)
+						ReferenceDic.Remove(root);
+				}
 			}
 		}
 
@@ -103,10 +107,10 @@ namespace ZALVIRIO.SCADA.Reference.ReferenceModel
 		private void SetPropertyValue(string fullName, IRefObject obj, string propertyName)
 		{
 			// A null fullName makes TryGetValue throw ArgumentNullException.
-			if (ReferenceDic.TryGetValue(fullName, out var list))
+			if (fullName != null && ReferenceDic.TryGetValue(fullName, out var list))
 			{
-				// Only the first property with that name is updated.
-				var rp = list.Find(a => a.PropertyName == propertyName);
+				// Only this object's property with that name is updated.
+				var rp = list.Find(a => a.Parent == obj && a.PropertyName == propertyName);
 				if (rp != null)
 					rp.Value = obj.GetPropertyValue(propertyName) as string;
 			}
