@@ -202,7 +202,7 @@ namespace ZALVIRIO.SCADA.Reference.ReferenceModel
 			{
 				if (!string.IsNullOrWhiteSpace(path) && refDic.TryGetValue(path, out var list))
 				{
-					res.Add(path, list);
+					res[path] = list;
 				}
 			}
 
@@ -315,6 +315,7 @@ namespace ZALVIRIO.SCADA.Reference.ReferenceModel
 				if (refValues.TryGetValue(newParh.Item1, out var referecesOfOld))
 				{
 					updateRV.Add(new Tuple<string, List<RefValue>>(newParh.Item2, referecesOfOld));
+					refValues.Remove(newParh.Item1);
 				}
 			}
 
