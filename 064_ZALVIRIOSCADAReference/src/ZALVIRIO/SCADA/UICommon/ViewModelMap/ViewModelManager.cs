@@ -78,7 +78,7 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModelMap
             List<RefProperty> oldRefs;
             // A rebuilt view model keeps its existing list instance; only entries hosted by the
             // same type are replaced, so entries hosted by other types survive.
-            if (newRefs != null && RefCaches.TryGetValue(baseViewModel, out oldRefs))
+            if (newRefs != null && RefCaches.TryGetValue(baseViewModel, out oldRefs) && oldRefs != null)
             {
                 //模型已经重建（原因少量的模型操作函数可能不会改变模型的具体值，就不会通过finishedset改变viewmodel.rebuildcount的值，就需要通过其他方式明确一般viewmodel的重建），
                 //这里需要将对象先删除，再添加新字典项（重建系统使用了cvm.addchild,实际上并没有真的重建viewmodel），
@@ -86,9 +86,10 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModelMap
                 oldRefs.AddRange(newRefs);
                 return;
             }
-            // Dictionary.Add throws if the key is already present with a null list, or when
-            // newRefs is null and the key exists.
-            RefCaches.Add(baseViewModel, newRefs);
+            // An existing entry is kept when newRefs is null; an entry holding a null list is
+            // replaced by the new list.
+            if (newRefs == null && RefCaches.ContainsKey(baseViewModel)) return;
+            RefCaches[baseViewModel] = newRefs;
         }
 
         void BaseViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -140,14 +141,14 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModelMap
                 ReferenceAttribute refAttr;
                 if (refObj != null && RefAnalyser.HasAttribute(refObj.GetType(), out refAttr))
                 {
-                    // First throws if refViewModel has no property of this name in the converted
+                    // First throws if the sender has no property of this name in the converted
                     // map.
-                    RefProperty refP = viewModels[refViewModel].First(item => item.PropertyName == e.PropertyName);
+                    RefProperty refP = viewModels[baseViewModel].First(item => item.PropertyName == e.PropertyName);
                     List<RefProperty> refPs = new List<RefProperty>();
                     RefAnalyser.GetAllRefProperties(refP, refPs);
-                    // Dictionary.Add throws if the new target is already a key, for example when a
-                    // property is set back to a value already present.
-                    viewModels.Add(refObj as BaseViewModel, refPs);
+                    // An existing entry for the new target is replaced with the freshly collected
+                    // properties.
+                    viewModels[refObj as BaseViewModel] = refPs;
                     needSave = true;
                 }
                 if (needSave)
