@@ -132,16 +132,18 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
             {
                 return value;
             }
-            if (value.Length > 1)
+            string old = Password ?? string.Empty;
+            int prefix = 0;
+            while (prefix < value.Length && prefix < old.Length && value[prefix] == '*')
             {
-                string temp = value.Substring(value.Length - 1, 1);
-                Password = Password + temp;
-                return Password;
+                prefix++;
             }
-            else
+            int suffix = 0;
+            while (suffix < value.Length - prefix && suffix < old.Length - prefix && value[value.Length - 1 - suffix] == '*')
             {
-                return value;
+                suffix++;
             }
+            return old.Substring(0, prefix) + value.Substring(prefix, value.Length - prefix - suffix) + old.Substring(old.Length - suffix);
         }
 
         [DisplayName("Url地址")]
