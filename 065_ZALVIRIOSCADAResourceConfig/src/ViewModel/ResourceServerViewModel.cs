@@ -223,10 +223,13 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
                 contactGroup.ContactGroups.Add(childGroup);
                 if (childViewModel.ChildViewModels?.Count > 0)
                 {
-                    // Recurses only when the node has children; a childless group keeps the
-                    // cleared list from its own recursive call not being made, so its sub groups
-                    // stay as saved by SaveModel above.
+                    // Recurses only when the node has children; a childless group has its stored
+                    // sub groups cleared to match the tree.
                     RecursionSaveTree(childGroup, childViewModel.ChildViewModels);
+                }
+                else
+                {
+                    childGroup.ContactGroups?.Clear();
                 }
             }
         }
