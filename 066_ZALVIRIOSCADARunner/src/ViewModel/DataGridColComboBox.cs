@@ -123,9 +123,9 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             //TemplateColumn的最小宽度
             column.MinWidth = 80;
 
-            // The column is set read-only, so the DataGrid never enters edit mode for it and the
-            // ComboBox template is not shown by normal cell editing.
-            column.IsReadOnly = true;
+            // The column is editable, so the DataGrid enters edit mode for it and the
+            // ComboBox template is shown by normal cell editing.
+            column.IsReadOnly = false;
         }
     }
 }
