@@ -118,10 +118,12 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
                 else if (type == typeof(float) || type == typeof(double))
                 {
 
-                    string hexString1 = ArrayToHex(engineerByteArray);
-                    // Passing the type makes SplitStr reverse the four-digit groups. This puts the
-                    // highest group first when the bytes are stored least significant first.
-                    var str1 = SplitStr(hexString1, 4, type);
+                    byte[] reversedBytes = (byte[])engineerByteArray.Clone();
+                    Array.Reverse(reversedBytes);
+                    string hexString1 = ArrayToHex(reversedBytes);
+                    // The bytes are reversed on a copy. This puts the highest byte first when the
+                    // bytes are stored least significant first.
+                    var str1 = SplitStr(hexString1, 4);
 
                     str = string.Format("{0}{1}", "0x", string.Join(" ", str1));
                 }
