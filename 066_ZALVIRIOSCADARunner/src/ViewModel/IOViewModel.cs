@@ -93,9 +93,8 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
 
             if(devices.Count>0) //如果设备结合的个数>0 选中根节点
             {
-                // Replace swaps every "IO." in the path, not just the first, so this path can
-                // differ from the one used to build the tree.
-                var lastGroupName = (devices[0].DeviceGroupName + "." + devices[0].Name).Replace("IO.", "设备集合.");
+                // Only the leading "IO" is swapped, as for the paths used to build the tree.
+                var lastGroupName = groupName[0];
                 var lastTreeNode = Trees.GetTreeNodeWithFullPathNameToRoot(Trees.TreeViewNodes, lastGroupName.Split('.'), 0);
                 Trees.ChangeTreeViewSelectedItemToNewTreeNode(lastTreeNode, true);
             }          
@@ -124,7 +123,7 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
                 }
                 else
                 {
-                    str = device.DeviceGroupName.Replace("IO.", "设备集合.");
+                    str = device.DeviceGroupName.StartsWith("IO.") ? "设备集合" + device.DeviceGroupName.Substring(2) : device.DeviceGroupName;
                 }
 
                 // Only the first device whose mapped path matches is shown; with no match the list
