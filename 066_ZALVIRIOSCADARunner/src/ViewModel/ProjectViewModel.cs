@@ -124,7 +124,8 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             ProjectName = _project.Name;
             var svr = _project.PlugIns["IOLink"] as IOLinkServer;
             List<string> deviceGroupNameList = new List<string>();
-            // A missing plug-in makes this expression null, and foreach over null throws.
+            // A missing plug-in makes this expression null, and the loop is then skipped.
+            if (svr?.DAQManager?.DeviceGroupNames != null)
             foreach (var res in svr?.DAQManager?.DeviceGroupNames)  
             {
                 var str = res.Name;
