@@ -91,9 +91,9 @@ namespace ZALVIRIO.SCADA.Runner
         {
             if (_iOTagViewModel != null)
             {
-                // Matches only a real bool, not a string like "true", so a string shown in the
-                // combobox goes through ChangeType instead.
-                if (_iOTagViewModel.Value?.GetType() == typeof(bool))
+                // Matches whenever the combobox is shown, including for a string like "true",
+                // so the user's selection is the value written.
+                if (combobox.Visibility == Visibility.Visible)
                 {
                     // Throws if nothing is selected, since empty combobox text is not a boolean.
                     Value = Convert.ToBoolean(combobox.Text);
@@ -102,18 +102,19 @@ namespace ZALVIRIO.SCADA.Runner
                 {
                     try
                     {
-                        // A failed conversion leaves Value unchanged, so the caller may receive
-                        // null or an earlier value while DialogResult is still true.
+                        // A failed conversion keeps the dialog open so the text can be corrected.
                         Value = Convert.ChangeType(grid_value.Text, _iOTagViewModel.DataType);
                     }
-                    catch
+                    catch (Exception exception)
                     {
+                        Logger.Exception(exception);
+                        return;
                     }
                 }
             }
             else if (_tag != null)
             {
-                if (_tag.Value?.GetType() == typeof(bool))
+                if (combobox.Visibility == Visibility.Visible)
                 {
                     Value = Convert.ToBoolean(combobox.Text);
                 }
@@ -129,7 +130,7 @@ namespace ZALVIRIO.SCADA.Runner
                     }
                 }
             }
-            // Always true once a branch finishes, whether or not a conversion succeeded.
+            // True once a branch finishes with a value.
             this.DialogResult = true;
         }
 
