@@ -448,7 +448,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
 
             // Strips one trailing dot: "mellaria.Objects." becomes "mellaria.Objects", and a lone "."
             // becomes empty.
-            if (lastPn.Last() == '.')
+            if (lastPn.Length > 0 && lastPn.Last() == '.')
             {
                 if (lastPn.Length > 1)
                 {
