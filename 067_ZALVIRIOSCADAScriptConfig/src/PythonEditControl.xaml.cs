@@ -159,6 +159,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
         private static void InitLanguage()
         {
             IHighlightingDefinition py3Highlighting;
+            string xshdPath = Path.GetTempFileName();
             // The static constructor runs this, so the project's command names are fixed into the
             // highlighting when the type is first used. Commands added later are not highlighted
             // until the process restarts.
@@ -183,18 +184,17 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                         keywordsNode.AppendChild(newNode);
                     }
                 }
-                // The edited definition is written to a relative path in the current working
-                // directory, read back by the loader, and then deleted. That directory must
-                // therefore be writable.
-                xmlDoc.Save(@"python.xshd");
+                // The edited definition is written to a temporary file in the user's temp
+                // directory, read back by the loader, and then deleted.
+                xmlDoc.Save(xshdPath);
             }
 
-            using (XmlReader reader = new XmlTextReader(@"python.xshd"))
+            using (XmlReader reader = new XmlTextReader(xshdPath))
             {
                 py3Highlighting =
                     HighlightingLoader.Load(reader, HighlightingManager.Instance);
             }
-            File.Delete(@"python.xshd");
+            File.Delete(xshdPath);
             // Both the Python and Json definitions are registered for ".cool". The extension
             // lookup keeps whichever registration was made last, while the name lookup is still
             // unique.
