@@ -74,14 +74,15 @@ namespace ZALVIRIO.SCADA.ScriptConfig
         }
 
         /// <summary>
-        /// This constructor sets no view model and builds no bottom panels, so only the editor and
-        /// its key handling are ready after it.
+        /// This constructor sets no view model, so only the editor, its key handling and the bottom
+        /// panels are ready after it.
         /// </summary>
         public PythonEditWindow()
         {
             InitializeComponent();
             _pythonTextEditor = this.textEditor.PythonTextEditor;
             textEditor.PreviewKeyDown += textEditor_PreviewKeyDown;
+            InitBottomControl();
         }
 
         public void SetVariable(string key,object value)
@@ -266,7 +267,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
         /// </summary>
         private void Complier()
         {
-            PythonEditWindowViewModel.Compliered = false;
+            if (PythonEditWindowViewModel != null) PythonEditWindowViewModel.Compliered = false;
             string error = textEditor.SyntaxCheck();
             if (string.IsNullOrEmpty(error))
             {
@@ -278,7 +279,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                 ShowError(new List<string> { error }, true);
                 CheckResult.Text = "编译失败";
             }
-            PythonEditWindowViewModel.Compliered = true;
+            if (PythonEditWindowViewModel != null) PythonEditWindowViewModel.Compliered = true;
         }
 
         private void InfoTabControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -443,12 +444,15 @@ namespace ZALVIRIO.SCADA.ScriptConfig
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
-            this.PythonEditWindowViewModel.ContentEmpty -= PythonEditWindowViewModel_ContentEmpty;
-            this.PythonEditWindowViewModel.FilterTimer?.Change(Timeout.Infinite, Timeout.Infinite);
-            this.PythonEditWindowViewModel.FilterTimer?.Dispose();
-            this.PythonEditWindowViewModel.FilterTimer = null;
-            this.PythonEditWindowViewModel.FilterTask = null;
-            (PythonEditWindowViewModel as UIModel).Dispose();
+            if (this.PythonEditWindowViewModel != null)
+            {
+                this.PythonEditWindowViewModel.ContentEmpty -= PythonEditWindowViewModel_ContentEmpty;
+                this.PythonEditWindowViewModel.FilterTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+                this.PythonEditWindowViewModel.FilterTimer?.Dispose();
+                this.PythonEditWindowViewModel.FilterTimer = null;
+                this.PythonEditWindowViewModel.FilterTask = null;
+                (PythonEditWindowViewModel as UIModel).Dispose();
+            }
             ScriptObjectManager.GetInstance().Dispose();
             _objectTreeView = null;
             _treeViewModel = null;
