@@ -519,6 +519,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
             // spaces each count as one.
             List<ICSharpCode.AvalonEdit.Folding.NewFolding> newFoldings = new List<ICSharpCode.AvalonEdit.Folding.NewFolding>();
             Stack<int> startOffsets = new Stack<int>();
+            Stack<int> indentLevels = new Stack<int>();
             int lastNewLineOffset = 0;
             int numSpaces = -1;
             // Stays false until the first newline, so the first line's indentation is never
@@ -562,15 +563,20 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                     if (numSpaces > lastNewLineOffset)
                     {
                         createFold = true;
+                        indentLevels.Push(lastNewLineOffset);
                     }
                     //缩进减少
                     if (numSpaces < lastNewLineOffset)
                     {
                         decreaseFold = true;
-                        // One fold is closed per character of lost indentation, not per level.
-                        // Going from 8 spaces back to 0 asks for 8 pops even if only two folds are
-                        // open, which is why each pop is guarded by Count.
-                        decreaseNum = lastNewLineOffset - numSpaces;
+                        // One fold is closed per open level whose starting indentation is not
+                        // less than the new line's indentation.
+                        decreaseNum = 0;
+                        while (indentLevels.Count > 0 && indentLevels.Peek() >= numSpaces)
+                        {
+                            indentLevels.Pop();
+                            decreaseNum++;
+                        }
                     }
                     lastNewLineOffset = numSpaces;
                 }
