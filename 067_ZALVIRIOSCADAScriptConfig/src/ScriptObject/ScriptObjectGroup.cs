@@ -639,9 +639,8 @@ namespace ZALVIRIO.SCADA.ScriptConfig.ScriptObject
 
             #region 递归创建Mod_AI0的父节点HY_KAF401C
             // Each prefix is created only if it is missing, so devices that share parents reuse
-            // one node. For arr={"A","B"}: i=0 makes "A" under path2 "" and i=1 makes "A.B" under
-            // "A". The index must already hold the empty-string key at i=0, otherwise the indexer
-            // throws.
+            // one node. For arr={"A","B"}: i=0 makes "A" under this IO node and i=1 makes "A.B"
+            // under "A".
             for (int i = 0; i < arr.Length; i++)
             {
                 var child = arr[i];
@@ -651,7 +650,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig.ScriptObject
                 {
                     var childGroup = new ScriptObjectGroup(child, path1, ScriptObjectGroupType.Group);
                     ScriptObjectManager.GetInstance().TreeNodes.Add(path1, childGroup);
-                    ScriptObjectManager.GetInstance().TreeNodes[path2].AddChildWithParent(childGroup);
+                    (i == 0 ? this : ScriptObjectManager.GetInstance().TreeNodes[path2]).AddChildWithParent(childGroup);
                 }
             }
             #endregion
@@ -690,6 +689,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig.ScriptObject
                 // A property whose path is itself a script object becomes an expandable object
                 // node with a placeholder child. In that case it gets no GetValue/SetValue leaves.
                 propertyGroup.GroupType = ScriptObjectGroupType.Object;
+                propertyGroup.Visibility = Visibility.Visible;
                 propertyGroup.IconType = IconType.对象_1;
                 // The placeholder makes the tree show an expander before the children exist.
                 // LoadMethodAndProperty removes it on first expansion.
