@@ -457,14 +457,17 @@ namespace ZALVIRIO.SCADA.TagConfig.Command
                 // its recorded path is also null; otherwise LoadModule(null) runs and any
                 // exception ends here as false.
                 var source = GetModuleObj(null);
-                if (source.Source.ContainsKey(tagPath))
+                foreach (var varGroup in source.Source)
                 {
-                    // The Source values are group lists, not single view models, so this cast
-                    // gives null for a group key and the following call throws; the catch then
-                    // returns false.
-                    var variableViewModel = source.Source[tagPath] as TagViewModel;
-                    return variableViewModel
-                        .JudgeIfIOTagHasMaxMinValue((IOCore.Tag.DataType) variableViewModel.DataType);
+                    // The Source values are group lists, so the tag is looked up inside each list
+                    // by its full path "group full name" + "." + tag name.
+                    var variableViewModel = (varGroup.Value as System.Collections.IEnumerable)?.OfType<TagViewModel>()
+                        .FirstOrDefault(t => string.Format("{0}.{1}", varGroup.Key, t.Name) == tagPath);
+                    if (variableViewModel != null)
+                    {
+                        return variableViewModel
+                            .JudgeIfIOTagHasMaxMinValue((IOCore.Tag.DataType) variableViewModel.DataType);
+                    }
                 }
 
                 return false;
@@ -691,9 +694,9 @@ namespace ZALVIRIO.SCADA.TagConfig.Command
 
             public bool CanEdit
             {
-                // Reads the static dictionary filled by UpdateSource. It throws before any source
+                // Reads the static dictionary filled by UpdateSource. It is false before any source
                 // has been built through the view-model tree.
-                get { return _source.Count != 0; }
+                get { return _source != null && _source.Count != 0; }
             }
 
             //变量词典窗口编辑后，通过Source反馈给最初的主窗口（变量浏览窗口，需要更新数据）
