@@ -75,8 +75,10 @@ namespace ZALVIRIO.SCADA.TagConfig.View
                     animationConfig.Show();
                     this.TagDataGridView.ViewModel.SaveModel();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.Info("保存失败：" + ex);
+                    System.Windows.MessageBox.Show("保存失败：" + ex.Message);
                 }
                 finally
                 {
