@@ -262,13 +262,13 @@ namespace ZALVIRIO.SCADA.TagConfig.ViewModel
 
                 if (childTagGroup != null)
                 {
-                    parentTagGroup.TagGroups.Add(childTagGroup);
+                    parentTagGroup.TagGroups?.Add(childTagGroup);
                 }
 
                 // A child group's own list is cleared here before recursing; when the node has no
                 // child nodes no recursive call runs, so this line is what empties a group whose
                 // last subgroup was removed.
-                childTagGroup.TagGroups.Clear();
+                childTagGroup?.TagGroups?.Clear();
 
                 if (childTreeNode.ChildViewModels?.Count > 0)
                 {
