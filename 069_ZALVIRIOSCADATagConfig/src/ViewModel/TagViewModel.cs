@@ -1408,7 +1408,9 @@ namespace ZALVIRIO.SCADA.TagConfig.ViewModel
                 return ifLegal = false;
             }
 
-            // The range check uses int bounds. A bound that does not parse as int becomes 0.
+            // The range check uses int bounds. A bound that does not parse as int becomes 0. The
+            // bounds are also compared as double when they and the input parse as double and the
+            // maximum is above 0, as for the int bounds.
             if (this.JudgeIfIOTagHasMaxMinValue((DataType)this.DataType))
             {
                 //如果有最大值和最小值
@@ -1417,6 +1419,15 @@ namespace ZALVIRIO.SCADA.TagConfig.ViewModel
                 int maxValue = 0;
                 int.TryParse(this.MaxValue, out maxValue);
                 if (!this.JudgeIfInputValueIsBetweenMinAndMax(inputStr, minValue, maxValue))
+                {
+                    return ifLegal = false;
+                }
+                double minDouble;
+                double maxDouble;
+                double inputDouble;
+                if (double.TryParse(this.MinValue, out minDouble) && double.TryParse(this.MaxValue, out maxDouble)
+                    && maxDouble > 0 && double.TryParse(inputStr.Trim(), out inputDouble)
+                    && (inputDouble < minDouble || inputDouble > maxDouble))
                 {
                     return ifLegal = false;
                 }
