@@ -109,7 +109,7 @@ namespace ZALVIRIO.SCADA.TaskScheduler
                 TaskManager.Start();
             }
             IsRunning = true;
-            Command = new TaskCommand(this);
+            Command = TaskCommand = new TaskCommand(this);
             return true;
         }
 
