@@ -150,6 +150,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
 
                 };
                 cobxKind.SetBinding(ComboBox.SelectedValueProperty, valueBinding);
+                cobxKind.DataContext = property;
                 valueControl = cobxKind;
             }
             else
@@ -615,6 +616,10 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
                         valueBinding.UpdateSourceTrigger = em;
                         SetConverter(valueBinding, BindingPath);
                         valueControl.SetBinding(TextBox.TextProperty, valueBinding);
+                        if (bingdings.Length > 0)
+                        {
+                            valueControl.SetBinding(TextBox.IsReadOnlyProperty, new Binding() { Path = new PropertyPath(bingdings[0].BindingName), Mode = BindingMode.TwoWay });
+                        }
 
                         // A string with a selector gets a button in the indicator column instead
                         // of the validation mark, and the method returns before the indicator is
@@ -707,7 +712,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
                                     Path = new PropertyPath(bingdings[0].BindingName),
                                     Mode = BindingMode.TwoWay
                                 };
-                                valueControl.SetBinding(Xceed.Wpf.Toolkit.DateTimePicker.IsReadOnlyProperty, binding_ReadOnly);
+                                kind.SetBinding(Xceed.Wpf.Toolkit.DateTimePicker.IsReadOnlyProperty, binding_ReadOnly);
                             }
                             SetConverter(valueBinding, BindingPath);
                             kind.SetBinding(Xceed.Wpf.Toolkit.DateTimePicker.ValueProperty, valueBinding);
@@ -728,7 +733,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
                                 {
                                     Path = new PropertyPath(bingdings[0].BindingName),  Mode = BindingMode.TwoWay
                                 };
-                                valueControl.SetBinding(Xceed.Wpf.Toolkit.DateTimePicker.IsReadOnlyProperty, binding_ReadOnly);
+                                kind.SetBinding(Xceed.Wpf.Toolkit.TimeSpanUpDown.IsReadOnlyProperty, binding_ReadOnly);
                             }
                             kind.SetBinding(Xceed.Wpf.Toolkit.TimeSpanUpDown.ValueProperty, valueBinding);
 
@@ -827,7 +832,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
                                 SetConverter(valueBinding, BindingPath);
                                 valueControl.SetBinding(Xceed.Wpf.Toolkit.DecimalUpDown.ValueProperty, valueBinding);
                             }
-                            else if (prop.PropertyType == typeof(bool) || _t == typeof(bool?))
+                            else if (_t == typeof(bool) || _t == typeof(bool?))
                             {
                                 valueControl = new CheckBox() { IsEnabled = !IsReadOnly, Width = 20, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center };
                                 SetConverter(valueBinding, BindingPath);
@@ -891,7 +896,7 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
             flag.Style = style;
             flag.DataContext = valueControl;
             valueControl.Margin = new Thickness(5, 5, 5, 5);
-            AddChildToGrid(label, valueControl, new Grid());
+            AddChildToGrid(label, valueControl, flag);
 
 
         }
