@@ -119,9 +119,9 @@ namespace ZALVIRIO.SCADA.UICommon.AutoUI
         {
             get
             {
-                // True only when StringType equals IsNotNullOrEmpty alone; combining it with
-                // another flag, for example IsNotNullOrEmpty | IsInt, yields false.
-                return StringType != StringType.IsNotNullOrEmpty ? false : true;
+                // True whenever StringType contains the IsNotNullOrEmpty flag, including when it is
+                // combined with another flag, for example IsNotNullOrEmpty | IsInt.
+                return (StringType & StringType.IsNotNullOrEmpty) == StringType.IsNotNullOrEmpty;
             }
         }
 
