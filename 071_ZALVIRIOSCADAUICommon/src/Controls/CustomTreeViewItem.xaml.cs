@@ -498,10 +498,27 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
             // expansion state of item containers depends on the bound IsExpanded values.
             var customTreeViewItem = this;
 
+            DetachChildItems(customTreeViewItem);
             customTreeViewItem.Items?.Clear();
             if (this.ChildItems?.Count > 0)
             {
                 GenerateTreeViewItems(customTreeViewItem, this.ChildItems);
+            }
+        }
+
+        /// <summary>
+        /// 解除子结点对其集合变化事件的订阅
+        /// </summary>
+        /// <param name="control"></param>
+        private static void DetachChildItems(ItemsControl control)
+        {
+            foreach (var item in control.Items.OfType<CustomTreeViewItem>())
+            {
+                if (item.ChildItems != null)
+                {
+                    item.ChildItems.CollectionChanged -= item.CollectionChanged;
+                }
+                DetachChildItems(item);
             }
         }
 
@@ -543,11 +560,6 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
         /// <param name="e"></param>
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (CanReName == false)
-            {
-                return;
-            }
-
             // Counts clicks within a 300 ms window; every even count is treated as a double click,
             // so a third rapid click counts as a single click again.
             i++;
@@ -575,7 +587,7 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
             else
             {
                 //只能在选中的情况下可编辑
-                if (IsSelected)
+                if (IsSelected && CanReName)
                 {
                     Textblock.Visibility = Visibility.Hidden;
                     TextBoxRename.Visibility = Visibility.Visible;
@@ -618,11 +630,11 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
                 Textblock.Visibility = Visibility.Visible;
                 TextBoxRename.Visibility = Visibility.Hidden;
                 _firstTime = true;
-            }
 
-            // Always cleared here, including the re-focus path, so the model's IsEditing can be
-            // set to true again later to restart editing.
-            this.IsEditing = false;
+                // Cleared when editing ends, so the model's IsEditing can be
+                // set to true again later to restart editing.
+                this.IsEditing = false;
+            }
         }
 
         /// <summary>
