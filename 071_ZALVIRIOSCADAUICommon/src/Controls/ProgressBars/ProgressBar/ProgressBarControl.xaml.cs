@@ -95,6 +95,8 @@ namespace ZALVIRIO.SCADA.UICommon.Controls.ProgressBars.ProgressBar
             grid.Children.Add((_progressBar as RangeBase));
             // Polls at once and then every 100 ms. The callback runs on a thread-pool thread, not
             // the UI thread.
+            if (_timer == null)
+                _timer = new Timer(UpdataProgress, null, Timeout.Infinite, Timeout.Infinite);
             _timer.Change(0, 100);
         }
 
@@ -195,6 +197,7 @@ namespace ZALVIRIO.SCADA.UICommon.Controls.ProgressBars.ProgressBar
         {
             _timer?.Change(Timeout.Infinite, Timeout.Infinite);
             _timer?.Dispose();
+            _timer = null;
             _progressBarHandle = null;
         }
         #endregion
