@@ -584,9 +584,9 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
         {
             if (newTreeNode == null)
                 return;
-            // This checks whether the calling node is a root, not newTreeNode; the walk upward
+            // This checks whether newTreeNode is a root; the walk upward
             // expands every ancestor until that check holds.
-            if (this.IsRootNode())
+            if (newTreeNode.IsRootNode())
             {
                 newTreeNode.IsExpanded = true;
             }
