@@ -27,10 +27,11 @@ namespace ZALVIRIO.SCADA.UICommon.Interfaces
 
         public static CollectionChangedEventArgs<T> CreateAddOne(T newItem)
         {
-            // OneItem is shared by Add and Remove, so after CreateDeleteOne any earlier NewItems
-            // now also shows the removed item.
+            // OneItem is shared by Add and Remove, so the other list is cleared here; a NewItems
+            // array kept from earlier would also show a later removed item.
             OneItem[0] = newItem;
             _instance.NewItems = OneItem;
+            _instance.OldItems = null;
             _instance.Action = NotifyCollectionChangedAction.Add;
             return _instance;
         }
@@ -39,6 +40,7 @@ namespace ZALVIRIO.SCADA.UICommon.Interfaces
         {
             OneItem[0] = oldItem;
             _instance.OldItems = OneItem;
+            _instance.NewItems = null;
             _instance.Action = NotifyCollectionChangedAction.Remove;
             return _instance;
         }
