@@ -1515,11 +1515,15 @@ namespace ZALVIRIO.SCADA.UICommon.View
 
             foreach (var col in this.IOTagsDataGrid.Columns)
             {
-                // Only columns with a header are offered for filtering, keyed by FilterProperty.
+                // Only custom template columns with a header are offered for filtering, keyed by FilterProperty.
                 // When two columns share a FilterProperty, only the first is kept.
                 if (!string.IsNullOrEmpty(col?.Header?.ToString()))
                 {
                     var column = col as CustomDataGridTemplateColumn;
+                    if (column is null)
+                    {
+                        continue;
+                    }
                     if (!this.ViewModel.DicFilterColSources.ContainsKey(column.FilterProperty))
                     {
                         this.ViewModel.DicFilterColSources.Add(column.FilterProperty, column.Header?.ToString());
