@@ -70,7 +70,7 @@ namespace ZALVIRIO.SCADA.UICommon.View
             //当然在右键的时候就改变选中节点也不行，因为明明只是右键操作，却改变了选中状态
             if (_treeViewSelectedItem != null && !_treeViewSelectedItem.AllowMoveToThisNode)
             {
-                _treeViewSelectedItem = MoveTrees.SelectedItem as TreeNodeBaseViewModel;
+                _treeViewSelectedItem = null;
             }
         }
 
