@@ -1298,17 +1298,17 @@ namespace ZALVIRIO.SCADA.UICommon.ViewModel
                     }
                     // For a top-level node, selection moves to the first top-level node before
                     // removal, because there is no tree parent to fall back to.
-                    ChangeTreeViewSelectedItemToNewTreeNode((this.Parent as TreeNodeBaseViewModel).ChildViewModels[0], true);
+                    ChangeTreeViewSelectedItemToNewTreeNode((this.Parent as TreeNodeBaseViewModel).ChildViewModels.FirstOrDefault(n => n != this), true);
                     (this.Parent as TreeNodeBaseViewModel).RemoveChild(this, true);
                 }
 
 
 
-                // Dispose runs before the Deleted status is applied. It detaches DataCollection,
-                // so the status call that follows reaches only what the base still holds.
-                Dispose();
+                // The Deleted status is applied before Dispose detaches DataCollection, so the
+                // status call also reaches the attached collection.
                 //设置删除子节点状态
                 SetSelfAndChildrenState(ObjectStatus.Deleted);
+                Dispose();
 
                 IsModify = true;
             }
