@@ -25,7 +25,8 @@ namespace ZALVIRIO.SCADA.UICore.Command
                         var keys = keyValuePair.Key.Split('.');
                         keys[0] = "IO";
                         var key = string.Join(".", keys);
-                        this.Source.Add(key, keyValuePair.Value);
+                        if (!this.Source.ContainsKey(key))
+                            this.Source.Add(key, keyValuePair.Value);
                     }
                     else
                     {
