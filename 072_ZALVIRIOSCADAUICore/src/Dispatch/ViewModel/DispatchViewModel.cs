@@ -96,7 +96,7 @@ namespace ZALVIRIO.SCADA.UICore.Dispatch.ViewModel
                 {
                     double p;
                     // Non-numeric text is stored as empty, and Save turns that into 0.0.
-                    _deadBand = double.TryParse(value, out p) ? p.ToString(CultureInfo.InvariantCulture) : string.Empty;
+                    _deadBand = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out p) || double.TryParse(value, out p) ? p.ToString(CultureInfo.InvariantCulture) : string.Empty;
                     OnPropertyChanged("DeadBand");
                 }
             }
@@ -191,7 +191,7 @@ namespace ZALVIRIO.SCADA.UICore.Dispatch.ViewModel
             _setting.DispatcherPattern = DispatcherPattern;
             _setting.Interval = Interval;
             double deadZone;
-            _setting.DeadZone = double.TryParse(DeadBand, out deadZone) ? deadZone : 0.0;
+            _setting.DeadZone = double.TryParse(DeadBand, NumberStyles.Float, CultureInfo.InvariantCulture, out deadZone) ? deadZone : 0.0;
             _setting.IsUseAbsTime = UseAbsTime;
             _setting.IsStateRecord = IsStateRecord;
             // AbsTime is rebuilt as today's date plus the offset, because MinValue has zero ticks.
