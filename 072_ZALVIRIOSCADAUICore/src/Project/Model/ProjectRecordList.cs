@@ -232,7 +232,6 @@ namespace ZALVIRIO.SCADA.UICore.Project.Model
             projectRecord.Description = projectDescription;
             projectRecord.Name = newName;
             projectRecord.ModifyTime = ChangeDateTimeToString(DateTime.Now);
-            projectRecord.ProjectPath = newFile;
             if (server.Project != null && server.Project.ProjectFullPath == oldFilePath)
             {
                 if (server.Project != null && newName != oldName)
@@ -247,6 +246,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.Model
                 Save(DefaultSavePath);
                 return;
             }
+            projectRecord.ProjectPath = newFile;
             try
             {
                 if (oldDir != newDir)
@@ -254,8 +254,9 @@ namespace ZALVIRIO.SCADA.UICore.Project.Model
                     // Order matters: the directory must be moved before the .sproj inside it can
                     // be found at oldFile.
                     Directory.Move(oldDir, newDir);
-                    File.Move(oldFile, newFile);
                 }
+                if (oldFile != newFile)
+                    File.Move(oldFile, newFile);
                 var repository = new JsonRepository(newFile);
                 repository.Load(typeof(ProjectInfo));
                 var result = repository.Model as ProjectInfo;
