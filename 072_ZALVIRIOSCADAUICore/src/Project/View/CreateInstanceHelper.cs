@@ -105,9 +105,9 @@ namespace ZALVIRIO.SCADA.UICore.Project.View
             try
             {
                 // Only the first two comma parts are used, so "Ns.Type, Asm.dll, Version=..."
-                // gives type "Ns.Type" and assembly " Asm.dll" with its leading space kept.
-                var fullName = assemblyQualifiedName.Split(',')[0];
-                var assemblyName = assemblyQualifiedName.Split(',')[1];
+                // gives type "Ns.Type" and assembly "Asm.dll" with surrounding spaces trimmed.
+                var fullName = assemblyQualifiedName.Split(',')[0].Trim();
+                var assemblyName = assemblyQualifiedName.Split(',')[1].Trim();
                 return CreateInstance<T>(fullName, assemblyName, args);
             }
             catch (Exception)
