@@ -223,7 +223,8 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
         /// <summary>
         /// Input without '*' is taken as a full new password. Masked input of two or more
         /// characters appends only its last character to Password, e.g. Password "ab" and input
-        /// "**c" give "abc". Deleting or editing inside the masked text is not reflected.
+        /// "**c" give "abc". Deleting from the end of the masked text shortens Password; editing
+        /// inside the masked text is not reflected.
         /// </summary>
         private string GetPassword(string value)
         {
@@ -234,6 +235,10 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
             if (!value.Contains("*"))
             {
                 return value;
+            }
+            if (value.All(c => c == '*') && Password != null && value.Length < Password.Length)
+            {
+                return Password.Substring(0, value.Length);
             }
 
             if (value.Length > 1)
@@ -321,7 +326,7 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
         }
 
         /// <summary>
-        /// Copies edits back to the view model this one was cloned from; DbType is not copied.
+        /// Copies edits back to the view model this one was cloned from, including DbType.
         /// </summary>
         public void SaveParentViewModel()
         {
@@ -334,6 +339,7 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
             ParentViewModel.TimeOut = TimeOut;
             ParentViewModel.IsAutoCloseConnection = IsAutoCloseConnection;
             ParentViewModel.IsShardSameThread = IsShardSameThread;
+            ParentViewModel.DbType = DbType;
         }
     }
 }
