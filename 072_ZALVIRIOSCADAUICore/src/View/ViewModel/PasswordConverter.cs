@@ -30,21 +30,28 @@ namespace ZALVIRIO.SCADA.UICore.View.ViewModel
         {
             if (string.IsNullOrEmpty(value?.ToString()))
             {
+                _cacheString = string.Empty;
                 return value;
             }
             var content= value?.ToString();
-            // Only the last typed character is appended; deleting characters never shortens the
-            // cached text.
-            if (content.Length > 1)
+            // Each mask character takes the next cached character in order; any other character is
+            // newly typed text. The cached text follows the length of the masked text.
+            var result = string.Empty;
+            var index = 0;
+            foreach (var tem in content)
             {
-                var valueStr = content.Substring(content.Length - 1, 1);
-                _cacheString += valueStr;
-                return _cacheString;
+                if (tem == '*' && index < _cacheString.Length)
+                {
+                    result += _cacheString[index];
+                    index++;
+                }
+                else
+                {
+                    result += tem;
+                }
             }
-            else
-            {
-                return value;
-            }
+            _cacheString = result;
+            return _cacheString;
         }
     }
 }
