@@ -420,8 +420,8 @@ namespace ZALVIRIO.SCADA.VariableBrowser
             if (_colAndProperty != null && _colAndProperty.Count != 0)
                 gridViewModel.ColAndProperty = _colAndProperty;
             ConnectGrid = new VariableGrid(gridViewModel, _treeViewModel);
-            // A new grid is added on each call, and the previous children of conncteGrid stay in
-            // place.
+            // A new grid is added on each call, replacing the previous children of conncteGrid.
+            conncteGrid.Children.Clear();
             conncteGrid.Children.Add(ConnectGrid);
             _gridViewModel = gridViewModel;
             // An empty ConnectPath makes Confirm return an empty Path.
@@ -574,6 +574,7 @@ namespace ZALVIRIO.SCADA.VariableBrowser
                 // that were pressed earlier.
                 gridViewModel.ButtonFilterProperValues = ButtonFilterValue;
                 ConnectGrid = new VariableGrid(gridViewModel, _treeViewModel);
+                conncteGrid.Children.Clear();
                 conncteGrid.Children.Add(ConnectGrid);
                 _gridViewModel = gridViewModel;
             }
@@ -975,6 +976,7 @@ namespace ZALVIRIO.SCADA.VariableBrowser
             if (controller?.Source == null) return;
             //修改数据源
             _classifiedSource[controller.Header] = controller.Source;
+            _classifiedTreeSource[controller.Header] = GetTreeSource(controller.Source);
 
             if (string.IsNullOrEmpty(_currentFullPath)) return;
             if (_source.ContainsKey(_currentFullPath))
