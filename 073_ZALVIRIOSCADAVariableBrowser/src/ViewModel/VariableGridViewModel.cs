@@ -76,7 +76,7 @@ namespace ZALVIRIO.SCADA.VariableBrowser.ViewModel
                     // set. Switching it off does not invoke the delegate.
                     if (value && !String.IsNullOrEmpty(this.FilterProper))
                     {
-                        filter(this.FilterProper, this.ButtonFilterProperValues, this.SearchName);
+                        filter?.Invoke(this.FilterProper, this.ButtonFilterProperValues, this.SearchName);
                     }
                 }
             }
