@@ -316,9 +316,9 @@ namespace RalmeBex
                             return;
                         }
 
+                        BaseMELLARIAUserControl baseMellariaUserControl = null;
                         try
                         {
-                            BaseMELLARIAUserControl baseMellariaUserControl = null;
                             Dispatcher.Invoke(() =>
                             {
                                 // 设置最上层窗口模型不可用
@@ -358,6 +358,11 @@ namespace RalmeBex
                         catch (Exception ex)
                         {
                             Logger.Exception(ex);
+                            Dispatcher.Invoke(() =>
+                            {
+                                baseMellariaUserControl?.AnimationConfig.Hide();
+                                wind.IsEnabled = true;
+                            });
                         }
                         // Runs even after a failed load. ShowProjectView only builds a view when a
                         // project is loaded.
@@ -532,14 +537,19 @@ namespace RalmeBex
                     WorkingDirectory = Path.GetDirectoryName(path)
                 }
             };
+            process.EnableRaisingEvents = true;
+            process.Exited += (s, a) => process.Dispose();
 
             try
             {
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.ToString());
+                process.Dispose();
 
             }
         }
