@@ -10,13 +10,23 @@ namespace RalmeBex.View
     /// </summary>
     public partial class ModuleEdit : UserControl
     {
-        public ModuleManageViewModel ViewModule { get; set; }
+        private ModuleManageViewModel _viewModule;
+
+        public ModuleManageViewModel ViewModule
+        {
+            get { return _viewModule; }
+            set
+            {
+                _viewModule = value;
+                this.DataContext = value;
+            }
+        }
 
         public ModuleEdit()
         {
             InitializeComponent();
-            // ViewModule is read only once, here, so assigning it after construction does not
-            // change the DataContext.
+            // ViewModule is read here and again whenever it is assigned, so assigning it after
+            // construction also updates the DataContext.
             this.DataContext = ViewModule;
         }
 
