@@ -115,6 +115,14 @@ namespace Tests
         }
 
         [Fact]
+        public async Task RefreshOfATableNoLongerRegisteredIsNotFound()
+        {
+            var id = await Register(("/*", _fx.PeerAddress));
+            Assert.Equal(HttpStatusCode.NoContent, (await Send("DELETE", $"api/register/{id}")).code);
+            Assert.Equal(HttpStatusCode.NotFound, (await Send("POST", $"api/register/refresh/{id}")).code);
+        }
+
+        [Fact]
         public async Task CallWithAppIdIsRoutedAndRewrittenByTheTransformAndOtherCallsPassThrough()
         {
             var id = await Register(("/recipe/getRecipeNames", _fx.PeerAddress + "/special"), ("/*", _fx.PeerAddress));
