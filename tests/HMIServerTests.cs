@@ -142,6 +142,16 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ProjectWithoutItsInfoFileIsStillAnswered()
+        {
+            await CreateProject("noinfo", "gone");
+            File.Delete(Path.Combine(_server.Content, "noinfo", "config", "info.json"));
+            var (code, body) = await Send("GET", "api/projects/project?project=noinfo");
+            Assert.Equal(HttpStatusCode.OK, code);
+            Assert.Equal("noinfo", (string)JsonNode.Parse(body)["name"]);
+        }
+
+        [Fact]
         public async Task ViewGroupsViewsAndLayoutsAreCreatedWrittenMovedReadAndDeleted()
         {
             await CreateProject("views", "");
