@@ -287,6 +287,34 @@ namespace Tests
         }
 
         [Fact]
+        public void TcpServerKeepsAFrameThatArrivesInTwoParts()
+        {
+            using var server = new TcpServer(0, new ResponseInfo(ResponseType.LengthAndUnknownLength) { Length = 2, ComputeLengthFromData = d => d[1] });
+            int port = int.Parse(server.ToString().Split(':').Last());
+            var frames = new ConcurrentQueue<string>();
+            server.DataReceived += (s, e) => frames.Enqueue(Convert.ToHexString(e.ReceivedData.ToArray()));
+            using var device = new TcpClient("127.0.0.1", port);
+            device.GetStream().Write(new byte[] { 0x68, 0x02, 0xAA });
+            Thread.Sleep(300);
+            device.GetStream().Write(new byte[] { 0xBB, 0x68, 0x00 });
+            Assert.True(WaitFor(() => frames.Count == 2));
+            Assert.Equal(new[] { "6802AABB", "6800" }, frames);
+        }
+
+        [Fact]
+        public void RegistersAddedByHotLoadConfigRaiseValueChanges()
+        {
+            using var peer = new ModbusPeer();
+            using var plc = new AH500(new TcpComm("127.0.0.1", peer.Port), 1);
+            var values = new ConcurrentQueue<int?>();
+            plc.RegValueChanged += (s, e) => { if (((RegInfo)s).RegName == "SR1") values.Enqueue(e.NewValue); };
+            plc.BeginListen("SR0", 50);
+            plc.HotLoadConfig("SR0,SR1");
+            peer.Regs[0xC001] = 5;
+            Assert.True(WaitFor(() => values.Contains(5)));
+        }
+
+        [Fact]
         public void UdpCommExchangesDatagramsAndVirtualCommStaysLocal()
         {
             using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
