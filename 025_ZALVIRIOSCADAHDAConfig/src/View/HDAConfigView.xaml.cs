@@ -323,7 +323,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.View
             }
             var rPConfigView = new RPConfigView(new RPItemsViewModel(ViewModel.AggregationsViewModel.DesDatabaseConfig));
             var dialogResult = ScadaWorkbenchManager.ShowWindow(rPConfigView.CreatSetting());
-            if (dialogResult.Value)
+            if (dialogResult == true)
             {
                 ViewModel.IsModify = true;
             }
