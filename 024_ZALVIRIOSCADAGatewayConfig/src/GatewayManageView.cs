@@ -823,12 +823,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                     {
                         return;
                     }
+                    Socket socketSend = null;
                     try
                     {
                         // Each probe uses its own socket bound to the chosen card, so parallel
                         // iterations never share a socket and each reply goes back to the socket
                         // that sent the request.
-                        Socket socketSend = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        socketSend = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                         socketSend.Bind(new IPEndPoint(localIP, 0));
                         IPEndPoint p = new IPEndPoint(UintToIp((uint)i), _viewModel.Port);
                         socketSend.SendTo(sendMsg, p);
@@ -851,6 +852,13 @@ namespace ZALVIRIO.SCADA.GatewayConfig
                     catch (Exception ex)
                     {
                         Logger.Exception(ex);
+                    }
+                    finally
+                    {
+                        if (socketSend != null)
+                        {
+                            socketSend.Close();
+                        }
                     }
 
                     return;
