@@ -193,6 +193,23 @@ namespace Tests
         }
 
         [Fact]
+        public void Deviation_rule_passes_a_value_within_any_enabled_band()
+        {
+            var rule = Rule<AnalogDeviationRule>(
+                new DeviationRuleItem { Name = "Wide", LimitValue = "100", DeviationValue = "10", Enable = true },
+                new DeviationRuleItem { Name = "Narrow", LimitValue = "50", DeviationValue = "5", Enable = true });
+            Expect(Item(rule), (95, true), (52, true), (70, false));
+        }
+
+        [Fact]
+        public void Deviation_item_without_a_deviation_value_is_switched_off_at_start()
+        {
+            var item = new DeviationRuleItem { Name = "NoWidth", LimitValue = "100", Enable = true };
+            item.Start();
+            Assert.False(item.Enable);
+        }
+
+        [Fact]
         public void Digital_and_string_presets()
         {
             Expect(Item(Enabled(RuleItemHelper.GenerateDigitalRule())), (true, true), (false, true), (1, false));
