@@ -45,18 +45,22 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel
                         AnalogLimitDatagridViewModel rt = rule as AnalogLimitDatagridViewModel;
                         if (rt != null && rt.ChildViewModels?.Count > 0)
                         {
+                            bool firstLimit = true;
                             foreach (BaseViewModel child in rt.ChildViewModels)
                             {
                                 AnalogLimitViewModel analogRule = child as AnalogLimitViewModel;
-                                if (analogRule != null)
+                                if (analogRule != null && analogRule.Enable)
                                 {
+                                    if (!firstLimit)
+                                    {
+                                        sb.Append("|");
+                                    }
+                                    firstLimit = false;
                                     string analogLimitStr = GetAnalogLimitStr(analogRule);
                                     sb.Append(analogLimitStr);
                                     sb.Append(",");
-                                    // Enable is appended after the limit text even when that text
-                                    // is empty, so a disabled limit still adds ",False". Nothing
-                                    // separates successive limits, e.g. "H,80,GT,True" followed
-                                    // directly by the next entry.
+                                    // Disabled limits are skipped, and "|" separates successive
+                                    // limits, e.g. "H,80,GT,True|L,10,LT,True".
                                     sb.Append(analogRule.Enable);
                                 }
                             }
