@@ -481,13 +481,12 @@ namespace ZALVIRIO.SCADA.AlarmConfig.ViewModel
             {
                 // 格式：true,False,1
                 DigitalPresetBaseViewModel ruleItemViewModel = null;
-                // This reads Enable straight off the Open and Close view models, so both must be
-                // non-null or it throws.
-                if (rule.OPenDigitalPresetViewModel.Enable)
+                // A missing Open or Close view model counts as not enabled.
+                if (rule.OPenDigitalPresetViewModel?.Enable == true)
                 {
                     ruleItemViewModel = rule.OPenDigitalPresetViewModel;
                 }
-                else if (rule.CloseDigitalPresetViewModel.Enable)
+                else if (rule.CloseDigitalPresetViewModel?.Enable == true)
                 {
                     ruleItemViewModel = rule.CloseDigitalPresetViewModel;
                 }
