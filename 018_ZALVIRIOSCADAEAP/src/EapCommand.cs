@@ -467,7 +467,7 @@ namespace ZALVIRIO.SCADA.EAP
                         else
                         {
                             response.IsSuccess = false;
-                            response.Data = true;
+                            response.Data = false;
                             return response; ;
                         }
                     }
@@ -477,6 +477,7 @@ namespace ZALVIRIO.SCADA.EAP
                     }
                 }
                 response.IsSuccess = true;
+                response.Data = true;
                 return response;
             }
             catch (Exception ex)
