@@ -60,7 +60,7 @@ namespace Tests
         /// The MES resource and the IO device come from the project's resource and IO modules, whose
         /// files are written as their configuration saves them.
         /// </summary>
-        private EapCommand StartEap(bool enabled = true)
+        private EapCommand StartEap(bool enabled = true, string source = MesSource)
         {
             var resource = new ResourceServer();
             resource.Load(Path.Combine(_dir, "Modules", "Resource.scfg"));
@@ -70,7 +70,7 @@ namespace Tests
             io.DAQManager.Devices.Add(new VirtualDevice { Name = "Dev1", AssetsCode = "E1" });
             io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
             var project = Load("EapServer", "ZALVIRIO.SCADA.EAP.EapServer,ZALVIRIO.SCADA.EAP.dll",
-                "{\"Enabled\":" + (enabled ? "true" : "false") + ",\"SourceName\":\"" + MesSource + "\",\"DbName\":\"Eap\"}",
+                "{\"Enabled\":" + (enabled ? "true" : "false") + ",\"SourceName\":\"" + source + "\",\"DbName\":\"Eap\"}",
                 "{\"Name\":\"ResourceServer\",\"RunType\":\"ZALVIRIO.SCADA.Resource.ResourceServer,ZALVIRIO.SCADA.Resource.dll\",\"FileName\":\"Modules/Resource.scfg\"}",
                 "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
             ((IController)project).Init();
@@ -137,6 +137,20 @@ namespace Tests
             Assert.False(update.IsSuccess);
             Assert.Equal("任务不存在!", update.Error.Message);
             Assert.Null(eap.CallRecipe("E1", "R404").Data);
+        }
+
+        [Fact]
+        public void TrackOutWithoutTheNamedMesResourceFails()
+        {
+            var eap = StartEap(source: "Resource.MESConfig.Missing");
+            Assert.False(eap.TrackOut("E1", "L1", 1, 0));
+        }
+
+        [Fact]
+        public void ATaskADeviceRefusesIsAFailure()
+        {
+            var refused = StartEap().DevicesLoadTask(new[] { "E1" });
+            Assert.False(refused.IsSuccess || refused.Data);
         }
 
         [Fact]
