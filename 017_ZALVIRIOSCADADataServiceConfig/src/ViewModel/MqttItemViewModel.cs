@@ -164,8 +164,8 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
         }
 
         /// <summary>
-        /// Builds a detached MqttItem with its own copy of the dispatcher settings; Retain is not
-        /// carried into the copy.
+        /// Builds a detached MqttItem with its own copy of the dispatcher settings; Retain is
+        /// carried into the copy as well.
         /// </summary>
         public override TopicItem Clone()
         {
@@ -178,6 +178,7 @@ namespace ZALVIRIO.SCADA.DataServiceConfig.ViewModel
                 RWModel = RWModeSelectValue,
                 PublishQosLevel = (byte)(QosLevel)Enum.Parse(typeof(QosLevel), PublishQosLevel),
                 SubQosLevel = (byte)(QosLevel)Enum.Parse(typeof(QosLevel), SubQosLevel),
+                Retain = Retain,
                 DispatcherConfig = dispatchConfig
             };
             return mqttItem;
