@@ -33,10 +33,11 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.Fanuc
             }
             set
             {
-                // Host changes notify the view but leave IsModify unchanged.
+                // Host changes set IsModify, like the other settings.
                 if (!(this._serverHost != value))
                     return;
                 this._serverHost = value;
+                this.IsModify = true;
                 this.OnPropertyChanged("ServerHost");
             }
         }
