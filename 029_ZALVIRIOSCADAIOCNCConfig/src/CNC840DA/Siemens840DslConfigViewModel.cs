@@ -33,6 +33,7 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.CNC840DA
                 if (!(this._serverHost != value))
                     return;
                 this._serverHost = value;
+                this.IsModify = true;
                 this.OnPropertyChanged("ServerHost");
             }
         }
