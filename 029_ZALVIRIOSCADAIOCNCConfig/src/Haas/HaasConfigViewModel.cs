@@ -27,10 +27,11 @@ namespace ZALVIRIO.SCADA.IO.CNCConfig.Haas
             }
             set
             {
-                // Mode changes raise a notification but do not set IsModify.
+                // Mode changes raise a notification and set IsModify.
                 if (!(this._CommunicationModel != value))
                     return;
                 this._CommunicationModel = value;
+                this.IsModify = true;
                 this.OnPropertyChanged("CommunicationModel");
             }
         }
