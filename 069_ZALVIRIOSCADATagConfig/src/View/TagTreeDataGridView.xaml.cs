@@ -112,7 +112,7 @@ namespace ZALVIRIO.SCADA.TagConfig.View
         }
 
         /// <summary>
-        /// Save errors are logged and not rethrown, so callers never see a failed save.
+        /// Save errors are shown and logged, not rethrown.
         /// </summary>
         public void Save()
         {
@@ -124,7 +124,8 @@ namespace ZALVIRIO.SCADA.TagConfig.View
                 }
                 catch (Exception ex)
                 {
-                    Logger.Info(ex.ToString());
+                    ScadaWorkbenchManager.ShowException(ex);
+                    Logger.Error(ex.ToString());
                 }
             }
             else
