@@ -122,7 +122,7 @@ namespace ZALVIRIO.SCADA.ProgramConfig.ViewModel
                 item.SaveModel();
                 var ioGroup = item.Model as ProgramGroup;
                 programGroup?.ProgramGroups.Add(ioGroup);
-                if (item.ChildViewModels?.Count > 0)
+                if (item.ChildViewModels?.Count > 0 || ioGroup?.ProgramGroups?.Count > 0)
                 {
                     RecursionSaveTree(ioGroup, item.ChildViewModels);
                 }
