@@ -200,6 +200,36 @@ namespace Tests
                 (string)property["ReportMode"]["Type"], (int)property["ReportMode"]["Interval"]));
         }
 
+        // Moves an enabled MQTT data link on 127.0.0.1 with one point whose template reports to
+        // the given entity, as MovingAnMqttDataLink... does, and loads the IOT module written.
+        private IOTServiceManage MoveLink(string account, string entity, string tagInfo)
+        {
+            var view = new IOTServiceManageViewModel(LoadIot());
+            File.WriteAllText(Path.Combine(_dir, "Modules", "TagInfo.scfg"), tagInfo.Replace('\'', '"'));
+            var item = "{'Description':'temp','FullTagPath':'IO.D1.T1','TemplateName':'T','DispatcherConfig':{'DispatcherPattern':1,'DeadZone':0,'Interval':1000}}";
+            var format = "{\\'id\\': \\'$" + entity + "#v\\', \\'v\\': 1}";
+            File.WriteAllText(Path.Combine(_dir, "Modules", "DataService.scfg"), ("{'DataLinks':[{'LinkConfig':{'Enable':true,'Ip':'127.0.0.1','Port':1883,'BrokerCount':'" + account + "','BrokerPassword':'p','ClientId':'GW1'},"
+                + "'Groups':[{'Items':[" + item + "],'Groups':[]}],'Templates':[{'Name':'T','MessageTemplate':{'Format':'" + format + "'}}]}]}").Replace('\'', '"'));
+            var previous = ServerHostManager.GetCurrentProject();
+            ServerHostManager.SetCurrentProject(_dir + "\\P.sproj");
+            try
+            {
+                view.TransferDataService("127.0.0.1");
+            }
+            finally
+            {
+                ServerHostManager.SetCurrentProject(previous);
+            }
+            return LoadIot();
+        }
+
+        [Fact]
+        public void AnMqttAccountWithABackslashIsMovedIntoAnIotFileThatLoads()
+        {
+            var manage = MoveLink("plant\\\\gw", "Tag.G1.Entity", "{'Name':'Tag','TagGroups':[{'Name':'G1','TagGroups':[],'Tags':[{'Name':'Entity','InitValue':'E100'}]}]}");
+            Assert.Equal("plant\\gw", manage.ServerConfig.MqttAccount);
+        }
+
         [Fact]
         public void TheReferencePickerListsTheProjectsReferencesAndRenamesThem()
         {
