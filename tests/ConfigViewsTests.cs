@@ -231,6 +231,13 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEntityNamedByATagOfTheRootGroupGetsThatTagsValue()
+        {
+            var manage = MoveLink("u", "Tag.Entity", "{'Name':'Tag','TagGroups':[],'Tags':[{'Name':'Entity','InitValue':'E100'}]}");
+            Assert.Equal("E100", (string)manage.PropertyUpdataModel.Single()["Id"]);
+        }
+
+        [Fact]
         public void TheReferencePickerListsTheProjectsReferencesAndRenamesThem()
         {
             var project = Load(("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
