@@ -238,6 +238,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AStoredRedundancyPortTheViewDoesNotOfferIsKeptWhenTheViewSaves()
+        {
+            var server = (RedundancyServer)Load(("RDDC", "ZALVIRIO.SCADA.RDDC.RedundancyServer,ZALVIRIO.SCADA.RDDC.dll", null), EdgeModule).Objects["RDDC"];
+            server.Settings.Communication.Local.Port = 9000;
+            server.Settings.Communication.Remote.Port = 9001;
+            var view = new ConfigViewModel(server.Settings);
+            view.LoadModel();
+            view.SaveModel();
+            Assert.Equal((9000, 9001), (server.Settings.Communication.Local.Port, server.Settings.Communication.Remote.Port));
+        }
+
+        [Fact]
         public void TheReferencePickerListsTheProjectsReferencesAndRenamesThem()
         {
             var project = Load(("NetService", "ZALVIRIO.SCADA.NetService.NetServer,ZALVIRIO.SCADA.NetService.dll",
