@@ -130,8 +130,8 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             {
                 var str = res.Name;
                 var strs = str.Split('.');
-                // With more than two segments only the first is renamed; shorter names use
-                // Replace, which renames every "IO" in the string.
+                // With more than two segments only the first is renamed; shorter names rename only
+                // a leading "IO", as the device paths do.
                 if (strs.Length>2)
                 {
                     strs[0] = "设备集合";
@@ -140,7 +140,7 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
                 }
                 else
                 {
-                    deviceGroupNameList.Add(str.Replace("IO","设备集合"));
+                    deviceGroupNameList.Add(str == "IO" || str.StartsWith("IO.") ? "设备集合" + str.Substring(2) : str);
                 }
 
             }
