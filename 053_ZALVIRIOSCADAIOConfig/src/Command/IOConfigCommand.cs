@@ -382,13 +382,17 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
             try
             {
                 var objSource = GetModuleObj(null);
-                if (objSource.Source.ContainsKey(tagPath))
+                foreach (var tagGroup in objSource.Source)
                 {
-                    var viewModel = objSource.Source[tagPath] as IOTagViewModel;
-                    // Only view-model entries are expected here; when the source holds raw IO tags
-                    // the cast yields null and the resulting exception is logged and reported as
-                    // false.
-                    return viewModel.JudgeIfIOTagHasMaxMinValue(viewModel.DataType);
+                    // The Source values are the device's tag lists, so the tag is looked up inside
+                    // each list by its full path "device path" + "." + tag name. Only view-model
+                    // entries are matched; raw IO tags give false.
+                    var viewModel = (tagGroup.Value as System.Collections.IEnumerable)?.OfType<IOTagViewModel>()
+                        .FirstOrDefault(t => string.Format("{0}.{1}", tagGroup.Key, t.Name) == tagPath);
+                    if (viewModel != null)
+                    {
+                        return viewModel.JudgeIfIOTagHasMaxMinValue(viewModel.DataType);
+                    }
                 }
                 return false;
             }
