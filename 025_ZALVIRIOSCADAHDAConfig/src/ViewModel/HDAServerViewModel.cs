@@ -182,6 +182,10 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
                 {
                     this.RecursionSaveTree(group, item.ChildViewModels);
                 }
+                else
+                {
+                    group.ExtionGroups?.Clear();
+                }
             }
         }
     }
