@@ -340,6 +340,10 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                         // first.
                         RecursionSaveTree(groupObj, childViewModel.ChildViewModels);
                     }
+                    else
+                    {
+                        groupObj.Groups?.Clear();
+                    }
 
                 }
 
@@ -377,6 +381,10 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                     {
                         RecursionSaveTree(groupObj, childViewModel.ChildViewModels);
                     }
+                    else
+                    {
+                        groupObj.Groups?.Clear();
+                    }
 
                 }
 
@@ -413,6 +421,10 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
                     if (childViewModel.ChildViewModels?.Count > 0)
                     {
                         RecursionSaveTree(groupObj, childViewModel.ChildViewModels);
+                    }
+                    else
+                    {
+                        groupObj.Groups?.Clear();
                     }
 
                 }
