@@ -81,5 +81,18 @@ namespace Tests
             tag.UpdateValue(6, (ushort)DataQuality.Good);
             Assert.Equal(5, viewModel.Value);
         }
+
+        [Fact]
+        public void AFloatTagsHexValueShowsItsHighestByteFirst()
+        {
+            var tag = new FloatIOTag { Name = "F1" };
+            tag.Address.DataType = DataType.Float;
+            var viewModel = new IOTagViewModel(tag);
+
+            tag.UpdateValue(12.5f, (ushort)DataQuality.Good);
+            viewModel.ChangeTypeIndex = 3;
+            Assert.Equal("0x4148 0000", viewModel.EngineerValue);
+            viewModel.Dispose();
+        }
     }
 }
