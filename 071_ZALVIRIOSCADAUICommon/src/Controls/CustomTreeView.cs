@@ -138,6 +138,7 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
             CustomTreeView tree = this;
             // Any change rebuilds the whole tree instead of applying the delta in e. All
             // containers are replaced, along with any state they held.
+            CustomTreeViewItem.DetachChildItems(tree);
             tree.Items?.Clear();
 
             if ((TreeNodes)?.Count > 0)
@@ -160,6 +161,7 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
                 // A null collection leaves the existing items in place.
                 if (treeViewNodes != null)
                 {
+                    CustomTreeViewItem.DetachChildItems(tree);
                     tree.Items?.Clear();
 
                     if ((treeViewNodes)?.Count > 0)

@@ -510,7 +510,7 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
         /// 解除子结点对其集合变化事件的订阅
         /// </summary>
         /// <param name="control"></param>
-        private static void DetachChildItems(ItemsControl control)
+        internal static void DetachChildItems(ItemsControl control)
         {
             foreach (var item in control.Items.OfType<CustomTreeViewItem>())
             {
