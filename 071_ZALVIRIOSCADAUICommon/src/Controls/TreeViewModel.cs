@@ -515,9 +515,9 @@ namespace ZALVIRIO.SCADA.UICommon.Controls
                     if ((this.Parent as TreeViewModel).ChildViewModels.Count <= 1)
                         return null;
 
-                    // Selection moves to the first top-level node before removal, which can be
-                    // this node itself when it is first.
-                    ChangeTreeViewSelectedItemToNewTreeNode((this.Parent as TreeViewModel).ChildViewModels[0], true);
+                    // Selection moves to the first other top-level node before removal.
+                    var siblings = (this.Parent as TreeViewModel).ChildViewModels;
+                    ChangeTreeViewSelectedItemToNewTreeNode(siblings[0] == this ? siblings[1] : siblings[0], true);
                     (this.Parent as TreeViewModel).RemoveChild(this, true);
                 }
                 // Dispose has an empty body here, so this releases nothing beyond what a subclass
