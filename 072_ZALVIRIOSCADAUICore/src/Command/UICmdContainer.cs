@@ -47,11 +47,11 @@ namespace ZALVIRIO.SCADA.UICore.Command
                     // DevType is read as a comma-separated pair whose second part is the assembly
                     // file under Modules, else beside the program; fewer parts throws and that module is
                     // only logged.
-                    var ppp = Path.Combine(Environment.CurrentDirectory, "Modules", sys.DevType.Split(',')[1]);
+                    var ppp = Path.Combine(Environment.CurrentDirectory, "Modules", sys.DevType.Split(',')[1].Trim());
                     if (!File.Exists(ppp))
                     {
                         // 模组程序集也可以与程序在同一目录
-                        ppp = Path.Combine(Environment.CurrentDirectory, sys.DevType.Split(',')[1]);
+                        ppp = Path.Combine(Environment.CurrentDirectory, sys.DevType.Split(',')[1].Trim());
                     }
                     if (!File.Exists(ppp))
                     {
