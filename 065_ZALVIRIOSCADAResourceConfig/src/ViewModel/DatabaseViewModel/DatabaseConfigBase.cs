@@ -472,6 +472,10 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
             {
                 return value;
             }
+            if (value.All(c => c == '*') && Password != null && value.Length < Password.Length)
+            {
+                return Password.Substring(0, value.Length);
+            }
             if (value.Length > 1)
             {
                 var tail = value.Substring(value.Length - 1, 1);
