@@ -380,6 +380,11 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
                 return value;
             }
 
+            if (value.All(c => c == '*') && Password != null && value.Length < Password.Length)
+            {
+                return Password.Substring(0, value.Length);
+            }
+
             if (value.Length > 1)
             {
                 string last = value.Substring(value.Length - 1, 1);
