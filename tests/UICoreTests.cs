@@ -140,6 +140,15 @@ namespace Tests
         }
 
         [Fact]
+        public void DatabaseDialog_DeletingAMaskedCharacter_ShortensThePassword()
+        {
+            var connect = new DatabaseConnectConfigViewModel { DisplayPassword = "abc" };
+            // The box shows "***"; the last character is deleted.
+            connect.DisplayPassword = "**";
+            Assert.Equal("ab", connect.Password);
+        }
+
+        [Fact]
         public void VariableBrowser_BuildsTheTreeOfTheModulesSources_AndFindsTheStartNode()
         {
             // Two modules' sources merged as the browser command does; the device key is put under IO.
