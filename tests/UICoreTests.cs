@@ -149,6 +149,16 @@ namespace Tests
         }
 
         [Fact]
+        public void VariableBrowser_MergesTheSameDeviceFromTwoModules_KeepingTheFirst()
+        {
+            var source = new ObjSource();
+            source.MergeSource(new ObjSource { Source = { { "设备集合.Dev1", new object[0] } } });
+            source.MergeSource(new ObjSource { Source = { { "设备集合.Dev1", new object[] { 1 } }, { "Tag", new object[0] } } });
+            Assert.Equal(new[] { "IO.Dev1", "Tag" }, source.Source.Keys);
+            Assert.Empty((object[])source.Source["IO.Dev1"]);
+        }
+
+        [Fact]
         public void VariableBrowser_BuildsTheTreeOfTheModulesSources_AndFindsTheStartNode()
         {
             // Two modules' sources merged as the browser command does; the device key is put under IO.
