@@ -143,7 +143,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
                 CustomTreeDataGridView.CustomDataGridView.GetDataGridShowItem().Select(t => (GatewayIOItemViewModel)t)
                     .ToList();
 
-            var isEqual = false;
+            var rowsChanged = false;
             lock (_viewModel.CurrentShowRowsItem)
             {
                 if (currentGridShowItem != null &&
@@ -153,18 +153,17 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
                     {
                         if (currentGridShowItem[i] != _viewModel.CurrentShowRowsItem[i])
                         {
-                            // Despite its name, isEqual is set to true here when the lists differ,
-                            // which marks the visible rows as changed.
-                            isEqual = true;
+                            // A visible row differs from the one shown before.
+                            rowsChanged = true;
                         }
                     }
                 }
                 else
                 {
-                    isEqual = true;
+                    rowsChanged = true;
                 }
 
-                if (isEqual)
+                if (rowsChanged)
                 {
                     _viewModel.CurrentShowRowsItem = currentGridShowItem;
                 }
