@@ -267,12 +267,11 @@ namespace ZALVIRIO.SCADA.UICommon.View
 
         /// <summary>
         /// Not called anywhere in this file; the Drop handler delegates to MoveTreeNode on the view
-        /// model instead. The flag below is true when no child of the target has the same name
-        /// (despite its name).
+        /// model instead. The flag below is true when no child of the target has the same name.
         /// </summary>
         private void DropToTarget(TreeNodeBaseViewModel dropTarget, TreeNodeBaseViewModel movingNode)
         {
-            bool nameIsExist = true;
+            bool nameIsFree = true;
 
             if (dropTarget == null || movingNode == null)
             {
@@ -285,12 +284,12 @@ namespace ZALVIRIO.SCADA.UICommon.View
             {
                 if (movingNode.Name == node.Name)
                 {
-                    nameIsExist = false;
+                    nameIsFree = false;
                     break;
                 }
             }
 
-            if (nameIsExist)
+            if (nameIsFree)
             {
                 /* 目标组中名称不重复 */
                 TreeNodeBaseViewModel parent = movingNode.ParentNode;
