@@ -675,7 +675,7 @@ namespace ZALVIRIO.SCADA.UICore.Project.View
             }
         }
 
-        private void Executelnstallation(object sender, ExecutedRoutedEventArgs e)
+        private void ExecuteInstallation(object sender, ExecutedRoutedEventArgs e)
         {
             var selectRecord = MyDataGrid.SelectedItem as ProjectRecord;
             string path = selectRecord.ProjectPath;
