@@ -93,10 +93,10 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
                 {
                     foreach (IRuleItem item in (DataCheckRule as StringPresetRule).ChildRules)
                     {
-                        StringCalculatorRuleItem tempNumberCompareWithScridorRuleItem = item as StringCalculatorRuleItem;
-                        StringPresetViewModel tempStringCalculatorViewModel = new StringPresetViewModel(this, tempNumberCompareWithScridorRuleItem);
+                        StringCalculatorRuleItem ruleItem = item as StringCalculatorRuleItem;
+                        StringPresetViewModel presetViewModel = new StringPresetViewModel(this, ruleItem);
 
-                        this.AddChild(tempStringCalculatorViewModel);
+                        this.AddChild(presetViewModel);
                     }
                 }
             }
@@ -201,20 +201,20 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             try
             {
                 StringCalculatorRuleItem stringCalculatorRuleItem = new StringCalculatorRuleItem();
-                StringPresetViewModel tempStringCalculatorViewModel = new StringPresetViewModel(this, stringCalculatorRuleItem);
+                StringPresetViewModel presetViewModel = new StringPresetViewModel(this, stringCalculatorRuleItem);
                 StringPresetViewModel tempTypeViewModel = SelectedRow as StringPresetViewModel;
                 if (tempTypeViewModel != null)
                 {
                     // With a row selected, its clone gets the next numbered name derived from the
                     // selected row's name. FirstLoad is set around the rename so it is not
                     // reported as a rename of an existing row.
-                    tempStringCalculatorViewModel = tempTypeViewModel.Clone();
-                    tempStringCalculatorViewModel.FirstLoad = true;
+                    presetViewModel = tempTypeViewModel.Clone();
+                    presetViewModel.FirstLoad = true;
                     string name = GetIOTagFrontName(tempTypeViewModel.Name);
-                    tempStringCalculatorViewModel.Name = GetNewName(name, GetMaxNum(name) + 1);
-                    tempStringCalculatorViewModel.FirstLoad = false;
+                    presetViewModel.Name = GetNewName(name, GetMaxNum(name) + 1);
+                    presetViewModel.FirstLoad = false;
 
-                    AddChild(tempStringCalculatorViewModel);
+                    AddChild(presetViewModel);
                 }
                 else
                 {
