@@ -67,7 +67,7 @@ namespace ZALVIRIO.SCADA.NetService
                 if(ServerHostManager.GetServerHost().Project.Objects.TryGetValue(_tagPath, out var obj) && obj is BoolTag tag)
                     _tag = tag;
             }
-            Thread cTread = new Thread(Scsn);
+            Thread cTread = new Thread(Scan);
             _scanThread = cTread;
             cTread.Start();
         }
@@ -76,7 +76,7 @@ namespace ZALVIRIO.SCADA.NetService
         /// Polls once a second; after a failed connect it waits a further 10 seconds, and after an
         /// exception 3 seconds.
         /// </summary>
-        void Scsn()
+        void Scan()
         {
             while (this.IsStarted && _scanThread == Thread.CurrentThread)
             {
