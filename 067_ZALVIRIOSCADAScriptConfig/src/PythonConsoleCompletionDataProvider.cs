@@ -166,7 +166,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                 {
                     // The output stream is saved before user text is evaluated and restored
                     // afterwards, even after a swallowed failure.
-                    var svnout = Scope.Engine.Runtime.IO.OutputStream;
+                    var savedOutput = Scope.Engine.Runtime.IO.OutputStream;
                     try
                     {
                         AutocompletionInProgress = true;
@@ -203,7 +203,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                     {
 
                     }
-                    Scope.Engine.Runtime.IO.SetOutput(svnout, Encoding.UTF8);
+                    Scope.Engine.Runtime.IO.SetOutput(savedOutput, Encoding.UTF8);
                     AutocompletionInProgress = false;
                 }
             }
@@ -364,7 +364,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
 
         public void GenerateDescription(string stub, string item, DescriptionUpdateDelegate updateDescription, bool isInstance)
         {
-            var svnout = Scope.Engine.Runtime.IO.OutputStream;
+            var savedOutput = Scope.Engine.Runtime.IO.OutputStream;
             string result = "";
             if (!string.IsNullOrEmpty(item))
             {
@@ -430,7 +430,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
 
 
 
-                Scope.Engine.Runtime.IO.SetOutput(svnout, Encoding.UTF8);
+                Scope.Engine.Runtime.IO.SetOutput(savedOutput, Encoding.UTF8);
 
                 // Called for every non-empty item, including when evaluation failed.
                 updateDescription(result);
