@@ -273,7 +273,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
         /// 处理来自树的变化
         /// </summary>
         /// <param name="recipeOperateArgs"></param>
-        public void HandleRecipeChangedRromTree(RecipeOperateArgs recipeOperateArgs)
+        public void HandleRecipeChangedFromTree(RecipeOperateArgs recipeOperateArgs)
         {
             switch (recipeOperateArgs.OperateType)
             {

@@ -280,7 +280,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 // Recipes are appended at the end, which keeps them below all groups.
                 AddChild(currenNode);
 
-                (DataCollection as RecipesViewModel).HandleRecipeChangedRromTree(new RecipeOperateArgs(currenNode, OperateType.Add, currenNode.Name));
+                (DataCollection as RecipesViewModel).HandleRecipeChangedFromTree(new RecipeOperateArgs(currenNode, OperateType.Add, currenNode.Name));
 
                 ChangeTreeViewSelectedItemToNewTreeNode(currenNode);
 

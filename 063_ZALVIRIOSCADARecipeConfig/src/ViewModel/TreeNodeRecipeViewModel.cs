@@ -57,7 +57,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
         /// <param name="e"></param>
         private void TreeNodeRecipeViewModel_RemoveNodeEvent(object sender, EventArgs e)
         {
-            (ParentNode.DataCollection as RecipesViewModel).HandleRecipeChangedRromTree(new RecipeOperateArgs(this, OperateType.Delete,Name));
+            (ParentNode.DataCollection as RecipesViewModel).HandleRecipeChangedFromTree(new RecipeOperateArgs(this, OperateType.Delete,Name));
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 return;
             }
 
-            (ParentNode.DataCollection as RecipesViewModel).HandleRecipeChangedRromTree(new RecipeOperateArgs(this, OperateType.Rename, e.OldName,e.NewName));
+            (ParentNode.DataCollection as RecipesViewModel).HandleRecipeChangedFromTree(new RecipeOperateArgs(this, OperateType.Rename, e.OldName,e.NewName));
         }
 
         /// <summary>
