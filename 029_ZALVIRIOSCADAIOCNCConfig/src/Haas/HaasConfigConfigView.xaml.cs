@@ -11,7 +11,7 @@ using System.Windows.Controls.Primitives;
 namespace ZALVIRIO.SCADA.IO.CNCConfig.Haas
 {
     /// <summary>
-    /// HassConfigConfigView.xaml 的交互逻辑
+    /// HaasConfigConfigView.xaml 的交互逻辑
     /// </summary>
     public partial class HaasConfigConfigView : BaseView
     {
