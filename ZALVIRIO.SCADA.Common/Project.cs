@@ -203,7 +203,7 @@ namespace ZALVIRIO.SCADA.Common
             {
                 foreach (var child in collection.GetValues())
                 {
-                    Register(child as IBaseObject, visited, names);
+                    Register(child, visited, names);
                 }
             }
             foreach (var property in obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
