@@ -451,7 +451,7 @@ namespace ZALVIRIO.SCADA.ScriptConfig
                 this.PythonEditWindowViewModel.FilterTimer?.Dispose();
                 this.PythonEditWindowViewModel.FilterTimer = null;
                 this.PythonEditWindowViewModel.FilterTask = null;
-                (PythonEditWindowViewModel as UIModel).Dispose();
+                PythonEditWindowViewModel.Dispose();
             }
             ScriptObjectManager.GetInstance().Dispose();
             _objectTreeView = null;
