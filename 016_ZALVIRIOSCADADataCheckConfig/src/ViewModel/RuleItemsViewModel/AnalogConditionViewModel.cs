@@ -135,7 +135,7 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             Enable = item.Enable;
             Name = item.Name;
             LimitValue = item.LimitValue;
-            CalculationType = (int)item.CalculationType == 0 ? CalculationType : (int)item.CalculationType;
+            CalculationType = item.CalculationType == 0 ? CalculationType : (int)item.CalculationType;
             Description = item.Description;
             FirstLoad = false;
             IsModify = false;
