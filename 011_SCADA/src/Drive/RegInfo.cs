@@ -88,7 +88,7 @@ namespace SCADA.Drive
         public string StringValue
         {
             get { return _StringValue; }
-            set { SetData(int.TryParse(value, out int number) ? number : (int?)null, number, value); }
+            set { SetData(int.TryParse(value, out int number) ? number : null, number, value); }
         }
 
         public DateTime LastUpdateTime { get; set; }

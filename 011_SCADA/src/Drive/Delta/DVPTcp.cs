@@ -355,7 +355,7 @@ namespace SCADA.Drive.Delta
 
         public override List<object> GetWriteByte(RegInfo reg, Encoding encoding, string value)
         {
-            return new List<object> { int.TryParse(value, out int number) ? number : (object)value };
+            return new List<object> { int.TryParse(value, out int number) ? number : value };
         }
     }
 
