@@ -49,7 +49,7 @@ namespace ZALVIRIO.SCADA.IO.MEWTOCOL
                 else
                 {
                     var data = Transact("RCS" + Contact(area, number));
-                    Update(tag, data == null ? null : (object)(data == "1"));
+                    Update(tag, data == null ? null : (data == "1"));
                 }
             }
             words = words.OrderBy(w => w.Value).ToList();

@@ -52,7 +52,7 @@ namespace ZALVIRIO.SCADA.IO.Modbus
                 if (area == 0 || area == 1)
                 {
                     var bits = Transact(area == 0 ? 1 : 2, offset, 1, null);
-                    Update(tag, bits == null ? null : (object)((bits[1] & 1) == 1));
+                    Update(tag, bits == null ? null : ((bits[1] & 1) == 1));
                     continue;
                 }
                 var words = Transact(area == 3 ? 4 : 3, offset, WordCodec.WordCount(tag), null);

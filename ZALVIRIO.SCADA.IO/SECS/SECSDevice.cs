@@ -246,7 +246,7 @@ namespace ZALVIRIO.SCADA.IO.SECS
                 40 => BinaryPrimitives.ReadUInt64BigEndian(item),
                 42 => BinaryPrimitives.ReadUInt16BigEndian(item),
                 44 => BinaryPrimitives.ReadUInt32BigEndian(item),
-                _ => (object)item[0]
+                _ => item[0]
             };
         }
     }

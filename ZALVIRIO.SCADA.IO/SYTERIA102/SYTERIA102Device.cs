@@ -100,7 +100,7 @@ namespace ZALVIRIO.SCADA.IO.SYTERIA102
                     {
                         value = value << 8 | reply[p + k];
                     }
-                    _totals["遥脉" + reply[p]] = (reply[p + width + 1] & 0x80) == 0 ? value : (double?)null;
+                    _totals["遥脉" + reply[p]] = (reply[p + width + 1] & 0x80) == 0 ? value : null;
                 }
             }
             foreach (var tag in IoTags)
