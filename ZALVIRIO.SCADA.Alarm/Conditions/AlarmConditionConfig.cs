@@ -98,7 +98,7 @@ namespace ZALVIRIO.SCADA.Alarm.Conditions
             }
             var conditionType = jObject.GetValue("ConditionType")?.ToObject<ConditionType>() ?? ConditionType.None;
             return conditionType == ConditionType.AlarmExpression ? new AlarmExpressionConditionConfig()
-                : conditionType == ConditionType.AlarmStartStopCondition ? new AlarmStartStopConditionConfig() : (BaseAlarmConditionConfig)new AlarmNoneConditionConfig();
+                : conditionType == ConditionType.AlarmStartStopCondition ? new AlarmStartStopConditionConfig() : new AlarmNoneConditionConfig();
         }
     }
 }

@@ -74,7 +74,7 @@ namespace ZALVIRIO.SCADA.Common.Helper
                 var call = Expression.Call(m.IsStatic ? null : Expression.Convert(target, m.DeclaringType), m, args);
                 Expression body = m.ReturnType == typeof(void)
                     ? Expression.Block(call, Expression.Constant(null))
-                    : (Expression)Expression.Convert(call, typeof(object));
+                    : Expression.Convert(call, typeof(object));
                 return Expression.Lambda<FastInvokeHandler>(body, target, parameters).Compile();
             });
         }

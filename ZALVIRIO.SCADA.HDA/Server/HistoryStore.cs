@@ -137,7 +137,7 @@ namespace ZALVIRIO.SCADA.HDA.Server
             string groupBy = string.Join(", ", new[] { bucket }.Concat(groups));
             string where = $"{Quote("time")} >= @from AND {Quote("time")} < @to" + (tagName == null ? "" : $" AND {Quote("TagName")} = @tag");
             return _client.Ado.GetDataTable($"SELECT {select} FROM {Quote(rule.SourceMearsuremnt)} WHERE {where} GROUP BY {groupBy}",
-                tagName == null ? new { from, to } : (object)new { from, to, tag = tagName });
+                tagName == null ? new { from, to } : new { from, to, tag = tagName });
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
             {
                 return time;
             }
-            return DateTime.TryParse(value?.ToString().Trim(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result) ? result : (object)null;
+            return DateTime.TryParse(value?.ToString().Trim(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result) ? result : null;
         }
     }
 }
