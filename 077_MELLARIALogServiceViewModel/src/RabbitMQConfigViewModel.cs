@@ -66,7 +66,7 @@ namespace MELLARIALogService.ViewModel
                 }
             }
         }
-        private int _port = 5672;
+        private int _port = RabbitMQConfig.RabbitMQDefaultPort;
         [DisplayName("端口")]
         [Required]
         public int Port
