@@ -139,7 +139,7 @@ namespace Tests
             stream.Write(Dlt645Reply(request, new byte[] { 0x05, 0x22 }));
             Assert.True(WaitFor(() => meter["A相电压"].Double == 220.5));
             Assert.True(WaitFor(() => meter.ConnectState == ConnectStates.Connected));
-            Assert.Contains((int?)220, changes);
+            Assert.Contains(220, changes);
 
             stream.Write(Dlt645Reply(Read(stream, 16), new byte[] { 0x06, 0x22 }, checksumError: 1));
             Assert.True(WaitFor(() => meter.ConnectState == ConnectStates.UnConnect));
