@@ -14,7 +14,6 @@ using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Alarm.Rules;
 using ZALVIRIO.SCADA.Alarm.Rules.RuleItems;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.Database.Interfaces;
 using ZALVIRIO.SCADA.DataService;
@@ -58,8 +57,8 @@ namespace Tests
             try
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
+                Assert.True(host.Project.Init());
+                Assert.True(host.Project.Start());
                 body((AlarmServer)host.Project.PlugIns["AlarmServer"], dir);
             }
             finally
@@ -103,8 +102,8 @@ namespace Tests
                 """);
             var host = ServerHostManager.GetServerHost();
             Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
-            Assert.True(((IController)host.Project).Init());
-            Assert.True(((IController)host.Project).Start());
+            Assert.True(host.Project.Init());
+            Assert.True(host.Project.Start());
             return (AlarmServer)host.Project.PlugIns["AlarmServer"];
         }
 
@@ -147,7 +146,7 @@ namespace Tests
                 Write(25.0, "Low");
                 ((AlarmCommand)server.Command).AddAlarm(); // the EAP's alarm ends at stop too
 
-                Assert.True(((IController)ServerHostManager.GetServerHost().Project).Stop());
+                Assert.True(ServerHostManager.GetServerHost().Project.Stop());
                 Assert.Empty(server.AlarmRecords);
                 Assert.Equal(AlarmStatus.AlarmRevocery, hi.AlarmStatus);
                 Assert.Equal(new[] { ("Hi", AlarmStatus.Triggered), ("Hi", AlarmStatus.AlarmRevocery), ("Low", AlarmStatus.Triggered), ("EAP", AlarmStatus.Triggered),
@@ -336,8 +335,8 @@ namespace Tests
             try
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
+                Assert.True(host.Project.Init());
+                Assert.True(host.Project.Start());
                 var server = (AlarmServer)host.Project.PlugIns["AlarmServer"];
                 string[] Raised() => server.AlarmRecords.Select(r => r.AlarmSource).ToArray();
 

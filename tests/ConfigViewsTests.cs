@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.EAP;
 using ZALVIRIO.SCADA.EdgeConfig.ViewModel;
 using ZALVIRIO.SCADA.EdgeGateway;
@@ -48,7 +47,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(_dir, "P.sproj"), new JObject { ["Name"] = "P", ["Modules"] = list }.ToString());
             var host = ServerHostManager.GetServerHost();
             Assert.True(host.LoadProject(Path.Combine(_dir, "P.sproj")));
-            ((IController)host.Project).Init();
+            host.Project.Init();
             return host.Project;
         }
 
@@ -131,7 +130,7 @@ namespace Tests
                 s.Communication.Remote.IPs.Single(), s.Communication.Remote.Port, s.Communication.ConnectTimeout));
             Assert.Equal((true, 30, "Edge"), (s.ProvidedServices.DefaultPrimary, s.ProvidedServices.ClockSync.SyncCycleTime, s.ProvidedServices.Services.Single()));
             Assert.False(server.Switch());
-            ((IController)project).Start();
+            project.Start();
             Assert.True(server.IsPrimary);
             Assert.True(server.Switch());
             Assert.False(server.IsPrimary);

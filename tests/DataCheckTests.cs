@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.DataCheck;
 using ZALVIRIO.SCADA.DataCheck.Helper;
 using ZALVIRIO.SCADA.DataCheck.Interface;
@@ -52,9 +51,9 @@ namespace Tests
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                Assert.True(((IController)project).Init());
+                Assert.True(project.Init());
                 var max = (ITag)project.Objects["Tag.Max"];
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Start());
                 var cmd = (DataCheckCommand)project.Commands["DataCheckCommand"];
                 const string line = "DataCheck.Line1.";
 
@@ -68,7 +67,7 @@ namespace Tests
                 Assert.False(cmd.CheckValueOrPair(names, new object[] { 8, false, "ok" }));
                 Assert.False(cmd.CheckValueAnd(line + "Missing", new object[] { 1 }));
 
-                Assert.True(((IController)project).Stop());
+                Assert.True(project.Stop());
                 var server = (DataCheckServer)project.PlugIns["DataCheck"];
                 Assert.Equal(RunType, server.ClassType);
                 var text = server.DataCheckManager.RootGroup.DataCheckGroups["Line1"].DataCheckItems["Text"];

@@ -15,7 +15,6 @@ using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Diapatcher;
 using ZALVIRIO.SCADA.Common.Helper;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.DataService;
 using ZALVIRIO.SCADA.DataService.Cache;
 using ZALVIRIO.SCADA.DataService.Mqtt;
@@ -134,10 +133,10 @@ namespace Tests
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                Assert.True(((IController)project).Init());
+                Assert.True(project.Init());
                 var t1 = (ITag)project.Objects["Tag.T1"];
                 var online = (ITag)project.Objects["Tag.Online"];
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Start());
                 WaitFor(() => Equals(online.Value, true));
                 t1.Value = 20.0;
                 t1.Value = 20.25; // within the dead zone of Temp
@@ -148,7 +147,7 @@ namespace Tests
                 Assert.Equal(new[] { "DataService/Mqtt1/Line1/Raw 20", "DataService/Mqtt1/Line1/Raw 20.25", "DataService/Mqtt1/Line1/Raw 21.5" },
                     received.Where(m => m.StartsWith("DataService/")));
 
-                Assert.True(((IController)project).Stop());
+                Assert.True(project.Stop());
                 Assert.Equal(false, online.Value);
                 var links = ((DataServer)project.PlugIns["DataService"]).DataLinkGroup.DataLinks;
                 Assert.Equal(new[] { "WebAPI", "Mqtt1", "RabbitMQ1" }, links.Select(l => l.Name));
@@ -211,8 +210,8 @@ namespace Tests
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                Assert.True(((IController)project).Init());
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Init());
+                Assert.True(project.Start());
                 var online = (ITag)project.Objects["Tag.Line1.Online"];
                 WaitFor(() => Equals(online.Value, true));
                 ((ITag)project.Objects["Tag.Line1.A"]).Value = 1.5;
@@ -223,7 +222,7 @@ namespace Tests
                 WaitFor(() => { a.AddRange(Take(queues[0].Item1)); b.AddRange(Take(queues[1].Item1)); return a.Count >= 2 && b.Count >= 1; });
                 Assert.Equal(new[] { "1.5", "3" }, a);
                 Assert.Equal(new[] { "2" }, b);
-                Assert.True(((IController)project).Stop());
+                Assert.True(project.Stop());
                 Assert.Equal(false, online.Value);
                 Assert.Empty(Take(queues[2].Item1).Concat(Take(queues[3].Item1)));
             }
@@ -273,8 +272,8 @@ namespace Tests
 
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
                 var project = host.Project;
-                Assert.True(((IController)project).Init());
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Init());
+                Assert.True(project.Start());
                 WaitFor(() => received.Contains("GW1/E2 {\"id\":\"E2\",\"reporter\":\"R\",\"P3\":0.0}") && received.Any(m => m.Contains("\"P4\"")));
                 foreach (var (tag, value) in new[] { ("A", 1.0), ("A", 1.5), ("A", 3.0), ("B", 1.0), ("B", 1.2), ("B", 2.0), ("C", 7.0), ("D", 0.3) })
                 {
@@ -286,11 +285,11 @@ namespace Tests
                 Assert.Equal(new[] { "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":1.0}", "GW1/E1 {\"id\":\"E1\",\"reporter\":\"R\",\"P1\":3.0}" }, received.Where(m => m.StartsWith("GW1/E1 ")));
                 Assert.Equal(new[] { "1.0", "2.0" }, received.Where(m => m.Contains("\"P2\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
                 Assert.Equal(new[] { "0.0", "2.0" }, received.Where(m => m.Contains("\"P4\"")).Select(m => m.Split(':').Last().TrimEnd('}')));
-                Assert.True(((IController)project).Stop());
+                Assert.True(project.Stop());
 
                 // Switched off, the module reports nothing.
                 ((ZALVIRIO.SCADA.IOTService.IOTServiceManage)project.PlugIns["IOTService"]).ServerConfig.Enable = false;
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Start());
                 received.Clear();
                 ((ITag)project.Objects["Tag.Line1.A"]).Value = 9.0;
                 Thread.Sleep(600);
@@ -341,8 +340,8 @@ namespace Tests
                         { "ClassType": "StringCalculatorRuleItem", "Name": "Fault", "LimitValue": "FAULT", "Enable": true } ] } ] } ] } }
                     """);
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
+                Assert.True(host.Project.Init());
+                Assert.True(host.Project.Start());
 
                 async Task<(HttpStatusCode, string)> Post(string path, string json)
                 {
@@ -362,7 +361,7 @@ namespace Tests
                 Assert.Equal((HttpStatusCode.OK, "[\"Tag.Line1.Code\"]"), await Post("SearchTopics", "{\"SearchMode\":\"Properties\",\"StartPosition\":0,\"MaxSize\":9,\"ModelId\":\"Tag.Line1\"}"));
                 Assert.Equal(HttpStatusCode.NotFound, (await Post("Recipe/Nothing", "[]")).Item1);
 
-                Assert.True(((IController)host.Project).Stop());
+                Assert.True(host.Project.Stop());
                 await Assert.ThrowsAsync<HttpRequestException>(() => Post("IO/ReadTag", "[\"Tag.Line1.Code\"]"));
             }
             finally

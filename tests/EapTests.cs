@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Threading;
 using MesServer;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.EAP;
 using ZALVIRIO.SCADA.ElectronToolKit;
 using ZALVIRIO.SCADA.IOCore;
@@ -73,8 +72,8 @@ namespace Tests
                 "{\"Enabled\":" + (enabled ? "true" : "false") + ",\"SourceName\":\"" + source + "\",\"DbName\":\"Eap\"}",
                 "{\"Name\":\"ResourceServer\",\"RunType\":\"ZALVIRIO.SCADA.Resource.ResourceServer,ZALVIRIO.SCADA.Resource.dll\",\"FileName\":\"Modules/Resource.scfg\"}",
                 "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
-            ((IController)project).Init();
-            ((IController)project).Start();
+            project.Init();
+            project.Start();
             return (EapCommand)project.Commands["EapCommand"];
         }
 
@@ -166,7 +165,7 @@ namespace Tests
         {
             var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
                 "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{},\"Enabled\":true}");
-            ((IController)project).Init();
+            project.Init();
             return project;
         }
 
@@ -175,7 +174,7 @@ namespace Tests
         {
             var project = LoadElectronToolKit();
             var command = (ElectronToolKitCommand)project.Commands["ElectronToolKitCommand"];
-            ((IController)project).Start();
+            project.Start();
             try
             {
                 Assert.Equal(1, command.GetOrg().Single().Id);
@@ -191,7 +190,7 @@ namespace Tests
             }
             finally
             {
-                ((IController)project).Stop();
+                project.Stop();
             }
         }
 
@@ -204,8 +203,8 @@ namespace Tests
             var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
                 "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{\"STOP-1\":{\"MesDeviceId\":\"STOP-1\",\"MELLARIADeviceId\":\"IO.Dev1\"}}}",
                 "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
-            ((IController)project).Init();
-            ((IController)project).Start();
+            project.Init();
+            project.Start();
             Func<int> polls = () => _mes.Requests.Count(r => (string)r["Method"] == "GetDeviceStopStatus");
             for (int i = 0; i < 100 && polls() == 0; i++) Thread.Sleep(100);
             Assert.True(polls() > 0);

@@ -96,10 +96,10 @@ namespace Tests
                 Assert.Equal(10, saved.DataSources.Single().TagSettings["Tag.T2"].DeadZone);
                 Assert.Equal(db, saved.DataSources[0].DatabaseConfig.Config.ServerName);
                 Assert.Equal(200, saved.DataAggregationSource.DataAggregations["PerSecond"].QueryRuleConfig.EveryInterval.Duration);
-                Assert.True(((IController)project).Init());
+                Assert.True(project.Init());
                 var t1 = (ITag)project.Objects["Tag.T1"];
                 var t2 = (ITag)project.Objects["Tag.T2"];
-                Assert.True(((IController)project).Start());
+                Assert.True(project.Start());
 
                 foreach (var value in new[] { 10.0, 20.0, 30.0, 30.0 })
                     t1.Value = value; // the repeated value is not recorded
@@ -118,7 +118,7 @@ namespace Tests
                 }
                 Assert.Equal(expected, aggregated);
 
-                Assert.True(((IController)project).Stop());
+                Assert.True(project.Stop());
                 t1.Value = 99.0;
                 Assert.Equal(7, Rows(db, "SELECT 1 FROM \"TagServer\"").Count);
             }
@@ -160,8 +160,8 @@ namespace Tests
                     + "{\"Name\":\"HDA\",\"RunType\":\"" + RunType + "\",\"FileName\":\"Modules\\\\HDA.scfg\"},"
                     + "{\"Name\":\"DataService\",\"RunType\":\"ZALVIRIO.SCADA.DataService.DataServer,ZALVIRIO.SCADA.DataService.dll\",\"FileName\":\"Modules\\\\DataService.scfg\"}]}");
                 Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
+                Assert.True(host.Project.Init());
+                Assert.True(host.Project.Start());
 
                 // The HMI server's route table for the project: every call to the data service's Web API.
                 var id = Guid.NewGuid().ToString();

@@ -10,7 +10,6 @@ using MQTTnet;
 using CheckSumExtension = SCADA.ListExtersion;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Helper;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.IO.DLT645;
 using ZALVIRIO.SCADA.IO.Modbus;
 using ZALVIRIO.SCADA.IO.MQTT;
@@ -63,8 +62,8 @@ namespace Tests
                 var project = host.Project;
                 try
                 {
-                    ((IController)project).Init();
-                    ((IController)project).Start();
+                    project.Init();
+                    project.Start();
                     var ramp = (IIOTag)project.Objects["IO.Line1.Sim1.Ramp1"];
                     var mem = (IIOTag)project.Objects["IO.Line1.Sim1.Mem"];
                     var dead = (BaseDevice)project.Objects["IO.Plc1"];

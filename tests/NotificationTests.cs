@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Xunit;
 using ZALVIRIO.SCADA.Alarm.Interface;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.CustomEvent;
 using ZALVIRIO.SCADA.Event;
 using ZALVIRIO.SCADA.Database;
@@ -118,8 +117,8 @@ namespace Tests
             try
             {
                 Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
-                Assert.True(((IController)host.Project).Init());
-                Assert.True(((IController)host.Project).Start());
+                Assert.True(host.Project.Init());
+                Assert.True(host.Project.Start());
                 var command = (CustEventCommand)host.Project.Commands["CustEventCommand"];
                 Assert.True(command.CustomEventTrigger("CustomEvent.Other", "{}")); // not in the event's filter
                 Assert.True(command.CustomEventTrigger("CustomEvent.Door", "{\"open\":1}"));

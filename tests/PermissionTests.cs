@@ -4,7 +4,6 @@ using System.Linq;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Constant;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Permission;
 using ZALVIRIO.SCADA.Server;
 
@@ -38,8 +37,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "Demo.sproj"),
                 """{ "Name": "Demo", "Modules": [ { "Name": "PermissionServer", "RunType": "ZALVIRIO.SCADA.Permission.PermissionServer,ZALVIRIO.SCADA.Permission.dll", "FileName": "Modules\\Permission.scfg" } ] }""");
             Assert.True(host.LoadProject(Path.Combine(dir, "Demo.sproj")));
-            Assert.True(((IController)host.Project).Init());
-            Assert.True(((IController)host.Project).Start());
+            Assert.True(host.Project.Init());
+            Assert.True(host.Project.Start());
             return (PermissionCommand)host.Project.Commands["PermissionCommand"];
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Recipe;
 using ZALVIRIO.SCADA.Recipe.Helper;
 using ZALVIRIO.SCADA.Tag;
@@ -53,8 +52,8 @@ namespace Tests
                 + "{\"Name\":\"RecipeServer\",\"RunType\":\"" + RecipeRunType + "\",\"FileName\":\"Modules\\\\Recipe.scfg\"}]}");
             var host = ServerHostManager.GetServerHost();
             Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
-            ((IController)host.Project).Init();
-            ((IController)host.Project).Start();
+            host.Project.Init();
+            host.Project.Start();
             return host.Project;
         }
 

@@ -8,7 +8,6 @@ using System.Threading;
 using Xunit;
 using ZALVIRIO.SCADA.Common;
 using ZALVIRIO.SCADA.Common.Object;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Database;
 using ZALVIRIO.SCADA.IO.EAP.DataBase;
 using ZALVIRIO.SCADA.IOCore;
@@ -69,7 +68,7 @@ namespace Tests
                 host.CloseProject();
 
                 Assert.True(host.LoadProject(project));
-                Assert.True(((IController)host.Project).Init());
+                Assert.True(host.Project.Init());
                 server = (ResourceServer)host.Project.PlugIns["ResourceServer"];
                 groups = server.RootGroup.ResourceGroups;
                 var loaded = ((ContactGroup)groups["Contact"]).ContactGroups["Team"].Contacts["Contact1"];

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using ZALVIRIO.SCADA.Common;
-using ZALVIRIO.SCADA.Common.PlugIn;
 using ZALVIRIO.SCADA.Helper.ExcellHelper;
 using ZALVIRIO.SCADA.Tag;
 using ZALVIRIO.SCADA.TagConfig.Common;
@@ -75,13 +74,13 @@ namespace Tests
                 var host = ServerHostManager.GetServerHost();
                 Assert.True(host.LoadProject(Path.Combine(dir, "P.sproj")));
                 var project = host.Project;
-                ((IController)project).Init();
+                project.Init();
                 var t1 = Assert.IsType<Int32Tag>(project.Objects["Tag.Line1.T1"]);
                 Assert.Equal((5, 100, 0, "m"), ((int)t1.Value, (int)t1.MaxValue, (int)t1.MinValue, t1.Unit));
                 var f1 = Assert.IsType<FloatTag>(project.Objects["Tag.Line1.F1"]);
                 Assert.Equal((1.5f, (byte)2), ((float)f1.Value, f1.Digits));
                 Assert.Equal(true, ((ITag)project.Objects["Tag.Line1.B1"]).Value);
-                ((IController)project).Stop();
+                project.Stop();
             }
             finally
             {

@@ -43,8 +43,8 @@ namespace Tests
                 var server = (TaskSchedulerServer)project.PlugIns["TaskScheduler"];
                 Assert.Equal(runType, server.ClassType);
                 Assert.Equal(dbFile, server.Config.ServerName);
-                ((IController)project).Init();
-                Assert.True(((IController)project).Start());
+                project.Init();
+                Assert.True(project.Start());
                 Assert.True(((TaskSchedulerServer)project.PlugIns["Unsaved"]).IsRunning);
                 Assert.Same(server.Command, project.Commands["TaskCommand"]);
 
@@ -69,7 +69,7 @@ namespace Tests
                 Assert.True(server.TaskManager.ClearEquipCache("M2", "L9"));
                 Assert.Empty(server.TaskManager.GetEquipCacheList("M2"));
 
-                ((IController)project).Stop();
+                project.Stop();
                 File.Delete(Path.Combine(dir, "TaskScheduler.json"));
                 Assert.True(server.Save());
                 Assert.Contains("Task.db", File.ReadAllText(Path.Combine(dir, "TaskScheduler.json")));

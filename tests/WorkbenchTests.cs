@@ -36,7 +36,7 @@ namespace Tests
 
             // New (start page), then the module editor adds the modules to the closed project in list order.
             Assert.True(host.CreateProject("P1", "d", projectFile, null));
-            ((IController)host.Project).Init();
+            host.Project.Init();
             host.CloseProject();
             var ordered = sysInfos.Values.OrderBy(m => m.Index).ToList();
             for (int i = 0; i < ordered.Count; i++)
@@ -46,7 +46,7 @@ namespace Tests
 
             // Open: every module is created from its RunType under the name the project view looks up.
             Assert.True(host.LoadProject(projectFile));
-            ((IController)host.Project).Init();
+            host.Project.Init();
             Assert.Equal(ordered.Select(m => m.Name), host.Project.PlugIns.Values.Select(p => p.Name));
 
             // Save all: each module writes its file where the list puts it.
