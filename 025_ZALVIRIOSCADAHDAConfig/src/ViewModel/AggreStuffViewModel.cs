@@ -113,11 +113,10 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             {
                 Name = stuff.Name;
                 ColumnName = stuff.ColumnName;
-                OtherName = stuff.OtherName;
-                // The alias was set one line above, but this assignment may rebuild it from column
-                // and method and overwrite the stored alias. Keep this order in mind if the stored
-                // alias must survive loading.
+                // Setting the method rebuilds the alias from column and method, so the stored
+                // alias is set after it and survives loading.
                 AggregationMethod = stuff.MethodName;
+                OtherName = stuff.OtherName;
                 // ToDictionary throws on duplicate or null column names; the exception is caught
                 // below, which skips the method list that follows.
                 ColumnNamesDic = this._columnNames.ToDictionary(f=> f, k => k);
