@@ -50,9 +50,9 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             }
             this.Parent = parent;
             this.Model = rp;
+            // LoadModel reads the row from a retention policy; the config carries only its name.
+            this._retentionPolicy = new RetentionPolicy { Name = rp.Name };
 
-            // This constructor does not set _retentionPolicy, so the LoadModel call below reaches
-            // its catch block and logs an exception.
             DicDuration = _initDuration;
 
             // IsModify ends up false here, even though assigning DicDuration just above set it to
