@@ -72,12 +72,12 @@ namespace ZALVIRIO.SCADA.ElectronToolKitView.ViewModel
                 {
                     _resourceInfo = value;
                     OnPropertyChanged("ResourceInfo");
-                    // The device list is fetched before the current grid is saved. SaveModel
-                    // stores the edits into TotalElectornDevices, then the grid shows the newly
-                    // fetched devices.
+                    // The current grid is saved before the device list is fetched. SaveModel
+                    // stores the edits into TotalElectornDevices, so the newly fetched devices
+                    // carry them when the grid shows them.
+                    this.ElectornDeviceViewModel.SaveModel();
                     var devices = GetElectornDevices();
 
-                    this.ElectornDeviceViewModel.SaveModel();
                     this.ElectornDeviceViewModel.RefreshModel(devices);
                 }
             }
