@@ -156,14 +156,14 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
         }
 
         /// <summary>
-        /// Polls once a second while _isAlive is true. Any exception is logged and ends the thread
-        /// for good, and nothing restarts it.
+        /// Polls once a second while _isAlive is true. An exception is logged and the next cycle
+        /// runs 2 s later.
         /// </summary>
         private void GetAlarmList()
         {
-            try
+            while (_isAlive)
             {
-                while (_isAlive)
+                try
                 {
                     if (Channel.Connection)
                     {
@@ -251,11 +251,11 @@ namespace ZALVIRIO.SCADA.GatewayConfig.ViewModel
                     }
                     Thread.Sleep(1000);
                 }
-            }
-            catch (Exception ex)
-            {
-                Logger.Warn(ex.ToString());
-                Thread.Sleep(2000);
+                catch (Exception ex)
+                {
+                    Logger.Warn(ex.ToString());
+                    Thread.Sleep(2000);
+                }
             }
         }
 
