@@ -270,7 +270,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.Helper
             downLoadEngine.BeginDownLoad();
         }
 
-        public static void GetProjectFile(BaseMELLARIAUserControl control, IGatewayChannel gatewayChannel, DownLoadEngine downLoadEngine, string ip, string localSaveFileTmpName, string serverIOFilePath, EventHandler<TransferCompleteEventArgs> completeEvent)
+        public static void GetProjectFile(BaseMELLARIAUserControl control, IGatewayChannel gatewayChannel, ref DownLoadEngine downLoadEngine, string ip, string localSaveFileTmpName, string serverIOFilePath, EventHandler<TransferCompleteEventArgs> completeEvent)
         {
             if (string.IsNullOrEmpty(serverIOFilePath))
             {

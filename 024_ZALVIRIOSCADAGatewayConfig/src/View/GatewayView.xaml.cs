@@ -191,7 +191,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
 				//新建文件路径
 				var newZipFilePath = Path.Combine(ScadaEnvironment.OSCommand.GetSystemTmpDir(),
 					$"MELLARIA_{GenerateUid.GenerateGuid()}.zip");
-				DownloadProFileTransferHelper.GetProjectFile(this, _viewModel.Channel, _downLoadEngine,
+				DownloadProFileTransferHelper.GetProjectFile(this, _viewModel.Channel, ref _downLoadEngine,
 					_viewModel.Channel.IP,
 					newZipFilePath, zipFilePath, TransferCompleteEventHandler);
 			});
