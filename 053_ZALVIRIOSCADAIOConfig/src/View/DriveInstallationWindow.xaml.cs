@@ -34,8 +34,11 @@ namespace ZALVIRIO.SCADA.IOConfig.View
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            // The answer is not used, so the dialog closes nothing and changes nothing.
-            ScadaWorkbenchManager.AskQuestion("确定退出安装？", "提示");
+            // Confirming the question closes the installation window; otherwise it stays open.
+            if (ScadaWorkbenchManager.AskQuestion("确定退出安装？", "提示"))
+            {
+                Window.GetWindow(this).Close();
+            }
         }
 
         private void SelectedAll_Checked(object sender, RoutedEventArgs e)
