@@ -183,14 +183,16 @@ namespace ZALVIRIO.SCADA.IOConfig.View
                 foreach (var v in _viewModel.ValueTable)
                 {
                     // Null cells become "" so that one Contains("") check below catches both null
-                    // cells and cells whose text is empty.
+                    // cells and cells whose text is empty. A key cell still held as number text is
+                    // compared as the number SaveTable stores it as, so "1" and "1.0" count as the
+                    // same key.
                     if (v.IoValue == null)
                     {
                         tableX.Add("");
                     }
                     else
                     {
-                        tableX.Add(v.IoValue.ToString());
+                        tableX.Add(v.IoValue is string text && double.TryParse(text, out double number) ? number.ToString() : v.IoValue.ToString());
                     }
                 }
                 foreach (var v in _viewModel.ValueTable)
@@ -306,8 +308,8 @@ namespace ZALVIRIO.SCADA.IOConfig.View
         /// <returns></returns>
         public bool IsRepeat(List<string> list)
         {
-            // The strings are compared exactly, so "1" and "1.0" count as different even if they
-            // convert to the same number.
+            // The strings are compared exactly; Save passes key cells in as their number's text,
+            // so "1" and "1.0" arrive there as the same string.
             Hashtable hashtable = new Hashtable();
             for (int i = 0; i < list.Count; i++)
             {
