@@ -226,5 +226,14 @@ namespace Tests
             Expect(Item(disabled), ("OK", false));
             Assert.False(new DataCheckItem().Check(1));
         }
+
+        [Fact]
+        public void Item_checked_with_its_server_passes_a_value_that_every_rule_passes()
+        {
+            var item = Item(Rule<StringPresetRule>(new StringCalculatorRuleItem { Name = "Ok", LimitValue = "OK", Enable = true }));
+            var server = new DataCheckServer();
+            Assert.True(item.Check("OK", server));
+            Assert.False(item.Check("ok", server));
+        }
     }
 }

@@ -90,8 +90,8 @@ namespace ZALVIRIO.SCADA.DataCheck
         }
 
         /// <summary>
-        /// This overload never returns true: it returns false when a rule fails and false when all
-        /// rules pass. The server argument is not used.
+        /// Returns true when every template rule passes, and false when one fails or the item never
+        /// had a template. The server argument is not used.
         /// </summary>
         public bool Check(object value, DataCheckServer server = null)
         {
@@ -110,6 +110,7 @@ namespace ZALVIRIO.SCADA.DataCheck
                         return false;
                     }
                 }
+                return true;
             }
             return false;
         }
