@@ -215,6 +215,39 @@ namespace Tests
         }
 
         [Fact]
+        public void AnElectronToolKitStartedAgainUploadsTheBoardsItCaches()
+        {
+            var io = new IOLinkServer();
+            foreach (var name in new[] { "Dev1", "Dev2" })
+            {
+                var npm = new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = name, Enable = false };
+                npm.IoTags.Add(new ZALVIRIO.SCADA.IOCore.Tag.DynamicIOTag { Name = "生产过程数据" });
+                io.DAQManager.Devices.Add(npm);
+            }
+            io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
+            var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
+                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{\"M1\":{\"MesDeviceId\":\"M1\",\"MELLARIADeviceId\":\"IO.Dev1\"},\"M2\":{\"MesDeviceId\":\"M2\",\"MELLARIADeviceId\":\"IO.Dev2\"}}}",
+                "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
+            project.Init();
+            project.Start();
+            project.Stop();
+            Thread.Sleep(1500); // the first run's upload threads have ended
+            project.Start();
+            try
+            {
+                var device = ((IOCommand)project.Commands["IOCommand"]).GetDevcieById("IO.Dev1");
+                ((ITag)device.IoTags["生产过程数据"]).Value = new ZALVIRIO.SCADA.IO.SMT.SMTBoardData { DeviceId = "M1", Barcode = "B1" };
+                Func<bool> uploaded = () => _mes.Requests.Any(r => (string)r["Method"] == "SMTPickUp");
+                for (int i = 0; i < 100 && !uploaded(); i++) Thread.Sleep(100);
+                Assert.True(uploaded());
+            }
+            finally
+            {
+                project.Stop();
+            }
+        }
+
+        [Fact]
         public void BeforeTheModuleLogsInOnlyTheOrganisationIsAnswered()
         {
             var command = (ElectronToolKitCommand)LoadElectronToolKit().Commands["ElectronToolKitCommand"];

@@ -285,6 +285,9 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
 
                 UpdateMesId();
 
+                // Set again here because Stop clears it; a restart would otherwise let the new
+                // threads exit at once.
+                isWorking = true;
                 var iocommand = ServerHostManager.GetServerHost()?.Project?.Objects.Values.OfType<IOCommand>().FirstOrDefault();
                 if (iocommand != null)
                 {
@@ -308,9 +311,6 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                 }
                 Status = ControllerStatus.Running;
                 IsRunning = true;
-                // Set again here because Stop clears it; a restart would otherwise let the new
-                // threads exit at once.
-                isWorking = true;
                 new Thread(RefreshMesTickt).Start();
                 new Thread(CheckMesDevcieStopStatus).Start();
                 return true;
