@@ -296,5 +296,21 @@ namespace Tests
             Assert.DoesNotContain("bob", (await Json("GET", u + "/user-list")).AsArray().Select(n => (string)n["userName"]));
             Assert.Equal(HttpStatusCode.BadRequest, (await Send("POST", u + "/login?userName=bob&password=p3")).code);
         }
+
+        [Fact]
+        public async Task StoredUserPasswordsAreSaltedHashesAndAnOlderUserFileStillLogsIn()
+        {
+            const string u = "api/user";
+            const string admin = "21232f297a57a5a743894a0e4a801fc3";
+            var file = Path.Combine(_server.Content, "global", "user.json");
+            if (File.Exists(file))
+            {
+                File.Delete(file);
+            }
+            await Json("PUT", u + "/user", new { userName = "cai", password = "c1", level = "Admin" });
+            Assert.DoesNotContain(admin, File.ReadAllText(file));
+            await Json("POST", u + "/login?userName=SysAdmin&password=" + admin);
+            File.Delete(file);
+        }
     }
 }

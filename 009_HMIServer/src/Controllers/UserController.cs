@@ -144,7 +144,7 @@ namespace HMIServer.Controllers
                 return BadRequest("用户名不存在");
             }
 
-            if (user.Password != password)
+            if (!UserService.VerifyPassword(user.Password, password))
             {
                 return BadRequest("密码错误");
             }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using HMIServer.Models.User;
@@ -15,6 +18,10 @@ namespace HMIServer.Servers
         internal const string SysAdmin = "SysAdmin";
 
         private const string SysAdminPwd = "21232f297a57a5a743894a0e4a801fc3";
+
+        internal const string PasswordHashPrefix = "PBKDF2$";
+
+        private const int PasswordHashIterations = 100000;
 
         public TokenManager TokenManager { get; set; }
 
@@ -40,7 +47,7 @@ namespace HMIServer.Servers
                 list.Add(new UserInfo
                 {
                     UserName = SysAdmin,
-                    Password = SysAdminPwd,
+                    Password = HashPassword(SysAdminPwd),
                     Level = UserLevel.SysAdmin,
                     Description = "系统管理员"
                 });
@@ -68,6 +75,32 @@ namespace HMIServer.Servers
             Directory.CreateDirectory(Path.GetDirectoryName(globalUserPath));
             var json = JsonSerializer.Serialize(userList);
             await File.WriteAllTextAsync(globalUserPath, json);
+        }
+
+        internal static string HashPassword(string password)
+        {
+            var salt = RandomNumberGenerator.GetBytes(16);
+            var hash = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), salt, PasswordHashIterations, HashAlgorithmName.SHA256, 32);
+            return PasswordHashPrefix + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+        }
+
+        /// <summary>
+        /// Checks a password against its stored form; one that an older user file keeps unhashed is compared as it is
+        /// </summary>
+        public static bool VerifyPassword(string stored, string password)
+        {
+            if (stored == null || password == null)
+            {
+                return stored == password;
+            }
+            if (!stored.StartsWith(PasswordHashPrefix))
+            {
+                return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(stored), Encoding.UTF8.GetBytes(password));
+            }
+            var parts = stored.Split('$');
+            var hash = Convert.FromBase64String(parts[2]);
+            var actual = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), Convert.FromBase64String(parts[1]), PasswordHashIterations, HashAlgorithmName.SHA256, hash.Length);
+            return CryptographicOperations.FixedTimeEquals(hash, actual);
         }
     }
 }
