@@ -310,6 +310,19 @@ namespace Tests
             await Json("PUT", u + "/user", new { userName = "cai", password = "c1", level = "Admin" });
             Assert.DoesNotContain(admin, File.ReadAllText(file));
             await Json("POST", u + "/login?userName=SysAdmin&password=" + admin);
+
+            File.WriteAllText(file, "[{\"UserName\":\"SysAdmin\",\"Password\":\"" + admin + "\",\"Level\":\"SysAdmin\"},"
+                + "{\"UserName\":\"dan\",\"Password\":\"d1\",\"Level\":\"Admin\"}]");
+            Assert.Equal(HttpStatusCode.BadRequest, (await Send("POST", u + "/login?userName=dan&password=d2")).code);
+            await Json("POST", u + "/login?userName=dan&password=d1");
+            Assert.DoesNotContain("\"d1\"", File.ReadAllText(file));
+            await Json("PUT", u + "/user", new { userName = "eve", password = "e1", level = "Admin" });
+            Assert.DoesNotContain("\"e1\"", File.ReadAllText(file));
+            Assert.DoesNotContain(admin, File.ReadAllText(file));
+            await Json("POST", u + "/login?userName=SysAdmin&password=" + admin);
+            await Json("POST", u + "/login?userName=dan&password=d1");
+            await Json("POST", u + "/login?userName=eve&password=e1");
+            Assert.Equal(HttpStatusCode.BadRequest, (await Send("POST", u + "/login?userName=eve&password=e2")).code);
             File.Delete(file);
         }
     }

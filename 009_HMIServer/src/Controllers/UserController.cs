@@ -149,6 +149,11 @@ namespace HMIServer.Controllers
                 return BadRequest("密码错误");
             }
 
+            if (user.Password != null && !user.Password.StartsWith(UserService.PasswordHashPrefix))
+            {
+                await _userService.SaveUserList(userInfoList);
+            }
+
             var token = _userService.TokenManager.CreateToken(userName);
             return Ok(new LoginDto
             {

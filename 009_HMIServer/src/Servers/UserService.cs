@@ -71,6 +71,13 @@ namespace HMIServer.Servers
 
         public async Task SaveUserList(List<UserInfo> userList)
         {
+            foreach (var user in userList)
+            {
+                if (user.Password != null && !user.Password.StartsWith(PasswordHashPrefix))
+                {
+                    user.Password = HashPassword(user.Password);
+                }
+            }
             var globalUserPath = _directoryProvider.GetGlobalUserPath();
             Directory.CreateDirectory(Path.GetDirectoryName(globalUserPath));
             var json = JsonSerializer.Serialize(userList);
