@@ -264,26 +264,32 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel
             {
                 //保存事件树
                 CustomTreeViewModel.ChildViewModels[0].SaveModel();
-                // SaveModel reads the top nodes by position. Indexes 0 to 3 are event, custom
-                // event, notification and storage, as added in LoadModel. Each top node must be a
+                // SaveModel reads the top nodes by position, in the order LoadModel added them:
+                // event, custom event, notification and storage. Each top node must be a
                 // BaseCollectionViewModel<TreeNodeBaseViewModel> for the cast to hold.
                 RecursionSaveTree(EventServer?.RootGroup, ((BaseCollectionViewModel<TreeNodeBaseViewModel>)CustomTreeViewModel.ChildViewModels[0]).ChildViewModels);
 
-                CustomTreeViewModel.ChildViewModels[1].SaveModel();
-                // Index 1 is the custom event tree. If any save step throws, the catch below logs
-                // the message, and no server is saved.
-                RecursionSaveTree(CustomEventServer?.RootGroup, ((BaseCollectionViewModel<TreeNodeBaseViewModel>)CustomTreeViewModel.ChildViewModels[1]).ChildViewModels);
+                // Index 1 is the custom event tree only when LoadModel added one, for a custom
+                // event server with a root group; without it the notification and storage nodes
+                // sit one index lower. If any save step throws, the catch below logs the message,
+                // and no server is saved.
+                int custom = CustomEventServer?.RootGroup != null ? 1 : 0;
+                if (custom == 1)
+                {
+                    CustomTreeViewModel.ChildViewModels[1].SaveModel();
+                    RecursionSaveTree(CustomEventServer?.RootGroup, ((BaseCollectionViewModel<TreeNodeBaseViewModel>)CustomTreeViewModel.ChildViewModels[1]).ChildViewModels);
+                }
                 //保存通知树
-                CustomTreeViewModel.ChildViewModels[2].SaveModel();
+                CustomTreeViewModel.ChildViewModels[1 + custom].SaveModel();
                 // Only the first notification group is rebuilt, matching the single group shown as
                 // the notification root in LoadModel.
-                RecursionSaveTree(NotificationServer?.NotificationGroup.Groups[0], ((BaseCollectionViewModel<TreeNodeBaseViewModel>)CustomTreeViewModel.ChildViewModels[2]).ChildViewModels);
-                CustomTreeViewModel.ChildViewModels[3].SaveModel();
+                RecursionSaveTree(NotificationServer?.NotificationGroup.Groups[0], ((BaseCollectionViewModel<TreeNodeBaseViewModel>)CustomTreeViewModel.ChildViewModels[1 + custom]).ChildViewModels);
+                CustomTreeViewModel.ChildViewModels[2 + custom].SaveModel();
 
                 // The storage node's model replaces every item in the notification group. After
                 // saving, the items hold only that one entry, whatever keys they held before.
                 NotificationServer?.NotificationGroup.Items.Clear();
-                NotificationServer?.NotificationGroup.Items.Add((BaseNotificationItem)CustomTreeViewModel.ChildViewModels[3].Model);
+                NotificationServer?.NotificationGroup.Items.Add((BaseNotificationItem)CustomTreeViewModel.ChildViewModels[2 + custom].Model);
                 //保存数据库连接配置
                 DatabaseConfigViewModel?.SaveModel();
 
