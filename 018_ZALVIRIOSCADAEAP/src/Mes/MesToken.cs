@@ -6,6 +6,7 @@ using ZALVIRIO.SCADA.Common.Log;
 using ZALVIRIO.SCADA.EAP.Abstract;
 using ZALVIRIO.SCADA.EAP.Helper;
 using ZALVIRIO.SCADA.Helper;
+using ZALVIRIO.SCADA.Resource.Helper;
 using ZALVIRIO.SCADA.Resource.MesResource;
 
 namespace ZALVIRIO.SCADA.EAP.Mes
@@ -144,7 +145,8 @@ namespace ZALVIRIO.SCADA.EAP.Mes
                 {
                     return null;
                 }
-                var authentication = new Authentication(MesUrlResource.UserName, MesUrlResource.Password);
+                // The resource keeps its password DES-encrypted, as the MES settings dialog saves it.
+                var authentication = new Authentication(MesUrlResource.UserName, ResourceHelper.DesDecrypt(MesUrlResource.Password));
                 var ret = ApiHelper.Post<MesResponse<MesUser>>(MesUrlResource.MesServerUrl, authentication, 30000);
 
                 var context = ret?.Context;

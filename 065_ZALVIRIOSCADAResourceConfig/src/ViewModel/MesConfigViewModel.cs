@@ -80,14 +80,14 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel
             {
                 urlResourceViewModel.MesUrl = MesServerUrl;
                 urlResourceViewModel.UserName = UserName;
-                urlResourceViewModel.Password = Password;
+                urlResourceViewModel.Password = ResourceHelper.DesEncrypt(Password);
                 urlResourceViewModel.ExpirationTime = OverTime;
             }
             else if (ItemViewModel is FileResourceViewModel fileResourceViewModel)
             {
                 fileResourceViewModel.FilePath = FilePath;
                 fileResourceViewModel.UserName = UserName;
-                fileResourceViewModel.Password = Password;
+                fileResourceViewModel.Password = ResourceHelper.DesEncrypt(Password);
                 fileResourceViewModel.PathType = PathType;
             }
         }
