@@ -119,7 +119,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
 
         /// <summary>
         /// The child models are saved first, so the clone takes their current values. The Element
-        /// and Record objects are added by reference, not copied.
+        /// and Record objects are copied, so the clone shares none of them with this recipe.
         /// </summary>
         public object Clone()
         {
@@ -133,7 +133,8 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
             {
                 foreach (var child in ElementsViewModel.ChildViewModels)
                 {
-                    recipe.AddRecipeElement(child.Model as Recipe.Element);
+                    Recipe.Element element = child.Model as Recipe.Element;
+                    recipe.AddRecipeElement(new Recipe.Element { Name = element.Name, Description = element.Description, DataType = element.DataType, LinkTagFullName = element.LinkTagFullName });
                 }
             }
 
@@ -143,9 +144,8 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 foreach (RecordViewModel child in RecordsViewModel.ChildViewModels)
                 {
                     Recipe.Record recordForViewModel = child.Model as Recipe.Record;
-                    recipe.AddRecipeRecord(recordForViewModel);
-                    // Values are set after AddRecipeRecord, on the same Record object that was
-                    // added.
+                    recipe.AddRecipeRecord(new Recipe.Record { Name = recordForViewModel.Name, Description = recordForViewModel.Description, Values = child.Values.ToArray() });
+                    // The row's own Record, new after its SaveModel, gets the values as well.
                     recordForViewModel.Values = child.Values.ToArray();
                 }
             }
