@@ -94,5 +94,18 @@ namespace Tests
             Assert.Equal("0x4148 0000", viewModel.EngineerValue);
             viewModel.Dispose();
         }
+
+        [Fact]
+        public void ADateTimeTagsNewValueReachesItsViewModel()
+        {
+            var tag = new DateTimeIOTag { Name = "D1" };
+            tag.Address.DataType = DataType.DateTime;
+            var viewModel = new IOTagViewModel(tag);
+
+            var time = new DateTime(2024, 5, 6, 7, 8, 9);
+            tag.UpdateValue(time, (ushort)DataQuality.Good);
+            Assert.Equal(time, viewModel.EngineerValue);
+            viewModel.Dispose();
+        }
     }
 }

@@ -409,8 +409,9 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             if (e.Value?.GetType().IsValueType == true)
             {
                 // The engineer value's bytes are kept so the hex format can show its raw layout;
-                // the dynamic cast picks the BitConverter.GetBytes overload at run time.
-                EngineerByteArray = (byte[])_help.GetLegalByteArray(ValueTypeIndex, BitConverter.GetBytes((dynamic)e.Value));
+                // the dynamic cast picks the BitConverter.GetBytes overload at run time. A DateTime,
+                // which has no such overload, gives the bytes of its ToBinary() value.
+                EngineerByteArray = (byte[])_help.GetLegalByteArray(ValueTypeIndex, BitConverter.GetBytes(e.Value is DateTime time ? time.ToBinary() : (dynamic)e.Value));
             }
             else
             {
