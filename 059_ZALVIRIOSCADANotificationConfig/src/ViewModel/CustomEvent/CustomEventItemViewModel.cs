@@ -111,9 +111,9 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            // Without an EventItemsViewModel parent there is nothing to compare against, so any
-            // non-empty name is accepted.
-            EventItemsViewModel eim = Parent as EventItemsViewModel;
+            // Without a CustomEventItemsViewModel parent there is nothing to compare against, so
+            // any non-empty name is accepted.
+            CustomEventItemsViewModel eim = Parent as CustomEventItemsViewModel;
             if (eim == null)
                 return true;
 
@@ -121,7 +121,7 @@ namespace ZALVIRIO.SCADA.NotificationConfig.ViewModel.CustomEvent
             // duplicate and leaves the name unchanged.
             foreach (var item in eim.ChildViewModels)
             {
-                if (((EventItemViewModel)item).Name == value)
+                if (((CustomEventItemViewModel)item).Name == value)
                     return false;
             }
 
