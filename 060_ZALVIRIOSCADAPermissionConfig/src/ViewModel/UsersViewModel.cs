@@ -61,7 +61,7 @@ namespace ZALVIRIO.SCADA.PermissionConfig.ViewModel
         {
             try
             {
-                // CreateUser already adds the row, and this adds it a second time.
+                // CreateUser already adds the row; AddChild refuses the same name again, so it is kept once.
                 UserViewModel newUserViewModel = this.CreateUser();
                 if (newUserViewModel == null)
                 {
