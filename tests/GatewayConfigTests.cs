@@ -101,6 +101,8 @@ namespace Tests
                     Assert.Equal(Environment.MachineName, System.Text.Encoding.UTF8.GetString(udp.Receive(ref from)));
                 }
                 Directory.Delete(project, true);
+                // A later test's channel may be given the same port, and so the same session.
+                TokenHelper.RemoveToken(channel.SessionId);
             }
         }
     }

@@ -52,6 +52,8 @@ namespace Tests
 
         public void Dispose()
         {
+            // A later test's channel may be given the same port, and so the same session.
+            TokenHelper.RemoveToken(_channel.SessionId);
             _channel.Dispose();
             _server.Stop();
             ServerHost.GetInstance(false).CloseProject();
