@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Microsoft.Data.Sqlite;
@@ -20,6 +21,7 @@ using ZALVIRIO.SCADA.Common.SystemConfiguration;
 using ZALVIRIO.SCADA.DataHelper.Core;
 using ZALVIRIO.SCADA.Log;
 using ZALVIRIO.SCADA.Log.Entry;
+using ZALVIRIO.SCADA.Log.RabbitMQ;
 using ZALVIRIO.SCADA.Log.Server;
 using ZALVIRIO.SCADA.Log.WebAPI;
 using ZALVIRIO.SCADA.Log.WebAPI.Models;
@@ -280,6 +282,29 @@ namespace Tests
             finally
             {
                 host.Stop();
+            }
+        }
+
+        [Fact]
+        public void DeclaringAQueueTheBrokerRefusesEndsWithAFreshChannel()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            var mq = new RabbitMQChannel { RabbitMQConfig = new RabbitMQConfig { HostName = "127.0.0.1", ExchangeName = "logex" + id, QueueName = "logq" + id } };
+            using var connection = new ConnectionFactory { HostName = "127.0.0.1" }.CreateConnection();
+            using var channel = connection.CreateModel();
+            // The queue already exists, not durable, so the service's durable declaration is refused every time.
+            channel.QueueDeclare(mq.RabbitMQConfig.QueueName, false, false, true, null);
+            typeof(RabbitMQChannel).GetField("_rabbitMQConnection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mq, connection);
+            mq.ReceiveChannel = connection.CreateModel();
+            try
+            {
+                mq.TopicExchange_DeclareAndBind();
+                Assert.True(mq.ReceiveChannel.IsOpen);
+            }
+            finally
+            {
+                channel.QueueDelete(mq.RabbitMQConfig.QueueName);
+                channel.ExchangeDelete(mq.RabbitMQConfig.ExchangeName);
             }
         }
 

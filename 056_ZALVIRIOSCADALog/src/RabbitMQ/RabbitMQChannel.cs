@@ -270,7 +270,12 @@ namespace ZALVIRIO.SCADA.Log.RabbitMQ
             {
                 Logger.Exception(e);
                 ReceiveChannel = _rabbitMQConnection.CreateModel();
-                TopicExchange_DeclareAndBind();
+                // Tried again on the new channel only when the old one could not be used; a
+                // declaration the broker refused (it closes the channel) would be refused again.
+                if (!(e is OperationInterruptedException) || e is AlreadyClosedException)
+                {
+                    TopicExchange_DeclareAndBind();
+                }
             }
 
         }
