@@ -107,5 +107,27 @@ namespace Tests
             Assert.Equal(time, viewModel.EngineerValue);
             viewModel.Dispose();
         }
+
+        [Fact]
+        public void AFloatTagsValueIsShownInAnyCultureAndForNaN()
+        {
+            var tag = new FloatIOTag { Name = "F2" };
+            tag.Address.DataType = DataType.Float;
+            var viewModel = new IOTagViewModel(tag);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                tag.UpdateValue(1.5f, (ushort)DataQuality.Good);
+                Assert.Equal("1,5", viewModel.Value);
+                tag.UpdateValue(float.NaN, (ushort)DataQuality.Good);
+                Assert.Equal(float.NaN, viewModel.Value);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                viewModel.Dispose();
+            }
+        }
     }
 }

@@ -240,13 +240,14 @@ namespace ZALVIRIO.SCADA.Runner.ViewModel
             {
                 // DateTime is shown as a string, and float or double goes through decimal so the
                 // text is plain positional rather than exponent form, e.g. 1E-05 becomes 0.00001.
+                // A value decimal cannot hold (NaN, infinity, beyond about 7.9E28) is returned as it is.
                 if (_value is System.DateTime)
                 {
                     return _value.ToString();
                 }
-                else if (_value is float || _value is double)
+                else if ((_value is float || _value is double) && decimal.TryParse(Convert.ToString(_value, CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
                 {
-                    return decimal.Parse(_value.ToString(), System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture).ToString();
+                    return number.ToString();
                 }
 
                 return _value;
