@@ -182,9 +182,16 @@ namespace Tests
             Assert.Equal(HttpStatusCode.NotFound, (await Send("POST", "Login/", "{}", id)).code);
             // A body the handler cannot read leaves the response unstarted, so it goes on too, and ends empty.
             Assert.Equal((HttpStatusCode.NotFound, ""), await Send("POST", "realtime-alarm/subIDIsValid", "{\"ID\":\"x\"}", id));
-            // An app-id of no registered table is answered empty.
-            Assert.Equal((HttpStatusCode.OK, ""), await Send("POST", "Login", "{}", Guid.NewGuid()));
+            // An app-id of no registered table (or of one expired) goes on as well.
+            Assert.Equal(HttpStatusCode.NotFound, (await Send("POST", "Login", "{}", Guid.NewGuid())).code);
             Assert.Equal(calls, _fx.PeerCalls);
+        }
+
+        [Fact]
+        public async Task CallOfATableWithoutAMatchingRouteGoesOnToTheProxysOwnEndpoints()
+        {
+            var id = await Register(("/recipe/getRecipeNames", _fx.PeerAddress));
+            Assert.Equal(HttpStatusCode.NotFound, (await Send("POST", "Login", "{}", id)).code);
         }
     }
 }

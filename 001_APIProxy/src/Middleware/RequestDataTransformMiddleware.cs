@@ -34,7 +34,9 @@ namespace APIProxy.Middleware
             if (value.Any() && Guid.TryParse(value[0], out Guid guid))
             {
                 var queryRouteResult = _routeTableManager.QueryRoute(guid, context.Request);
-                if (queryRouteResult.Succeed)
+                // A table that is not (or no longer) registered, or that has no route for this
+                // call, leaves the call to the proxy's own endpoints, like a call without app-id.
+                if (queryRouteResult.Succeed && queryRouteResult.Route != null)
                 {
                     var route = queryRouteResult.Route;
                     using (HttpClient client = _clientFactory.CreateClient())
@@ -46,6 +48,10 @@ namespace APIProxy.Middleware
                             await _next(context);
                         }
                     }
+                }
+                else
+                {
+                    await _next(context);
                 }
             }
             else
