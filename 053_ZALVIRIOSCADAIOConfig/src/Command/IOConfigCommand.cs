@@ -381,7 +381,7 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
         {
             try
             {
-                var objSource = GetModuleObj(null);
+                var objSource = GetModuleObj(ServerHostManager.GetServerHost().Project.ProjectFullPath);
                 foreach (var tagGroup in objSource.Source)
                 {
                     // The Source values are the device's tag lists, so the tag is looked up inside
@@ -426,10 +426,9 @@ namespace ZALVIRIO.SCADA.IOConfig.Command
                 if (string.IsNullOrEmpty(tagPath))
                     return false;
 
-                // The tag path is passed as the project path, so in the SMOM branch it is compared
-                // against the open view's project record and handed to LoadModule as the project
-                // file.
-                var objSource = GetModuleObj(tagPath);
+                // The current project's path is passed, so in the SMOM branch the open view of that
+                // project is used, or the project's module is loaded from its file.
+                var objSource = GetModuleObj(ServerHostManager.GetServerHost().Project.ProjectFullPath);
 
                 if (objSource.Source.Count == 0)
                     return false;

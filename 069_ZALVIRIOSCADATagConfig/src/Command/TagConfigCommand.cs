@@ -453,10 +453,8 @@ namespace ZALVIRIO.SCADA.TagConfig.Command
         {
             try
             {
-                // Passing null as the project path means in SMOM the shown view is used only if
-                // its recorded path is also null; otherwise LoadModule(null) runs and any
-                // exception ends here as false.
-                var source = GetModuleObj(null);
+                // The current project's path is passed, as in GetTagType.
+                var source = GetModuleObj(ServerHostManager.GetServerHost().Project.ProjectFullPath);
                 foreach (var varGroup in source.Source)
                 {
                     // The Source values are group lists, so the tag is looked up inside each list
@@ -501,10 +499,9 @@ namespace ZALVIRIO.SCADA.TagConfig.Command
                 // Resets the code after the net-service lookup, so a miss there and a miss here
                 // both end with -1.
                 tagType = -1;
-                // The tag path is passed where GetModuleObj expects a project path. In the SMOM
-                // branch it only matches a shown view when equal to that view's recorded project
-                // path; otherwise it is handed to LoadModule.
-                var source = GetModuleObj(tagPath);
+                // The current project's path is passed, so in the SMOM branch the shown view of that
+                // project is used, or the project's module is loaded from its file.
+                var source = GetModuleObj(ServerHostManager.GetServerHost().Project.ProjectFullPath);
                 if (source.Source.Count == 0)
                 {
                     return false;
