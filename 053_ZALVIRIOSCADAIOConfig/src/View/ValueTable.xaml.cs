@@ -253,50 +253,51 @@ namespace ZALVIRIO.SCADA.IOConfig.View
         private void SaveTable()
         {
             // The stored table is rebuilt from scratch, so rows deleted in the grid also vanish
-            // from the tag.
-            _viewModel.IOTagViewModel.ValueTable.Clear();
+            // from the tag. Every row is converted into a new table first, so a cell that cannot
+            // be converted throws before the stored table is replaced.
+            var table = new Dictionary<object, object>();
             foreach (ValueTableItem item in _viewModel.ValueTable)
             {
                 // Both columns are converted to the tag's CLR type, and any type not listed is
-                // stored as double. A cell that cannot be converted makes Convert throw partway
-                // through, after the stored table was already cleared.
+                // stored as double.
                 switch (item.Tagtype?.FullName)
                 {
                     case "System.UInt64":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToUInt64(item.IoValue), Convert.ToUInt64(item.Value));
+                        table.Add(Convert.ToUInt64(item.IoValue), Convert.ToUInt64(item.Value));
                         break;
                     case "System.Int64":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToInt64(item.IoValue), Convert.ToInt64(item.Value));
+                        table.Add(Convert.ToInt64(item.IoValue), Convert.ToInt64(item.Value));
                         break;
                     case "System.Int32":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToInt32(item.IoValue), Convert.ToInt32(item.Value));
+                        table.Add(Convert.ToInt32(item.IoValue), Convert.ToInt32(item.Value));
                         break;
                     case "System.UInt32":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToUInt32(item.IoValue), Convert.ToUInt32(item.Value));
+                        table.Add(Convert.ToUInt32(item.IoValue), Convert.ToUInt32(item.Value));
                         break;
                     case "System.Int16":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToInt16(item.IoValue), Convert.ToInt16(item.Value));
+                        table.Add(Convert.ToInt16(item.IoValue), Convert.ToInt16(item.Value));
                         break;
                     case "System.UInt16":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToUInt16(item.IoValue), Convert.ToUInt16(item.Value));
+                        table.Add(Convert.ToUInt16(item.IoValue), Convert.ToUInt16(item.Value));
                         break;
                     case "System.Byte":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToByte(item.IoValue), Convert.ToByte(item.Value));
+                        table.Add(Convert.ToByte(item.IoValue), Convert.ToByte(item.Value));
                         break;
                     case "System.SByte":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToSByte(item.IoValue), Convert.ToSByte(item.Value));
+                        table.Add(Convert.ToSByte(item.IoValue), Convert.ToSByte(item.Value));
                         break;
                     case "System.Single":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToSingle(item.IoValue), Convert.ToSingle(item.Value));
+                        table.Add(Convert.ToSingle(item.IoValue), Convert.ToSingle(item.Value));
                         break;
                     case "System.DateTime":
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToDateTime(item.IoValue), Convert.ToDateTime(item.Value));
+                        table.Add(Convert.ToDateTime(item.IoValue), Convert.ToDateTime(item.Value));
                         break;
                     default:
-                        _viewModel.IOTagViewModel.ValueTable.Add(Convert.ToDouble(item.IoValue), Convert.ToDouble(item.Value));
+                        table.Add(Convert.ToDouble(item.IoValue), Convert.ToDouble(item.Value));
                         break;
                 }
             }
+            _viewModel.IOTagViewModel.ValueTable = table;
             // The editing rows are dropped after copying, so Init must run again before the panel
             // is shown next time.
             _viewModel.ValueTable.Clear();
