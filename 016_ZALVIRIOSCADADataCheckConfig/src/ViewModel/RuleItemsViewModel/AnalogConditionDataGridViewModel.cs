@@ -129,8 +129,8 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             {
                 var rule = AlarmRule as AnalogConditionRule;
                 // The list is cleared before the rows are walked, so an exception part way leaves
-                // the rule with only the rows saved so far; the exception is logged and not
-                // rethrown.
+                // the rule with only the rows saved so far; the exception is logged and rethrown
+                // to the caller.
                 rule.ChildRules.Clear();
                 if (ChildViewModels != null && ChildViewModels.Count > 0)
                 {
@@ -157,7 +157,7 @@ namespace ZALVIRIO.SCADA.DataCheckConfig.ViewModel.RuleItemsViewModel
             catch (Exception ex)
             {
                 Logger.Exception(ex);
-                return;
+                throw;
             }
 
         }
