@@ -124,7 +124,7 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
                 var taskData = this.CustomTreeViewModel.ChildViewModels.Count > 0 ? this.CustomTreeViewModel.ChildViewModels[0].Model : null;
 
                 // Skipped when there is no aggregation source; a null AggregationsViewModel
-                // throws, and the exception is only logged.
+                // throws, and the exception is logged and passed on.
                 if (this.HDAServer.HDAConfig.DataAggregationSource != null)
                 {
                     this.HDAServer.HDAConfig.DataAggregationSource.DestinationConfig = AggregationsViewModel.DesDatabaseConfig;
@@ -138,9 +138,10 @@ namespace ZALVIRIO.SCADA.HDAConfig.ViewModel
             }
             catch (Exception e)
             {
-                // Failures are logged and swallowed, so IsModify stays true and the caller gets no
-                // error.
+                // Failures are logged and passed on, so IsModify stays true and the caller shows
+                // the error.
                 Logger.Error(e.Message);
+                throw;
             }
 
 
