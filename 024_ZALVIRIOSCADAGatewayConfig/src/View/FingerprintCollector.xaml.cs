@@ -106,9 +106,17 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
                     return;
                 }
             }
-            // Writes the fingerprint exactly as shown in the box.
-            File.WriteAllText(exportDirectory, FingerprintBox.Text);
-            ScadaWorkbenchManager.ShowMessage("保存成功", "提示");
+            // Writes the fingerprint exactly as shown in the box; a path that cannot be written
+            // is reported with the error's text.
+            try
+            {
+                File.WriteAllText(exportDirectory, FingerprintBox.Text);
+                ScadaWorkbenchManager.ShowMessage("保存成功", "提示");
+            }
+            catch (Exception ex)
+            {
+                ScadaWorkbenchManager.ShowMessage(ex.Message, "错误");
+            }
         }
 
         private void Approve_Click(object sender, RoutedEventArgs e)
