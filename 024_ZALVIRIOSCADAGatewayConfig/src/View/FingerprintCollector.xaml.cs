@@ -128,7 +128,7 @@ namespace ZALVIRIO.SCADA.GatewayConfig.View
             }
 
             // Opens the approval page for this fingerprint in the default browser.
-            Process.Start(String.Format(url, FingerprintBox.Text));
+            Process.Start(new ProcessStartInfo(String.Format(url, FingerprintBox.Text)) { UseShellExecute = true });
         }
     }
 }
