@@ -247,6 +247,38 @@ namespace Tests
             }
         }
 
+        /// <summary>Starts an ElectronToolKit whose user gets no ticket, so the MES refuses every board it pushes; M1 is IO.Dev1.</summary>
+        private IProject StartRefusedElectronToolKit()
+        {
+            var io = new IOLinkServer();
+            var npm = new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = "Dev1", Enable = false };
+            npm.IoTags.Add(new ZALVIRIO.SCADA.IOCore.Tag.DynamicIOTag { Name = "生产过程数据" });
+            io.DAQManager.Devices.Add(npm);
+            io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
+            var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
+                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"\",\"Password\":\"pw\",\"ElectornDevices\":{\"M1\":{\"MesDeviceId\":\"M1\",\"MELLARIADeviceId\":\"IO.Dev1\"}}}",
+                "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
+            project.Init();
+            project.Start();
+            return project;
+        }
+
+        private int Pushes(string method) => _mes.Requests.Count(r => (string)r["Method"] == method);
+
+        [Fact]
+        public void ABoardTheMesRefusesIsNoLongerPushedOnceTheModuleStops()
+        {
+            var project = StartRefusedElectronToolKit();
+            var device = ((IOCommand)project.Commands["IOCommand"]).GetDevcieById("IO.Dev1");
+            ((ITag)device.IoTags["生产过程数据"]).Value = new ZALVIRIO.SCADA.IO.SMT.SMTBoardData { DeviceId = "M1", Barcode = "B1" };
+            for (int i = 0; i < 100 && Pushes("SMTPickUp") == 0; i++) Thread.Sleep(100);
+            project.Stop();
+            int count = Pushes("SMTPickUp");
+            Assert.True(count > 0);
+            Thread.Sleep(5000); // a refused push waits 3 s before it gives up
+            Assert.Equal(count, Pushes("SMTPickUp"));
+        }
+
         [Fact]
         public void BeforeTheModuleLogsInOnlyTheOrganisationIsAnswered()
         {

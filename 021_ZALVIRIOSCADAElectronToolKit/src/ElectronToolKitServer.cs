@@ -133,8 +133,8 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
             return false;
         }
         /// <summary>
-        /// Worker loop for one execution-system device: drains its cache file by file until empty,
-        /// then sleeps 1 s. Runs until isWorking is cleared.
+        /// Worker loop for one execution-system device: drains its cache file by file until it is
+        /// empty or a push fails, then sleeps 1 s. Runs until isWorking is cleared.
         /// </summary>
         void UpdateSMTDataToMes(object mesDeviceId)
         {
@@ -148,8 +148,9 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                 foreach (var key in keys)//将每个设备中的数据上传,上传成功删除cache
                 {
                     List<BaseSMTBoard> boards;
-                    // Repeats while the cache returns boards; a board that keeps failing stays in
-                    // the cache, so this loop retries it back to back.
+                    bool pushed = true;
+                    // Repeats while the cache returns boards and they are pushed; a failed push or a
+                    // stop leaves it, so the board is retried after the pause below.
                     do
                     {
                         string flieName;
@@ -158,7 +159,7 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                             {
                                 if (board is SMTBoardData)
                                 {
-                                    if (PushData(board))
+                                    if (pushed = PushData(board))
                                         CacheManager.DeleteCache(key, flieName);
                                 }
                                 // Inspection boards are removed first and re-added on failure,
@@ -196,11 +197,11 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                                             Logger.Warn("没有找到图片文件," + info.ImageFileName);
                                         }
                                     }
-                                    if(!PushData(board))
+                                    if(!(pushed = PushData(board)))
                                           CacheManager.Add(key, board);
                                 }
                             }
-                    } while (boards.Count > 0);
+                    } while (boards.Count > 0 && pushed && isWorking);
                 }
                 }
                 catch (Exception e)
