@@ -280,6 +280,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ARetriedInspectionBoardCarriesOneEntryPerImage()
+        {
+            var project = StartRefusedElectronToolKit();
+            try
+            {
+                var image = Path.Combine(_dir, "part1.jpg");
+                File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
+                var board = new ZALVIRIO.SCADA.IO.SMT.AOIBoardData { DeviceId = "M1", Barcode = "B1" };
+                board.PartDetectionInfos.Add(new ZALVIRIO.SCADA.IO.SMT.PartDetectionInfo { ImageFileName = image });
+                var device = ((IOCommand)project.Commands["IOCommand"]).GetDevcieById("IO.Dev1");
+                ((ITag)device.IoTags["生产过程数据"]).Value = board;
+                // The image cannot be uploaded (no file server) and the MES refuses the board, so it is tried again.
+                for (int i = 0; i < 150 && Pushes("SMTWipMove") < 2; i++) Thread.Sleep(100);
+                var retry = _mes.Requests.Where(r => (string)r["Method"] == "SMTWipMove").ElementAt(1);
+                var entry = Assert.Single((Newtonsoft.Json.Linq.JArray)retry["Parameters"][0]["data"]["ImageInfos"]);
+                Assert.Equal(1, (int)entry["ImageIndex"]);
+            }
+            finally
+            {
+                project.Stop();
+            }
+        }
+
+        [Fact]
         public void BeforeTheModuleLogsInOnlyTheOrganisationIsAnswered()
         {
             var command = (ElectronToolKitCommand)LoadElectronToolKit().Commands["ElectronToolKitCommand"];

@@ -172,8 +172,17 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                                     CacheManager.DeleteCache(key, flieName);
                                     foreach (var info in data.PartDetectionInfos)
                                     {
+                                        // An image already uploaded by an earlier try of this board
+                                        // is not sent again; one whose upload failed is tried again
+                                        // and keeps its one entry.
+                                        var image = data.ImageInfos.FirstOrDefault(t => t.ImageFileName == info.ImageFileName);
+                                        if (image != null && image.UpLoadResutl) { info.ImageUrl = image.ImageUrl; continue; }
                                         if (File.Exists(info.ImageFileName))
                                         {
+                                            // ImageIndex is 1-based and follows the list order,
+                                            // e.g. the third added image gets Count 2 + 1 = 3.
+                                            if (image == null)
+                                                data.ImageInfos.Add(image = new ImageInfo() { ImageFileName = info.ImageFileName, ImageIndex = data.ImageInfos.Count + 1 });
                                             if (UpLoadFile(Setting.MesFileServer.LogLocation, Setting.MesFileServer.UserName, Setting.MesFileServer.Password, info.ImageFileName, "/ElectronToolKit/" + data.DeviceId + "/", Path.GetFileName(info.ImageFileName) ?? ""))
                                             {
                                                 Logger.Trace("图片" + info.ImageFileName + ",上传成功");
@@ -181,13 +190,12 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                                                 // only on success, so a failed upload keeps whatever
                                                 // ImageUrl was there.
                                                 info.ImageUrl = "/ElectronToolKit/" + data.DeviceId + "/" + Path.GetFileName(info.ImageFileName);
-                                                // ImageIndex is 1-based and follows the list order,
-                                                // e.g. the third added image gets Count 2 + 1 = 3.
-                                                data.ImageInfos.Add(new ImageInfo() { ImageFileName = info.ImageFileName, ImageIndex = data.ImageInfos.Count + 1, ImageUrl = info.ImageUrl, UpLoadResutl = true });
+                                                image.ImageUrl = info.ImageUrl;
+                                                image.UpLoadResutl = true;
                                             }
                                             else
                                             {
-                                                data.ImageInfos.Add(new ImageInfo() { ImageFileName = info.ImageFileName, ImageIndex = data.ImageInfos.Count + 1, ImageUrl = info.ImageUrl, UpLoadResutl = false });
+                                                image.ImageUrl = info.ImageUrl;
                                             }
 
                                         }
