@@ -178,6 +178,27 @@ namespace Tests
         }
 
         [Fact]
+        public void Syteria104AcknowledgesEveryEighthIFrameAndAnswersTestFrames()
+        {
+            var listener = Listen(out int port);
+            using var device = new SYTERIA_104(new TcpComm("127.0.0.1", port));
+            device.BeginListen("遥测16385", 100);
+            using var client = listener.AcceptTcpClient();
+            var stream = client.GetStream();
+            stream.ReadTimeout = 5000;
+            Read(stream, 6);
+            stream.Write(new byte[] { 0x68, 0x04, 0x0B, 0, 0, 0 });
+            Read(stream, 16);
+            // Eight I-frames (N(S) 0..7), each a float at 16385: after the eighth the S-frame carries N(R) = 8.
+            for (int ns = 0; ns < 8; ns++)
+                stream.Write(new byte[] { 0x68, 0x12, (byte)(ns << 1), 0, 0, 0, 13, 0x01, 3, 0, 0x01, 0, 0x01, 0x40, 0, 0, 0, 0x48, 0x41, 0 });
+            Assert.Equal(new byte[] { 0x68, 0x04, 0x01, 0, 8 << 1, 0 }, Read(stream, 6));
+            stream.Write(new byte[] { 0x68, 0x04, 0x43, 0, 0, 0 });
+            Assert.Equal(new byte[] { 0x68, 0x04, 0x83, 0, 0, 0 }, Read(stream, 6));
+            listener.Stop();
+        }
+
+        [Fact]
         public void Ah500ReadsAndWritesRegistersOverModbusTcp()
         {
             using var peer = new ModbusPeer();

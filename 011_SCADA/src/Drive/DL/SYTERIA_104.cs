@@ -17,6 +17,12 @@ namespace SCADA.Drive.DL
     [DefaultCommWay(typeof(TcpComm), Port = 2404)]
     public class SYTERIA_104: VirtualDevice
     {
+        // I-frames received on this link (the N(R) this side sends) and those not yet acknowledged.
+        // They are acknowledged with an S-frame after w = 8 of them, or t2 = 10 s after the first.
+        private readonly object ackLock = new object();
+        private int receivedCount, unackedCount;
+        private DateTime firstUnackedTime;
+
         public SYTERIA_104(IComm comm, int address=1)
         {
             this.Comm = comm;
@@ -70,6 +76,7 @@ namespace SCADA.Drive.DL
 
         private void Comm_Connected(object sender, EventArgs e)
         {
+            lock (ackLock) receivedCount = unackedCount = 0;//a new link counts from 0
             SendSubscribe();
 
         }
@@ -126,6 +133,20 @@ namespace SCADA.Drive.DL
         {
             try
             {
+                var frame = e.ReceivedData;
+                if (frame[2] == 0x43)
+                {//TESTFR act is answered with TESTFR con
+                    Comm.SendBytes(new byte[] { 0x68, 0x04, 0x83, 0x00, 0x00, 0x00 });
+                }
+                else if ((frame[2] & 0x01) == 0)
+                {//I-frame: counted, acknowledged after w of them
+                    lock (ackLock)
+                    {
+                        receivedCount = (receivedCount + 1) & 0x7FFF;
+                        if (unackedCount++ == 0) firstUnackedTime = DateTime.Now;
+                        if (unackedCount >= 8) SendAck();
+                    }
+                }
                 GetData(e.ReceivedData.ToList());
             }
             catch (Exception ex)
@@ -353,8 +374,19 @@ namespace SCADA.Drive.DL
 
 
 
+        /// <summary>
+        /// S-frame acknowledging every I-frame received: N(R) shifted left by one, low byte first.
+        /// Called holding ackLock.
+        /// </summary>
+        private void SendAck()
+        {
+            unackedCount = 0;
+            Comm.SendBytes(new byte[] { 0x68, 0x04, 0x01, 0x00, (byte)(receivedCount << 1), (byte)(receivedCount >> 7) });
+        }
+
         protected override bool OnScan()
         {
+            lock (ackLock) if (unackedCount > 0 && DateTime.Now - firstUnackedTime >= TimeSpan.FromSeconds(10)) SendAck();//t2 ran out
             return base.OnScan();
         }
 
