@@ -192,6 +192,8 @@ namespace Tests
                 }
             }
             Assert.NotEmpty(edits.Values.SelectMany(e => e));
+            // The meters' views keep their data format, string coding and packet length.
+            Assert.All(new[] { "PW3335", "JuShui" }, name => Assert.Equal(3, edits[name].Count));
 
             string dir = Path.Combine(Path.GetTempPath(), "iodevs-" + Guid.NewGuid().ToString("N"));
             try

@@ -122,7 +122,11 @@ namespace ZALVIRIO.SCADA.IO.PW3335Config
             {
                 _caldazaDownLoadConfigModel = (ZALVIRIO.SCADA.IO.PW3335.PW3335Config)Device.ProtocolConfig;
             }
-            // Loading, including creating the default, does not count as a user edit.
+            CodeType = _caldazaDownLoadConfigModel.CodeType;
+            StringFormat = _caldazaDownLoadConfigModel.StringFormat;
+            MaxPackageLength = _caldazaDownLoadConfigModel.MaxPackageLength;
+            // The setters above flag a change; loading, including creating the default, does not
+            // count as a user edit.
             IsModify = false;
         }
 
@@ -132,7 +136,9 @@ namespace ZALVIRIO.SCADA.IO.PW3335Config
         /// </summary>
         public override void SaveModel()
         {
-            
+            _caldazaDownLoadConfigModel.CodeType = CodeType;
+            _caldazaDownLoadConfigModel.StringFormat = StringFormat;
+            _caldazaDownLoadConfigModel.MaxPackageLength = MaxPackageLength;
             IsModify = false;
         }
         #endregion

@@ -98,12 +98,18 @@ namespace ZALVIRIO.SCADA.IO.JuShuiConfig
             }
             // Throws InvalidCastException if the device already holds a config of another type.
             _CaldazaDownLoadConfigModel = (ZALVIRIO.SCADA.IO.JuShui.JuShuiConfig)Device.ProtocolConfig;
+            CodeType = _CaldazaDownLoadConfigModel.CodeType;
+            StringFormat = _CaldazaDownLoadConfigModel.StringFormat;
+            MaxPackageLength = _CaldazaDownLoadConfigModel.MaxPackageLength;
             // Loading is not an edit, so the panel starts out with no unsaved changes.
             IsModify = false;
         }
 
         public override void SaveModel()
         {
+            _CaldazaDownLoadConfigModel.CodeType = CodeType;
+            _CaldazaDownLoadConfigModel.StringFormat = StringFormat;
+            _CaldazaDownLoadConfigModel.MaxPackageLength = MaxPackageLength;
             // After saving, the panel again counts as having no unsaved changes.
             IsModify = false;
         }

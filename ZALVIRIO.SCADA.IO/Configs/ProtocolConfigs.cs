@@ -1,11 +1,19 @@
 using System.Collections.Generic;
+using ZALVIRIO.SCADA.IOCore.Config;
 using ZALVIRIO.SCADA.IOCore.Device;
 
 // 各驱动的协议配置：设备配置界面读写这些属性，随设备保存在 IOLink.scfg 中
 
 namespace ZALVIRIO.SCADA.IO.PW3335
 {
-    public class PW3335Config : ProtocolConfig { }
+    public class PW3335Config : ProtocolConfig
+    {
+        public CodeType CodeType { get; set; }
+
+        public StringFormat StringFormat { get; set; }
+
+        public int MaxPackageLength { get; set; } = 60;
+    }
 }
 
 namespace ZALVIRIO.SCADA.IO.PW3337
@@ -278,7 +286,14 @@ namespace ZALVIRIO.SCADA.IO.SYTERIA104
 
 namespace ZALVIRIO.SCADA.IO.JuShui
 {
-    public class JuShuiConfig : ProtocolConfig { }
+    public class JuShuiConfig : ProtocolConfig
+    {
+        public CodeType CodeType { get; set; }
+
+        public StringFormat StringFormat { get; set; }
+
+        public int MaxPackageLength { get; set; } = 60;
+    }
 }
 
 namespace ZALVIRIO.SCADA.IO.Memobus
