@@ -165,5 +165,19 @@ namespace Tests
             File.WriteAllText(file, "R,\nElementName,ElementType,LinkTag,Description\n,,,\nSpeed,NoSuchType,,\n");
             Assert.False(RecipeHelper.ImportRecipe(new Recipe(), file));
         }
+
+        [Fact]
+        public void DescriptionsAndValuesWithCommasAndQuotesKeepTheirColumnsInTheCsv()
+        {
+            var recipe = Recipes().RootGroup.RecipeGroups["Line1"].Recipes["R1"];
+            recipe.Description = "mix, then \"bake\"";
+            recipe.Elements[0].Description = "a,b";
+            recipe.Records["A"].Description = "x,y";
+            recipe.Records["A"].Values[0] = "1,2\n3";
+            var back = new Recipe();
+            Assert.True(RecipeHelper.ReadRecipe(back, RecipeHelper.WriteRecipe(recipe)));
+            Assert.Equal(("mix, then \"bake\"", "a,b", "x,y"), (back.Description, back.Elements[0].Description, back.Records["A"].Description));
+            Assert.Equal(new object[] { "1,2\n3", true, "n" }, back.Records["A"].Values);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -77,7 +78,7 @@ namespace ZALVIRIO.SCADA.Recipe.Helper
         {
             try
             {
-                var lines = content.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).Select(l => l.Split(',')).ToList();
+                var lines = ReadCsv(content);
                 if (lines.Count < 3 || lines[1].Length < 4)
                 {
                     return false;
@@ -126,20 +127,88 @@ namespace ZALVIRIO.SCADA.Recipe.Helper
         }
 
         /// <summary>
+        /// CSV 文本分成行与字段：双引号括起的字段中的逗号、换行照原样保留，"" 读作一个引号；空行略过
+        /// </summary>
+        private static List<string[]> ReadCsv(string content)
+        {
+            var rows = new List<string[]>();
+            var row = new List<string>();
+            var field = new StringBuilder();
+            bool quoted = false, blank = true;
+            for (int i = 0; i <= content.Length; i++)
+            {
+                char c = i < content.Length ? content[i] : '\n';
+                if (quoted && i < content.Length)
+                {
+                    if (c != '"')
+                    {
+                        field.Append(c);
+                    }
+                    else if (i + 1 < content.Length && content[i + 1] == '"')
+                    {
+                        field.Append(content[++i]);
+                    }
+                    else
+                    {
+                        quoted = false;
+                    }
+                }
+                else if (c == '\n')
+                {
+                    if (!blank)
+                    {
+                        row.Add(field.ToString());
+                        rows.Add(row.ToArray());
+                    }
+                    row.Clear();
+                    field.Clear();
+                    quoted = false;
+                    blank = true;
+                }
+                else if (c == ',')
+                {
+                    row.Add(field.ToString());
+                    field.Clear();
+                    blank = false;
+                }
+                else if (c == '"' && field.Length == 0)
+                {
+                    quoted = true;
+                    blank = false;
+                }
+                else if (c != '\r')
+                {
+                    field.Append(c);
+                    blank = false;
+                }
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// 值写成 CSV 字段：含逗号、引号或换行时加双引号，其中的引号写两次
+        /// </summary>
+        public static string CsvField(object value)
+        {
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
+            return text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
+
+        /// <summary>
         /// 配方写成 CSV 文本，格式与配置界面导出的相同（ImportRecipe 可读回）
         /// </summary>
         public static string WriteRecipe(Recipe recipe)
         {
             var csv = new StringBuilder();
-            csv.AppendLine(recipe.FullName + "," + recipe.Description);
+            csv.AppendLine(recipe.FullName + "," + CsvField(recipe.Description));
             var records = recipe.Records.ToList();
             csv.AppendLine(string.Join(",", new[] { "ElementName", "ElementType", "LinkTag", "Description" }.Concat(records.Select(r => r.Name))));
-            csv.AppendLine(string.Join(",", new[] { "", "", "", "" }.Concat(records.Select(r => r.Description))));
+            csv.AppendLine(string.Join(",", new[] { "", "", "", "" }.Concat(records.Select(r => CsvField(r.Description)))));
             for (int i = 0; i < recipe.Elements.Count; i++)
             {
                 var element = recipe.Elements[i];
-                var values = records.Select(r => r.Values != null && r.Values.Length > i ? Convert.ToString(r.Values[i], CultureInfo.InvariantCulture) : "");
-                csv.AppendLine(string.Join(",", new[] { element.Name, element.DataType?.ToString(), element.LinkTagFullName, element.Description }.Concat(values)));
+                var values = records.Select(r => r.Values != null && r.Values.Length > i ? CsvField(r.Values[i]) : "");
+                csv.AppendLine(string.Join(",", new[] { element.Name, element.DataType?.ToString(), element.LinkTagFullName, CsvField(element.Description) }.Concat(values)));
             }
             return csv.ToString();
         }

@@ -234,9 +234,9 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
         {
             StringBuilder strCSV = new StringBuilder();
 
-            // Names and descriptions are written as they are, without quoting, so a comma inside
-            // one moves the columns that follow it.
-            strCSV.AppendLine($"{this.FullName},{this.Description}");
+            // Descriptions and values holding a comma, quote or line break are written in double
+            // quotes, so they keep their columns; names cannot hold those characters.
+            strCSV.AppendLine($"{this.FullName},{RecipeHelper.CsvField(this.Description)}");
 
             System.Collections.Generic.List<string> colNames = new System.Collections.Generic.List<string>();
 
@@ -245,7 +245,7 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
             foreach (RecordViewModel recordViewModel in this.RecordsViewModel.ChildViewModels)
             {
                 colNames.Add(recordViewModel.Name);
-                recordNames.Add(recordViewModel.Description);
+                recordNames.Add(RecipeHelper.CsvField(recordViewModel.Description));
             }
 
             // Layout: a recipe line, then a header whose extra columns are record names, then a
@@ -271,11 +271,11 @@ namespace ZALVIRIO.SCADA.RecipeConfig.ViewModel
                 // An element with no values gets only the four fixed columns.
                 if (values == null || values.Length == 0)
                 {
-                    strCSV.AppendLine($"{elementViewModel.Name},{elementViewModel.DataType.ToString()},{elementViewModel.LinkTagFullName},{elementViewModel.Description}");
+                    strCSV.AppendLine($"{elementViewModel.Name},{elementViewModel.DataType.ToString()},{elementViewModel.LinkTagFullName},{RecipeHelper.CsvField(elementViewModel.Description)}");
                 }
                 else
                 {
-                    strCSV.AppendLine($"{elementViewModel.Name},{elementViewModel.DataType.ToString()},{elementViewModel.LinkTagFullName},{elementViewModel.Description},{string.Join(",", values)}");
+                    strCSV.AppendLine($"{elementViewModel.Name},{elementViewModel.DataType.ToString()},{elementViewModel.LinkTagFullName},{RecipeHelper.CsvField(elementViewModel.Description)},{string.Join(",", Array.ConvertAll(values, RecipeHelper.CsvField))}");
                 }
             }
 
