@@ -121,6 +121,34 @@ namespace Tests
             }
         }
 
+        // An EAP database form whose client cannot be made.
+        private class BrokenClientForm : EapForms.DatabaseConfigBase
+        {
+            public BrokenClientForm() : base(new ConnectionStrResource()) { }
+
+            protected override ZALVIRIO.SCADA.Database.Interfaces.IDBClient GetClient() => throw new InvalidOperationException("no client");
+        }
+
+        [Fact]
+        public void Connection_test_after_a_stopped_one_reports_its_result_and_a_client_that_throws_fails_it()
+        {
+            var dir = Directory.CreateTempSubdirectory("resource").FullName;
+            try
+            {
+                var form = new SqliteConfigViewModel(Sqlite("Db1", Path.Combine(dir, "data.db")));
+                var connected = new ManualResetEventSlim();
+                form.ConnectSucess += (s, e) => connected.Set();
+                form.Exit();
+                form.TestConnect();
+                Assert.True(connected.Wait(10000));
+                Assert.False(new BrokenClientForm().TestConnectAsync().Result);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         [Fact]
         public void EAP_database_device_keeps_its_connection_and_table_in_its_protocol_config()
         {

@@ -480,6 +480,8 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         {
             try
             {
+                // A test stopped earlier must not stop this one.
+                _exit = false;
                 Thread thread = new Thread(new ThreadStart(() =>
                 {
                     var result = Connect();
@@ -545,13 +547,22 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
         {
             return Task<bool>.Factory.StartNew(() =>
             {
-                DBClient = GetClient();
-                var result = databaseHelper.TestConnect(DBClient, out string errMsg);
-                if (!result)
+                try
                 {
-                    Logger.Warn("连接数据库异常" + errMsg);
+                    DBClient = GetClient();
+                    var result = databaseHelper.TestConnect(DBClient, out string errMsg);
+                    if (!result)
+                    {
+                        Logger.Warn("连接数据库异常" + errMsg);
+                    }
+                    return result;
                 }
-                return result;
+                catch (Exception ex)
+                {
+                    // A client that cannot be made or tested counts as a failed connection.
+                    Logger.Warn("连接数据库异常" + ex.Message);
+                    return false;
+                }
             });
         }
 

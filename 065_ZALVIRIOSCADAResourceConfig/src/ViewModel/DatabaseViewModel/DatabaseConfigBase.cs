@@ -545,6 +545,8 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
         {
             try
             {
+                // A test stopped earlier must not stop this one.
+                _exit = false;
                 new Thread(() =>
                 {
                     var success = Connect();
@@ -612,13 +614,22 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
         {
             return Task<bool>.Factory.StartNew(() =>
             {
-                DBClient = GetClient();
-                var result = databaseHelper.TestConnect(DBClient, out var message);
-                if (!result)
+                try
                 {
-                    SCADA.Common.Log.Logger.Warn("连接数据库失败:" + message);
+                    DBClient = GetClient();
+                    var result = databaseHelper.TestConnect(DBClient, out var message);
+                    if (!result)
+                    {
+                        SCADA.Common.Log.Logger.Warn("连接数据库失败:" + message);
+                    }
+                    return result;
                 }
-                return result;
+                catch (Exception ex)
+                {
+                    // A client that cannot be made or tested counts as a failed connection.
+                    SCADA.Common.Log.Logger.Warn("连接数据库失败:" + ex.Message);
+                    return false;
+                }
             });
         }
         /// <summary> 
