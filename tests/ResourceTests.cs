@@ -150,6 +150,14 @@ namespace Tests
         }
 
         [Fact]
+        public void A_stored_database_password_holding_an_asterisk_is_kept_when_its_form_opens()
+        {
+            var resource = new ConnectionStrResource { ConnectionConfig = new CustConfig { ServerName = "127.0.0.1", Password = ResourceHelper.DesEncrypt("pa*ss") } };
+            Assert.Equal("pa*ss", new MySqlConfigViewModel(resource).Password);
+            Assert.Equal("pa*ss", new EapForms.MySqlConfigViewModel(resource).Password);
+        }
+
+        [Fact]
         public void EAP_database_device_keeps_its_connection_and_table_in_its_protocol_config()
         {
             var dir = Directory.CreateTempSubdirectory("eapdb").FullName;
