@@ -170,6 +170,8 @@ namespace ZALVIRIO.SCADA.IO.EAP.DatabaseConfig.ViewModel.DatabaseViewModel
                 UserName = data.ConnectionConfig.UserName;
                 var des1 = ResourceHelper.DesDecrypt(data.ConnectionConfig.Password);//使用反向密钥解密 再存入DisplayPassword中
                 DisplayPassword = des1;
+                // The stored password is taken as it is, even when it holds '*'.
+                Password = des1;
                 _cachePassword = des1;
                 UnAdmin = data.ConnectionConfig.IsAdmin;
                 PortNo = data.ConnectionConfig.PortNo;

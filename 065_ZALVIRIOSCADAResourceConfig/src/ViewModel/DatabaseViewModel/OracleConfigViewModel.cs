@@ -150,6 +150,8 @@ namespace ZALVIRIO.SCADA.ResourceConfig.ViewModel.DatabaseViewModel
                 UserName = conResource.ConnectionConfig.UserName;
                 var deCryptPassword = ResourceHelper.DesDecrypt(conResource.ConnectionConfig.Password);
                 DisplayPassword = deCryptPassword;
+                // The stored password is taken as it is, even when it holds '*'.
+                Password = deCryptPassword;
                 _cachePassword = deCryptPassword;
                 UnAdmin = conResource.ConnectionConfig.IsAdmin;
                 PortNo = conResource.ConnectionConfig.PortNo;
