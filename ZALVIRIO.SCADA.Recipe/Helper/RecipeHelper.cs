@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Microsoft.VisualBasic.FileIO;
 using System.Text;
 
 namespace ZALVIRIO.SCADA.Recipe.Helper
@@ -132,54 +133,12 @@ namespace ZALVIRIO.SCADA.Recipe.Helper
         private static List<string[]> ReadCsv(string content)
         {
             var rows = new List<string[]>();
-            var row = new List<string>();
-            var field = new StringBuilder();
-            bool quoted = false, blank = true;
-            for (int i = 0; i <= content.Length; i++)
+            using (var parser = new TextFieldParser(new StringReader(content)) { HasFieldsEnclosedInQuotes = true, TrimWhiteSpace = false })
             {
-                char c = i < content.Length ? content[i] : '\n';
-                if (quoted && i < content.Length)
+                parser.SetDelimiters(",");
+                while (!parser.EndOfData)
                 {
-                    if (c != '"')
-                    {
-                        field.Append(c);
-                    }
-                    else if (i + 1 < content.Length && content[i + 1] == '"')
-                    {
-                        field.Append(content[++i]);
-                    }
-                    else
-                    {
-                        quoted = false;
-                    }
-                }
-                else if (c == '\n')
-                {
-                    if (!blank)
-                    {
-                        row.Add(field.ToString());
-                        rows.Add(row.ToArray());
-                    }
-                    row.Clear();
-                    field.Clear();
-                    quoted = false;
-                    blank = true;
-                }
-                else if (c == ',')
-                {
-                    row.Add(field.ToString());
-                    field.Clear();
-                    blank = false;
-                }
-                else if (c == '"' && field.Length == 0)
-                {
-                    quoted = true;
-                    blank = false;
-                }
-                else if (c != '\r')
-                {
-                    field.Append(c);
-                    blank = false;
+                    rows.Add(parser.ReadFields());
                 }
             }
             return rows;
