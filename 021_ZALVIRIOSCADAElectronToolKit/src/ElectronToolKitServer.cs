@@ -29,6 +29,8 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
     public class ElectronToolKitServer : Runner
     {
         private bool isWorking = true; 
+        // Counts the starts; a thread of an earlier start ends even when a quick restart sets isWorking again.
+        private int startCount;
   
         public ElectornToolKitSetting Setting { get;set ; }
         /// <summary>
@@ -138,7 +140,8 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
         /// </summary>
         void UpdateSMTDataToMes(object mesDeviceId)
         {
-            while (isWorking)
+            int start = startCount;
+            while (isWorking && start == startCount)
             {
                 try
                 {
@@ -209,7 +212,7 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                                           CacheManager.Add(key, board);
                                 }
                             }
-                    } while (boards.Count > 0 && pushed && isWorking);
+                    } while (boards.Count > 0 && pushed && isWorking && start == startCount);
                 }
                 }
                 catch (Exception e)
@@ -222,14 +225,15 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
 
         private void RefreshMesTickt()
         {
-            while (isWorking)
+            int start = startCount;
+            while (isWorking && start == startCount)
             {
                 (this.Command as ElectronToolKitCommand).RefreshMesTick(this.Setting.UserName,this.Setting.Password );
                 // Waits 300 one-second steps instead of one 300 s sleep so that Stop ends the
                 // thread within about a second.
                 for (int i = 0; i <300; i++)
                 {
-                   if(!isWorking)
+                   if(!isWorking || start != startCount)
                         return ;
                     Thread.Sleep(1000);
                 }
@@ -243,7 +247,8 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
         private void CheckMesDevcieStopStatus()
         {
             var iocommand = ServerHostManager.GetServerHost()?.Project?.Objects.Values.OfType<IOCommand>().FirstOrDefault();
-            while (isWorking)
+            int start = startCount;
+            while (isWorking && start == startCount)
             {
                 try
                 {
@@ -295,8 +300,9 @@ namespace ZALVIRIO.SCADA.ElectronToolKit
                 UpdateMesId();
 
                 // Set again here because Stop clears it; a restart would otherwise let the new
-                // threads exit at once.
+                // threads exit at once. The threads of the last start end on their next check.
                 isWorking = true;
+                startCount++;
                 var iocommand = ServerHostManager.GetServerHost()?.Project?.Objects.Values.OfType<IOCommand>().FirstOrDefault();
                 if (iocommand != null)
                 {
