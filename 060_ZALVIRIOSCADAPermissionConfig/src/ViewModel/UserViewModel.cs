@@ -307,8 +307,8 @@ namespace ZALVIRIO.SCADA.PermissionConfig.ViewModel
             //若管理中含有相同的名称，则提示并返回
             var us = this.UsersViewModel?.TreeNodeViewModel.PermissionManagerViewModel.GetUserMap();
             // With a parent but no user map the name is rejected; without a parent any name that
-            // passes the base check is accepted.
-            return us != null && !us.ContainsKey(name);
+            // passes the base check is accepted. SysAdmin is left out of the map but is a user too.
+            return us != null && !us.ContainsKey(name) && name != "SysAdmin";
         }
 
         /// <summary>
