@@ -84,8 +84,9 @@ namespace ZALVIRIO.MDC.HMI.Transform.Services
                 var request = await JsonSerializer.DeserializeAsync<AlarmID>(context.Request.Body);
                 var transferRequest = new HttpRequestMessage(HttpMethod.Post, UrlHelper.Combine(route.DownstreamAddress, "dataservice/webapi/Alarm/SubIDIsValid"));
 
-                // Convert.ToInt64 throws on a missing or non-numeric ID; the exception is
-                // swallowed below and the caller gets an empty response.
+                // Convert.ToInt64 gives 0 for a missing ID and throws on a non-numeric one; the
+                // exception is swallowed below, nothing is answered, and the call goes on to the
+                // proxy's own endpoints (404).
                 transferRequest.Content = new StringContent(JsonSerializer.Serialize(new object[] { Convert.ToInt64(request.ID) }), Encoding.UTF8, "application/json");
 
                 var result = await httpClient.SendAsync(transferRequest);
