@@ -217,18 +217,7 @@ namespace Tests
         [Fact]
         public void AnElectronToolKitStartedAgainUploadsTheBoardsItCaches()
         {
-            var io = new IOLinkServer();
-            foreach (var name in new[] { "Dev1", "Dev2" })
-            {
-                var npm = new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = name, Enable = false };
-                npm.IoTags.Add(new ZALVIRIO.SCADA.IOCore.Tag.DynamicIOTag { Name = "生产过程数据" });
-                io.DAQManager.Devices.Add(npm);
-            }
-            io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
-            var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
-                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"etk\",\"Password\":\"pw\",\"ElectornDevices\":{\"M1\":{\"MesDeviceId\":\"M1\",\"MELLARIADeviceId\":\"IO.Dev1\"},\"M2\":{\"MesDeviceId\":\"M2\",\"MELLARIADeviceId\":\"IO.Dev2\"}}}",
-                "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
-            project.Init();
+            var project = LoadElectronToolKit("etk", 2);
             project.Start();
             project.Stop();
             Thread.Sleep(1500); // the first run's upload threads have ended
@@ -247,19 +236,27 @@ namespace Tests
             }
         }
 
-        /// <summary>Starts an ElectronToolKit whose user gets no ticket, so the MES refuses every board it pushes; M1 is IO.Dev1.</summary>
-        private IProject StartRefusedElectronToolKit()
+        /// <summary>
+        /// Loads an ElectronToolKit of the given user over unstarted NPM devices IO.Dev1.., each with its
+        /// production-data tag; MES device Mn is IO.Devn. A user with an empty name gets no ticket, so the
+        /// MES refuses every board it pushes.
+        /// </summary>
+        private IProject LoadElectronToolKit(string userName, int devices)
         {
             var io = new IOLinkServer();
-            var npm = new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = "Dev1", Enable = false };
-            npm.IoTags.Add(new ZALVIRIO.SCADA.IOCore.Tag.DynamicIOTag { Name = "生产过程数据" });
-            io.DAQManager.Devices.Add(npm);
+            var links = new List<string>();
+            for (int n = 1; n <= devices; n++)
+            {
+                var npm = new ZALVIRIO.SCADA.IO.NPM.NPMDevice { Name = "Dev" + n, Enable = false };
+                npm.IoTags.Add(new ZALVIRIO.SCADA.IOCore.Tag.DynamicIOTag { Name = "生产过程数据" });
+                io.DAQManager.Devices.Add(npm);
+                links.Add("\"M" + n + "\":{\"MesDeviceId\":\"M" + n + "\",\"MELLARIADeviceId\":\"IO.Dev" + n + "\"}");
+            }
             io.SaveAs(Path.Combine(_dir, "Modules", "IOLink.scfg"));
             var project = Load("ElectronToolKit", "ZALVIRIO.SCADA.ElectronToolKit.ElectronToolKitServer,ZALVIRIO.SCADA.ElectronToolKit.dll",
-                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"\",\"Password\":\"pw\",\"ElectornDevices\":{\"M1\":{\"MesDeviceId\":\"M1\",\"MELLARIADeviceId\":\"IO.Dev1\"}}}",
+                "{\"MesServerUrl\":\"" + _mes.Url + "\",\"UserName\":\"" + userName + "\",\"Password\":\"pw\",\"ElectornDevices\":{" + string.Join(",", links) + "}}",
                 "{\"Name\":\"IOLink\",\"RunType\":\"ZALVIRIO.SCADA.IOCore.IOLinkServer,ZALVIRIO.SCADA.IOCore.dll\",\"FileName\":\"Modules/IOLink.scfg\"}");
             project.Init();
-            project.Start();
             return project;
         }
 
@@ -268,7 +265,8 @@ namespace Tests
         [Fact]
         public void ABoardTheMesRefusesIsNoLongerPushedOnceTheModuleStops()
         {
-            var project = StartRefusedElectronToolKit();
+            var project = LoadElectronToolKit("", 1);
+            project.Start();
             var device = ((IOCommand)project.Commands["IOCommand"]).GetDevcieById("IO.Dev1");
             ((ITag)device.IoTags["生产过程数据"]).Value = new ZALVIRIO.SCADA.IO.SMT.SMTBoardData { DeviceId = "M1", Barcode = "B1" };
             for (int i = 0; i < 100 && Pushes("SMTPickUp") == 0; i++) Thread.Sleep(100);
@@ -282,7 +280,8 @@ namespace Tests
         [Fact]
         public void ARetriedInspectionBoardCarriesOneEntryPerImage()
         {
-            var project = StartRefusedElectronToolKit();
+            var project = LoadElectronToolKit("", 1);
+            project.Start();
             try
             {
                 var image = Path.Combine(_dir, "part1.jpg");
